@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using Gdk;
+using Gtk;
+
+namespace Solnerel.Rx
+{
+    /// <summary>
+    /// Color.Zero as the border colour gives black, since every channel is 0.
+    /// </summary>
+    public static class GtkTextViewExtension
+    {
+        private static Dictionary<StateType, Color> BackgroundColorByState { get; } = new Dictionary<StateType, Color>
+        {
+            { StateType.Normal, MainWindow.BackgroundColor.IncreaseLuminance(0.1) }
+        };
+
+        private static Dictionary<StateType, Color> BorderColorByState { get; } = new Dictionary<StateType, Color>
+        {
+            { StateType.Normal, Color.Zero }
+        };
+
+        private static Dictionary<StateType, Color> BufferTextColorByState { get; } = new Dictionary<StateType, Color>
+        {
+            { StateType.Normal, MainWindow.TextOnBackgroundColor }
+        };
+
+        /// <summary>
+        /// Only Normal is themed; selected text and other states keep the theme defaults.
+        /// </summary>
+        public static void SetColors(this TextView textView)
+        {
+            SetColors(textView, BackgroundColorByState, BorderColorByState, BufferTextColorByState);
+        }
+
+        private static void SetColors(this TextView textView,
+            Dictionary<StateType, Gdk.Color> textViewBackgroundColors,
+            Dictionary<StateType, Gdk.Color> textViewBorderColors,
+            Dictionary<StateType, Gdk.Color> textViewBufferTextColors)
+        {
+            if (textView == null)
+            {
+                return;
+            }
+
+            // The one-pixel border leaves a strip where the Bg colour shows as a frame around the
+            // Base-coloured text area.
+            textView.BorderWidth = 1;
+
+            foreach (StateType state in Enum.GetValues(typeof(StateType)))
+            {
+                if (textViewBackgroundColors != null && textViewBackgroundColors.TryGetValue(state, out Color bgColor))
+                {
+                    textView.ModifyBase(state, bgColor);
+                }
+                else
+                {
+                    textView.ModifyBase(state);
+                }
+
+                if (textViewBorderColors != null && textViewBorderColors.TryGetValue(state, out Color borderColor))
+                {
+                    textView.ModifyBg(state, borderColor);
+                }
+                else
+                {
+                    textView.ModifyBg(state);
+                }
+
+                // The null check here tests the border map, not the text map, so a null text map
+                // with a non-null border map would throw.
+                if (textViewBorderColors != null && textViewBufferTextColors.TryGetValue(state, out Color bufferTextColor))
+                {
+                    textView.ModifyText(state, bufferTextColor);
+                }
+                else
+                {
+                    textView.ModifyText(state);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Solnerel.Types
+{
+	/// <summary>
+	/// Defines the USB Device Class for a USB device
+	/// </summary>
+
+	[DataContract (IsReference = true)]
+	[Flags]
+	public enum USBDeviceClass : uint
+	{
+		/// <summary>
+		/// These are bit values, so a device may carry several classes ORed together, for example
+		/// Audio | Hid = 0x000A. Zero means no class.
+		/// </summary>
+		None		= 0,//Zero value is meaningless
+		Audio 	    = 0x0002,//USB_DEVICE_CLASS_AUDIO
+		Comm 	    = 0x0004,//USB_DEVICE_CLASS_COMMUNICATIONS
+		Hid 	    = 0x0008,//USB_DEVICE_CLASS_HUMAN_INTERFACE_DEVICE
+		Physical    = 0x0020,//USB_DEVICE_CLASS_PHYSICAL  
+		Still_Image = 0x0040,//USB_DEVICE_CLASS_STILL_IMAGE
+		Printer     = 0x0080,//USB_DEVICE_CLASS_PRINTER   
+		Mass_Storage= 0x0100,//USB_DEVICE_CLASS_MASS_STORAGE E.g.: USB Sticks
+	}
+}

@@ -1,0 +1,31 @@
+using System.Runtime.Serialization;
+using ServiceStack;
+using Solnerel.Types;
+
+namespace Solnerel.WebServiceModel
+{
+    /// <summary>
+    /// Response to the CreateConnectionToTx request.
+    /// </summary>
+    [DataContract][Api(Description="Response to the CreateConnectionToTx request.")]
+    public class CreateConnectionToTxResponse
+    {
+        /// <summary>
+        /// The device context once a connection request is processed.
+        /// </summary>
+        [DataMember][ApiMember(Name="Context", Description="The device context once the connection request is processed.", IsRequired=true)]
+        public Context Context { get; set; }
+
+        /// <summary>
+        /// The list of resuls pertaining to performing the operation.
+        /// </summary>
+        [DataMember][ApiMember(Name="Result", Description="Results accumulated while performing the operation.", IsRequired=true)]
+        public AggregateResult Result { get; set; }
+
+		/// <summary>
+		/// The status of the response.
+		/// </summary>
+        [DataMember][ApiMember(Name="ResponseStatus", Description="Status of the response.", IsRequired=true)]
+        public ResponseStatus ResponseStatus { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Utilities.Internal.Shared {
+    internal static class RuntimeInfo {
+        public static bool IsRunningOnMono () {
+            return Type.GetType ("Mono.Runtime") != null;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace KVMClient
+{
+    /// <summary>
+    /// Common addresses, parsed once in the static constructor. A failed parse would leave the
+    /// field null.
+    /// </summary>
+    public static class IPV4CommonAddresses
+    {
+        public static readonly IPV4Address Loopback;
+        public static readonly IPV4Address MulticastMinimum;
+        public static readonly IPV4Address MulticastMaximum;
+
+        static IPV4CommonAddresses()
+        {
+            IPV4Address.TryParse("127.0.0.1", out Loopback);
+            IPV4Address.TryParse("224.0.1.0", out MulticastMinimum);
+            IPV4Address.TryParse("239.255.255.255", out MulticastMaximum);
+        }
+    }
+}

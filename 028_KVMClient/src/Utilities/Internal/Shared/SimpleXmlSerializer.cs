@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Security;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace Utilities.Internal.Shared
+{
+   internal static class SimpleXmlSerializer
+   {
+      // Lock object to synchronize resource access
+      private static readonly object syncLock = new object();
+
+      /// <summary>
+      /// Returns null when the file is missing or its XML does not deserialize into expectedType.
+      /// Other I/O errors propagate.
+      /// </summary>
+      public static object Load(string file, Type expectedType)
+      {
+         if (expectedType == null)
+            throw new ArgumentNullException("expectedType");
+
+         if (string.IsNullOrEmpty(file))
+            throw new ArgumentException("string is null or empty", "file");
+
+         FileInfo fileInfo = new FileInfo(file);
+         object result = null;
+
+         // File must exist
+         if (fileInfo.Exists)
+         {
+            lock (syncLock)
+            {
+               try
+               {
+                  // DTDs are prohibited, so documents that declare one fail to load and yield
+                  // null.
+                  using (var reader = new XmlTextReader(file) { DtdProcessing = DtdProcessing.Prohibit })
+                  {
+                     XmlSerializer serializer = new XmlSerializer(expectedType);
+                     result = serializer.Deserialize(reader);
+                  }
+               }
+               catch (Exception ex) when (ex is XmlException || ex is InvalidOperationException)
+               {
+               };
+            }
+         }
+
+         return result;
+      }
+
+      /// <summary>
+      /// Same null-on-bad-XML rule as the file overload. The caller supplies the stream positioned
+      /// at the XML.
+      /// </summary>
+      public static object Load(Stream stream, Type expectedType)
+      {
+         if (stream == null)
+            throw new ArgumentNullException("stream");
+
+         if (expectedType == null)
+            throw new ArgumentNullException("expectedType");
+
+         object result = null;
+
+         lock (syncLock)
+         {
+            try
+            {
+               using (var reader = new XmlTextReader(stream) { DtdProcessing = DtdProcessing.Prohibit })
+               {
+                  XmlSerializer serializer = new XmlSerializer(expectedType);
+                  result = serializer.Deserialize(reader);
+               }
+            }
+            catch (Exception ex) when (ex is XmlException || ex is InvalidOperationException)
+            {
+            };
+         }
+
+         return result;
+      }
+
+      /// <summary>
+      /// The old file is deleted before writing. A serialization failure therefore leaves no file
+      /// or a partial one, and returns silently.
+      /// </summary>
+      public static void Save(object valueToSave, string file)
+      {
+         if (valueToSave == null)
+            throw new ArgumentNullException("valueToSave");
+
+         if (string.IsNullOrEmpty(file))
+            throw new ArgumentException("string is null or empty", "file");
+
+         lock (syncLock)
+         {
+            FileInfo fileInfo = new FileInfo(file);
+
+            if (fileInfo.Exists)
+            {
+               // Now delete the file because we are going to re-write the file
+               fileInfo.Delete();
+            }
+
+            XmlWriter writer = null;
+
+            try
+            {
+               XmlWriterSettings settings = new XmlWriterSettings();
+               settings.Encoding = Encoding.UTF8;
+               settings.Indent = true;
+               settings.NewLineOnAttributes = true;
+               settings.NewLineHandling = NewLineHandling.Replace;
+               settings.NewLineChars = Environment.NewLine;
+
+               writer = XmlWriter.Create(file, settings);
+               XmlSerializer serializer = new XmlSerializer(valueToSave.GetType());
+               serializer.Serialize(writer, valueToSave);
+            }
+            catch (InvalidOperationException)
+            {
+               return;
+            }
+            finally
+            {
+
+               // Cleanup
+               if (writer != null)
+                  writer.Close();
+            }
+         }
+      }
+   }
+}
