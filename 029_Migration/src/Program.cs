@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Security;
 using System.Security.Cryptography;
-using MigrateEncryptedData.Core;
 using ArgumentException=System.ArgumentException;
 
 namespace Migration
