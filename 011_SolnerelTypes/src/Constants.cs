@@ -2,6 +2,7 @@ using Solnerel.Types;
 
 namespace Solnerel.Types
 {
+#if SOLNEREL_TYPES_011_RESULTVALUE // 019's ResultValue is the one built
     /// <summary>
     /// Negative values are successes that carry a caveat, so any value at or below zero counts as
     /// success and positive values are failures.
@@ -60,6 +61,8 @@ namespace Solnerel.Types
         ConnectionRefused
     }
 
+#endif
+
     /// <summary>
     /// Ok is zero and every other member is a failure; members are numbered implicitly, so order is
     /// part of the value.
@@ -67,6 +70,7 @@ namespace Solnerel.Types
     public enum LowLevelReturnCode
     {
         Ok,
+        Success = Ok,
         Fail,
         FailBadParameter,
         FailNotSupported,

@@ -14,5 +14,12 @@ namespace Solnerel.Types
         /// Requests detailed lists of measuring points or statistical information.
         /// </summary>
         Detailed,
+
+        // The names the web API uses.
+        Summarized = Summary,
+
+        CompleteDetails = Detailed,
+
+        SummarizedAndCompleteDetailsList,
     }
 }

@@ -19,5 +19,17 @@ namespace Solnerel.Types
         /// Indicates to crop or stretch from the right border, aligned like Center in the vertial axis.
         /// </summary>
         Right,
+
+        // The names the receiver's on-screen messages use.
+        Middle,
+        TopLeft,
+        TopCenter,
+        TopRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        BottomLeft,
+        BottomCenter,
+        BottomRight,
     }
 }

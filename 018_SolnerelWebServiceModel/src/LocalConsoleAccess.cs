@@ -23,6 +23,7 @@ namespace Solnerel.WebServiceModel
     }
     #endregion
     
+#if SOLNEREL_WSM_LOCALCONSOLE_RESPONSE // LocalConsoleInputSelectionResponse.cs holds the copy the services fit
     #region Local input source of the local console
     /// <summary>
     /// Response of the RetrieveLocalConsoleInputSelectionRequest or LocalConsoleInputSelectionRequest request.
@@ -40,4 +41,5 @@ namespace Solnerel.WebServiceModel
         public LocalConsoleInputSourceId? LocalConsoleInputSource { get; set; }
     }
     #endregion
+#endif
 }

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 
 using ServiceStack;
 
-using Solnerel.Interfaces;
 
 namespace Solnerel.Types
 {
@@ -17,7 +16,7 @@ namespace Solnerel.Types
 	[DataContract]
 	[Api(Description = "Settings common to a receiver and a transmitter.")]
 	[Serializable]
-	public class CommonSettings : IEquatable<CommonSettings>, IDeepCloneable
+	public partial class CommonSettings : IEquatable<CommonSettings>, IDeepCloneable
 	{
 		/// <summary>
 		/// Gets or sets the friendly name of the unit.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Text;
-using Solnerel.FrameworkHelper;
+using FrameworkHelper;
 using ServiceStack;
 using Utilities.Internal.Shared;
 

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 
 using ServiceStack;
 
-using Solnerel.Interfaces;
 
 namespace Solnerel.Types
 {

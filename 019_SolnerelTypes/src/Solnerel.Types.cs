@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel.DataAnnotations;
 using ServiceStack;
 using ServiceStack.DataAnnotations;
-using ServiceStack.Model;
 using ServiceStack.Web;
 
 namespace Solnerel.Types
@@ -36,6 +35,7 @@ namespace Solnerel.Types
         OperationCanceled = 14,
         SettingsNotSupported = 15,
         AlreadyInUse = 16,
+        UnitSpecificationFailed = 17,
         /// <summary>
         /// Failures fall in separate numeric ranges: small values from 1, web and authentication
         /// from 4000, remoting and connection from 5000.

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 
 using ServiceStack;
-using Solnerel.Interfaces;
 
 namespace Solnerel.Types
 {

@@ -1,4 +1,4 @@
-namespace Solnerel.Types.Shared
+namespace Solnerel.Types
 {
     /// <summary>
     /// Unknown is zero, so an unset mode matches none of the real modes.

@@ -1,0 +1,38 @@
+using System;
+using System.Runtime.Serialization;
+using ServiceStack;
+
+namespace Solnerel.Types
+{
+    /// <summary>
+    /// One sample of the unit's statistics: the common part, and the receiver's or the
+    /// transmitter's part.
+    /// </summary>
+    [DataContract]
+    [Api(Description = "One sample of the unit's statistics.")]
+    [Serializable]
+    public class StatisticSample : IDeepCloneable
+    {
+        [DataMember]
+        [ApiMember(Name = "CommonStatistics", Description = "Statistics common to a receiver and a transmitter.", IsRequired = true)]
+        public CommonStatistics CommonStatistics { get; set; }
+
+        [DataMember]
+        [ApiMember(Name = "RxStatistics", Description = "Receiver statistics.", IsRequired = false)]
+        public RxStatistics RxStatistics { get; set; }
+
+        [DataMember]
+        [ApiMember(Name = "TxStatistics", Description = "Transmitter statistics.", IsRequired = false)]
+        public TxStatistics TxStatistics { get; set; }
+
+        public object DeepClone()
+        {
+            return new StatisticSample
+            {
+                CommonStatistics = CommonStatistics?.DeepClone() as CommonStatistics,
+                RxStatistics = RxStatistics?.DeepClone() as RxStatistics,
+                TxStatistics = TxStatistics?.DeepClone() as TxStatistics,
+            };
+        }
+    }
+}

@@ -1,0 +1,145 @@
+using System.Collections.Generic;
+using System.Linq;
+using AppAndDevice;
+using Solnerel.Types;
+using Xunit;
+
+namespace Types.Tests
+{
+    public class ResultValueTests
+    {
+        [Theory]
+        [InlineData(ResultValue.SuccessNoChange, true)]
+        [InlineData(ResultValue.Success, true)]
+        [InlineData(ResultValue.InvalidParameters, false)]
+        [InlineData(ResultValue.ConnectionRefused, false)]
+        public void ValueAtOrBelowZeroIsSuccess(ResultValue value, bool success)
+        {
+            Result result = new Result(value, "test");
+            Assert.Equal(success, result.IsSuccess);
+            Assert.Equal(success, (bool)result);
+        }
+
+        [Fact]
+        public void AggregateOfResultsFailsWhenOneFails()
+        {
+            var results = new List<Result> { new Result(ResultValue.Success), new LowLevelResult(LowLevelReturnCode.Fail) };
+
+            var aggregate = new AggregateResult(results);
+
+            Assert.False(aggregate.IsSuccess);
+            Assert.Equal(ResultValue.AggregatedFailure, aggregate.Value);
+            Assert.Equal(2, aggregate.Results.Count);
+            Assert.True(new AggregateResult(results.Take(1)).IsSuccess);
+        }
+
+        [Fact]
+        public void DetailsMustNotBeBlank()
+        {
+            Assert.Throws<System.ArgumentException>(() => new Result(ResultValue.OperationFailed, "test", " "));
+            Assert.Equal(ResultValue.InternalNullData, (ResultValue)(Result)null);
+        }
+    }
+
+    public class SettingsTests
+    {
+        [Fact]
+        public void EapolVersionCountsOnlyWithEapTls()
+        {
+            var first = new CommonSettings { EapolVersion = EapolVersion.Version1 };
+            var second = (CommonSettings)first.DeepClone();
+            second.EapolVersion = EapolVersion.Version2;
+
+            Assert.True(first.Equals(second));
+
+            first.EnableEapTls = second.EnableEapTls = true;
+            Assert.False(first.Equals(second));
+        }
+
+        [Theory]
+        [InlineData("", CredentialValidity.StringIsEmpty)]
+        [InlineData(Sv2CredentialValidation.DefaultAdmin, CredentialValidity.UsernameError_DefaultAdmin)]
+        [InlineData("operator1", CredentialValidity.NoError)]
+        public void UserNameRules(string userName, CredentialValidity expected)
+        {
+            bool isDomainUser = false;
+            Assert.Equal(expected, Sv2CredentialValidation.ValidateUserName(userName, ref isDomainUser));
+        }
+
+        [Theory]
+        [InlineData("abc", CredentialValidity.PasswordError_Length)]
+        [InlineData("operator1", CredentialValidity.PasswordError_SameAsUserName)]
+        [InlineData("secret passwd", CredentialValidity.PasswordError_Whitespace)]
+        [InlineData("s3cretPass", CredentialValidity.NoError)]
+        public void PasswordRules(string password, CredentialValidity expected)
+        {
+            Assert.Equal(expected, Sv2CredentialValidation.ValidatePassword("operator1", password));
+        }
+    }
+
+    public class MulticastAddressTests
+    {
+        [Fact]
+        public void OneIPv4AndOneIPv6GroupPerInput()
+        {
+            var settings = new TxSettings(2);
+
+            Assert.Equal(2, settings.MulticastAddresses.Count);
+            for (int index = 0; index < 2; index++)
+            {
+                var octets = settings.MulticastAddresses[index].Split('.');
+                Assert.Equal(new[] { "239", index.ToString() }, octets.Take(2));
+                var words = settings.MulticastAddressesIPv6[index];
+                Assert.StartsWith("FF18::", words);
+                Assert.EndsWith(":" + index.ToString("X"), words);
+                Assert.Equal(5, words.Split(':').Length - 1);
+            }
+        }
+    }
+
+    public class KeyCombinationTests
+    {
+        [Fact]
+        public void DeadKeyOrderDoesNotMatter()
+        {
+            var first = new KeyCombination(Key.F1, new[] { Key.LeftControl, Key.LeftAlt });
+            var second = new KeyCombination(Key.F1, new[] { Key.LeftAlt, Key.LeftControl });
+
+            Assert.True(first == second);
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+            Assert.False(first == new KeyCombination(Key.F1, new[] { Key.LeftControl }));
+        }
+
+        [Fact]
+        public void UnusedActiveKeyIsUnassigned()
+        {
+            Assert.False(new KeyCombination().IsAssigned());
+            Assert.True(new KeyCombination(Key.ScrollLock).IsAssigned());
+        }
+    }
+
+    public class EdidInformationTests
+    {
+        [Theory]
+        [InlineData(null)]
+        [InlineData(new byte[0])]
+        public void MissingEdidBecomesEmptyBlock(byte[] edid)
+        {
+            var information = new EdidInformation(edid);
+
+            Assert.Equal(EdidInformation.EmptyEDID, information.Edid);
+            Assert.NotSame(EdidInformation.EmptyEDID, information.Edid);
+        }
+
+        [Fact]
+        public void EdidBytesAreCopied()
+        {
+            var edid = new byte[] { 0x00, 0xFF, 0xFF, 0x00 };
+            var information = new EdidInformation(edid);
+
+            edid[1] = 0;
+
+            Assert.Equal(new byte[] { 0x00, 0xFF, 0xFF, 0x00 }, information.Edid);
+        }
+    }
+}
