@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using log4net;
 
-using Matrox.MatroxSv2FirmwareComponents;
+using static Matrox.MatroxSv2FirmwareComponents;
 
 namespace Sv2Updater
 {
@@ -70,9 +70,9 @@ namespace Sv2Updater
 
         /// <summary>
         /// Device can be set only once. Any later assignment is ignored while the field is
-        /// non-null.
+        /// non-null. Setting it shows the button that opens FormAdvanced for this row.
         /// </summary>
-        public UsbUpdaterClient Device { get => device; set { if (device == null) { device = value; } } }
+        public UsbUpdaterClient Device { get => device; set { if (device == null) { device = value; if (value != null) { BeginInvoke((MethodInvoker)(() => buttonEdit.Visible = buttonEdit.Enabled = true)); } } } }
 
         public UpdatePackageContents FileContents { get; set; }
 

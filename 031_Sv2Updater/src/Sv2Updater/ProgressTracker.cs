@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
 
-using Matrox.MatroxSv2FirmwareComponents;
+using static Matrox.MatroxSv2FirmwareComponents;
 
 namespace Sv2Updater
 {
