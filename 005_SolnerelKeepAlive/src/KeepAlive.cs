@@ -1,3 +1,4 @@
+using AppAndDevice;
 using System;
 using System.Threading;
 using NLog;

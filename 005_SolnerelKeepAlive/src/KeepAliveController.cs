@@ -1,3 +1,4 @@
+using AppAndDevice;
 using Utilities.Device;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using NLog;
 
-using Utilities.Device.Core.Extensions;
+using AppAndDevice;
 
 namespace Utilities.Device
 {

@@ -1,3 +1,4 @@
+using AppAndDevice;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 

@@ -6,6 +6,28 @@ namespace Utilities.Device
     /// Launch is 0 and Wait is 1 by declaration order, so reordering changes stored values.
     /// </summary>
     Launch,
-    Wait
+    Wait,
+    /// <summary>
+    /// Waits like Wait, the command run through sudo when the process is not root.
+    /// </summary>
+    Sudo,
+
+    // Other names the callers use for the same two ways of starting a process.
+    Asynchronous = Launch,
+    ReturnImmediately = Launch,
+    FireAndForget = Launch,
+    NoWait = Launch,
+    Synchronous = Wait,
+    Synchronized = Wait,
+    WaitForExit = Wait,
+    WaitTillExit = Wait,
+    WaitUntilExit = Wait,
+    WaitForCompletion = Wait,
+    Console = Wait,
+    Quiet = Wait,
+    Binary = Wait,
+    Shell = Wait,
+    LoadProfile = Wait,
+    RunWithSameUser = Wait
   }
 }

@@ -1,3 +1,4 @@
+using AppAndDevice;
 using System;
 using System.Linq;
 using System.Net.Sockets;
@@ -40,27 +41,27 @@ namespace Utilities.Device
                 }
 
                 // IPv6 link-local addresses fall through to the hostname check.
-                if (syslogServerSettings.ServerAddress.IsIpv4UnicastAddress())
+                if (IPAddressStringHelper.IsIpv4UnicastAddress(syslogServerSettings.ServerAddress))
                 {
                     ssysCommandArguments.Append(" --server-ip ")
                         .Append(syslogServerSettings.ServerAddress);
                 }
-                else if (syslogServerSettings.ServerAddress.IsIpv6UnicastAddress()
-                    && !syslogServerSettings.ServerAddress.IsIpv6LinkLocalAddress())
+                else if (IPAddressStringHelper.IsIpv6UnicastAddress(syslogServerSettings.ServerAddress)
+                    && !IPAddressStringHelper.IsIpv6LinkLocalAddress(syslogServerSettings.ServerAddress))
                 {
                     ssysCommandArguments.Append("--ipv6 --server-ip ")
                         .Append(syslogServerSettings.ServerAddress);
                 }
-                else if (syslogServerSettings.ServerAddress.IsHostValid())
+                else if (DnsHostLookupHelper.IsHostValid(syslogServerSettings.ServerAddress))
                 {
                     // IPv4 resolution is preferred; IPv6 is used only when no IPv4 address
                     // resolves.
-                    if (syslogServerSettings.ServerAddress.TryGetHostAddressesIPv4(out _))
+                    if (DnsHostLookupHelper.TryGetHostAddressesIPv4(syslogServerSettings.ServerAddress, out _))
                     {
                         ssysCommandArguments.Append(" --server-hostname ")
                             .Append(syslogServerSettings.ServerAddress);
                     }
-                    else if (syslogServerSettings.ServerAddress.TryGetHostAddressesIPv6(out _))
+                    else if (DnsHostLookupHelper.TryGetHostAddressesIPv6(syslogServerSettings.ServerAddress, out _))
                     {
                         ssysCommandArguments.Append(" --ipv6 --server-hostname ")
                             .Append(syslogServerSettings.ServerAddress);
@@ -114,7 +115,7 @@ namespace Utilities.Device
                 ssysCommandArguments.Append(" -d");
             }
             var result = DeviceHelper.ExecuteProcess("/usr/local/bin/configure_syslog_server.sh", ssysCommandArguments.ToString(),
-                                                 Solnerel.Types.ProcessStartType.Wait, out _, true, out _);
+                                                 ProcessStartType.Wait, out _, true, out _);
             if (result != 0)
             {
                 var errorMessage =
@@ -131,7 +132,7 @@ namespace Utilities.Device
         public static SyslogServerSettings GetSyslogServerSettings()
         {
             var result = DeviceHelper.ExecuteProcess("/usr/local/bin/readconfig_syslog_server.sh", string.Empty,
-                                                 Solnerel.Types.ProcessStartType.Wait, out var stdOut, false, out _);
+                                                 ProcessStartType.Wait, out var stdOut, false, out _);
             var syslogServerSettings = new SyslogServerSettings();
             if (result == 0) // Exit code OK
             {

@@ -30,6 +30,8 @@ namespace Images.Core
         /// <inheritdoc cref="ImageFile"/>
         public ImageFile Cursor { get; } = new ImageFile("cursor_24.png");
         /// <inheritdoc cref="ImageFile"/>
+        public ImageFile DragAndDrop { get; } = new ImageFile("drag_and_drop.png");
+        /// <inheritdoc cref="ImageFile"/>
         public ImageFile DynamicPreview { get; } = new ImageFile("dynamic_preview.png");
         /// <inheritdoc cref="ImageFile"/>
         public ImageFile FixedEdid { get; } = new ImageFile("lock_16.png");

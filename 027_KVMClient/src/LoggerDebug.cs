@@ -123,7 +123,7 @@ namespace KVMClient
         /// <inheritdoc />
         public override void Warn(object message, [CallerMemberName] string callSite = "")
         {
-            if (LoggerManager.LogLevel < LogLevel.Warn)
+            if (LoggerManager.LogLevel < LogLevel.Warning)
             {
                 return;
             }
@@ -134,7 +134,7 @@ namespace KVMClient
         /// <inheritdoc />
         public override void Warn(object message, Exception ex, [CallerMemberName] string callSite = "")
         {
-            if (LoggerManager.LogLevel < LogLevel.Warn)
+            if (LoggerManager.LogLevel < LogLevel.Warning)
             {
                 return;
             }
@@ -145,7 +145,7 @@ namespace KVMClient
         /// <inheritdoc />
         public override void WarnFormat(string format, params object[] args)
         {
-            if (LoggerManager.LogLevel < LogLevel.Warn)
+            if (LoggerManager.LogLevel < LogLevel.Warning)
             {
                 return;
             }

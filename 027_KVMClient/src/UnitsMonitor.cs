@@ -10,8 +10,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 
 using KVMClient.Internal;
-using KVMClient.WebServiceModel;
-using Utilities.Shared;
 using Utilities.Internal.Shared;
 
 using Nito.AsyncEx;
@@ -29,6 +27,11 @@ namespace KVMClient
 	// IUnitsMonitor Implementation Public Members
 
 		public IExcludedUnits	Exclusion	{ get { return this; } }
+
+		/// <summary>
+		/// No receiver is on the allowed list: nothing fills it.
+		/// </summary>
+		public string[] AllowedRxUuids { get; } = new string[0];
 
 
 		// IExcludedUnits Implementation Public Members		
@@ -659,6 +662,10 @@ namespace KVMClient
 			}
 		}
 		
+		public Task<bool> TryAddUnitAsync( string unitTypeUrn, UnitUri uri, CancellationToken cancelToken ) => TryAddUnitAsync( unitTypeUrn, uri?.Primary, cancelToken );
+
+		public Task<bool> TryAddUnitAsync( string unitTypeUrn, UnitUri uri, CancellationToken cancelToken, bool isManualDiscovery ) => TryAddUnitAsync( unitTypeUrn, uri?.Primary, cancelToken );
+
 		public async Task<bool>	TryAddUnitAsync( string         unitTypeUrn,
 												 Uri            uri,
 												 CancellationToken cancelToken

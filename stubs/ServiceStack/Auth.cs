@@ -393,6 +393,6 @@ namespace ServiceStack.Auth
         public IAuthProvider[] AuthProviders { get; }
         public bool IncludeAssignRoleServices { get; set; } = true;
 
-        public void Register(AppHostBase appHost) { }
+        public void Register(ServiceStackHost appHost) { }
     }
 }

@@ -30,7 +30,7 @@ namespace ServiceStack
 {
     public interface IPlugin
     {
-        void Register(AppHostBase appHost);
+        void Register(ServiceStackHost appHost);
     }
 
     public class HostConfig
@@ -43,7 +43,7 @@ namespace ServiceStack
 
     public static class HostContext
     {
-        public static AppHostBase AppHost { get; internal set; }
+        public static ServiceStackHost AppHost { get; internal set; }
     }
 
     /// <summary>Predefined routes: "/json/reply/{Request}" and, unless set to null, "{JsonApiRoute}/{Request}".</summary>
@@ -51,7 +51,7 @@ namespace ServiceStack
     {
         public string JsonApiRoute { get; set; } = "/api";
 
-        public void Register(AppHostBase appHost) { }
+        public void Register(ServiceStackHost appHost) { }
     }
 
     /// <summary>Adds the CORS headers to every response and answers OPTIONS requests.</summary>
@@ -81,7 +81,7 @@ namespace ServiceStack
             this.allowOriginWhitelist = allowOriginWhitelist;
         }
 
-        public void Register(AppHostBase appHost) { }
+        public void Register(ServiceStackHost appHost) { }
 
         internal void AddHeaders(IRequest req, IResponse res)
         {
@@ -163,7 +163,7 @@ namespace ServiceStack
 
     public static class ServiceStackHostExtensions
     {
-        public static IApplicationBuilder UseServiceStack(this IApplicationBuilder app, AppHostBase appHost)
+        public static IApplicationBuilder UseServiceStack(this IApplicationBuilder app, ServiceStackHost appHost)
         {
             if (!appHost.IsInitialized)
                 appHost.Init();
@@ -175,7 +175,7 @@ namespace ServiceStack
             builder.UseStartup<TStartup>();
     }
 
-    public abstract partial class AppHostBase : IDisposable
+    public abstract partial class ServiceStackHost : IDisposable
     {
         private static readonly string[] ServiceVerbs = { "GET", "POST", "PUT", "DELETE", "PATCH", "OPTIONS", "HEAD", "ANY" };
 
@@ -186,7 +186,7 @@ namespace ServiceStack
         private ICacheClient defaultCache;
         private WebApplication webApp;
 
-        protected AppHostBase(string serviceName, params Assembly[] assembliesWithServices)
+        protected ServiceStackHost(string serviceName, params Assembly[] assembliesWithServices)
         {
             ServiceName = serviceName;
             ServiceAssemblies = assembliesWithServices;
@@ -212,7 +212,7 @@ namespace ServiceStack
 
         public T GetPlugin<T>() where T : class, IPlugin => Plugins.OfType<T>().FirstOrDefault();
 
-        public AppHostBase Init()
+        public ServiceStackHost Init()
         {
             HostContext.AppHost = this;
             Configure(Container);
@@ -229,7 +229,7 @@ namespace ServiceStack
         }
 
         /// <summary>Serves the routes on Kestrel at <paramref name="urlBase"/>, e.g. "http://127.0.0.1:8080/".</summary>
-        public AppHostBase Start(string urlBase)
+        public ServiceStackHost Start(string urlBase)
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
@@ -506,6 +506,12 @@ namespace ServiceStack
                 new ErrorResponse { ResponseStatus = new ResponseStatus(errorCode, message) }));
             res.OutputStream.Write(body, 0, body.Length);
         }
+    }
+
+    /// <summary>The AppHost the programs derive from.</summary>
+    public abstract class AppHostBase : ServiceStackHost
+    {
+        protected AppHostBase(string serviceName, params Assembly[] assembliesWithServices) : base(serviceName, assembliesWithServices) { }
     }
 
     [DataContract]

@@ -7,7 +7,7 @@ namespace ServiceStack.Api.OpenApi
     /// <summary>Serves the routes as a plain OpenAPI list at GET /openapi.</summary>
     public class OpenApiFeature : IPlugin
     {
-        public void Register(AppHostBase appHost) { }
+        public void Register(ServiceStackHost appHost) { }
     }
 }
 

@@ -91,6 +91,11 @@ namespace ServiceStack.Caching
             return entries.Keys.Where(k => regex.IsMatch(k)).ToList();
         }
     }
+}
+
+namespace ServiceStack
+{
+    using ServiceStack.Caching;
 
     public static class CacheClientExtensions
     {

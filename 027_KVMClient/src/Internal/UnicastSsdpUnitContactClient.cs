@@ -25,6 +25,9 @@ namespace KVMClient.Internal
         /// never throws a SocketException. Cancellation, a timeout or a failure all give a "not
         /// present" entry that carries the requested uri and an empty uuid.
         /// </summary>
+        public Task<UnitPresenceEntry> ContactUnitAsync(string unitTypeUrn, UnitUri uri, CancellationToken cancellationToken)
+            => ContactUnitAsync(unitTypeUrn, uri.Primary, cancellationToken);
+
         public async Task<UnitPresenceEntry> ContactUnitAsync(string unitTypeUrn, Uri uri,
             CancellationToken cancellationToken)
         {

@@ -6,13 +6,8 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
-using ExtioDevices;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
-using KVMDevice;
-using KVMDevice.QUALETRO;
-using KVMDevice.QUALETRO.Resource.MessageAdapter;
-using MML.SSDP;
 using ServiceStack;
 
 namespace KVMClient

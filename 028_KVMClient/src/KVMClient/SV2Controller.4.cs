@@ -18,7 +18,6 @@ using NLog;
 using ServiceStack;
 using ServiceStack.Text;
 
-using KVMClient.Interfaces;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
 using ServiceStack.Caching;

@@ -1,13 +1,11 @@
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
-using KVMClient.Parameters;
 using ServiceStack;
 using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using Credentials = KVMClient.Parameters.Credentials;
 using Environment = System.Environment;
 
 namespace KVMClient

@@ -7,15 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
-using KVMClient.Services;
-using KVM.Services.WebServiceModel;
 using ServiceStack;
-using KVM.WebServiceModel;
 using Nito.AsyncEx;
-using QUALETRO.Validation.V1;
-using QUALETRO.Shared;
 using Result = Solnerel.Types.Result;
-using KVMClient.Services.WebServiceModel;
 using Utilities.Internal.Shared;
 
 namespace KVMClient

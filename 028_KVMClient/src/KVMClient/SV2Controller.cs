@@ -10,7 +10,7 @@ using System.Xml.Serialization;
 using Utilities.Internal.Shared;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
-using static ServiceStack.LogManager;
+using SystemTime = Solnerel.Types.SystemTime;
 
 namespace KVMClient
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using KVMClient.Implementations.Debug;
 
 namespace KVMClient
 {

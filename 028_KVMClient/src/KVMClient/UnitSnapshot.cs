@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Solnerel.Types;
-using QUALETRO.Shared;
 using Utilities.Internal.Shared;
 
 namespace KVMClient;

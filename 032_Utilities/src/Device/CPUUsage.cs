@@ -23,7 +23,7 @@ namespace Utilities.Device
         private int? processID = null;
         private ulong lastProcessTickerTotal = 0;
 
-        static private readonly Log4netExt Log = new Log4netExt(log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType));
+        static private readonly Log4NetExt Log = new Log4NetExt(log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType));
 
         /// <summary>
         /// The total CPU usage of the system from last call to Update.

@@ -1,3 +1,4 @@
+using AppAndDevice;
 using Solnerel.Types;
 using NLog;
 using System.Linq;

@@ -1,10 +1,5 @@
 namespace Utilities.Device
 {
-    internal interface IDeviceSettings
-    {
-        Solnerel.Types.CommonSettings CommonSettings { get; set; }
-    }
-
     public class LiberatusBoardInformation
     {
         NativeMethods.LBoard_Info boardInfo;
@@ -28,27 +23,5 @@ namespace Utilities.Device
         {
             return boardInfo.ToString();
         }
-    }
-
-    public enum ConnectionMessageType
-    {
-        NoMessage,
-        ConnectingTo,
-        NotPresent,
-        SignalLost
-    }
-
-    public delegate void ExitHandler();
-
-    public enum MonitorOrientation
-    {
-        /// <summary>
-        /// Each value is the rotation in degrees, counted clockwise, so 270 is a quarter turn
-        /// counterclockwise.
-        /// </summary>
-        Normal = 0,
-        Clockwise = 90,
-        Reverse = 180,
-        Counterclockwise = 270
     }
 }

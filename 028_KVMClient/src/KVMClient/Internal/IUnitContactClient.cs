@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Solnerel.KVM.Types;
 
 namespace KVMClient.Internal
 {

@@ -1,4 +1,3 @@
-using KVMClient.Interfaces;
 
 namespace KVMClient.Internal
 {

@@ -1,0 +1,8 @@
+using System;
+
+namespace DBus
+{
+    public interface ITimeDateController : ITimeDateControllerClient, ITimeDateControllerEvents, IDisposable
+    {
+    }
+}
