@@ -8,6 +8,9 @@ namespace Solnerel.Types
 		NoMessage,
 		ConnectingTo,
 		NotPresent,
-		SignalLost
+		SignalLost,
+		AuthenticationFailedFrom,
+		None = NoMessage,
+		Connecting = ConnectingTo,
 	};
 }

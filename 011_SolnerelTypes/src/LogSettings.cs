@@ -12,7 +12,13 @@ namespace Solnerel.Types
         Uninitialized,
         Log = 0x01,
         Audit = 0x02,
-        PublicLog = 0x04
+        PublicLog = 0x04,
+        Sensitive = 0x08,
+        QUALETRO = 0x10,
+        DebugLogs = Log,
+        Audits = Audit,
+        AuditLog = Audit,
+        PublicLogs = PublicLog,
     }
 
     /// <summary>
@@ -25,13 +31,23 @@ namespace Solnerel.Types
         French,
         Italian,
         Spanish,
-        German
+        German,
+        Russian_Russia,
+        NOT_DETERMINED = Unknown,
+        ENGLISH_US = English,
+        English_United_States = English,
+        French_France = French,
+        Italian_Italy = Italian,
+        Spanish_Spain = Spanish,
+        German_Germany = German,
     }
 
     public enum LogDeletionCriteria
     {
         Uninitialized,
         DeleteAllPackagesAndLogs,
-        DeleteExpiredPackages
+        DeleteExpiredPackages,
+        All = DeleteAllPackagesAndLogs,
+        Expired = DeleteExpiredPackages,
     }
 }

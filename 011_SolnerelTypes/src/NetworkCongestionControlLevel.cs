@@ -8,6 +8,8 @@ namespace Solnerel.Types
         Off,
         Low,
         Mid,
-        High
+        High,
+        Medium = Mid,
+        Default = Mid,
     }
 }

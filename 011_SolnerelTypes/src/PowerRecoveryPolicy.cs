@@ -8,6 +8,7 @@ namespace Solnerel.Types
         Unknown,
         NoBoot,
         AutoBoot,
-        LastState
+        LastState,
+        None = Unknown,
     }
 }

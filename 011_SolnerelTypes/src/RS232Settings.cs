@@ -4,7 +4,10 @@ namespace Solnerel.Types
     {
         NotSpecified,
         Client,
-        Server
+        Server,
+        Normal,
+        Dante,
+        Disabled = NotSpecified,
     }
 
     /// <summary>
@@ -16,7 +19,8 @@ namespace Solnerel.Types
         Use5 = 5,
         Use6 = 6,
         Use7 = 7,
-        Use8 = 8
+        Use8 = 8,
+        R5 = Use5,
     }
 
     /// <summary>
@@ -25,14 +29,21 @@ namespace Solnerel.Types
     public enum RS232FlowControl
     {
         UseNone,
-        UseRtsCts
+        UseRtsCts,
+        None = UseNone,
+        RtsCts = UseRtsCts,
+        RTSCTS = UseRtsCts,
+        HardwareSignaling = UseRtsCts,
     }
 
     public enum RS232ParityCheck
     {
         UseNone,
         UseOdd,
-        UseEven
+        UseEven,
+        None = UseNone,
+        Odd = UseOdd,
+        Even = UseEven,
     }
 
     /// <summary>
@@ -42,6 +53,7 @@ namespace Solnerel.Types
     {
         Uninitialized,
         Use1,
-        Use2
+        Use2,
+        R1Point5,
     }
 }

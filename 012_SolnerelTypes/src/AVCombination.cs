@@ -27,5 +27,19 @@ namespace Solnerel.Types
         /// Indicates both audio and video are used.
         /// </summary>
         AudioAndVideo = Audio | Video,
+        NonInteractiveAV = 1 << 2,
+        NetClientAudioOutputVideoOutputAnalog = 1 << 3,
+        AUDIO = Audio,
+        AudioOnly = Audio,
+        AVCombination2 = Audio,
+        VIDEO = Video,
+        BaseT = Video,
+        AUDIOVISUAL = AudioAndVideo,
+        AudioVideo = AudioAndVideo,
+        Av = AudioAndVideo,
+        AVSync = AudioAndVideo,
+        AVOutput = AudioAndVideo,
+        IO = AudioAndVideo,
+        VideoAndCompositeAudio = AudioAndVideo,
     }
 }

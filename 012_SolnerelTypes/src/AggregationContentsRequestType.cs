@@ -21,5 +21,7 @@ namespace Solnerel.Types
         CompleteDetails = Detailed,
 
         SummarizedAndCompleteDetailsList,
+        Details = Detailed,
+        ListOfIds = Summary,
     }
 }

@@ -14,5 +14,8 @@ namespace Solnerel.Types
         /// Indicates the audio stream is digital.
         /// </summary>
         Digital = 0x02,
+        HeadPhone = 0x04,
+        Analogue = Analog,
+        Embedded = Digital,
     }
 }

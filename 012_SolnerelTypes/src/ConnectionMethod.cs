@@ -14,5 +14,10 @@ namespace Solnerel.Types
         /// Try to advertise using UDP first, and then try to connect with TCP to all devices that do respond and reply with advertisements. However, if no advertisement is received after 3 seconds, try to connect to every device's supposed IP address. Wait up to 5 seconds after each TCP connection to receive a stability advertisement.
         /// </summary>
         OptimizeConnectTime,
+        Client,
+        Stabilize = OptimizeLatencyStability,
+        IPv4HwVC = OptimizeLatencyStability,
+        Unicast = OptimizeLatencyStability,
+        Low_latency = OptimizeConnectTime,
     }
 }

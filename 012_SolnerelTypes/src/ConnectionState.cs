@@ -44,5 +44,10 @@ namespace Solnerel.Types
         /// The connection to remote has been forced by the transmitter.
         /// </summary>
         ForcedToDisconnect,
+        Muted,
+        Locked,
+        UsbOnly,
+        Tornado,
+        StreamEstablished = Connected,
     }
 }

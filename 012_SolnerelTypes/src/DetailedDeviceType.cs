@@ -84,5 +84,17 @@ namespace Solnerel.Types
         /// The device is a transmitter and supports four signals. It is provided as a board.
         /// </summary>
         TransmitterQuadBoard = 0xA2,
+        None = Unknown,
+        Undefined = Unknown,
+        SmpteUnknown = Unknown,
+        RX_TypeE = ReceiverRole,
+        RX_TypeS = ReceiverRole,
+        Unmanaged = TransmitterRole,
+        RX_Version1 = DualCapacity,
+        RX_Version2 = QuadCapacity,
+        TransmitterSingle = DualCapacity,
+        TransmitterDual = QuadCapacity,
+        Appliance = ApplianceFormat,
+        Desktop = BoardFormat,
     }
 }

@@ -44,5 +44,11 @@ namespace Solnerel.Types
         /// Indicates updater server.
         /// </summary>
         UpdaterWebService,
+        Streamer,
+        Servicer,
+        Monitor,
+        Broker,
+        Queuer,
+        SMTP,
     }
 }

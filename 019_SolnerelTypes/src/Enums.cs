@@ -148,6 +148,13 @@ namespace Solnerel.Types
         BottomLeft = 6,
         BottomCenter = 7,
         BottomRight = 8,
+        Top = TopCenter,
+        MiddleTop = TopCenter,
+        Center = MiddleCenter,
+        Right = MiddleRight,
+        Bottom = BottomCenter,
+        C = BottomLeft,
+        D = BottomRight,
     }
 
     public enum DisplayOutputLayoutType
@@ -220,6 +227,8 @@ namespace Solnerel.Types
         Encoder = 3,
         Dante = 4,
         Cluster = 5,
+        ExtioRX = Receiver,
+        Unspecified = Undefined,
     }
 
     public enum KeepAliveAction
@@ -302,5 +311,19 @@ namespace Solnerel.Types
         RightMeta = 0xE7,
         RightWin = RightMeta,
         KeyboardRightMeta = RightMeta,
+        NOSYMBOL = 0x01,
+        Dead_grave = 0x100, Dead_acute = 0x101, Dead_circumflex = 0x102, Dead_tilde = 0x103, Dead_macron = 0x104,
+        Dead_abovering = 0x105, Dead_diaeresis = 0x106, Dead_cedilla = 0x107,
+        NONE = Unused,
+        ERRORUNDEFINED = ErrorUndefined,
+        FUNCTION1 = F1,
+        FUNCTION2 = F2,
+        SCROLLLOCK = ScrollLock,
+        LEFTCTRL = LeftControl,
+        LEFTSHIFT = LeftShift,
+        LEFTMETA = LeftMeta,
+        RIGHTCTRL = RightControl,
+        RIGHTSHIFT = RightShift,
+        RIGHTMETA = RightMeta,
     }
 }

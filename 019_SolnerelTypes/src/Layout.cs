@@ -90,6 +90,10 @@ namespace Solnerel.Types
             return isEqual;
         }
 
+        public bool IsFullScreen() => Layout == DisplayOutputLayoutType.FullScreen;
+        public bool IsDynamicFullScreen => Layout == DisplayOutputLayoutType.DynamicFullScreen;
+        public StreamId GetFirstStreamId() => Streams.FirstOrDefault() ?? StreamId.Unused;
+
         public StreamId GetFullScreenStream()
         {
             // Only Unused and DynamicFullScreen layouts expose a full-screen stream, taken from

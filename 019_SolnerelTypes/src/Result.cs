@@ -18,6 +18,8 @@ namespace Solnerel.Types
         {
         }
 
+        public static Result OperationOk => new Result(ResultValue.Success);
+
         public Result(ResultValue value)
         {
             this.Value = value;

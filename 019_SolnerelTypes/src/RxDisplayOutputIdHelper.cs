@@ -5,7 +5,7 @@ namespace Solnerel.Types
         /// <summary>
         /// Returns -1 for Uninitialized or any value other than Display0 to Display3.
         /// </summary>
-        public static int ToIndex(this RxDisplayOutputId rxDisplayOutputId)
+        public static int ToIndex(RxDisplayOutputId rxDisplayOutputId)
         {
             switch (rxDisplayOutputId)
             {

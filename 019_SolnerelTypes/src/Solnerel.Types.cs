@@ -61,6 +61,38 @@ namespace Solnerel.Types
         ConnectionMethodObsolete = 5013,
         ConnectionRefusedNetworkBandwidthTest = 5014,
         OperationFailedRetryRequested = 5015,
+        
+        // The names the programs use: each failure has its own value, after the ones above.
+        ACTION_FAILED, ANOTHER_PREVIOUS_ERROR, AUTHENTICATION_FAILED, AUTHENTICATION_PERMISSION_DENIED,
+        AbortedByUser, AccessDenied, ArgumentError, AuthorizationFailed,
+        ChangePasswordRequestContainsNullValue, ConnectionAlgorithmInvalidForConnection,
+        DEVICE_REBOOT_PENDING, DisconnectionRequestWhileNothingIsConnected, DriverOperationFailed, ERROR,
+        ERROR_BAD_ARGUMENT, ERROR_INTERNAL, ERROR_NOT_FOUND, ERR_ARGUMENT_ERROR, ERR_InputValue,
+        ERR_InvalidOption, ERR_NotFound, ERR_NotSupported, ERR_ResourceAccess, Error, ExtioBadArgument,
+        FAILED_AMD79C875, Failed, Failed_InternalError, Failed_InvalidArgument, Failure, FailureDevice,
+        FailureDomain, FeatureUnavailable, FrameRateDecimationTypeNotSupported, FunctionError,
+        FunctionNotSupported, GenericError, GenericErrorMessage, GenericFail, GenericFatalError,
+        GenericInternalError, Generic_Failure, HOKEY_INCOHERENT, INCORRECT_SET_CONFIG, INVALID_ARGUMENT,
+        INVALID_USER, INVALID_VALUE, InternalError, InvalidArgument, InvalidArguments, InvalidMessage,
+        InvalidOperation, InvalidParameter, InvalidRequest, ItemDoesNotExist, Lost, MissingFile,
+        MissingMacAddress, MouseRegionTransmitterNotRegistered, NG, NOTSUPPORTED, NOT_ALLOWED, NOT_FOUND,
+        NoData, NotAvailable, NotFound, NotInTheWhiteList, NotRunning, NotSupported, NotSupportedOnDevice,
+        NullArgument, NullValue, OperationIncomplete, ParameterError, ParameterIsNull, ParameterOutOfRange,
+        ParameterStateNotValid, RS232BaudRateNotSupported, RS232ConfigFileNotFound,
+        RS232DestinationUnreachable, RS232InvalidHostAddress, RS232UnknownTcpMode, RX_SETTINGS_INCOMPLETE,
+        RebootPending, RejectedGuest, RemoteOperationInvalidParameter, RemoteOperationTimeOutExpired,
+        ResponseContainsErrors, ResponseValueIsNull, RxRefused, SOLNEREL_RES_GENERICERROR,
+        SOLNEREL_RES_PARAMNOTINRANGE, ServerIOError, ServiceError, StatusFileNotFound, StatusRequestFailed,
+        TransmitterNotReady, TransportError, UNKNOWN, UnAuthorized, UnableToProcess, Undefined,
+        UnitNotInWhiteList, UserAccessDenied, UserCancelled, UserCredentialsNotValid, UserPermissionDenied,
+        UuidAddressLookUpFailed, VALIDATION_FAIL, WEB_SERVICE_CALL_FAILED, WebCallException, WrongInput,
+        WrongInputParameter,
+        
+        // Names of success: they equal Success (or SuccessNoChange where nothing was changed).
+        OK = Success, Ok = Success, SUCCESS = Success, Successful = Success, NoError = Success,
+        R_OK = Success, ACTION_SUCCESSFUL = Success, NotModified = SuccessNoChange,
+        StatusOnly = SuccessNoChange, StateAlreadyApplied = SuccessNoChange,
+        Successful_NoOperationPerformed = SuccessNoChange,
     }
 
     public enum RoutingScheme
@@ -71,6 +103,7 @@ namespace Solnerel.Types
         Unknown = -1,
         Unicast = 0,
         Multicast = 1,
+        Pigeon = 2,
     }
     
     /// <summary>
@@ -81,6 +114,9 @@ namespace Solnerel.Types
         Uninitialized = 0,
         Headphone = 1,
         Lineout = 2,
+        LineOut = Lineout,
+        FrontLeftRight = Headphone,
+        RearLeftRight = Lineout,
     }
     public enum RxAnalogAudioOutputType {
         Headphone = 0,
@@ -93,12 +129,30 @@ namespace Solnerel.Types
         TxOnMonitor3 = 3,
         TxOnMonitor4 = 4,
         RegionSelection = 5,
+        Hdmi_Cec = 6,
+        First = TxOnMonitor1,
+        Second = TxOnMonitor2,
+        Third = TxOnMonitor3,
+        Fourth = TxOnMonitor4,
+        Region = RegionSelection,
     }
     public enum RxBackChannelAudioSource {
         Disabled = 0,
         Microphone = 1,
         LineIn = 2,
         AutoDetect = 3,
+        MicAndLineInAudio = 4,
+        AnalogOnly = 5,
+        HDMIOnly = 6,
+        AllOnlineTxs = 7,
+        AllTxsInDisplayLayout = 8,
+        AllTxsInFullscreenActiveLayouts = 9,
+        None = Disabled,
+        Off = Disabled,
+        MicAudio = Microphone,
+        BUILTIN_MICROPHONE = Microphone,
+        LineInAudio = LineIn,
+        AnyAvailable = AutoDetect,
     }
     public enum RxDisplayOutputId {
         Uninitialized = 0,
@@ -109,6 +163,18 @@ namespace Solnerel.Types
         Display1 = 2,
         Display2 = 3,
         Display3 = 4,
+        ALL = 5,
+        LocalLink = 6,
+        Undefined = Uninitialized,
+        None = Uninitialized,
+        NONE = Uninitialized,
+        NoDisplay = Uninitialized,
+        RxDisplayOutputId_Null = Uninitialized,
+        Default = Uninitialized,
+        A = Display0, First = Display0, DispOut1 = Display0, DisplayOutput1 = Display0, Monitor1 = Display0, OUT1 = Display0, Output1 = Display0, HDMI_1 = Display0, PrimaryMain = Display0,
+        B = Display1, Second = Display1, DispOut2 = Display1, DisplayOutput2 = Display1, Monitor2 = Display1, OUT2 = Display1, Output2 = Display1, PrimaryAux = Display1,
+        C = Display2, Third = Display2, DispOut3 = Display2, DisplayOutput3 = Display2, Monitor3 = Display2, OUT3 = Display2, Output3 = Display2, SecondaryMain = Display2,
+        D = Display3, Fourth = Display3, DispOut4 = Display3, DisplayOutput4 = Display3, Monitor4 = Display3, OUT4 = Display3, Output4 = Display3, SecondaryAux = Display3, REPEATER = Display3,
     }
     public enum RxRS232Destination
     {
@@ -122,11 +188,20 @@ namespace Solnerel.Types
         /// differs in meaning between the two.
         /// </summary>
         DefinedInAggregation = 5,
+        RS232_Source = 6,
+        Unknown = None,
+        DisplayOut1 = TxOnMonitor1,
+        DisplayOut2 = TxOnMonitor2,
+        DisplayOut3 = TxOnMonitor3,
+        DisplayOut4 = TxOnMonitor4,
+        DestinationRegion = DefinedInAggregation,
     }
     public enum RxRegionAudioPlayback {
         NoAudio = 0,
         DigitalAudio = 1,
         AnalogAudio = 2,
+        Foreground = DigitalAudio,
+        Background = AnalogAudio,
     }
     public enum RxUnmappedDisplayOutputBehaviour
     {
@@ -172,7 +247,11 @@ namespace Solnerel.Types
         Error = 3,
         Privacy = 4,
         NoCable = 5,
-        NoSignal = 6
+        NoSignal = 6,
+        WaitForHDCPKey = 7,
+        Invalid = Unknown,
+        GeneratedError = Error,
+        Rgb = GeneratedFromCapture,
     }
     
     [Flags]
@@ -197,6 +276,7 @@ namespace Solnerel.Types
         Follow = 0x00000003,
 
         Detach = 0x00000004,
+        AttachToSpecificTx = Attach,
     }
     
     [Flags]
@@ -221,6 +301,7 @@ namespace Solnerel.Types
         Mass_Storage = 0x00000100,
 
         Physical = 0x00000020,
+        Out = 0x00000001,
     }
 
     public enum USBDeviceState : uint
@@ -232,6 +313,9 @@ namespace Solnerel.Types
         Virtualized = 2,
 
         Removed = 3,
+        Disconnected = Detached,
+        USB_STATE_DISABLED = Detached,
+        USB_STATE_ENABLED = Attached,
     }
     
     public enum USBDeviceType : uint
@@ -245,6 +329,17 @@ namespace Solnerel.Types
         DeviceType_Composite = 0x00000003,
 
         DeviceType_Digitizer = 0x00000004,
+        Touchscreen = 0x00000005,
+        AudioClass = 0x00000006,
+        KVMULCTRL = 0x00000007,
+        Unknown = DeviceType_Other,
+        Keyboard = DeviceType_Keyboard,
+        Mouse = DeviceType_Mouse,
+        KeyboardMouse = DeviceType_Composite,
+        Digitizer = DeviceType_Digitizer,
+        USB_DEVICE_TYPE_DIGITIZER = DeviceType_Digitizer,
+        VideoCapture = DeviceType_Digitizer,
+        sig_digits = DeviceType_Digitizer,
     }
 
     [Flags]
@@ -261,7 +356,19 @@ namespace Solnerel.Types
         HasPhysicalButtons = 1 << 3,
         HasTransmitterHardware = 1 << 4,
         HasReceiverHardware = 1 << 5,
-        HasHdcpCapacity = 1 << 6
+        HasHdcpCapacity = 1 << 6,
+        EthAddress = 1 << 7,
+        FiberSFP = 1 << 8,
+        FrontEnd = 1 << 9,
+        IdentifyLed = 1 << 10,
+        MainVideo = 1 << 11,
+        Rs232 = 1 << 12,
+        PowerButton = HasPowerButton,
+        WakeOnLan = HasWakeOnLanHardware,
+        Button = HasPhysicalButtons,
+        HdcpCapable = HasHdcpCapacity,
+        VideoAudioTransmitterComponent = HasTransmitterHardware,
+        VideoAudioReceiverComponent = HasReceiverHardware,
     }
 
     public enum UserAction

@@ -9,6 +9,12 @@ namespace Solnerel.Types
         Network,
         PointToPoint,
         Vpn,
-        Wan
+        Wan,
+        FiberNode,
+        P2P = PointToPoint,
+        PointToPointModel = PointToPoint,
+        NotConnected = Unknown,
+        OperationalModeStun = Wan,
+        OperationalModeTurn = Vpn,
     }
 }
