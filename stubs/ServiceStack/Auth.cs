@@ -102,11 +102,11 @@ namespace ServiceStack
         public static void RemoveSession(this IRequest httpReq)
         {
             if (httpReq.Items.TryGetValue(RequestItems.Session, out var session) && session is IAuthSession authSession && authSession.Id != null)
-                (HostContext.AppHost?.Cache)?.Remove(SessionFeature.GetSessionKey(authSession.Id));
+                AspNetRequest.HostOf(httpReq)?.Cache.Remove(SessionFeature.GetSessionKey(authSession.Id));
             httpReq.Items.Remove(RequestItems.Session);
         }
 
-        public static ICacheClient GetMemoryCacheClient(this IRequest httpReq) => HostContext.AppHost?.Cache;
+        public static ICacheClient GetMemoryCacheClient(this IRequest httpReq) => AspNetRequest.HostOf(httpReq)?.Cache;
 
         public static void RemoveFromCache(this IRequest httpReq, ICacheClient cache, string pattern) => cache.RemoveByPattern(pattern);
     }

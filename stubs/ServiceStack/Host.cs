@@ -140,18 +140,20 @@ namespace ServiceStack
     {
         public IRequest Request { get; set; }
         public IResponse Response => Request?.Response;
-        public virtual ICacheClient Cache => HostContext.AppHost?.Cache;
+        public virtual ICacheClient Cache => Host?.Cache;
 
-        public T TryResolve<T>() => HostContext.AppHost.Container.TryResolve<T>();
+        private ServiceStackHost Host => AspNetRequest.HostOf(Request);
+
+        public T TryResolve<T>() => Host.Container.TryResolve<T>();
 
         public T ResolveService<T>() where T : Service, new()
         {
             var service = new T { Request = Request };
-            HostContext.AppHost.Container.AutoWire(service);
+            Host.Container.AutoWire(service);
             return service;
         }
 
-        public IAuthSession GetSession() => HostContext.AppHost.GetSession(Request);
+        public IAuthSession GetSession() => Host.GetSession(Request);
 
         public TUserSession SessionAs<TUserSession>() where TUserSession : class, new() =>
             GetSession() as TUserSession ?? new TUserSession();
@@ -199,6 +201,12 @@ namespace ServiceStack
         public List<IPlugin> Plugins { get; } = new List<IPlugin> { new PredefinedRoutesFeature() };
         public List<Action<IRequest, IResponse>> PreRequestFilters { get; } = new List<Action<IRequest, IResponse>>();
         public bool IsInitialized { get; private set; }
+
+        /// <summary>Paths answered by a plugin (GET), before the routes.</summary>
+        internal Dictionary<string, Func<IRequest, object>> PluginHandlers { get; } = new Dictionary<string, Func<IRequest, object>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The request types with their [Route]s, as registered from the services.</summary>
+        internal IEnumerable<Type> RequestTypes => requestTypesByName.Values;
 
         /// <summary>How long a session kept under a cookie lives without use.</summary>
         public static readonly TimeSpan SessionExpiry = TimeSpan.FromHours(2);
@@ -328,7 +336,7 @@ namespace ServiceStack
 
         public async Task ProcessRequestAsync(HttpContext context)
         {
-            var req = await AspNetRequest.CreateAsync(context);
+            var req = await AspNetRequest.CreateAsync(this, context);
             var res = (AspNetResponse)req.Response;
             try
             {
@@ -340,6 +348,12 @@ namespace ServiceStack
                 if (req.Verb == "OPTIONS" && GetPlugin<CorsFeature>() != null)
                 {
                     res.StatusCode = (int)HttpStatusCode.OK;
+                    return;
+                }
+
+                if (req.Verb == "GET" && PluginHandlers.TryGetValue(req.PathInfo.TrimEnd('/'), out var pluginHandler))
+                {
+                    WriteResult(req, res, pluginHandler(req), pluginHandler.Method, typeof(object));
                     return;
                 }
 
@@ -471,6 +485,8 @@ namespace ServiceStack
 
         private void WriteException(IRequest req, IResponse res, Exception e)
         {
+            while (e is TargetInvocationException && e.InnerException != null)
+                e = e.InnerException;
             switch (e)
             {
                 case HttpError httpError:
@@ -512,6 +528,9 @@ namespace ServiceStack
     public abstract class AppHostBase : ServiceStackHost
     {
         protected AppHostBase(string serviceName, params Assembly[] assembliesWithServices) : base(serviceName, assembliesWithServices) { }
+
+        public new AppHostBase Init() => (AppHostBase)base.Init();
+        public new AppHostBase Start(string urlBase) => (AppHostBase)base.Start(urlBase);
     }
 
     [DataContract]

@@ -136,8 +136,9 @@ namespace ServiceStack
     {
         private readonly HttpContext context;
 
-        private AspNetRequest(HttpContext context, byte[] body)
+        private AspNetRequest(ServiceStackHost host, HttpContext context, byte[] body)
         {
+            Host = host;
             this.context = context;
             var request = context.Request;
             Verb = request.Method.ToUpperInvariant();
@@ -159,12 +160,17 @@ namespace ServiceStack
             Response = new AspNetResponse(context);
         }
 
-        public static async Task<AspNetRequest> CreateAsync(HttpContext context)
+        public static async Task<AspNetRequest> CreateAsync(ServiceStackHost host, HttpContext context)
         {
             using var body = new MemoryStream();
             await context.Request.Body.CopyToAsync(body);
-            return new AspNetRequest(context, body.ToArray());
+            return new AspNetRequest(host, context, body.ToArray());
         }
+
+        /// <summary>The host serving this request.</summary>
+        public ServiceStackHost Host { get; }
+
+        public static ServiceStackHost HostOf(IRequest req) => (req as AspNetRequest)?.Host ?? HostContext.AppHost;
 
         public string Verb { get; }
         public string PathInfo { get; }
