@@ -1,4 +1,4 @@
-using EventArgs = AppAndDevice.EventArgs;
+using AppAndDevice;
 
 using AudioSettings = Solnerel.Types.CommonSettings.AudioSettings;
 using ChannelSpeakersSelection = Solnerel.Types.CommonSettings.ChannelSpeakersSelection;

@@ -1,4 +1,4 @@
-using EventArgs = AppAndDevice.EventArgs;
+using AppAndDevice;
 using Solnerel.Types;
 using System;
 using System.Collections.Generic;

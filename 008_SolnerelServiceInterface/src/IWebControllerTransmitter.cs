@@ -4,7 +4,7 @@ using AudioSettings = Solnerel.Types.CommonSettings.AudioSettings;
 using VideoInputInformation = Solnerel.Types.VideoInputInformation;
 using VideoOutputInformation = Solnerel.Types.VideoOutputInformation;
 
-using EventArgs = AppAndDevice.EventArgs;
+using AppAndDevice;
 
 using Solnerel.Types;
 using System;
@@ -41,7 +41,7 @@ namespace Solnerel.ServiceInterface
         /// </summary>
         AggregateResult AcceptConnectionFromRx(string receiverIpAddress, string receiverSerialNumber, string receiverUserName, string receiverFriendlyName,
             int basePortLowerBound, Dictionary<int, VideoOutputInformation> videoOutputInfoByOutputIndex,
-            int decodeBudget, List<USBDeviceInfo> usbDevices, bool isRs232Enabled, out bool isConnectedAsGuest, out bool canConnectUsbDevices, out int netChannelBasePort);
+            int decodeBudget, List<USBDeviceInfo> usbDevices, bool isRs232Enabled, OperationalMode operationalMode, out bool isConnectedAsGuest, out bool canConnectUsbDevices, out int netChannelBasePort);
 
         AggregateResult AcceptPreConnectionTearDownFromRx(string receiverIpAddress, string receiverSerialNumber);
 

@@ -249,7 +249,7 @@ namespace Solnerel.Types
         NoCable = 5,
         NoSignal = 6,
         WaitForHDCPKey = 7,
-        Invalid = Unknown,
+        Invalid = 8,
         GeneratedError = Error,
         Rgb = GeneratedFromCapture,
     }

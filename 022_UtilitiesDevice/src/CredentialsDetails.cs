@@ -40,5 +40,7 @@ namespace Utilities.Device
     /// idle time exceeded.
     /// </summary>
     IdleLogout = 32,
+    Crypted = 64,
+    NoPassword = 128,
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using Solnerel.WebServiceModel;
@@ -55,6 +56,12 @@ namespace Solnerel.ServiceInterface.WebServiceModel
 
         [DataMember]
         public string SerialNumber { get; set; }
+
+        [DataMember]
+        public List<Solnerel.Types.USBDeviceInfo> USBDevices { get; set; }
+
+        [DataMember]
+        public long CurrentReceiverBootMark { get; set; }
     }
 
     /// <summary>

@@ -17,6 +17,9 @@ namespace Solnerel.ServiceInterface.WebServiceModel
     [Route("/api/operation/tx/rs232_update", "POST")]
     public class RS232SettingsUpdateFromRXRequest : IReturn<ResultResponse>
     {
+        [DataMember]
+        public string Address { get; set; }
+
         /// <summary>
         /// Serial number of Rx
         /// </summary>

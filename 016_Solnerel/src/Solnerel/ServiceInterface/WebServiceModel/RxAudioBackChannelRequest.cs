@@ -17,6 +17,9 @@ namespace Solnerel.ServiceInterface.WebServiceModel
     [Route("/api/operation/tx/audiobackchannel", "POST, DELETE")]
     public class RxAudioBackChannelRequest : IReturn<AggregateResultResponse>
     {
+        [DataMember]
+        public string Address { get; set; }
+
         /// <summary>
         /// Serial number of Rx
         /// </summary>

@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using ServiceStack;
+using ServiceStack.Auth;
+using Solnerel.ServiceInterface;
+using Solnerel.WebServiceHost.Utils;
+using Xunit;
+
+namespace WebApi.Tests
+{
+    [CollectionDefinition("hosts", DisableParallelization = true)]
+    public class HostsCollection { }
+
+    /// <summary>The Rx web API as Program.StartAppHost starts it, on a loopback port, over a fresh user store.</summary>
+    public sealed class RxHost : IDisposable
+    {
+        public static readonly TestReceiver Receiver = new TestReceiver();
+        private readonly AppHostBase appHost;
+
+        public RxHost()
+        {
+            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
+            ServicesHelper.Instance.Init(Receiver, Receiver, null);
+            BaseUrl = $"http://127.0.0.1:{FreePort()}/";
+            appHost = new AppHost("Extio3RxSelfHosted").Init().Start(BaseUrl);
+        }
+
+        public string BaseUrl { get; }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static HttpResponseMessage Send(string baseUrl, HttpMethod method, string path, string user = null, string password = null, string json = null)
+        {
+            using var client = new HttpClient { BaseAddress = new Uri(baseUrl) };
+            var request = new HttpRequestMessage(method, path);
+            if (user != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+            if (json != null)
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            return client.Send(request);
+        }
+
+        public void Dispose() => appHost.Dispose();
+    }
+
+    [Collection("hosts")]
+    public class RxWebApiTests : IClassFixture<RxHost>
+    {
+        private const string Admin = "firstAdmin", AdminPassword = "Adm1n!Passw0rd#";
+        private readonly RxHost host;
+
+        public RxWebApiTests(RxHost host)
+        {
+            this.host = host;
+            if (UserDatabase.IsDefaultAdminPresent())
+            {
+                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Put, "api/users/firstadmin", UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword,
+                    $"{{\"UserName\":\"{Admin}\",\"Password\":\"{AdminPassword}\"}}").StatusCode);
+            }
+        }
+
+        private HttpResponseMessage Send(HttpMethod method, string path, string user = Admin, string password = AdminPassword, string json = null) =>
+            RxHost.Send(host.BaseUrl, method, path, user, password, json);
+
+        private string Body(HttpMethod method, string path, string json = null)
+        {
+            var response = Send(method, path, json: json);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        [Fact]
+        public void FirstAdminReplacesTheDefaultAdminOnce()
+        {
+            Assert.False(UserDatabase.IsDefaultAdminPresent());
+            Assert.False(ServicesHelper.Instance.IsDefaultAdminPresent);
+            // The default admin is gone: creating the first admin again is refused.
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Put, "api/users/firstadmin", UserDatabase.DefaultAdminUserName,
+                UserDatabase.DefaultAdminPassword, "{\"UserName\":\"other\",\"Password\":\"Other1!Passw0rd\"}").StatusCode);
+        }
+
+        [Fact]
+        public void AdminManagesUsers()
+        {
+            Body(HttpMethod.Put, "api/users", $"{{\"Users\":[{{\"User\":{{\"Name\":\"{Admin}\",\"IsAdmin\":true}}}},{{\"User\":{{\"Name\":\"operator\",\"IsAdmin\":false}},\"Password\":\"Op3rator!Passw0rd\",\"OverwritePassword\":true}}]}}");
+            string users = Body(HttpMethod.Get, "api/users");
+            Assert.Contains("\"operator\"", users);
+            Assert.Contains($"\"{Admin}\"", users);
+            // A plain user is authenticated but holds no Admin role.
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "api/users/user/access", "operator", "Op3rator!Passw0rd").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, "api/users", "operator", "Op3rator!Passw0rd").StatusCode);
+        }
+
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData(Admin, "wrong password")]
+        [InlineData("nobody", AdminPassword)]
+        public void UnauthenticatedCallersAreRefused(string user, string password)
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "api/users", user, password).StatusCode);
+        }
+
+        [Fact]
+        public void ContextResendsOnlyWhatChanged()
+        {
+            string first = Body(HttpMethod.Get, "api/context");
+            Assert.Contains("rx-under-test", first);
+            long bootMark = ServicesHelper.Instance.BootMark;
+            ServicesHelper.Instance.GetCommonSettings(0, 0, out long commonSettingsMark);
+            string again = Body(HttpMethod.Get, $"api/context?BootMark={bootMark}&CommonSettingsMark={commonSettingsMark}");
+            Assert.DoesNotContain("rx-under-test", again);
+            RxHost.Receiver.SetSettings(new Solnerel.Types.CommonSettings { FriendlyName = "renamed" }, null);
+            Assert.Contains("renamed", Body(HttpMethod.Get, $"api/context?BootMark={bootMark}&CommonSettingsMark={commonSettingsMark}"));
+        }
+
+        [Theory]
+        [InlineData("GET", "api/context/settings", "RxSettings")]                      // SettingsServices
+        [InlineData("GET", "api/context/info", "CommonInformation")]                    // InformationServices
+        [InlineData("GET", "api/context/statistics", "Statistics")]                     // StatisticsServices
+        [InlineData("GET", "api/rx/aggregations", "Result")]                            // AggregationService
+        [InlineData("GET", "api/thumbnails", "ThumbnailsByPortIndex")]                  // ThumbnailService
+        [InlineData("PUT", "api/device/secret", "FunctionNotSupported")]                // DeviceSecretService
+        [InlineData("DELETE", "api/test/network_bandwidth_test", "FunctionNotSupported")] // AnalysisServices
+        [InlineData("POST", "api/siblings", "FunctionNotSupported")]                    // SiblingsService
+        [InlineData("PUT", "api/operation/tx/preconnect", "FunctionNotSupported")]      // DeviceOperationServices: Tx only
+        public void EachServiceAnswers(string verb, string path, string expected)
+        {
+            Assert.Contains(expected, Body(new HttpMethod(verb), path, verb == "GET" ? null : "{}"));
+        }
+    }
+
+    /// <summary>The Tx web API as 009's Program.Main starts it, with a transmitter behind ServicesHelper.</summary>
+    [Collection("hosts")]
+    public class TxWebApiTests : IDisposable
+    {
+        private readonly AppHostBase appHost;
+        private readonly string baseUrl = $"http://127.0.0.1:{RxHost.FreePort()}/";
+
+        public TxWebApiTests()
+        {
+            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
+            var transmitter = new TestTransmitter();
+            ServicesHelper.Instance.Init(transmitter, null, transmitter);
+            appHost = new AppHost("Extio3RxSelfHosted").Init().Start(baseUrl);
+        }
+
+        private string Body(HttpMethod method, string path, string json)
+        {
+            var response = RxHost.Send(baseUrl, method, path, UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword, json);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        [Fact]
+        public void PreConnectedReceiverIsKeptAlive()
+        {
+            Assert.Contains("TearDown", Body(HttpMethod.Post, "api/keepalive", "{\"RxUuid\":\"RX1\"}"));            // KeepAliveServices
+            Assert.Contains("SUCCESS", Body(HttpMethod.Put, "api/operation/tx/preconnect",
+                "{\"Address\":\"127.0.0.1\",\"SerialNumber\":\"RX1\"}"));                                      // DeviceOperationServices
+            Assert.Contains("Continue", Body(HttpMethod.Post, "api/keepalive", "{\"RxUuid\":\"RX1\"}"));
+        }
+
+        public void Dispose() => appHost.Dispose();
+    }
+}
