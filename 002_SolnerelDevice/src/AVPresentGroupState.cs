@@ -6,7 +6,7 @@ namespace Solnerel.Device
     /// </summary>
     public class AVPresentGroupState 
     {
-        public AVPresentGroupState(AVPresentGroupActivationState activationState, AVPresentGroupConnectionState connectionState, bool isHandlingFailure) 
+        public AVPresentGroupState(AVPresentGroupActivationState activationState, AVPresentGroupConnectionState connectionState, bool isHandlingFailure = false) 
         {
             Activation = activationState;
             Connection = connectionState;

@@ -7,7 +7,7 @@ namespace Solnerel.Device
 {
     public class AnalogAudioOutController : IDisposable
     {
-        private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(LogManager.GetCurrentClassLogger());
+        private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(LogManager.GetCurrentClassLogger());
         private bool isDisposed = false;
 
         public AnalogAudioOutController(XSession session, int portIndex)

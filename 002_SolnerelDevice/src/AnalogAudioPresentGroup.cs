@@ -13,7 +13,7 @@ namespace Solnerel.Device
     /// Ties the headphone and line-out controllers to one network audio client. Either controller
     /// may be null.
     /// </summary>
-    internal class AnalogAudioPresentGroup : AVPresentGroupBase, IDisposable
+    public class AnalogAudioPresentGroup : AVPresentGroupBase, IDisposable
     {
         #region members
 
@@ -322,7 +322,7 @@ namespace Solnerel.Device
         /// Disconnects any established connection for this group
         /// </summary>
         /// <param name="showMessage">Whether or not to show the message, using the available OSD. An empty or null message shows the default blank screen</param>
-        protected override void Disconnect(bool forceOSDVisible, bool showMessage = false, ConnectionMessageType connectionMessage = ConnectionMessageType.Blank, string message = null, Barrier disconnectedRendezVous = null)
+        protected override void Disconnect(bool forceOSDVisible, bool showMessage = false, ConnectionMessageType connectionMessage = ConnectionMessageType.NoMessage, string message = null, Barrier disconnectedRendezVous = null)
         {
             using (IntervalWatch iw = new IntervalWatch($"Group{PortIndex}"))
             {
@@ -494,7 +494,7 @@ namespace Solnerel.Device
         }
     }
 
-    internal abstract class AVPresentGroupActivationParametersBase 
+    public abstract class AVPresentGroupActivationParametersBase 
     {
         protected AVPresentGroupActivationParametersBase()
         {

@@ -6,12 +6,12 @@ using Utilities.Device;
 using Solnerel.Device.XDirect;
 using Solnerel.Types;
 
-using NativeMethods = Solnerel.Device.XDirect.NativeMethods;
+using NativeMethods = Solnerel.Device.NativeMethods;
 
 namespace Solnerel.Device
 {
     /// <summary>Used ONLY on a successful pair to link the two records that are related as a successful pair</summary>
-    interface IMatchProperty
+    public interface IMatchProperty
     {
         /// <summary>
         /// A match compares records by either the string or the integer form of this value.

@@ -63,6 +63,10 @@ namespace Solnerel.Device
         None = 0,
         VideoIsPresent = 1 << 0,
         AudioIsPresent = 1 << 1,
-        IsAPair        = 1 << 2
+        IsAPair        = 1 << 2,
+
+        VideoOnly      = VideoIsPresent,
+        AudioOnly      = AudioIsPresent,
+        VideoAndAudio  = IsAPair
     }
 }

@@ -226,6 +226,7 @@ namespace Solnerel.Device
             // which is why those changes set a pending reboot.
             DisableMaQoS = File.Exists(DisableMaQoSPath);
             EnableTimingLogging = File.Exists(EnableTimingLoggingPath);
+            XDirect.XSession.EnableTimingLogging = EnableTimingLogging;
             IsBondingEnabled = File.Exists(EnableNetworkBondingFile);
         }
 
@@ -297,7 +298,7 @@ namespace Solnerel.Device
 
         public static bool EnableTimingLogging { get; private set; } = false;
 
-        internal SettingsFileManager FileManager => SettingsFileManager.Instance;
+        protected internal SettingsFileManager FileManager => SettingsFileManager.Instance;
 
         private bool isDisposed = false;
 
@@ -787,7 +788,7 @@ namespace Solnerel.Device
                 "expected 1.94.");
             }
 
-            DevicePersistentInfo consistantDevice = new DevicePersistentInfo();
+            DevicePersistentInfo consistantDevice = DevicePersistentInfo.Instance;
             try
             {
                 ethernetPortPriority = consistantDevice.EthernetPortPriority;
@@ -1657,17 +1658,17 @@ namespace Solnerel.Device
                     if (LowLevelFrontEnd.GainRangesByInputPortIndex.
                         TryGetValue(inputPortIndex, out var gainRange))
                     {
-                        inputInformation.Audio.MinGain = gainRange.minimumGain;
-                        inputInformation.Audio.MaxGain = gainRange.maximumGain;
-                        inputInformation.Audio.MinGainInDb = gainRange.minimumGainInDb;
-                        inputInformation.Audio.MaxGainInDb = gainRange.maximumGainInDb;
+                        inputInformation.Audio.MinGain = gainRange.MinGain;
+                        inputInformation.Audio.MaxGain = gainRange.MaxGain;
+                        inputInformation.Audio.MinGainInDb = gainRange.MinGainInDb;
+                        inputInformation.Audio.MaxGainInDb = gainRange.MaxGainInDb;
                     }
                     if (LowLevelFrontEnd.DefaultGainByInputPortIndex.
                         TryGetValue(inputPortIndex, out var gainState))
                     {
-                        inputInformation.Audio.CurrentGain = gainState.currentGain;
-                        inputInformation.Audio.CurrentGainInDb = gainState.currentGainInDb;
-                        inputInformation.Audio.Mute = gainState.mute;
+                        inputInformation.Audio.CurrentGain = gainState.Gain;
+                        inputInformation.Audio.CurrentGainInDb = gainState.GainInDb;
+                        inputInformation.Audio.Mute = gainState.Muted;
                     }
                     CommonInformation.InputsInformation[inputPortIndex] = inputInformation;
                 }
@@ -1719,18 +1720,18 @@ namespace Solnerel.Device
                         TryGetValue(outputPortIndex, out var volumeRange))
                     {
                         outputInformation.Audio.IsGainAdjustable = true;
-                        outputInformation.Audio.MinGain = volumeRange.minimumVolume;
-                        outputInformation.Audio.MaxGain = volumeRange.maximumVolume;
-                        outputInformation.Audio.MinGainInDb = volumeRange.minimumVolumeInDb;
-                        outputInformation.Audio.MaxGainInDb = volumeRange.maximumVolumeInDb;
+                        outputInformation.Audio.MinGain = volumeRange.MinVolume;
+                        outputInformation.Audio.MaxGain = volumeRange.MaxVolume;
+                        outputInformation.Audio.MinGainInDb = volumeRange.MinVolumeInDb;
+                        outputInformation.Audio.MaxGainInDb = volumeRange.MaxVolumeInDb;
                     }
 
                     if (LowLevelFrontEnd.DefaultVolumeByOutputPortIndex.
                         TryGetValue(outputPortIndex, out var volumeState))
                     {
-                        outputInformation.Audio.CurrentGain = volumeState.currentVolume;
-                        outputInformation.Audio.CurrentGainInDb = volumeState.currentVolumeInDb;
-                        outputInformation.Audio.Mute = volumeState.mute;
+                        outputInformation.Audio.CurrentGain = volumeState.Volume;
+                        outputInformation.Audio.CurrentGainInDb = volumeState.VolumeInDb;
+                        outputInformation.Audio.Mute = volumeState.Muted;
                     }
 
                     CommonInformation.OutputsInformation[outputPortIndex] = outputInformation;

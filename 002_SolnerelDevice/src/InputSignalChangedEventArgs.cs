@@ -1,6 +1,5 @@
 using System;
 using Solnerel.Types;
-using Solnerel.Util;
 
 namespace Solnerel.Device
 {
@@ -24,7 +23,7 @@ namespace Solnerel.Device
             // The pair status shows which side is present, not whether a signal was found; that is
             // IsVideoSignalPresent.
             this.CurrentPairStatus = isVideoOnly ? PairStatus.VideoOnly : (PairStatus.VideoAndAudio | PairStatus.VideoIsPresent);
-            this.DetectionPerformed = isVideoOnly ? AVCombination.JustVideo : AVCombination.Both;
+            this.DetectionPerformed = isVideoOnly ? AVCombination.Video : AVCombination.AudioAndVideo;
         }
 
         /// <summary>
@@ -39,7 +38,7 @@ namespace Solnerel.Device
             this.IsAudioSignalPresent = isAudioSignalPresent;
             this.AudioParameters = audioParameters;
             this.CurrentPairStatus = isAudioOnly ? PairStatus.AudioOnly : (PairStatus.VideoAndAudio | PairStatus.AudioIsPresent);
-            this.DetectionPerformed = isAudioOnly ? AVCombination.JustAudio : AVCombination.Both;
+            this.DetectionPerformed = isAudioOnly ? AVCombination.Audio : AVCombination.AudioAndVideo;
         }
 
         /// <summary>
@@ -136,9 +135,9 @@ namespace Solnerel.Device
         public override String ToString()
         {
             String returnValue = string.Format("Input {0}: detected {1} {2} = {3}, ", this.InputPortIndex, this.DetectionPerformed, "CurrentPairStatus", this.CurrentPairStatus);
-            // Only the kinds that were detected are printed; Both is taken to include the
-            // JustVideo and JustAudio bits.
-            if (DetectionPerformed.HasFlag(AVCombination.JustVideo))
+            // Only the kinds that were detected are printed; AudioAndVideo is taken to include the
+            // Video and Audio bits.
+            if (DetectionPerformed.HasFlag(AVCombination.Video))
             {
                 // Parameters are printed only when the signal is present and not null; otherwise
                 // the output says "No video".
@@ -147,7 +146,7 @@ namespace Solnerel.Device
                 else
                     returnValue += "No video ";
             }
-            if (DetectionPerformed.HasFlag(AVCombination.JustAudio))
+            if (DetectionPerformed.HasFlag(AVCombination.Audio))
             {
                 if (this.IsAudioSignalPresent && this.AudioParameters != null)
                     returnValue += "Audio: [" + this.AudioParameters.ToString() + "]";

@@ -1,4 +1,3 @@
-using Solnerel.Util;
 using System;
 
 namespace Solnerel.Device
@@ -24,11 +23,11 @@ namespace Solnerel.Device
                     case IpChangePriority.IpChanged:
                         // The 16 is a count passed for IpChanged; the zero TimeSpan is the time
                         // value given to this priority.
-                        this.InitializePriorityLists(priority, (ulong)16, TimeSpan.FromHours(0));
+                        this.InitializePriorityLists(priority, 16, TimeSpan.FromHours(0));
                         break;
                     case IpChangePriority.NoInterest:
                         // NoInterest gets a count of 0.
-                        this.InitializePriorityLists(priority, (ulong)0, TimeSpan.FromHours(0));
+                        this.InitializePriorityLists(priority, 0, TimeSpan.FromHours(0));
                         break;
                     default:
                         throw new NotImplementedException(String.Format("{0} is not correctly initialized.", priority));

@@ -19,7 +19,7 @@ namespace Solnerel.Device
     public class LowLevelFrontEnd : ILowLevelFrontEndSessionData
                                   , IDisposable
     {
-        private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+        private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
 
         private static readonly double TicksPerMicrosecond = 10; 
 
@@ -216,14 +216,14 @@ namespace Solnerel.Device
             if (videoParametersToValidate == null)
             {
                 recommendedVideoParameters = null;
-                return new Result(Solnerel.Types.ResultValue.InvalidArgument, nameof(ValidateOutputMode), nameof(videoParametersToValidate));
+                return new Result(Solnerel.Types.ResultValue.InvalidParameters, nameof(ValidateOutputMode), nameof(videoParametersToValidate));
             }
 
             LVideo_VidParam videoParameters = NativeConverters.XmslToLiberatusNative(videoParametersToValidate.ToNative());
             bool isSupported = XtoEdid_ValidateVidParam((uint)outputIndex, ref videoParameters, out LVideo_VidParam validOutput);
             recommendedVideoParameters = NativeConverters.ToManaged(NativeConverters.LiberatusToXmslNative(validOutput));
 
-            return (isSupported ? Solnerel.Types.Result.OkResult() : new LowLevelResult(Solnerel.Types.LowLevelReturnCode.XMSL_PORT_INVALID_MODE));
+            return (isSupported ? new Result(Solnerel.Types.ResultValue.Success) : new LowLevelResult(Solnerel.Types.LowLevelReturnCode.XMSL_PORT_INVALID_MODE));
         }
         #endregion
 
@@ -735,7 +735,7 @@ namespace Solnerel.Device
         /// <returns>Success</returns>
         public bool SetPowerRecoveryPolicy(PowerRecoveryPolicy policy)
         {
-            if (policy == PowerRecoveryPolicy.None)
+            if (policy == PowerRecoveryPolicy.Unknown)
             {
                 return false;
             }
@@ -827,13 +827,13 @@ namespace Solnerel.Device
             
             if (XtoEdid_FilterAndApplyEdid(ref buffers, true) == true)
             {
-                result = Types.Result.OkResult();
+                result = new Result(Types.ResultValue.Success);
                 Log.Info("XtoEdid_FilterAndApplyEdid succeeded");
             }
             else
             {
                 Log.Error("XtoEdid_FilterAndApplyEdid returned false.");
-                result = new Result(Types.ResultValue.Failure);
+                result = new Result(Types.ResultValue.OperationFailed);
             }
 
             return result;
@@ -931,7 +931,7 @@ namespace Solnerel.Device
         /// <returns>power recovery policy</returns>
         public PowerRecoveryPolicy GetPowerRecoveryPolicy()
         {
-            PowerRecoveryPolicy state = PowerRecoveryPolicy.None;
+            PowerRecoveryPolicy state = PowerRecoveryPolicy.Unknown;
             NativeMethods.LBoard_CustomCall_AutoRestartBehaviorState autoRestartBehaviorState;
             autoRestartBehaviorState.m_eAutoRestartBehavior = AutoRestartBehavior.GoToLastRecordedState;
             LStatus llrc = NativeMethods.LBoard_CustomCall_GetAutoRestartBehaviorState(
@@ -1319,16 +1319,16 @@ namespace Solnerel.Device
             {
                 if (deviceInformation.m_bExtProcessorAvailable == false)
                 {
-                    return CPUConfiguration.SingleOnBoard;
+                    return CPUConfiguration.LocalCPUOnly;
                 }
                 else
                 {
-                    return CPUConfiguration.DualOnBoard;
+                    return CPUConfiguration.LocalCPUWithExternalCPU;
                 }
             }
             else
             {
-                return CPUConfiguration.SingleRemote;
+                return CPUConfiguration.ExternalCPUOnly;
             }
         }
 
@@ -1380,7 +1380,7 @@ namespace Solnerel.Device
                                     InputSignalChanged?.Invoke(this, ev);
                                     break;
                                 case XMSLMonitorHotPlugDetectedEventArgs ev:
-                                    if (ev.VideoOutId.m_eVoutType == Xmsl_VoutType.XmslVoutType_Digital)
+                                    if (ev.VideoOutId.m_eVoutType == Xmsl_VoutType.XmslVoutType_Display)
                                     {
                                         MonitorHotPlugDetected?.Invoke(this, ev);
                                     }
@@ -1510,6 +1510,8 @@ namespace Solnerel.Device
 
         public Solnerel.Device.XDirect.XSession Session { get; private set; }
 
+        public int DeviceIndex { get { return deviceIndex; } }
+
         public bool HasAnalogAudioInputs
         {
             get { ThrowIfNoSessioninProgress(); return hasAnalogAudioInputs; }
@@ -1600,22 +1602,22 @@ namespace Solnerel.Device
             private set { supportedMicrophoneCaptureFormats = value; }
         }
 
-        public Dictionary<int, (int surindMinGainIndex, int surindMaxGainIndex, double surifMinGainDb, double surifMaxGainDb)> GainRangesByInputPortIndex
+        public Dictionary<int, (int MinGain, int MaxGain, double MinGainInDb, double MaxGainInDb)> GainRangesByInputPortIndex
         {
             get { ThrowIfNoSessioninProgress(); return gainRangesByInputPortIndex; }
         }
 
-        public Dictionary<int, (int surindGainIndex, double surifGainDb, bool surifIsMuted)> DefaultGainByInputPortIndex
+        public Dictionary<int, (int Gain, double GainInDb, bool Muted)> DefaultGainByInputPortIndex
         {
             get { ThrowIfNoSessioninProgress(); return defaultGainByInputPortIndex; }
         }
 
-        public Dictionary<int, (int surindMinVolumeIndex, int surindMaxVolumeIndex, double surifMinGainDb, double surifMaxGainDb)> VolumeRangesByOutputPortIndex
+        public Dictionary<int, (int MinVolume, int MaxVolume, double MinVolumeInDb, double MaxVolumeInDb)> VolumeRangesByOutputPortIndex
         {
             get { ThrowIfNoSessioninProgress(); return volumeRangesByOutputPortIndex; }
         }
 
-        public Dictionary<int, (int surindVolumeIndex, double surifGainDb, bool surifIsMuted)> DefaultVolumeByOutputPortIndex
+        public Dictionary<int, (int Volume, double VolumeInDb, bool Muted)> DefaultVolumeByOutputPortIndex
         {
             get { ThrowIfNoSessioninProgress(); return defaultVolumeByOutputPortIndex; }
         }

@@ -64,7 +64,7 @@ namespace Solnerel.Device
             }
         }
 
-        protected override ReactiveQueueEntry<TEntry> DequeueItem((LowLevelFrontEndPriority priority, int streamIndex) item)
+        protected override ReactiveQueueEntry<TEntry> DequeueItem((LowLevelFrontEndPriority priority, int index) item)
         {
             lock (QueueLock)
             {
@@ -93,7 +93,7 @@ namespace Solnerel.Device
         {
             // A partial audio or video event is merged with the previous one from the same port
             // when both together cover audio and video. Example: a video-only event followed by an
-            // audio-only event becomes one event with AVCombination.ALL.
+            // audio-only event becomes one event with AVCombination.AudioAndVideo.
             if (entry is InputSignalChangedEventArgs inputSignalEvent && inputSignalEvent.CurrentPairStatus != PairStatus.None && inputSignalEvent.CurrentPairStatus != PairStatus.IsAPair)
             {
                 if (!inputSignalEvent.CurrentPairStatus.HasFlag(PairStatus.VideoIsPresent | PairStatus.AudioIsPresent) &&
@@ -104,7 +104,7 @@ namespace Solnerel.Device
                     var videoEvent = inputSignalEvent.CurrentPairStatus.HasFlag(PairStatus.VideoIsPresent) ? inputSignalEvent : formerInputSignalEvent;
                     var audioEvent = inputSignalEvent.CurrentPairStatus.HasFlag(PairStatus.AudioIsPresent) ? inputSignalEvent : formerInputSignalEvent;
                     inputSignalEvent.Update(new InputSignalChangedEventArgs(inputSignalEvent.InputPortIndex,
-                                                                                AVCombination.ALL,
+                                                                                AVCombination.AudioAndVideo,
                                                                                 videoEvent.IsVideoSignalPresent,
                                                                                 videoEvent.VideoParameters,
                                                                                 audioEvent.IsAudioSignalPresent,

@@ -8,7 +8,7 @@ using Key = Solnerel.Types.Key;
 
 namespace Solnerel.Device
 {
-    static class NativeConverters
+    public static class NativeConverters
     {
         private static readonly LoggerExt Log = new LoggerExt(LogManager.GetCurrentClassLogger());
 
@@ -75,11 +75,11 @@ namespace Solnerel.Device
         {
             switch (other)
             {
-                case PowerRecoveryPolicy.StayInS5:
+                case PowerRecoveryPolicy.NoBoot:
                     return NativeMethods.AutoRestartBehavior.StayInS5;
-                case PowerRecoveryPolicy.GoToS0:
+                case PowerRecoveryPolicy.AutoBoot:
                     return NativeMethods.AutoRestartBehavior.GoToS0;
-                case PowerRecoveryPolicy.GoToLastRecordedState:
+                case PowerRecoveryPolicy.LastState:
                     return NativeMethods.AutoRestartBehavior.GoToLastRecordedState;
                 default:
                     throw new ArgumentException(String.Format("Unkown value {0}", other));
@@ -87,21 +87,21 @@ namespace Solnerel.Device
         }
 
         /// <summary>
-        /// Unknown native values map to Invalid instead of throwing. ToNative, by contrast, throws
-        /// ArgumentException for anything outside the three known policies, including Invalid.
+        /// Unknown native values map to Unknown instead of throwing. ToNative, by contrast, throws
+        /// ArgumentException for anything outside the three known policies, including Unknown.
         /// </summary>
         public static PowerRecoveryPolicy ToManaged(this NativeMethods.AutoRestartBehavior other)
         {
             switch (other)
             {
                 case NativeMethods.AutoRestartBehavior.StayInS5:
-                    return PowerRecoveryPolicy.StayInS5;
+                    return PowerRecoveryPolicy.NoBoot;
                 case NativeMethods.AutoRestartBehavior.GoToS0:
-                    return PowerRecoveryPolicy.GoToS0;
+                    return PowerRecoveryPolicy.AutoBoot;
                 case NativeMethods.AutoRestartBehavior.GoToLastRecordedState:
-                    return PowerRecoveryPolicy.GoToLastRecordedState;
+                    return PowerRecoveryPolicy.LastState;
                 default:
-                    return PowerRecoveryPolicy.Invalid;
+                    return PowerRecoveryPolicy.Unknown;
             }
         }
 

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace Solnerel.Device
 {
-  public partial class NativeMethods : AppAndDevice.NativeMethods
+  public partial class NativeMethods
   {
     /// <summary>Parameter structure for the network server.</summary>
     public partial struct Xmsl_NetServerParam

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Images;
+using Images.Core;
+using Solnerel.Device.XDirect;
 
 namespace Solnerel.Device
 {

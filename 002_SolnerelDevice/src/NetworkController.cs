@@ -6,7 +6,6 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using AppAndDevice;
 using Solnerel.ServiceInterface;
-using Solnerel.ServiceInterface.Types;
 using ServiceStack;
 using Utilities.Device;
 using EventHandler = System.EventHandler;
@@ -302,7 +301,7 @@ namespace Solnerel.Device
 
         private CompleteEthernetInterface LoadNetworkSettings(EthernetPortPriority ethernetPortPriority, IPChangedEventArgs ipData = null)
         {
-            using (var ___ = new IntervalWatch())
+            using (var ___ = new IntervalWatch(nameof(LoadNetworkSettings)))
             {
                 var newCompleteEthernetInterface = new CompleteEthernetInterface();
                 var deviceNetworkInterfaces = DeviceNetworkSettings.GetNetworkInterfaces().OrderBy(i => i.Ethernet.Interface).ToList();
@@ -689,7 +688,7 @@ namespace Solnerel.Device
 
         private void DhcpTimerCallback(object state)
         {
-            using (var ___ = new IntervalWatch())
+            using (var ___ = new IntervalWatch(nameof(DhcpTimerCallback)))
             {
                 // The timer puts the saved down event back on the queue from a thread-pool thread.
                 // This is how the 500 ms debounce reaches LoadNetworkSettings a second time.

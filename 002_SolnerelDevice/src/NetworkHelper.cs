@@ -9,6 +9,7 @@ using System.Text;
 using Solnerel.Types;
 using Mono.Unix.Native;
 using Utilities.Device;
+using OperationalStatus = System.Net.NetworkInformation.OperationalStatus;
 
 namespace Solnerel.Device
 {
@@ -25,7 +26,7 @@ namespace Solnerel.Device
 
         public static void WaitForNetworkAddress(WatchdogProcessInit watchdogProcessInit)
         {
-            DevicePersistentInfo info = new DevicePersistentInfo();
+            DevicePersistentInfo info = DevicePersistentInfo.Instance;
             LedController ledController = new LedController(info.PcbNumber.StartsWith("7517") || info.PcbNumber.StartsWith("7519"));
             Log.Info($"Waiting for an IP address on the ethernet interface, interface priority is {info.EthernetPortPriority}...");
 

@@ -25,7 +25,7 @@ namespace Solnerel.Device
         /// </summary>
         public Result Start(IntPtr sessionHandle, UInt64 sourceModuleHandle, string imageFilePath, NativeMethods.Xmsl_ImageFileFormat imageFileFormat, NativeMethods.Xmsl_Size snapshotSize, TimeSpan timePeriod, NewImageCallBack newImageCallback)
         {
-            if (sessionHandle == IntPtr.Zero || sourceModuleHandle == 0 || (imageFileFormat != NativeMethods.Xmsl_ImageFileFormat.XmslImgFmt_BMP && imageFileFormat != NativeMethods.Xmsl_ImageFileFormat.XmslImgFmt_JPEG) || timePeriod.Milliseconds < 0 || newImageCallback == null)
+            if (sessionHandle == IntPtr.Zero || sourceModuleHandle == 0 || (imageFileFormat != NativeMethods.Xmsl_ImageFileFormat.XmslImgFmt_PNG && imageFileFormat != NativeMethods.Xmsl_ImageFileFormat.XmslImgFmt_JPEG) || timePeriod.Milliseconds < 0 || newImageCallback == null)
                 return new Result(ResultValue.ERR_ARGUMENT_ERROR, "Start");
 
             filePath = imageFilePath;

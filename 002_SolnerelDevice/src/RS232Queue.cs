@@ -18,8 +18,8 @@ namespace Solnerel.Device
             {
                 switch (priority)
                 {
-                    case RS232Priority.Rw2:
-                    case RS232Priority.Rw3:
+                    case RS232Priority.StopStart:
+                    case RS232Priority.SetSettings:
                         InitializePriorityLists(priority, 1);
                         break;
                     default:

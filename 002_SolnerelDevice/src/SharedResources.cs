@@ -1,4 +1,4 @@
-using Images;
+using Images.Core;
 
 namespace Solnerel.Device
 {

@@ -17,7 +17,7 @@ namespace Solnerel.Device
             DiscardedAddress = discardedAddress;
         }
 
-        public (string newUUID, IPAddressEx newAddress) NewPair { get; private set; }
+        public (string UUID, IPAddressEx Address) NewPair { get; private set; }
         public string DiscardedUUID { get; private set; }
         public IPAddressEx DiscardedAddress { get; private set; }
     }

@@ -32,10 +32,10 @@ namespace Solnerel.Device
         /// Gain and volume data keyed by port index. The tuple field names don't always match their
         /// types; flags is declared double here and int in the default dictionaries.
         /// </summary>
-        Dictionary<int, (int min, int max, double flags, double val)> GainRangesByInputPortIndex { get; }
-        Dictionary<int, (int flags, double val, bool)> DefaultGainByInputPortIndex { get; }
-        Dictionary<int, (int min, int max, double flags, double val)> VolumeRangesByOutputPortIndex { get; }
-        Dictionary<int, (int flags, double val, bool)> DefaultVolumeByOutputPortIndex { get; }
+        Dictionary<int, (int MinGain, int MaxGain, double MinGainInDb, double MaxGainInDb)> GainRangesByInputPortIndex { get; }
+        Dictionary<int, (int Gain, double GainInDb, bool Muted)> DefaultGainByInputPortIndex { get; }
+        Dictionary<int, (int MinVolume, int MaxVolume, double MinVolumeInDb, double MaxVolumeInDb)> VolumeRangesByOutputPortIndex { get; }
+        Dictionary<int, (int Volume, double VolumeInDb, bool Muted)> DefaultVolumeByOutputPortIndex { get; }
         bool IsHdcpCapable { get; }
         bool IsHdcpEnabled { get; }
     }

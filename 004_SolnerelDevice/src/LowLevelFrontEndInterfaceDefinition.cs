@@ -36,7 +36,15 @@ namespace Solnerel.Device
         UpdatedByAddress,
         RemovedByUUID,
         RemovedByAddress,
-        SwitchedFromAddressToUUID
+        SwitchedFromAddressToUUID,
+
+        // Events of 002's ContentKeyController, the copy built.
+        NewContentKeyWithUUID,
+        NewContentKeyWithoutUUID,
+        UpdatedContentKeyWithUUID,
+        UpdatedContentKeyWithoutUUID,
+        InvalidatedContentKeyWithUUID,
+        InvalidatedContentKeyWithoutUUID
     }
 
     public interface ILowLevelFrontEndClient

@@ -70,6 +70,24 @@ namespace Solnerel.Device.XDirect
         /// The parameters come back through an out argument. The returned LowLevelReturnCode shows
         /// whether audioParameters holds usable data.
         /// </summary>
-        Solnerel.Types.LowLevelReturnCode GetAudioParameters(out Solnerel.Device.XDirect.NativeMethods.Xmsl_AudioParameters audioParameters);
+        Solnerel.Types.LowLevelReturnCode GetAudioParameters(out Solnerel.Device.NativeMethods.Xmsl_AudioParameters audioParameters);
+    }
+}
+
+namespace Solnerel.Device.XDirect
+{
+    /// <summary>A module that can be started and stopped (see <see cref="XStartableExtensions"/>).</summary>
+    public interface IXStartable : IXModule
+    {
+    }
+
+    /// <summary>A module that can be paused (see <see cref="XPausableExtensions"/>).</summary>
+    public interface IXPausable : IXModule
+    {
+    }
+
+    /// <summary>A display module whose video parameters can be read (see <see cref="XDisplayInfoExtensions"/>).</summary>
+    public interface IXDisplayInfo : IXModule
+    {
     }
 }

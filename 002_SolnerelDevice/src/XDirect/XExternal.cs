@@ -4,7 +4,7 @@ namespace Solnerel.Device.XDirect
 
 	using Solnerel.Types;
 
-	using static Solnerel.Device.XDirect.NativeMethods;
+	using static Solnerel.Device.NativeMethods;
 
 	using NLog;
 

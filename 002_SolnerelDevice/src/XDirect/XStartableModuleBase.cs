@@ -151,7 +151,7 @@ namespace Solnerel.Device.XDirect
                 // returns anything other than XI3_OK, the loop ends and the method returns
                 // normally, so a stats failure looks the same to the caller as data having
                 // arrived.
-                while (NativeMethods.Xmsl_GetModuleStats(handle, ref ModuleStats) == LowLevelReturnCode.XI3_OK && ModuleStats.m_uiBufferCount == 0)
+                while (NativeMethods.Xmsl_GetModuleStats(handle, out ModuleStats) == LowLevelReturnCode.XI3_OK && ModuleStats.m_uiBufferCount == 0)
                 {
                     // WaitOne(2) sleeps about 2 ms between polls, and it returns early only when
                     // the token is cancelled. A default token never signals, so the wait then
@@ -204,7 +204,7 @@ namespace Solnerel.Device.XDirect
 
                 NativeMethods.Xmsl_ModuleStats ModuleStats = new NativeMethods.Xmsl_ModuleStats();
                 // A failed stats call reads as "no data" rather than as an error.
-                return (NativeMethods.Xmsl_GetModuleStats(handle, ref ModuleStats) == LowLevelReturnCode.XI3_OK && ModuleStats.m_uiBufferCount > 0);
+                return (NativeMethods.Xmsl_GetModuleStats(handle, out ModuleStats) == LowLevelReturnCode.XI3_OK && ModuleStats.m_uiBufferCount > 0);
             }
             finally
             {
@@ -249,7 +249,7 @@ namespace Solnerel.Device.XDirect
                 // The audio variant reads the buffer count from the type-specific stats (the
                 // second ref argument), not from the general module stats. A stats failure ends
                 // the loop the same way as in WaitForData.
-                while (NativeMethods.Xmsl_GetModuleStatsEx(handle, ref ModuleStats, ref TypeSpecificStats) == LowLevelReturnCode.XI3_OK && TypeSpecificStats.m_uiBufferCount == 0)
+                while (NativeMethods.Xmsl_GetModuleStatsEx(handle, out ModuleStats, out TypeSpecificStats) == LowLevelReturnCode.XI3_OK && TypeSpecificStats.m_uiBufferCount == 0)
                 {
                     if (cancelToken.WaitHandle.WaitOne(2))
                     {
@@ -297,7 +297,7 @@ namespace Solnerel.Device.XDirect
 
                 NativeMethods.Xmsl_ModuleStatsEx ModuleStats = new NativeMethods.Xmsl_ModuleStatsEx();
                 NativeMethods.Xmsl_ModuleStatsEx TypeSpecificStats = new NativeMethods.Xmsl_ModuleStatsEx();
-                return (NativeMethods.Xmsl_GetModuleStatsEx(handle, ref ModuleStats, ref TypeSpecificStats) == LowLevelReturnCode.XI3_OK && TypeSpecificStats.m_uiBufferCount > 0);
+                return (NativeMethods.Xmsl_GetModuleStatsEx(handle, out ModuleStats, out TypeSpecificStats) == LowLevelReturnCode.XI3_OK && TypeSpecificStats.m_uiBufferCount > 0);
             }
             finally
             {
