@@ -41,6 +41,14 @@ namespace Solnerel.Types
       }
 
       /// <summary>
+      /// Parameterized constructor of an interface without an IPv6 address (012's form, called by 002)
+      /// </summary>
+      public EthernetInterfaceInformation(string physicalAddress, string type, OperationalStatus status, string ipv4Address, bool inUse, EthernetPort ethernetPort)
+         : this(physicalAddress, type, status, ipv4Address, null, inUse, ethernetPort)
+      {
+      }
+
+      /// <summary>
       /// Default constructor
       /// </summary>
       public EthernetInterfaceInformation()

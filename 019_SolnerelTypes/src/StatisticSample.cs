@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 using ServiceStack;
 
@@ -33,6 +34,24 @@ namespace Solnerel.Types
                 RxStatistics = RxStatistics?.DeepClone() as RxStatistics,
                 TxStatistics = TxStatistics?.DeepClone() as TxStatistics,
             };
+        }
+
+        /// <summary>
+        /// The columns of ToCsvString: the common part, then the receiver's or the transmitter's.
+        /// </summary>
+        public string ToCsvHeaderString(IOPortRanges portRanges)
+        {
+            return JoinCsv(CommonStatistics?.ToCsvHeaderString(portRanges), RxStatistics?.ToCsvHeaderString(portRanges), TxStatistics?.ToCsvHeaderString(portRanges));
+        }
+
+        public string ToCsvString(IOPortRanges portRanges)
+        {
+            return JoinCsv(CommonStatistics?.ToCsvString(portRanges), RxStatistics?.ToCsvString(portRanges), TxStatistics?.ToCsvString(portRanges));
+        }
+
+        private static string JoinCsv(params string[] parts)
+        {
+            return string.Join("|", parts.Where(part => !string.IsNullOrEmpty(part)));
         }
     }
 }

@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Diagnostics;
 using AppAndDevice;
 using NLog;
+using ServiceStack;
+using ServiceStack.Auth;
+using ServiceStack.Data;
+using ServiceStack.OrmLite;
 
 namespace Utilities.Device
 {
@@ -64,6 +70,19 @@ namespace Utilities.Device
             {
                 (logger ?? Log).Error($"Unable to run {fileName} {arguments}", e);
                 return -1;
+            }
+        }
+
+        /// <summary>
+        /// The accounts of the device's user database (the web API's, in this process) with their roles.
+        /// </summary>
+        public static Dictionary<string, List<string>> GetRolesByAuthorizedAccount()
+        {
+            var dbFactory = HostContext.AppHost?.Container.TryResolve<IDbConnectionFactory>()
+                            ?? throw new InvalidOperationException("The user database is not open.");
+            using (var db = dbFactory.OpenDbConnection())
+            {
+                return db.Select<UserAuth>().ToDictionary(u => u.UserName, u => u.Roles ?? new List<string>());
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 
 namespace KVMClient
 {
@@ -55,6 +56,27 @@ namespace KVMClient
         }
 
         /// <summary>
+        /// Property for accessing ILogger2Factory; made on first use like LoggerFactory.
+        /// </summary>
+        public static ILogger2Factory Logger2Factory
+        {
+            get
+            {
+                lock (factorySyncLock)
+                {
+                    return factory2 ?? (factory2 = new Logger2FactoryDebug());
+                }
+            }
+            set
+            {
+                lock (factorySyncLock)
+                {
+                    factory2 = value;
+                }
+            }
+        }
+
+        /// <summary>
         /// Separator for messages. Defaults to " | ".
         /// </summary>
         public static string Separator
@@ -89,10 +111,19 @@ namespace KVMClient
         {
             return LoggerFactory.GetLogger(declaringTypeName);
         }
+
+        /// <summary>
+        /// An ILogger2 for the calling source file.
+        /// </summary>
+        public static ILogger2 GetLogger2([CallerFilePath] string declaringFilePath = "")
+        {
+            return Logger2Factory.GetLogger2(declaringFilePath);
+        }
         #endregion //Methods
 
         #region Fields
         private static ILoggerFactory factory = null;
+        private static ILogger2Factory factory2 = null;
         private static object factorySyncLock = new object();
 
         #endregion // Fields

@@ -64,7 +64,7 @@ namespace KVMClient
             // moment, so later Proxy changes affect only clients resolved afterwards.
             builder.Register((componentContext, parameterList) =>
             {
-                var result = new RestWebServiceClientServiceJson(parameterList.Named<Uri>("uri"), Proxy);
+                var result = new RestWebServiceClientServiceJson(parameterList.Named<UnitUri>("uri"), Proxy);
                 return result;
             }).As<IRestWebServiceClient>();
 
@@ -209,7 +209,7 @@ namespace KVMClient
         }
 
 
-        public async Task StartMonitoringAsync(CancellationToken cancellationToken)
+        public async Task StartMonitoringAsync(CancellationToken cancellationToken = default)
         {
             IBackgroundUnitDiscoveryProvider backgroundUnitDiscoveryProvider = IoCContainer.Instance.Resolve<IBackgroundUnitDiscoveryProvider>();
             UnitsMonitor unitsMonitor = IoCContainer.Instance.Resolve<UnitsMonitor>();
@@ -229,7 +229,7 @@ namespace KVMClient
         }
 
 
-        public async Task StopMonitoringAsync(CancellationToken cancelToken)
+        public async Task StopMonitoringAsync(CancellationToken cancelToken = default)
         {
             await IoCContainer.Instance.Resolve<UnitsMonitor>().SuspendMonitoringAsync(cancelToken).ConfigureAwait(false);
         }

@@ -1097,7 +1097,7 @@ namespace KVMClient
 													  )
 		{
 			var progressInfo	= new MonitoringProgressInfo( uuid,
-															  isPresentOnNetwork:	null,
+															  isPresent:			null,
 															  uri:					uri,
 															  responsiveness:		UnitResponsiveness.Responsive,
 															  context:				context 
@@ -1114,7 +1114,7 @@ namespace KVMClient
 												  )
 		{
 			var progressInfo	= new MonitoringProgressInfo( uuid,
-															  isPresentOnNetwork:	null,
+															  isPresent:			null,
 															  uri:					uri,
 															  responsiveness:		UnitResponsiveness.Responsive,
 															  context:				context 

@@ -799,7 +799,7 @@ namespace KVMClient.Internal
             if (reportProgress == true)
             {
                 // Reporting is only needed if presence changed or a monitoring is added.
-                await callerProgressQueue.EnqueueAsync(new MonitoringProgressInfo(uuid: presenceProgressInfo.Uuid, isPresent: presenceProgressInfo.IsPresentOnNetwork, uri: presenceProgressInfo.Uri, responsiveness: null, retrieveContext: null), presenceProgressInfo.MonitoringCancelToken).ConfigureAwait(continueOnCapturedContext: false);
+                await callerProgressQueue.EnqueueAsync(new MonitoringProgressInfo(uuid: presenceProgressInfo.Uuid, isPresent: presenceProgressInfo.IsPresentOnNetwork, uri: presenceProgressInfo.Uri, responsiveness: null, context: null), presenceProgressInfo.MonitoringCancelToken).ConfigureAwait(continueOnCapturedContext: false);
             }
 
             return presenceProgressInfo;

@@ -297,7 +297,7 @@ namespace KVMClient
                 return new Tuple<bool, string>(false, description);
             }
 
-            if (KeyCombination.NotSupported.Contains(keyCombination))
+            if (KeyCombination.WindowsReserved.Contains(keyCombination))
             {
                 description = "Key combination not supported";
                 return new Tuple<bool, string>(false, description);

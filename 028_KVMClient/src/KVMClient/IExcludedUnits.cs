@@ -43,18 +43,18 @@ namespace KVMClient
       /// </summary>
       /// <param name="uuid">The uuid.</param>
       /// <param name="cancelToken">The cancel token.</param>
-      Task ExcludeUuidAsync(string uuid, CancellationToken cancelToken);
+      Task ExcludeUuidAsync(string uuid, CancellationToken cancelToken = default);
 
       /// <summary>
       /// Restore Uuids that have been previously been excluded.
       /// </summary>
       /// <returns>True on success, false on failure</returns>
-      Task<bool> RestoreUuidsAsync(IEnumerable<string> uuids, CancellationToken cancelToken);
+      Task<bool> RestoreUuidsAsync(IEnumerable<string> uuids, CancellationToken cancelToken = default);
 
       /// <summary>
       /// Restore a Uuid that has been previously been excluded.
       /// </summary>
-      Task<bool> RestoreUuidAsync(string uuid, CancellationToken cancelToken);
+      Task<bool> RestoreUuidAsync(string uuid, CancellationToken cancelToken = default);
 
       /// <summary>
       /// Exclude Ip-Addresses from adding as a target machine.
@@ -99,6 +99,6 @@ namespace KVMClient
       /// <summary>
       /// Restore all excluded units.
       /// </summary>
-      Task RestoreAllAsync(CancellationToken cancelToken);
+      Task RestoreAllAsync(CancellationToken cancelToken = default);
    }
 }

@@ -56,18 +56,18 @@ namespace KVMClient
 		/// Output a message to the Debug log
 		/// </summary>
 		/// <param name="message">Message to output, will be cast to a string, watch performance</param>
-		/// <param name="callSite">Filled in by the compiler; the name of the member that is invoking the function</param>
+		/// <param name="caller">Filled in by the compiler; the name of the member that is invoking the function</param>
 		/// <param name="lineNumber">Filled in by the compiler; the line number of the member that is invoking the function</param>
-		void Debug(object message, [CallerMemberName] string callSite = "", [CallerLineNumber] int lineNumber = 0);
+		void Debug(object message, [CallerMemberName] string caller = "", [CallerLineNumber] int lineNumber = 0);
 
 		/// <summary>
 		/// Output a message to the Debug log
 		/// </summary>
 		/// <param name="message">Message to output, will be cast to a string, watch performance</param>
 		/// <param name="ex"></param>
-		/// <param name="callSite">Filled in by the compiler; the name of the member that is invoking the function</param>
+		/// <param name="caller">Filled in by the compiler; the name of the member that is invoking the function</param>
 		/// <param name="lineNumber">Filled in by the compiler; the line number of the member that is invoking the function</param>
-		void Debug(object message, Exception ex, [CallerMemberName] string callSite = "", [CallerLineNumber] int lineNumber = 0);
+		void Debug(object message, Exception ex, [CallerMemberName] string caller = "", [CallerLineNumber] int lineNumber = 0);
 
 		/// <summary>
 		/// Output formatted text to the Debug log

@@ -2,6 +2,7 @@ namespace KVMClient
 {
   using System;
   using System.Runtime.CompilerServices;
+  using LogLevels = KVMClient.LogLevel;
 
   /// <summary>
   /// Level-filtered logger. Each method returns early unless LoggerManager.LogLevel is at or above
@@ -135,7 +136,7 @@ namespace KVMClient
 
     public override void Warn(object message, [CallerMemberName] string callSite = "", [CallerLineNumber] int lineNumber = 0)
     {
-      if (LoggerManager.LogLevel < LogLevels.Warn)
+      if (LoggerManager.LogLevel < LogLevels.Warning)
       {
         return;
       }
@@ -147,7 +148,7 @@ namespace KVMClient
 
     public override void Warn(object message, Exception ex, [CallerMemberName] string callSite = "", [CallerLineNumber] int lineNumber = 0)
     {
-      if (LoggerManager.LogLevel < LogLevels.Warn)
+      if (LoggerManager.LogLevel < LogLevels.Warning)
       {
         return;
       }
@@ -159,7 +160,7 @@ namespace KVMClient
 
     public override void WarnFormat(string format, params object[] args)
     {
-      if (LoggerManager.LogLevel < LogLevels.Warn)
+      if (LoggerManager.LogLevel < LogLevels.Warning)
       {
         return;
       }

@@ -189,7 +189,7 @@ namespace KVMClient
             return DownloadLogFilesAsync(uuid, uri, string.Empty, localPath, logType, cancelToken, progress);
         }
         
-        public Task<AggregateResult> DownloadLogFilesAsync(string uuid, Uri uri, string localPath, LogFileType logType, CancellationToken cancelToken, IProgress<DownloadFileProgressInfo> progress)
+        public Task<AggregateResult> DownloadLogFilesAsync(string uuid, Uri uri, string localPath, LogFileType logType, CancellationToken cancelToken, IProgress<DownloadFileProgressInfo> progress = null)
         {
             return DownloadLogFilesAsync(uuid, new UnitUri(uri), localPath, logType, cancelToken, progress);
         }
@@ -413,6 +413,7 @@ namespace KVMClient
             return CreateFirstAdminWithCurrentUserAsync(uuid, new UnitUri(uri), cancelToken);
         }
 
+#if SV2_AUDIO_CONTROL // left out: their UnitUri overloads and requests exist nowhere, and nothing calls them
         /// <summary>
         /// These Uri overloads forward to UnitUri overloads, which do any checking of port index
         /// and values.
@@ -436,6 +437,7 @@ namespace KVMClient
         {
             return SetAudioOutputMuteAsync(uuid, new UnitUri(uri), portIndex, mute, cancelToken);
         }
+#endif
 
         [Obsolete("ConnectToTxAsync is deprecated, please use ConnectAsync instead.")]
         public Task<Result> ConnectToTxAsync(string receiverUuid, Uri receiverUri, string transmitterUuid, Uri transmitterUri, CancellationToken cancelToken)

@@ -485,10 +485,12 @@ namespace KVMClient
         #endregion
 
         #region Default Settings-Time-SyslogServer
+#if SV2_DEFAULT_SETTINGS // left out: its UnitUri overload and request exist nowhere, and nothing calls it
         public Task<CommonSettings> GetDefaultSettingsAsync(string uuid, Uri uri, CancellationToken cancelToken)
         {
             return this.GetDefaultSettingsAsync(uuid, new UnitUri(uri), cancelToken);
         }
+#endif
 
         /// <summary>
         /// time is not checked for null here; only uuid and uri are checked.

@@ -32,6 +32,17 @@ namespace KVMClient
         public IEnumerable<Uri> Uris => uris;
 
         /// <summary>
+        /// The host of the primary address.
+        /// </summary>
+        public string Host => Primary?.Host;
+
+        // The older monitor code (027) keeps plain Uris: a Uri stands for a UnitUri with that one
+        // address, and a UnitUri for its primary address.
+        public static implicit operator UnitUri(Uri uri) => uri == null ? null : new UnitUri(uri);
+
+        public static implicit operator Uri(UnitUri uri) => uri?.Primary;
+
+        /// <summary>
         /// The first address whose host is an IPv6 address, or null.
         /// </summary>
         public Uri TryResolveIPv6()
