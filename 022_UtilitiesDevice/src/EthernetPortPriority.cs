@@ -11,6 +11,12 @@ namespace Utilities.Device
 		First = 0,
 		Second = 1,
 		FirstThenSecond = 2,
-		SecondThenFirst = 3
+		SecondThenFirst = 3,
+
+		// The names 002's NetworkHelper and NetworkController use for the same values
+		Interface1 = First,
+		Interface2 = Second,
+		Auto = FirstThenSecond,
+		Linux = FirstThenSecond
 	}
 }

@@ -18,6 +18,12 @@ namespace Utilities.Device
         public static readonly string BondingInterfaceName = "bond0";
 
         /// <summary>
+        /// Indexes of the two Ethernet ports in the list of interfaces ordered by name.
+        /// </summary>
+        public const int IndexOfFirstInterface = 0;
+        public const int IndexOfSecondInterface = 1;
+
+        /// <summary>
         /// Network interface name of the actual Ethernet link in the bond. This is the actual interface that has the IP address
         /// for the Ethernet connection.
         /// </summary>

@@ -19,7 +19,11 @@ namespace Utilities.Device
         /// <summary>
         /// Bonding option has changed (default interface change)
         /// </summary>
-        BONDINGCHANGE = 2
+        BONDINGCHANGE = 2,
+
+        // The names 002's NetworkController reads: an address came up or went down.
+        Up = ADD,
+        Down = DELETE
     }
 
     /// <summary>

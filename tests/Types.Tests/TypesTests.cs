@@ -142,4 +142,26 @@ namespace Types.Tests
             Assert.Equal(new byte[] { 0x00, 0xFF, 0xFF, 0x00 }, information.Edid);
         }
     }
+
+    public class StatisticSampleTests
+    {
+        [Fact]
+        public void CsvRowHasTheHeaderColumns()
+        {
+            var sample = new StatisticSample
+            {
+                CommonStatistics = new CommonStatistics { Thermometers = new[] { new Thermometer { Id = 1, Name = "cpu", Temperature = 41.26 } } },
+                TxStatistics = new TxStatistics()
+            };
+            var ranges = new IOPortRanges { VideoInputPortIndexMax = 1, AudioOutputPortIndexMax = 0 };
+
+            string header = sample.ToCsvHeaderString(ranges);
+            string row = sample.ToCsvString(ranges);
+
+            Assert.StartsWith("CPU Usage|Process usage|Temperatures|(1) ", header);
+            Assert.Contains("|In #1|", header);
+            Assert.Equal(header.Split('|').Length, row.Split('|').Length);
+            Assert.Contains("|41.3|", row);
+        }
+    }
 }
