@@ -16,15 +16,17 @@ namespace Solnerel.Device
         /// Copies stateToReuse and overrides only the values passed as non-null, so callers change
         /// one field without restating the others.
         /// </summary>
-        public AVPresentGroupState(AVPresentGroupState stateToReuse, AVPresentGroupActivationState? activationState = null, AVPresentGroupConnectionState? connectionState = null, bool? isHandlingFailure = null) 
+        public AVPresentGroupState(AVPresentGroupState stateToReuse, AVPresentGroupActivationState? activationState = null, AVPresentGroupConnectionState? connectionState = null, bool? isHandlingFailure = null, bool? hasStreamSwitchedAtLeastOnce = null) 
         {
             Activation = (activationState != null) ? (AVPresentGroupActivationState)activationState : stateToReuse.Activation;
             Connection = (connectionState != null) ? (AVPresentGroupConnectionState)connectionState : stateToReuse.Connection;
             IsHandlingFailure = (isHandlingFailure != null) ? (bool)isHandlingFailure : stateToReuse.IsHandlingFailure;
+            HasStreamSwitchedAtLeastOnce = hasStreamSwitchedAtLeastOnce ?? stateToReuse.HasStreamSwitchedAtLeastOnce;
         }
         public AVPresentGroupActivationState Activation { get; private set; }
         public AVPresentGroupConnectionState Connection { get; private set; }
         public bool IsHandlingFailure { get; private set; }
+        public bool HasStreamSwitchedAtLeastOnce { get; private set; }
         public bool IsActivated { get { return Activation == AVPresentGroupActivationState.Activated; } }
         public bool IsActivatingOrActivated { get { return Activation == AVPresentGroupActivationState.Activated || Activation == AVPresentGroupActivationState.Activating; } }
         public bool IsActivatedAndConnected { get { return Activation == AVPresentGroupActivationState.Activated && Connection == AVPresentGroupConnectionState.Connected; } }

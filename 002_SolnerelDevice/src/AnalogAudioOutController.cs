@@ -51,15 +51,15 @@ namespace Solnerel.Device
         }
 
         /// <summary>
-        /// Passing dispose as false keeps the link object, so ConnectLink can reconnect it without
+        /// Passing isDestroy as false keeps the link object, so ConnectLink can reconnect it without
         /// calling CreateLink again.
         /// </summary>
-        public void DisconnectLink(bool dispose = true)
+        public void DisconnectLink(bool isDestroy = true)
         {
             if (NetClientToAudioPlaybackLink?.IsConnected ?? false)
                 NetClientToAudioPlaybackLink.Disconnect();
 
-            if (dispose)
+            if (isDestroy)
             {
                 NetClientToAudioPlaybackLink?.Dispose();
                 NetClientToAudioPlaybackLink = null;

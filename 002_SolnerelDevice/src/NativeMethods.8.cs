@@ -285,6 +285,12 @@ namespace Solnerel.Device
             /// Letter box
             /// </summary>
             XmslScType_LetterBox,
+
+            // Names the Rx and Tx callers use for the members above.
+            Fit = XmslScType_Fit,
+            eXmslScaleType_Merge = XmslScType_Fit,
+            Stretch = XmslScType_Fill,
+            eXmslScaleType_Bilinear = XmslScType_Fill,
         };
 
         /// <summary>
@@ -337,6 +343,16 @@ namespace Solnerel.Device
             /// 270 degree clock wise, (90 degree counter clock wise)
             /// </summary>
             XmslPivot_270 = 270,
+
+            // Names the Rx and Tx callers use for the members above.
+            RealLandscape = XmslPivot_None,
+            e0Deg = XmslPivot_None,
+            Portrait90 = XmslPivot_90,
+            e90Deg = XmslPivot_90,
+            FlippedLandscape180 = XmslPivot_180,
+            e180Deg = XmslPivot_180,
+            FlippedPortrait270 = XmslPivot_270,
+            e270Deg = XmslPivot_270,
         };
 
         /// <summary>
@@ -390,6 +406,40 @@ namespace Solnerel.Device
             m_bNoTransitOutOnDisconnect = (1 << 15),
             m_bMaster               = (1 << 16),
             m_bTimeSource           = (1 << 17),
+
+            // Names the Rx and Tx callers use for the members above.
+            None = 0,
+            SourceRect = m_bSrcRect,
+            sourceRectangle = m_bSrcRect,
+            DestinationRect = m_bDstRect,
+            DstRect = m_bDstRect,
+            EnableCropping = m_bDstRect,
+            MANUAL_SROI_DROI = m_bSrcRect | m_bDstRect,
+            Clip = m_bClipRect,
+            ScaleType = m_bScaleType,
+            EnableResizing = m_bScaleType,
+            EnableFpsDivision = m_bFpsDivisor,
+            UseFpsDivisor = m_bFpsDivisor,
+            Transparency = m_bTransparency,
+            transparency = m_bTransparency,
+            EnableTransparency = m_bTransparency,
+            AUTO_TRANSPARENCY = m_bTransparency,
+            pivot = m_bPivot,
+            EnablePivoting = m_bPivot,
+            H264 = m_bH264Encoding,
+            RateMode = m_bH264Encoding,
+            ZOrder = m_bZOrder,
+            EnableZOrder = m_bZOrder,
+            layerPosition = m_bZOrder,
+            Activate = m_bZOrder,
+            active = m_bZOrder,
+            EnableSyncGroup = m_bSyncGroupId,
+            EnableAudioResyncBuffer = m_bSyncGroupId,
+            QualityLevel = m_bNoTransitOutOnDisconnect,
+            ForceStreaming = m_bNoTransitOutOnDisconnect,
+            EnableDisabling = m_bNoTransitOutOnDisconnect,
+            EnableMasterMode = m_bMaster,
+            MaxUpFps = m_bMaster,
         };
 
         /// <summary>
@@ -405,6 +455,12 @@ namespace Solnerel.Device
             m_bBypassEncoding       = (1 << 3),
             m_bChannelMap           = (1 << 4),
             m_bDstActiveTracks      = (1 << 5),
+
+            // Names the Rx and Tx callers use for the members above.
+            DecoderIndex = m_bEncodingParam,
+            DestPortIndex = m_bLowLatencyVout,
+            Xmsl_MLAAP_LowLatencyVout = m_bLowLatencyVout,
+            Xmsl_MLAAP_SyncGroup = m_bSyncGroupId,
         };
 
         // MonitorInfoEx flags
@@ -519,7 +575,10 @@ namespace Solnerel.Device
             m_bNoStreaming      = (1 << 2),
             m_bSrtMode          = (1 << 16),
             m_bSourceFilter     = (1 << 17),
-            m_bLongUrl          = (1 << 18)
+            m_bLongUrl          = (1 << 18),
+
+            // Names the Rx and Tx callers use for the members above.
+            XNCOPT_FAILSECURE = m_bNoStreaming,
         };
 
         // Network create options
@@ -534,7 +593,15 @@ namespace Solnerel.Device
             m_bEnableSecureNetwork  = (1 << 1),
             m_bNoStreaming          = (1 << 2),
             m_bNoAvEncryption       = (1 << 3),
-            m_bSrtMode              = (1 << 16)
+            m_bSrtMode              = (1 << 16),
+
+            // Names the Rx and Tx callers use for the members above.
+            EnableAutoBandwidthSet = m_bEnableMaQoS,
+            MaQosTransport = m_bEnableMaQoS,
+            EncryptPayload = m_bEnableSecureNetwork,
+            CenterSyncOnMcastLayer = m_bEnableSecureNetwork,
+            NoSessionManagement = m_bNoStreaming,
+            NoContentAuthentication = m_bNoAvEncryption,
         };
 
         //// NetworkServer parameter update flags
@@ -600,7 +667,14 @@ namespace Solnerel.Device
             /// Equals 0x1F, all five bits above.
             /// </summary>
             m_bAll                  = (1 << 0) | (1 << 1)
-                                    | (1 << 2) | (1 << 3) | (1 << 4)
+                                    | (1 << 2) | (1 << 3) | (1 << 4),
+
+            // Names the Rx and Tx callers use for the members above.
+            ExternalSdi = m_bVideoPresent,
+            PictureCoding = m_bMode,
+            IsSoft8bit = m_bPixelFormat,
+            IsSoft10bit = m_bPixelFormat,
+            Is16bitTransport = m_bLowLatency,
         };
 
         // AudioContentInfo flags
@@ -618,7 +692,13 @@ namespace Solnerel.Device
             /// Equals 0x0F, all four bits above.
             /// </summary>
             m_bAll              = (1 << 0) | (1 << 1)
-                                | (1 << 2) | (1 << 3)
+                                | (1 << 2) | (1 << 3),
+
+            // Names the Rx and Tx callers use for the members above.
+            IsPresent = m_bAudioPresent,
+            ClockSource = m_bParameters,
+            ClockSync = m_bParameters,
+            IsLosslessPcm = m_bAacProfile,
         };
 
         // Display monitor parameter update flags
@@ -632,7 +712,11 @@ namespace Solnerel.Device
             m_bAutoResync           = (1 << 1),
             m_bFixedLatency         = (1 << 2),
             m_bVideoSyncGroupId     = (1 << 3),
-            m_bSyncGroupIpAddr      = (1 << 4)
+            m_bSyncGroupIpAddr      = (1 << 4),
+
+            // Names the Rx and Tx callers use for the members above.
+            ResyncDisplay = m_bResyncDisplay,
+            ResynchronizeDisplay = m_bResyncDisplay,
         };
 
         // XWindow active parameter flags
@@ -656,6 +740,13 @@ namespace Solnerel.Device
             m_bLowLatency           = (1 << 0),
             m_bSlaveMode            = (1 << 1),
             m_bFpsModeration        = (1 << 2),
+
+            // Names the Rx and Tx callers use for the members above.
+            LowLatency = m_bLowLatency,
+            LowLatencyLevel = m_bLowLatency,
+            LowLatencyEnabled = m_bLowLatency,
+            EnableLatencyMode = m_bLowLatency,
+            EnableSyncGroups = m_bSlaveMode,
         };
 
         
@@ -721,6 +812,12 @@ namespace Solnerel.Device
             /// Samples dropped
             /// </summary>
             XmslAudioGlitch_SamplesDropped,
+
+            // Names the Rx and Tx callers use for the members above.
+            Xrun = XmslAudioGlitch_Xrun,
+            eAgt_xrun = XmslAudioGlitch_Xrun,
+            SamplesDropped = XmslAudioGlitch_SamplesDropped,
+            eAgt_SamplesDropped = XmslAudioGlitch_SamplesDropped,
         };
 
         // Audio IO type
@@ -800,6 +897,9 @@ namespace Solnerel.Device
             /// 16-bit 16-channel 48000Hz
             /// </summary>
             XmslAudioFormat_16Bit16Ch48000Hz = (1 << 10),
+
+            // Names the Rx and Tx callers use for the members above.
+            Xmsl_AF_8ChWave = XmslAudioFormat_16Bit8Ch48000Hz,
         };
 
         // Source subdevice type
@@ -861,7 +961,13 @@ namespace Solnerel.Device
             /// <summary>
             /// TS with Net Channel
             /// </summary>
-            XmslProtocol_TsNetChannel
+            XmslProtocol_TsNetChannel,
+
+            // Names the Rx and Tx callers use for the members above.
+            RTSP_TCP_Server = XmslProtocol_RtspNetChannel,
+            eMLP_RTSP_RTP = XmslProtocol_RtspNetChannel,
+            XNP_TCP = XmslProtocol_RtspNetChannel,
+            Xmsl_RTP_Mcast = XmslProtocol_RtpNetChannel,
         };
 
         // SRT mode
@@ -886,6 +992,9 @@ namespace Solnerel.Device
             XmslEncMode_RateCtlLowLatency,
             XmslEncMode_RateCtlDesktop,
             XmslEncMode_RateCtlHiQuality,
+
+            // Names the Rx and Tx callers use for the members above.
+            ABR = XmslEncMode_RateCtlDesktop,
         };
 
         // encode profile
@@ -1113,7 +1222,16 @@ namespace Solnerel.Device
             /// <summary>
             /// Zooming from left and down
             /// </summary>
-            XmslVte_ZoomLeftDown
+            XmslVte_ZoomLeftDown,
+
+            // Names the Rx and Tx callers use for the members above.
+            VTE_CUT = XmslVte_None,
+            FadeIn = XmslVte_Fade,
+            eXmslVideoTransitEffect_FadeIn = XmslVte_Fade,
+            CrossFade = XmslVte_Fade,
+            BlurFade = XmslVte_Fade,
+            SlideLeftToRight = XmslVte_SlideRight,
+            slideCurtain = XmslVte_SlideDown,
         }
 
         // Video transition effect extension
@@ -1171,7 +1289,10 @@ namespace Solnerel.Device
             BottomRight = 3,
             BottomMiddle = 4,
             RightTop = 5,
-            RightMiddle = 6
+            RightMiddle = 6,
+
+            // Names the Rx and Tx callers use for the members above.
+            Xmls_CursorPosInvisible = 7,
         }
 
         // Image file format
@@ -1191,6 +1312,11 @@ namespace Solnerel.Device
             /// Unknown
             /// </summary>
             XmslImgFmt_Unknown = -1,
+
+            // Names the Rx and Tx callers use for the members above.
+            Png = XmslImgFmt_PNG,
+            IMG_PNG = XmslImgFmt_PNG,
+            Xmsl_ImageFileFormat_PNG = XmslImgFmt_PNG,
         };
 
         // IO info type
@@ -1217,7 +1343,18 @@ namespace Solnerel.Device
             RightWithTopEdgeAligned = 5,
             RightWithBottomEdgeAligned = 6,
             BottomWithLeftEdgeAligned = 7,
-            BottomWithRightEdgeAligned = 8
+            BottomWithRightEdgeAligned = 8,
+
+            // Names the Rx and Tx callers use for the members above.
+            Xmsl_Positioning_NA = Origin,
+            Xmsl_Positioning_SE = LeftWithTopEdgeAligned,
+            Xmsl_Positioning_NE = LeftWithBottomEdgeAligned,
+            Xmsl_Positioning_NW = TopWithLeftEdgeAligned,
+            Xmsl_Positioning_SW = TopWithRightEdgeAligned,
+            Xmsl_Positioning_S = RightWithTopEdgeAligned,
+            Xmsl_Positioning_N = RightWithBottomEdgeAligned,
+            Xmsl_Positioning_W = BottomWithLeftEdgeAligned,
+            Xmsl_Positioning_C = BottomWithRightEdgeAligned,
         }
 
         // Pixel format
@@ -1321,7 +1458,16 @@ namespace Solnerel.Device
             /// <summary>
             /// Unknown
             /// </summary>
-            XmslPixFmt_Unknown = -1
+            XmslPixFmt_Unknown = -1,
+
+            // Names the Rx and Tx callers use for the members above.
+            NotSet = Unknown,
+            eXmslPixFmt_Invalid = Unknown,
+            PXL_FMT_ORIGINAL = Unknown,
+            NV12_Unsigned = XmslPixFmt_YUV420_8,
+            Yuv422_8u = XmslPixFmt_YUV422_8,
+            ProcAmp8 = XmslPixFmt_YUV422_8,
+            eXmslPixFmt_RGB24 = XmslPixFmt_RGB_8_3_Planes,
         };
 
         /// <summary>
@@ -1364,6 +1510,9 @@ namespace Solnerel.Device
             XmslFontStyle_Bold = 1,
             XmslFontStyle_Italic = 2,
             XmslFontStyle_BoldItalic = 3,
+
+            // Names the Rx and Tx callers use for the members above.
+            Normal = XmslFontStyle_Regular,
         };
 
         // Xmsl version information

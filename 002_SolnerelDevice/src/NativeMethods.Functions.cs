@@ -139,6 +139,15 @@ namespace Solnerel.Device
             return WithNativeStructure(ref poLinkParam, p => Xmsl_ConnectModuleNative(hSource, hDestination, uiPortIndex, p, pvReserved));
         }
 
+        /// <summary>Links two modules with the link parameters and the transition effects played when the link starts and stops.</summary>
+        public static LowLevelReturnCode Xmsl_ConnectModule<T>(ulong hSource, ulong hDestination, uint uiPortIndex, ref T poLinkParam, ref Xmsl_TransitionParam poTransition) where T : struct
+        {
+            T linkParam = poLinkParam;
+            var result = WithNativeStructure(ref poTransition, t => Xmsl_ConnectModule(hSource, hDestination, uiPortIndex, ref linkParam, t));
+            poLinkParam = linkParam;
+            return result;
+        }
+
         [DllImport(XmslLibrary, CallingConvention = CallingConvention.Cdecl)]
         public static extern LowLevelReturnCode Xmsl_DisconnectModule(ulong hSource, ulong hDestination, uint uiPortIndex);
 

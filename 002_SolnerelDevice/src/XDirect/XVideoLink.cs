@@ -26,6 +26,9 @@ namespace Solnerel.Device.XDirect
 			m_oHdr = new NativeMethods.Xmsl_ModLinkParamHdr { m_eType = NativeMethods.Xmsl_MediaType.XmslMediaType_Video },
 		};
 
+		/// <summary>Transition effects of the link (start, stop, duration), handed to the native connect call.</summary>
+		public NativeMethods.Xmsl_TransitionParam Transition;
+
 		private string name = XSession.DefaultModuleName;
 		public string Name
 		{
@@ -77,7 +80,7 @@ namespace Solnerel.Device.XDirect
 					return LowLevelReturnCode.XMSL_RET_SUCCESS;
 				}
 
-				var rc = NativeMethods.Xmsl_ConnectModule(source.Handle, destination.Handle, portIndex, ref Parameters, IntPtr.Zero);
+				var rc = NativeMethods.Xmsl_ConnectModule(source.Handle, destination.Handle, portIndex, ref Parameters, ref Transition);
 				if (rc == LowLevelReturnCode.XMSL_RET_SUCCESS)
 				{
 					Log.Info($"[XDirect] {ExtendedName}: Xmsl_ConnectModule() succeeded - {source.ExtendedName} h{source.Handle} is now connected to {destination.ExtendedName} h{destination.Handle} on input port {portIndex}");
