@@ -22,7 +22,7 @@ namespace Solnerel.Rx
                 new AudioPlayback(
                         session,
                         portIndex,
-                        avCombination: AVCombination.AVCombination2
+                        outputCombination: AVCombination.AVCombination2
                     );
         }
 

@@ -1,9 +1,9 @@
 using Solnerel.Device;
 using Solnerel.Device.XDirect;
-using Solnerel.ServiceInterface.Rx;
 using Solnerel.Types;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 using static Solnerel.Device.NativeMethods;
 
 namespace Solnerel.Rx
@@ -50,7 +50,7 @@ namespace Solnerel.Rx
                 if (isStarted)
                     if (PortIndex == (int)portIndex)
                         if (netServer?.Parameters.m_auiMcastAddr?.Length == 4)
-                            if (NativeConverters.FormatAddressString(netServer.Parameters.m_auiMcastAddr) == destinationAddress)
+                            if (Device.NativeConverters.FormatAddressString(netServer.Parameters.m_auiMcastAddr) == destinationAddress)
                                 if (netServer?.Parameters.m_szNetInterface == networkInterfaceId)
                                 {
                                     Log.Debug($"No start needed: already started for port #{portIndex} and NetServer at {destinationAddress}");
@@ -123,7 +123,7 @@ namespace Solnerel.Rx
                 netServer.Parameters.m_uiNetChannelPort = 8886;
 
                 // Get the specified address to a byte array.
-                NativeConverters.ParseAddressString(destinationAddress, ref netServer.Parameters.m_auiMcastAddr);
+                Device.NativeConverters.ParseAddressString(destinationAddress, ref netServer.Parameters.m_auiMcastAddr);
                 // This log line runs before the interface ID is assigned, so the interface it
                 // prints is the default value, not networkInterfaceId.
                 Log.Info($"Net server created for {destinationAddress} with base port = {netServer.Parameters.m_uiBasePort} " +

@@ -2,6 +2,7 @@ using Solnerel.Device.XDirect;
 using Solnerel.Types;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 using static Solnerel.Device.NativeMethods;
 
 namespace Solnerel.Rx

@@ -10,7 +10,7 @@ namespace Solnerel.Rx
     internal sealed class AvpgQueue<TEntry> : ReactiveQueueBase<AvpgPriority, TEntry>
        where TEntry : class
     {
-        private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(
+        private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(
             NLog.LogManager.GetCurrentClassLogger());
 
         public AvpgQueue()

@@ -1,17 +1,15 @@
 using System;
 
-using Solnerel.Device.SharedResources;
+using Solnerel.Device;
 using Solnerel.Types;
 
 using Gdk;
 
 using Gtk;
 
-using OSD;
 
 using Pango;
 
-using QUALETRO.Channel;
 namespace Solnerel.Rx
 {
   public partial class ChooseOperationalMode : MainWindow
@@ -39,12 +37,12 @@ namespace Solnerel.Rx
       // and 40x30 for the keyboard-only image.
       if (LanguageHelper.MultipleLanguageSupport)
       {
-        var pixBuf = new Pixbuf(Images.KeyboardAndGlobeInWhite.AsSharedStream);
+        var pixBuf = new Pixbuf(SharedResources.Images.KeyboardAndGlobeInWhite.AsSharedStream);
         this.ChooseOperationalMode_Button_LanguageKeyboardSettings.Image = new Gtk.Image(pixBuf.ScaleSimple(60, 30, InterpType.Bilinear));
       }
       else
       {
-        var pixBuf = new Pixbuf(Images.KeyboardInWhite.AsSharedStream);
+        var pixBuf = new Pixbuf(SharedResources.Images.KeyboardInWhite.AsSharedStream);
         this.ChooseOperationalMode_Button_LanguageKeyboardSettings.Image = new Gtk.Image(pixBuf.ScaleSimple(40, 30, InterpType.Bilinear));
       }
       this.ChooseOperationalMode_Button_LanguageKeyboardSettings.ImagePosition = PositionType.Left;
@@ -62,7 +60,7 @@ namespace Solnerel.Rx
       // Pango sizes are given in units of 1/1024 point, so 14 * 1024 is 14 points.
       ChooseOperationalMode_Label_ProductNameConfigChoice.Style.FontDescription.Size = 14 * 1024;
 
-      var p2pBlob = new Pixbuf(Images.PointToPoint.AsSharedStream);
+      var p2pBlob = new Pixbuf(SharedResources.Images.PointToPoint.AsSharedStream);
       if (p2pBlob != null)
       {
         ChooseOperationalMode_Button_PointToPoint.Image = new Gtk.Image(p2pBlob.ScaleSimple(125, 50, InterpType.Bilinear));

@@ -13,7 +13,7 @@ namespace Solnerel.Rx
     /// </summary>
     public class CompleteConnectionParameters : IDeepCloneable
     {
-        private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(
+        private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(
             NLog.LogManager.GetCurrentClassLogger());
 
         /// <summary>

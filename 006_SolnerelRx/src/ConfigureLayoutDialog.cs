@@ -52,7 +52,7 @@ namespace Solnerel.Rx
 				// we need the removal to start from the last item
 				foreach (int index in indexes.OrderByDescending(p => p))
 				{
-					this.ConfigureLayoutDialog_Combobox_Layouts.RemoveText(index);
+					this.ConfigureLayoutDialog_Combobox_Layouts.Remove(index);
 				}
 
 				this.dragDropLayout.RedrawSourceEventboxes();
@@ -78,7 +78,7 @@ namespace Solnerel.Rx
 			// CleanUp must come last because GetOrderedOutputs still reads the grid.
 			this.Run(null, OSD.HideNotificationWindow.None);
 
-			physicalLayout = new PhysicalMonitorsLayout(ConfigureLayoutDialog_Combobox_Layouts.ActiveText.GetLayoutValue(), this.dragDropLayout.GetOrderedOutputs());
+			physicalLayout = new PhysicalMonitorsLayout(MonitorsLayoutExtensions.GetLayoutValue(ConfigureLayoutDialog_Combobox_Layouts.ActiveText), this.dragDropLayout.GetOrderedOutputs());
 
 			this.dragDropLayout.CleanUp();
 		}
@@ -88,7 +88,7 @@ namespace Solnerel.Rx
 			Gtk.Button button = (sender as Gtk.Button);
 			if (button == OkButton)
 			{
-				var currentLayout = ConfigureLayoutDialog_Combobox_Layouts.ActiveText.GetLayoutValue();
+				var currentLayout = MonitorsLayoutExtensions.GetLayoutValue(ConfigureLayoutDialog_Combobox_Layouts.ActiveText);
 
 				uint columns, rows;
 				currentLayout.GetColumnsAndRowsCount(out columns, out rows);
@@ -114,8 +114,8 @@ namespace Solnerel.Rx
 
 		private void OnComboboxChanged(object sender, System.EventArgs e)
 		{
-			Gtk.ComboBox combobox = (sender as Gtk.ComboBox);
-			this.currentActiveLayout = combobox.ActiveText.GetLayoutValue();
+			Gtk.ComboBoxText combobox = (sender as Gtk.ComboBoxText);
+			this.currentActiveLayout = MonitorsLayoutExtensions.GetLayoutValue(combobox.ActiveText);
 			
 			// Progressive has no grid, so the drop table keeps whatever shape it already had.
 			if (this.currentActiveLayout != MonitorsLayout.Progressive)

@@ -85,6 +85,18 @@ namespace Solnerel.Rx
       return transmitterConnectionParameterByUuids;
     }
 
+    /// <summary>
+    /// The aggregation's own mapping carries its audio choices; the connection holds every
+    /// transmitter the mapping names.
+    /// </summary>
+    public override Connection CreateConnection (SortedList<int, OutputInformation> digitalOutputsByPortIndex, SortedList<int, AudioInputInformation> audioInputsByPortIndex, ReceiverConnectionSettings receiverSettings)
+    {
+      if (Mapping == null)
+        return null;
+
+      return new Connection (ItemInfo.Name, Uuid, Mapping, GetTransmitterConnectionParametersByUuids (), EdidMapping, digitalOutputsByPortIndex, audioInputsByPortIndex, receiverSettings.Rs232Settings);
+    }
+
     public override void Destroy()
     {
       ConnectionsController.ListStoreItemChanged -= OnConnectableItemChanged;

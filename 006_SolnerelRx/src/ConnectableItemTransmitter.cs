@@ -48,7 +48,7 @@ namespace Solnerel.Rx
 
         public void Update(TxUnitSnapshot transmitterSnapshot, bool isWhiteListMismatched, KeyCombination keyCombination, ConnectionSettings connectionSettings, string receiverAddress, string receiverNetworkInterfaceID, bool isPointToPointEnabled, bool validDedicatedNetChannelExists, bool useGenericPreview, string receiverFirmwareVersion)
         {
-            bool isConnected = transmitterSnapshot.IsPresent && transmitterSnapshot.Responsiveness == UnitResponsiveness.Connected;
+            bool isConnected = transmitterSnapshot.IsPresent && transmitterSnapshot.Responsiveness == UnitResponsiveness.Responsive;
 
             bool isBootMarkChanged = false;
             bool isEdidMarkChanged = false;
@@ -553,6 +553,6 @@ namespace Solnerel.Rx
             }
             return updatedMapping;
         }
-        private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+        private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
     }
 }

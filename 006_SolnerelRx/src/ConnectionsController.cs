@@ -450,7 +450,7 @@ namespace Solnerel.Rx
         /// <param name="uuid">The uuid.</param>
         /// <param name="mappingMismatch">True if this aggregation is a volatile one existing in current and the same name aggregation is also present in aggregation list but mismatching.</param>
         /// <returns>The added configuration. If there is a persistent aggregation connect to the name, the volatile one will be associated to it.</returns>
-        public ConnectableItem Add(string name, ConnectionMapping connectionMapping, string uuid, bool mappingMismatch)
+        public ConnectableItem Add(string name, ConnectionMapping connectionMapping, string uuid, bool mappingMismatch = false)
         {
             return this.Add(name, connectionMapping, null, false, uuid, mappingMismatch);
         }

@@ -117,7 +117,7 @@ namespace Solnerel.Rx
 			this.Resize(this.WidthRequest , this.ButtonBox.GdkWindow.FrameExtents.Y + (int)BorderWidth + detailsHeight);
 
 			// Build shows the window; it stays hidden until Run.
-			HideAll ();
+			Hide ();
 		}
 
 		/// <summary>
@@ -236,7 +236,6 @@ namespace Solnerel.Rx
 			this.Title = Mono.Unix.Catalog.GetString ("Window");
 			this.WindowPosition = ((global::Gtk.WindowPosition)(1));
 			this.Modal = true;
-			this.AllowShrink = true;
 			// Container child Solnerel.Rx.CustomDialogMessage.Gtk.Container+ContainerChild
 			this.Frame = new global::Gtk.ScrolledWindow ();
 			this.Frame.WidthRequest = 410;

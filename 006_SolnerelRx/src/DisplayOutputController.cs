@@ -8,6 +8,7 @@ using Solnerel.Device.XDirect;
 using Solnerel.Types;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 using Utilities.Internal.Shared;
 using static Solnerel.Device.NativeMethods;
 
@@ -284,8 +285,8 @@ namespace Solnerel.Rx
 				// fallbacks assume 8-bit YUV 4:2:2, matching the display input format.
 				if (forcedCompositorVideoMode != null)
 				{
-					compositorFrameSize = NativeConverters.ToNative(forcedCompositorVideoMode.FrameSize);
-					compositorFrameRate = NativeConverters.ToNative(forcedCompositorVideoMode.FrameRate);
+					compositorFrameSize = Device.NativeConverters.ToNative(forcedCompositorVideoMode.FrameSize);
+					compositorFrameRate = Device.NativeConverters.ToNative(forcedCompositorVideoMode.FrameRate);
 					compositorPixelFormat = Xmsl_PixelFormat.Yuv422_8u;
 				}
 				else if (NativeMethods.Xmsl_GetVideoFrameInfo(this.display.Handle, out compositorFrameSize, out compositorFrameRate, out compositorPixelFormat) != LowLevelReturnCode.Ok)
@@ -1054,7 +1055,7 @@ namespace Solnerel.Rx
 				return null;
 			}
 
-			return NativeConverters.ToManaged(this.display.EffectiveVideoParameters);
+			return Device.NativeConverters.ToManaged(this.display.EffectiveVideoParameters);
 		}
 
 		/// <summary>
@@ -1192,16 +1193,16 @@ namespace Solnerel.Rx
 			Xmsl_Pivot xorientation = Xmsl_Pivot.RealLandscape;
 			switch (orientation)
 			{
-				case MonitorOrientation.Landscape:
+				case MonitorOrientation.Normal:
 					xorientation = Xmsl_Pivot.RealLandscape;
 					break;
-				case MonitorOrientation.Portrait:
+				case MonitorOrientation.Clockwise:
 					xorientation = Xmsl_Pivot.Portrait90;
 					break;
-				case MonitorOrientation.LandscapeFlipped:
+				case MonitorOrientation.Reverse:
 					xorientation = Xmsl_Pivot.FlippedLandscape180;
 					break;
-				case MonitorOrientation.PortraitFlipped:
+				case MonitorOrientation.Counterclockwise:
 					xorientation = Xmsl_Pivot.FlippedPortrait270;
 					break;
 				default:
@@ -1329,7 +1330,7 @@ namespace Solnerel.Rx
 			if (forcedVideoParameters != null)
 			{
 				this.display.Parameters.m_bForceVideoParams = true;
-				this.display.Parameters.m_oVideoParams = NativeConverters.ToNative(forcedVideoParameters);
+				this.display.Parameters.m_oVideoParams = Device.NativeConverters.ToNative(forcedVideoParameters);
 			}
 
 			LowLevelReturnCode returnCode = this.display.Create();
@@ -1339,7 +1340,7 @@ namespace Solnerel.Rx
 				// Extended parameters have to be pushed after creation and before the module
 				// starts. ConformToStabilizeLatencyState also writes them before reconnecting.
 				this.display.SetExtendedParametersBeforeStart();
-				this.SignalDisplayExistenceChangedEventOnThreadPool(this.display.Handle, NativeConverters.ToManaged(this.display.EffectiveVideoParameters));
+				this.SignalDisplayExistenceChangedEventOnThreadPool(this.display.Handle, Device.NativeConverters.ToManaged(this.display.EffectiveVideoParameters));
 			}
 
 			return returnCode;
@@ -1642,7 +1643,7 @@ namespace Solnerel.Rx
 			}
 
 			link.Parameters.m_uiSyncGroupId = groupSyncId;
-			Xmsl_Rect ddstRect = NativeConverters.ToNative(netClientBoundaries);
+			Xmsl_Rect ddstRect = Device.NativeConverters.ToNative(netClientBoundaries);
 
 			if (netClientFrameSize == ddstRect.m_oSize)
 			{

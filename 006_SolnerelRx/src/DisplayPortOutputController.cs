@@ -76,7 +76,7 @@ namespace Solnerel.Rx
         private XSession session;
         private AudioPlayback audioPlayback;
         private BackdropColor backdropColor;
-        private IMessageOnDisplay message;
+        private MessageOnDisplay message;
         private uint currentNetClientCompositorZOrder;
         private Timer notificationsMessageTimer;
 

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Solnerel.Types;
 
-using Solnerel.WebServiceModel.Contract;
-using Utilities.Json.Serialization;
 
 namespace Solnerel.Rx
 {

@@ -23,7 +23,7 @@ namespace Solnerel.Rx
         {
             // Lets the controller learn whether this message will cover the screen before it
             // changes any visibility.
-            return IsActivated && MessageType != DisplayOutputMessageType.None;
+            return IsActivated && MessageType != DisplayOutputMessageType.NoMessage;
         }
 
         public override void ConformToState()
@@ -35,7 +35,7 @@ namespace Solnerel.Rx
                 return;
             }
 
-            if (MessageType != DisplayOutputMessageType.None)
+            if (MessageType != DisplayOutputMessageType.NoMessage)
             {
                 // The text is rebuilt on every show so it follows the current message type.
                 TextLines = new[] { MessageType.GetText() };

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Solnerel.Device.SharedResources;
+using Solnerel.Device;
 using Solnerel.Types;
 using Gdk;
 using Gtk;
 using NLog;
 using ServiceStack;
 using Utilities.Device;
+using AppAndDevice;
 using Drag = Gtk.Drag;
 using Image = Gtk.Image;
 
@@ -48,7 +49,7 @@ namespace Solnerel.Rx
         protected static readonly string SourceEventboxBaseFormat = "ConfigureDialog_EventBox_SourceEventBox{0}";
         protected static readonly LoggerExt Log = new LoggerExt(LogManager.GetCurrentClassLogger());
         private static readonly Pixbuf WhitePreview = new Pixbuf(SharedResources.Images.WhitePreview.AsSharedStream);
-        private static readonly Color BlueTargetDestination = new Color(0, 128, 255);
+        private static readonly Gdk.Color BlueTargetDestination = new Gdk.Color(0, 128, 255);
         protected string ImageNameBaseFormat { get; set; } = "imageOutput{0}";
         protected string DestinationEventboxBaseFormat { get; set; } = "destinationEventBox{0}";
         protected string TableName { get; set; } = "table";
@@ -171,7 +172,7 @@ namespace Solnerel.Rx
 
         internal void OnDragDataGet(object sender, DragDataGetArgs e)
         {
-            var targetType = e.Context.Targets;
+            var targetType = e.Context.ListTargets();
             byte[] data = null;
 
             if (sender is TreeView treeView)
@@ -208,7 +209,7 @@ namespace Solnerel.Rx
         /// </summary>
         internal void OnDragFailed(object sender, DragFailedArgs e)
         {
-            if (e.DragResult != DragResult.Success)
+            if (e.Result != DragResult.Success)
             {
                 // A failed drag from a grid slot empties that slot. A failed drag from a source
                 // thumbnail leaves it alone.

@@ -159,14 +159,14 @@ namespace Solnerel.Rx
                 // horizontal, and any other value leaves the image unrotated.
                 switch (orientation)
                 {
-                    case MonitorOrientation.Rotate90:
+                    case MonitorOrientation.Clockwise:
                         rotation = PixbufRotation.Clockwise;
                         monitorOrientation = Orientation.Vertical;
                         break;
-                    case MonitorOrientation.Rotate180:
+                    case MonitorOrientation.Reverse:
                         rotation = PixbufRotation.Upsidedown;
                         break;
-                    case MonitorOrientation.Rotate270:
+                    case MonitorOrientation.Counterclockwise:
                         rotation = PixbufRotation.Counterclockwise;
                         monitorOrientation = Orientation.Vertical;
                         break;
@@ -287,7 +287,7 @@ namespace Solnerel.Rx
         protected override Box CreateDndTargetBox(int currentIteration, int extraParam)
         {
             VBox box = new VBox();
-            Frame frame = new Frame { Shadow = ShadowType.In };
+            Frame frame = new Frame { ShadowType = ShadowType.In };
             EventBox eventBox = new EventBox
             {
                 Name = string.Format(DestinationEventboxBaseFormat, currentIteration)
@@ -300,7 +300,7 @@ namespace Solnerel.Rx
             };
             eventBox.Add(image);
             frame.Add(eventBox);
-            box.PackStart(frame);
+            box.PackStart(frame, true, true, 0);
             return box;
         }
 

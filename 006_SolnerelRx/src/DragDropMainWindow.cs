@@ -5,12 +5,13 @@ using System.Linq;
 using KVM.Types;
 
 using Solnerel.Types;
-using Solnerel.Types.Gtk;
 
 using Utilities.Device;
 
 using Gdk;
 using Gtk;
+using Drag = Gtk.Drag;
+using Alignment = Gtk.Alignment;
 
 namespace Solnerel.Rx
 {
@@ -590,7 +591,7 @@ namespace Solnerel.Rx
 
 				var frame = new Frame
 				{
-					Shadow = ShadowType.In,
+					ShadowType = ShadowType.In,
 					Name = String.Format(frameStreamIdNameBaseFormat, index)
 				};
 
@@ -655,11 +656,11 @@ namespace Solnerel.Rx
 
 				if (buttonOutputOrLabelOutputIndex != null)
 				{
-					tableCell.PackStart(buttonOutputOrLabelOutputIndex);
+					tableCell.PackStart(buttonOutputOrLabelOutputIndex, true, true, 0);
 				}
 
-				tableCell.PackStart(frame);
-				tableCell.PackStart(streamIdLabelControl);
+				tableCell.PackStart(frame, true, true, 0);
+				tableCell.PackStart(streamIdLabelControl, true, true, 0);
 			}
 
 			return tableCell;
@@ -970,6 +971,8 @@ namespace Solnerel.Rx
 			public long ID { get; }
 
 			public ListStoreItemDisplayOutputThumbnailTransmitter ThumbnailTransmitter { get; private set; }
+
+			public StreamId StreamId => ThumbnailTransmitter?.Ids?.FirstOrDefault();
 
 			public StreamedVideoInput StreamedVideoInput { get; private set; }
 

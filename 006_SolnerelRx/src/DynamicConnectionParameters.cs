@@ -1,7 +1,5 @@
 using System;
 
-using Solnerel.WebServiceModel.Contract;
-using Utilities.Json.Serialization;
 
 namespace Solnerel.Rx
 {

@@ -5,6 +5,7 @@ using System.Diagnostics.Contracts;
 
 using Solnerel.Types;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

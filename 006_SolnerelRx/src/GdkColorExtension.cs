@@ -9,10 +9,10 @@ namespace Solnerel.Rx
         /// Amounts are absolute HSL steps on a 0..1 scale, not percentages; the result is clamped
         /// to 0..1.
         /// </summary>
-        public static Color IncreaseSaturation(this Color color, double increase) => ModifySaturation(color, increase);
-        public static Color DecreaseSaturation(this Color color, double decrease) => ModifySaturation(color, -decrease);
-        public static Color IncreaseLuminance(this Color color, double increase) => ModifyLightness(color, increase);
-        public static Color DecreaseLuminance(this Color color, double decrease) => ModifyLightness(color, -decrease);
+        public static Gdk.Color IncreaseSaturation(this Gdk.Color color, double increase) => ModifySaturation(color, increase);
+        public static Gdk.Color DecreaseSaturation(this Gdk.Color color, double decrease) => ModifySaturation(color, -decrease);
+        public static Gdk.Color IncreaseLuminance(this Gdk.Color color, double increase) => ModifyLightness(color, increase);
+        public static Gdk.Color DecreaseLuminance(this Gdk.Color color, double decrease) => ModifyLightness(color, -decrease);
 
         /// <summary>
         /// Inputs are 0..1 per channel; hue comes back in degrees 0..360, saturation and lightness
@@ -82,15 +82,15 @@ namespace Solnerel.Rx
             return (F(0), F(8), F(4));
         }
 
-        private static (double r, double g, double b) GdkColorToRgbDouble(Color color)
+        private static (double r, double g, double b) GdkColorToRgbDouble(Gdk.Color color)
             => (color.Red / (double)ushort.MaxValue, color.Green / (double)ushort.MaxValue, color.Blue / (double)ushort.MaxValue);
 
         /// <summary>
         /// Casting truncates, so a round trip can lose one step per channel; the alpha-free Gdk
         /// colour keeps only RGB.
         /// </summary>
-        private static Color RgbDoubleToGdkColor((double r, double g, double b) rgbDouble)
-            => new Color { Red = (ushort)(rgbDouble.r * ushort.MaxValue),
+        private static Gdk.Color RgbDoubleToGdkColor((double r, double g, double b) rgbDouble)
+            => new Gdk.Color { Red = (ushort)(rgbDouble.r * ushort.MaxValue),
                            Green = (ushort)(rgbDouble.g * ushort.MaxValue),
                            Blue = (ushort)(rgbDouble.b * ushort.MaxValue) };
 
@@ -98,7 +98,7 @@ namespace Solnerel.Rx
         /// Example: a lightness of 0.95 raised by 0.1 is clamped to 1, which gives white whatever
         /// the hue.
         /// </summary>
-        private static Color ModifyLightness(Color color, double modification)
+        private static Gdk.Color ModifyLightness(Gdk.Color color, double modification)
         {
             var rgbDoubleColor = GdkColorToRgbDouble(color);
             var hslDoubleColor = RgbToHsl(rgbDoubleColor);
@@ -119,7 +119,7 @@ namespace Solnerel.Rx
         /// Saturation is changed and clamped like lightness; with saturation 0 the result is a grey
         /// of the same lightness.
         /// </summary>
-        private static Color ModifySaturation(Color color, double modification)
+        private static Gdk.Color ModifySaturation(Gdk.Color color, double modification)
         {
             var rgbDoubleColor = GdkColorToRgbDouble(color);
             var hslDoubleColor = RgbToHsl(rgbDoubleColor);

@@ -20,38 +20,49 @@ namespace Solnerel.Rx
         {
             var width = original.Width;
             var height = original.Height;
-            using (var pixmap = new Pixmap(null, width, height, Visual.BestDepth))
-            using (var gc = new Gdk.GC(pixmap))
-            using (var colormap = new Colormap(Visual.GetBestWithDepth(Visual.BestDepth), false))
+            // GTK 3 has no pixmaps or GCs: the picture is composed with pixbuf operations.
+            var result = new Pixbuf(Colorspace.Rgb, true, 8, width, height);
+
+            // Draw white background:
+            result.Fill(0xFFFFFFFF);
+
+            // Draw original Pixbuf onto the white background:
+            original.Composite(result, 0, 0, width, height, 0, 0, 1, 1, InterpType.Nearest, 255);
+
+            // Draw thick dashed, red-on-black rectangle along the border: 3 pixels wide, 1 pixel in,
+            // dashes of 4 pixels. Red dashes on black gaps stay visible on both light and dark
+            // previews.
+            const int lineWidth = 3, inset = 1, dash = 4;
+            for (int x = inset; x < width - inset; x += dash)
             {
-                // The GC and pixmap have to share one colormap so that the RgbFgColor and
-                // RgbBgColor values resolve to the same pixels.
-                pixmap.Colormap = gc.Colormap = colormap;
+                uint color = ((x - inset) / dash) % 2 == 0 ? 0xFF0000FF : 0x000000FF;
+                int dashLength = Math.Min(dash, width - inset - x);
+                FillRectangle(result, x, inset, dashLength, lineWidth, color);
+                FillRectangle(result, x, height - inset - lineWidth, dashLength, lineWidth, color);
+            }
+            for (int y = inset; y < height - inset; y += dash)
+            {
+                uint color = ((y - inset) / dash) % 2 == 0 ? 0xFF0000FF : 0x000000FF;
+                int dashLength = Math.Min(dash, height - inset - y);
+                FillRectangle(result, inset, y, lineWidth, dashLength, color);
+                FillRectangle(result, width - inset - lineWidth, y, lineWidth, dashLength, color);
+            }
 
-                // Draw white background:
-                gc.RgbFgColor = new Color(255, 255, 255);
-                pixmap.DrawRectangle(gc, true, 0, 0, width, height);    // Will use the Gpk.GC.RgbFgColor as color to draw thef rectangle in pixmap
+            // Draw our NoEncryptionPreview in the bottom right corner:
+            NoEncryptionPreview.Composite(result, width - NoEncryptionPreview.Width - 1, height - NoEncryptionPreview.Height - 1, NoEncryptionPreview.Width, NoEncryptionPreview.Height,
+                width - NoEncryptionPreview.Width - 1, height - NoEncryptionPreview.Height - 1, 1, 1, InterpType.Nearest, 255);
+            return result;
+        }
 
-                // Draw original Pixbuf onto pixmap:
-                pixmap.DrawPixbuf(gc, original, 0, 0, 0, 0, width, height, RgbDither.None, 0, 0);
-
-                // Draw thick dashed, red-on-black rectangle along the border inside pixmap:
-                gc.SetLineAttributes(3, LineStyle.DoubleDash, CapStyle.NotLast, JoinStyle.Miter);
-
-                // Red dashes on black gaps stay visible on both light and dark previews.
-                gc.RgbFgColor = new Color(255, 0, 0);
-                gc.RgbBgColor = new Color(0, 0, 0);
-
-                // This will use the Gpk.GC.RgbBgColor for the gaps between the dashes
-                // in the rectangle drawn in color defined by Gpk.GC.RgbFgColor:
-                pixmap.DrawRectangle(gc, false, 1, 1, width - 3, height - 3);
-
-                // Draw our NoEncryptionPreview onto pixmap:
-                pixmap.DrawPixbuf(gc, NoEncryptionPreview, 0, 0, width - NoEncryptionPreview.Width - 1, height - NoEncryptionPreview.Height - 1, NoEncryptionPreview.Width, NoEncryptionPreview.Height, RgbDither.None, 0, 0);
-
-                // Get a Pixbuf of the same dimensions and grab its
-                // pixels from our prepared pixmap:
-                return Pixbuf.FromDrawable(pixmap, pixmap.Colormap, 0, 0, 0, 0, width, height);
+        private static void FillRectangle(Pixbuf pixbuf, int x, int y, int width, int height, uint rgba)
+        {
+            if (width <= 0 || height <= 0 || x < 0 || y < 0 || x + width > pixbuf.Width || y + height > pixbuf.Height)
+            {
+                return;
+            }
+            using (var area = new Pixbuf(pixbuf, x, y, width, height))
+            {
+                area.Fill(rgba);
             }
         }
     }

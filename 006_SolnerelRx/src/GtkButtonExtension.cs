@@ -11,7 +11,7 @@ namespace Solnerel.Rx
         /// Insensitive is missing here, so a disabled button's label reverts to the theme's default
         /// colour.
         /// </summary>
-        private static Dictionary<StateType, Color> LabelColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> LabelColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor },
             { StateType.Prelight, MainWindow.TextOnBackgroundColor },
@@ -22,7 +22,7 @@ namespace Solnerel.Rx
         /// All values derive from the receiver's OSD background and are computed once, when the
         /// class is first used.
         /// </summary>
-        private static Dictionary<StateType, Color> BackgroundColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BackgroundColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor.IncreaseLuminance(0.1) },
             { StateType.Prelight, MainWindow.BackgroundColor.IncreaseLuminance(0.25) },
@@ -40,8 +40,8 @@ namespace Solnerel.Rx
         }
 
         private static void SetColors(this Button button,
-            Dictionary<StateType, Color> buttonLabelColors,
-            Dictionary<StateType, Color> buttonBackgroundColors)
+            Dictionary<StateType, Gdk.Color> buttonLabelColors,
+            Dictionary<StateType, Gdk.Color> buttonBackgroundColors)
         {
             if (button == null)
             {
@@ -57,7 +57,7 @@ namespace Solnerel.Rx
 
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
-                if (buttonBackgroundColors != null && buttonBackgroundColors.TryGetValue(state, out Color bgColor))
+                if (buttonBackgroundColors != null && buttonBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     button.ModifyBg(state, bgColor);
                 }
@@ -70,7 +70,7 @@ namespace Solnerel.Rx
 
                 if (label != null)
                 {
-                    if (buttonLabelColors != null && buttonLabelColors.TryGetValue(state, out Color labelColor))
+                    if (buttonLabelColors != null && buttonLabelColors.TryGetValue(state, out Gdk.Color labelColor))
                     {
                         label.ModifyFg(state, labelColor);
                     }

@@ -11,22 +11,22 @@ namespace Solnerel.Rx
         /// Only Normal has an entry; every other state falls back to the theme because the loop
         /// resets it.
         /// </summary>
-        private static Dictionary<StateType, Color> BackgroundColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BackgroundColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor.IncreaseLuminance(0.1) }
         };
 
-        private static Dictionary<StateType, Color> CheckmarkColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> CheckmarkColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor }
         };
 
-        private static Dictionary<StateType, Color> BorderColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BorderColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor }
         };
 
-        private static Dictionary<StateType, Color> LabelColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> LabelColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor },
             { StateType.Prelight, MainWindow.TextOnBackgroundColor },
@@ -43,10 +43,10 @@ namespace Solnerel.Rx
         }
 
         private static void SetColors(this CheckButton checkButton,
-            Dictionary<StateType, Color> checkButtonBackgroundColors,
-            Dictionary<StateType, Color> checkButtonCheckmarkColors,
-            Dictionary<StateType, Color> checkButtonBorderColors,
-            Dictionary<StateType, Color> checkButtonLabelColors)
+            Dictionary<StateType, Gdk.Color> checkButtonBackgroundColors,
+            Dictionary<StateType, Gdk.Color> checkButtonCheckmarkColors,
+            Dictionary<StateType, Gdk.Color> checkButtonBorderColors,
+            Dictionary<StateType, Gdk.Color> checkButtonLabelColors)
         {
             if (checkButton == null)
             {
@@ -62,7 +62,7 @@ namespace Solnerel.Rx
             // overrides set elsewhere.
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
-                if (checkButtonBackgroundColors != null && checkButtonBackgroundColors.TryGetValue(state, out Color bgColor))
+                if (checkButtonBackgroundColors != null && checkButtonBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     checkButton.ModifyBase(state, bgColor);
                 }
@@ -71,7 +71,7 @@ namespace Solnerel.Rx
                     checkButton.ModifyBase(state);
                 }
 
-                if (checkButtonCheckmarkColors != null && checkButtonCheckmarkColors.TryGetValue(state, out Color checkmarkColor))
+                if (checkButtonCheckmarkColors != null && checkButtonCheckmarkColors.TryGetValue(state, out Gdk.Color checkmarkColor))
                 {
                     checkButton.ModifyText(state, checkmarkColor);
                 }
@@ -80,7 +80,7 @@ namespace Solnerel.Rx
                     checkButton.ModifyText(state);
                 }
 
-                if (checkButtonBorderColors != null && checkButtonBorderColors.TryGetValue(state, out Color borderColor))
+                if (checkButtonBorderColors != null && checkButtonBorderColors.TryGetValue(state, out Gdk.Color borderColor))
                 {
                     checkButton.ModifyBg(state, borderColor);
                 }
@@ -91,7 +91,7 @@ namespace Solnerel.Rx
 
                 if (label != null)
                 {
-                    if (checkButtonLabelColors != null && checkButtonLabelColors.TryGetValue(state, out Color labelColor))
+                    if (checkButtonLabelColors != null && checkButtonLabelColors.TryGetValue(state, out Gdk.Color labelColor))
                     {
                         label.ModifyFg(state, labelColor);
                     }

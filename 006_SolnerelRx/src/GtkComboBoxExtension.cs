@@ -11,14 +11,14 @@ namespace Solnerel.Rx
     /// </summary>
     public static class GtkComboBoxExtension
     {
-        private static Dictionary<StateType, Color> BackgroundColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BackgroundColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor.IncreaseLuminance(0.1) },
             { StateType.Prelight, MainWindow.BackgroundColor.IncreaseLuminance(0.25) },
             { StateType.Insensitive, MainWindow.BackgroundColor.DecreaseSaturation(0.5) }
         };
 
-        private static Dictionary<StateType, Color> VSeparatorColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> VSeparatorColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor }
         };
@@ -27,14 +27,14 @@ namespace Solnerel.Rx
         /// The Insensitive arrow is darkened by 0.5 in lightness so that a disabled combo box looks
         /// dimmed.
         /// </summary>
-        private static Dictionary<StateType, Color> ArrowsColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> ArrowsColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor },
             { StateType.Prelight, MainWindow.TextOnBackgroundColor },
             { StateType.Insensitive, MainWindow.TextOnBackgroundColor.DecreaseLuminance(0.5) }
         };
 
-        private static Dictionary<StateType, Color> ActiveTextColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> ActiveTextColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor },
             { StateType.Prelight, MainWindow.TextOnBackgroundColor },
@@ -50,10 +50,10 @@ namespace Solnerel.Rx
         }
 
         private static void SetColors(this ComboBox comboBox,
-            Dictionary<StateType, Color> comboBoxBackgroundColors,
-            Dictionary<StateType, Color> comboBoxVSeparatorColors,
-            Dictionary<StateType, Color> comboBoxArrowsColors,
-            Dictionary<StateType, Color> comboBoxActiveTextColors)
+            Dictionary<StateType, Gdk.Color> comboBoxBackgroundColors,
+            Dictionary<StateType, Gdk.Color> comboBoxVSeparatorColors,
+            Dictionary<StateType, Gdk.Color> comboBoxArrowsColors,
+            Dictionary<StateType, Gdk.Color> comboBoxActiveTextColors)
         {
             if (comboBox == null)
             {
@@ -80,7 +80,7 @@ namespace Solnerel.Rx
 
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
-                if (comboBoxBackgroundColors != null && comboBoxBackgroundColors.TryGetValue(state, out Color bgColor))
+                if (comboBoxBackgroundColors != null && comboBoxBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     toggleButton?.ModifyBg(state, bgColor);
                 }
@@ -89,7 +89,7 @@ namespace Solnerel.Rx
                     toggleButton?.ModifyBg(state);
                 }
 
-                if (comboBoxVSeparatorColors != null && comboBoxVSeparatorColors.TryGetValue(state, out Color vSeparatorColor))
+                if (comboBoxVSeparatorColors != null && comboBoxVSeparatorColors.TryGetValue(state, out Gdk.Color vSeparatorColor))
                 {
                     vSeparator?.ModifyBg(state, vSeparatorColor);
                 }
@@ -98,7 +98,7 @@ namespace Solnerel.Rx
                     vSeparator?.ModifyBg(state);
                 }
 
-                if (comboBoxArrowsColors != null && comboBoxArrowsColors.TryGetValue(state, out Color arrowsColor))
+                if (comboBoxArrowsColors != null && comboBoxArrowsColors.TryGetValue(state, out Gdk.Color arrowsColor))
                 {
                     arrow?.ModifyFg(state, arrowsColor);
                 }
@@ -107,7 +107,7 @@ namespace Solnerel.Rx
                     arrow?.ModifyFg(state);
                 }
 
-                if (comboBoxActiveTextColors != null && comboBoxActiveTextColors.TryGetValue(state, out Color activeTextColor))
+                if (comboBoxActiveTextColors != null && comboBoxActiveTextColors.TryGetValue(state, out Gdk.Color activeTextColor))
                 {
                     cellView?.ModifyText(state, activeTextColor);
                 }

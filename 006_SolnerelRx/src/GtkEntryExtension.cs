@@ -11,17 +11,17 @@ namespace Solnerel.Rx
     /// </summary>
     public static class GtkEntryExtension
     {
-        private static Dictionary<StateType, Color> TextColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> TextColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor }
         };
 
-        private static Dictionary<StateType, Color> BackgroundColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BackgroundColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor.IncreaseLuminance(0.1) }
         };
 
-        private static Dictionary<StateType, Color> BorderColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BorderColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor }
         };
@@ -36,9 +36,9 @@ namespace Solnerel.Rx
         }
 
         private static void SetColors(this Entry entry,
-            Dictionary<StateType, Color> entryTextColors,
-            Dictionary<StateType, Color> entryBackgroundColors,
-            Dictionary<StateType, Color> entryBorderColors)
+            Dictionary<StateType, Gdk.Color> entryTextColors,
+            Dictionary<StateType, Gdk.Color> entryBackgroundColors,
+            Dictionary<StateType, Gdk.Color> entryBorderColors)
         {
             if (entry == null)
             {
@@ -47,7 +47,7 @@ namespace Solnerel.Rx
 
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
-                if (entryTextColors != null && entryTextColors.TryGetValue(state, out Color entryTextColor))
+                if (entryTextColors != null && entryTextColors.TryGetValue(state, out Gdk.Color entryTextColor))
                 {
                     entry.ModifyText(state, entryTextColor);
                 }
@@ -56,7 +56,7 @@ namespace Solnerel.Rx
                     entry.ModifyText(state);
                 }
 
-                if (entryBackgroundColors != null && entryBackgroundColors.TryGetValue(state, out Color entryBackgroundColor))
+                if (entryBackgroundColors != null && entryBackgroundColors.TryGetValue(state, out Gdk.Color entryBackgroundColor))
                 {
                     entry.ModifyBase(state, entryBackgroundColor);
                 }
@@ -65,7 +65,7 @@ namespace Solnerel.Rx
                     entry.ModifyBase(state);
                 }
 
-                if (entryBorderColors != null && entryBorderColors.TryGetValue(state, out Color entryBorderColor))
+                if (entryBorderColors != null && entryBorderColors.TryGetValue(state, out Gdk.Color entryBorderColor))
                 {
                     entry.ModifyBg(state, entryBorderColor);
                 }

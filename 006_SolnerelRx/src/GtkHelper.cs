@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Utilities.Device;
+using AppAndDevice;
 using Gdk;
 using Gtk;
 
@@ -32,7 +33,7 @@ namespace Solnerel.Rx
         /// Depth-first search over AllChildren, which also includes internal children. The type has
         /// to match exactly, so subclasses of T are not matched.
         /// </summary>
-        public static T FindFirstChild<T>(Container container)
+        public static T FindFirstChild<T>(this Container container)
         {
             if (container == null)
             {
@@ -62,7 +63,7 @@ namespace Solnerel.Rx
         /// Like FindFirstChild, but it walks only Children, so internal children of composite
         /// widgets are not searched.
         /// </summary>
-        public static T FindChildByName<T>(Container container, string name)
+        public static T FindChildByName<T>(this Container container, string name)
         {
             if (container == null || string.IsNullOrWhiteSpace(name))
             {
@@ -92,7 +93,7 @@ namespace Solnerel.Rx
         /// Walks up the parent chain and returns the nearest ancestor whose type is exactly T, or
         /// default when it reaches the top.
         /// </summary>
-        public static T FindFirstParent<T>(Widget widget)
+        public static T FindFirstParent<T>(this Widget widget)
         {
             if (widget == null)
             {

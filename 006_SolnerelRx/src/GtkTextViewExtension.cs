@@ -6,21 +6,21 @@ using Gtk;
 namespace Solnerel.Rx
 {
     /// <summary>
-    /// Color.Zero as the border colour gives black, since every channel is 0.
+    /// Gdk.Color.Zero as the border colour gives black, since every channel is 0.
     /// </summary>
     public static class GtkTextViewExtension
     {
-        private static Dictionary<StateType, Color> BackgroundColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BackgroundColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.BackgroundColor.IncreaseLuminance(0.1) }
         };
 
-        private static Dictionary<StateType, Color> BorderColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BorderColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
-            { StateType.Normal, Color.Zero }
+            { StateType.Normal, Gdk.Color.Zero }
         };
 
-        private static Dictionary<StateType, Color> BufferTextColorByState { get; } = new Dictionary<StateType, Color>
+        private static Dictionary<StateType, Gdk.Color> BufferTextColorByState { get; } = new Dictionary<StateType, Gdk.Color>
         {
             { StateType.Normal, MainWindow.TextOnBackgroundColor }
         };
@@ -49,7 +49,7 @@ namespace Solnerel.Rx
 
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
-                if (textViewBackgroundColors != null && textViewBackgroundColors.TryGetValue(state, out Color bgColor))
+                if (textViewBackgroundColors != null && textViewBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     textView.ModifyBase(state, bgColor);
                 }
@@ -58,7 +58,7 @@ namespace Solnerel.Rx
                     textView.ModifyBase(state);
                 }
 
-                if (textViewBorderColors != null && textViewBorderColors.TryGetValue(state, out Color borderColor))
+                if (textViewBorderColors != null && textViewBorderColors.TryGetValue(state, out Gdk.Color borderColor))
                 {
                     textView.ModifyBg(state, borderColor);
                 }
@@ -69,7 +69,7 @@ namespace Solnerel.Rx
 
                 // The null check here tests the border map, not the text map, so a null text map
                 // with a non-null border map would throw.
-                if (textViewBorderColors != null && textViewBufferTextColors.TryGetValue(state, out Color bufferTextColor))
+                if (textViewBorderColors != null && textViewBufferTextColors.TryGetValue(state, out Gdk.Color bufferTextColor))
                 {
                     textView.ModifyText(state, bufferTextColor);
                 }

@@ -1,6 +1,6 @@
 using System;
 using AppAndDevice;
-using Solnerel.Device.NativeMethods;
+using static Solnerel.Device.NativeMethods;
 using Solnerel.Types;
 
 namespace Solnerel.Rx {

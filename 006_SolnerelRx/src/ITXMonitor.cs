@@ -1,5 +1,4 @@
 using Utilities.Device;
-using Utilities.Generic;
 
 namespace Solnerel.Rx {
     /// <summary>

@@ -1,4 +1,4 @@
-using Solnerel.Device.NativeMethods;
+using static Solnerel.Device.NativeMethods;
 using Solnerel.Device.XDirect;
 
 namespace Solnerel.Rx {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Solnerel.Types;
 using Utilities.Device;
+using AppAndDevice;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;

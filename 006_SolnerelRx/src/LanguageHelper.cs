@@ -6,6 +6,7 @@ using System.Linq;
 using Solnerel.Rx.Localization;
 using Solnerel.Types;
 using Utilities.Device;
+using AppAndDevice;
 using System.Reflection;
 using System.Text;
 

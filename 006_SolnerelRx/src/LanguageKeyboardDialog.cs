@@ -4,6 +4,7 @@ using Gtk;
 using NLog;
 using Solnerel.Types;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {
@@ -247,7 +248,7 @@ namespace Solnerel.Rx
         /// </summary>
         private void Handle_VisibilityNotifyEvent(object o, VisibilityNotifyEventArgs args)
         {
-            if (args.Event.State == Gdk.VisibilityState.Unobscured || args.Event.State == Gdk.VisibilityState.PartialObscured)
+            if (args.Event.State == Gdk.VisibilityState.Unobscured || args.Event.State == Gdk.VisibilityState.Partial)
             {
                 //The window is ready to use to set or calculate the size.
                 UpdateControlsToSelectedLanguage();

@@ -7,7 +7,7 @@ namespace Solnerel.Rx
 {
     internal static class LanguageUpdateExtensions
     {
-        private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+        private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
 
         /// <summary>
         /// Walks every descendant, internal children included, and uses each widget's Name as its

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Solnerel.Device.SharedResources;
+using static Solnerel.Device.SharedResources;
 using Solnerel.Types;
 
 namespace Solnerel.Rx

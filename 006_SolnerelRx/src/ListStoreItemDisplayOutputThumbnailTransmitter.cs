@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Solnerel.Types;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

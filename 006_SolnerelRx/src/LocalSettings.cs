@@ -11,6 +11,8 @@ namespace Solnerel.Rx
         public AnalogAudioOutSettings AnalogAudioOutSettings { get; set; }
         [DataMember]
         public AnalogAudioInSettings AnalogAudioInSettings { get; set; }
+        [DataMember]
+        public MonitorSettings[] MonitorsSettings { get; set; }
 
         /// <summary>
         /// Null-safe equality: two nulls are equal, one null is unequal, otherwise member-wise
@@ -78,6 +80,7 @@ namespace Solnerel.Rx
         {
             obj.AnalogAudioOutSettings = AnalogAudioOutSettings;
             obj.AnalogAudioInSettings = AnalogAudioInSettings;
+            obj.MonitorsSettings = MonitorsSettings;
             return obj;
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using AppAndDevice;
-using ExiO3Shared.OSD;
 using Solnerel.Device;
 using Solnerel.KeepAlive;
 using Solnerel.ServiceInterface;
@@ -14,15 +13,11 @@ using Solnerel.WebServiceModel;
 using Solnerel.WebServiceHost.Utils;
 using Gdk;
 using Gtk;
-using KVM.Lib.Home;
-using KVM.Lib.Logging;
-using KVM.Lib.Util;
 using Mono.Unix;
 using ServiceStack;
 using ServiceStack.OrmLite;
 using Pango;
 using Utilities.Internal.Shared;
-using ExiO3Shared;
 
 namespace Solnerel.Rx
 {
@@ -40,7 +35,7 @@ namespace Solnerel.Rx
 		private Gtk.Image LoginWindow_Image_User;
 		private Button LoginWindow_Button_Login;
 		private CheckButton LoginWindow_CheckBox_Domain;
-		private ComboBox LoginWindow_Combobox_Domain;
+		private ComboBoxText LoginWindow_Combobox_Domain;
 		private Entry LoginWindow_Entry_Password;
 		private Entry LoginWindow_Entry_UserName;
 		private HBox LoginWindow_HBox_Localization;
@@ -194,8 +189,8 @@ namespace Solnerel.Rx
 							// connection factory is registered, db is null and this line throws on
 							// the worker thread.
 							domainList = db.Select<ServiceStack.Auth.UserAuth>()
-										   .Where(p => p.UserName.IsDomainUser())
-										   ?.Select(x => x.UserName.DomainNameFragment())
+										   .Where(p => ADUtils.IsDomainUser(p.UserName))
+										   ?.Select(x => ADUtils.DomainNameFragment(x.UserName))
 										   ?.Distinct()
 										   ?? new List<string>();
 						}
@@ -581,7 +576,6 @@ namespace Solnerel.Rx
 			Title = Catalog.GetString("LoginWindow");
 			WindowPosition = WindowPosition.Center;
 			Resizable = false;
-			AllowGrow = false;
 			Decorated = false;
 
 			LoginWindow_Alignment_Center = new Gtk.Alignment(0.5f, 0.5f, 0f, 0f);
@@ -669,7 +663,7 @@ namespace Solnerel.Rx
 			domainCheckBoxChild.XOptions = AttachOptions.Fill;
 			domainCheckBoxChild.YOptions = AttachOptions.Fill;
 
-			LoginWindow_Combobox_Domain = ComboBox.NewText();
+			LoginWindow_Combobox_Domain = new ComboBoxText();
 			LoginWindow_Combobox_Domain.Name = "LoginWindow_Combobox_Domain";
 			LoginWindow_Table_Login.Add(LoginWindow_Combobox_Domain);
 			Table.TableChild domainComboBoxChild = (Table.TableChild)LoginWindow_Table_Login[LoginWindow_Combobox_Domain];
@@ -833,7 +827,7 @@ namespace Solnerel.Rx
 						using (var db = UserDatabase.Container?.TryResolve<ServiceStack.Data.IDbConnectionFactory>()?.OpenDbConnection())
 						{
 							var user = db.Select<ServiceStack.Auth.UserAuth>()
-										   .Where(p => p.UserName.IsDomainUser())
+										   .Where(p => ADUtils.IsDomainUser(p.UserName))
 										   .FirstOrDefault(p => p.UserName.ToUpperInvariant() == account.ToUpperInvariant());
 
 							if (user != null)

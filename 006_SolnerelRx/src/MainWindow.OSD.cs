@@ -6,28 +6,20 @@ using System.IO;
 using System.Linq;
 
 using AppAndDevice;
-using AppAndDevice.Collection;
 
 using Gdk;
-using GdkHelpers;
 
 using GLib;
 
 using Gtk;
-using GtkHelpers;
+using Drag = Gtk.Drag;
 
 using KVMClient;
 
 using Solnerel.KeepAlive;
 using Solnerel.ServiceInterface;
-using Solnerel.QUALETRO;
 using Solnerel.Types;
-using Solnerel.Types.RxDynamicRouter;
-using Solnerel.Types.Modes.Switching;
-using Solnerel.Types.Management;
 
-using QUALETRO.WebServiceHost.Utils;
-using StringHelper = Utilities.Device.StringHelper;
 
 namespace Solnerel.Rx
 {
@@ -116,7 +108,7 @@ namespace Solnerel.Rx
         /// </summary>
         private bool TryGetIterByStreamId(StreamId streamIdToFind, out TreeIter treeIter)
         {
-            TreeModel liststore = OSD_Iconview_Streams.Model;
+            ITreeModel liststore = OSD_Iconview_Streams.Model;
             bool returnValue = false;
             if (liststore.GetIterFirst(out treeIter)) //We put the found TreeIter in the correct out variable.
             {
@@ -385,7 +377,7 @@ namespace Solnerel.Rx
         {
             if (sender is TreeSelection selection)
             {
-                if (selection.GetSelected(out TreeModel model, out TreeIter iter))
+                if (selection.GetSelected(out ITreeModel model, out TreeIter iter))
                 {
                     object obj = model.GetValue(iter, 0);
                     if (obj is USBDeviceInfo device)
@@ -453,7 +445,7 @@ namespace Solnerel.Rx
                                 {
                                     // Counts a transmitter as available only while it is present
                                     // and either responding or quick booting.
-                                    bool availableStatusValue = info.IsPresent && (info.Responsiveness == UnitResponsiveness.Responding || info.Responsiveness == UnitResponsiveness.QuickBooting);
+                                    bool availableStatusValue = info.IsPresent && (info.Responsiveness == UnitResponsiveness.Responsive || info.Responsiveness == UnitResponsiveness.SlowToRespond);
                                     if (info.Name != textValue)
                                     {
                                         liststore.SetValue(txTreeIter, 1, info.Name);
@@ -601,7 +593,7 @@ namespace Solnerel.Rx
             return usbAudioDevices.Any() == false;
         }
 
-        private void RendererStreamNameForIconview(CellLayout cell_layout, CellRenderer cell, TreeModel tree_model, TreeIter iter)
+        private void RendererStreamNameForIconview(ICellLayout cell_layout, CellRenderer cell, ITreeModel tree_model, TreeIter iter)
         {
             object obj = tree_model.GetValue(iter, 2);
             if (obj is string text)
@@ -610,7 +602,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private void RendererPixbufForIconview(CellLayout cell_layout, CellRenderer cell, TreeModel tree_model, TreeIter iter)
+        private void RendererPixbufForIconview(ICellLayout cell_layout, CellRenderer cell, ITreeModel tree_model, TreeIter iter)
         {
             object obj = tree_model.GetValue(iter, 3);
             if (obj is byte[] bytes)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Gtk;
-using ControlLibrary.GtkUtils.Extensions;
 
 namespace Solnerel.Rx
 {
@@ -23,7 +22,7 @@ namespace Solnerel.Rx
         /// Build must run before Configure and before any field is touched, because it creates
         /// every widget this constructor uses.
         /// </summary>
-        public MessageDialog(Window windowParent, string title, string description, string details = null, MessageType type = MessageType.Info, ButtonsType buttons = ButtonsType.Close) : base (windowParent, title, description, details, type, buttons)
+        public MessageDialog(Window windowParent, string title, string message, string secondaryMessage = null, MessageType type = MessageType.Info, ButtonsType buttons = ButtonsType.Close) : base (windowParent, title, message, secondaryMessage, type, buttons)
         {
             Build();
             Configure(MessageDialog_ButtonBox, MessageDialog_Label_WindowTitle);
@@ -36,10 +35,10 @@ namespace Solnerel.Rx
             }
 
             // The description replaces the translatable placeholder text set in Build.
-            MessageDialog_Label_Description.Text = description;
+            MessageDialog_Label_Description.Text = message;
 
             var windowHeight = 0;
-            if ( string.IsNullOrWhiteSpace(details) )
+            if ( string.IsNullOrWhiteSpace(secondaryMessage) )
             {
                 // NoShowAll keeps a later ShowAll from making the empty expander visible again,
                 // and zero padding stops the hidden row from leaving a gap above the buttons.
@@ -50,7 +49,7 @@ namespace Solnerel.Rx
             }
             else
             {
-                MessageDialog_TextView.Buffer.Text = details;
+                MessageDialog_TextView.Buffer.Text = secondaryMessage;
                 // A collapsed expander adds its label height, one VBox spacing gap and padding on
                 // both sides; with the label's 20 request, spacing 6 and padding 10 that is 20 + 6
                 // + 20 = 46 pixels.
@@ -124,7 +123,6 @@ namespace Solnerel.Rx
             WindowPosition = WindowPosition.Center;
             // AllowShrink lets the window drop below its default size, which the resize in the
             // constructor needs when details are absent.
-            AllowShrink = true;
             Decorated = false;
 
             MessageDialog_Frame = new Frame();

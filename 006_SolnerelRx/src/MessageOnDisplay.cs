@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using Solnerel.Device.NativeMethods;
+using static Solnerel.Device.NativeMethods;
 using Solnerel.Device.XDirect;
 using Solnerel.Types;
 using Utilities.Device;
 
 namespace Solnerel.Rx
 {
-    public class MessageOnDisplay : IMessageOnDisplay
+    public class MessageOnDisplay
     {
         private static readonly Log4NetExt Log = new Log4NetExt(log4net.LogManager.GetLogger(typeof(MessageOnDisplay)));
         private readonly int portIndex;

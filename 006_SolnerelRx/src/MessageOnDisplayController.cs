@@ -4,6 +4,7 @@ using Solnerel.Types;
 using Nito.AsyncEx.Synchronous;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 using static Solnerel.Device.NativeMethods;
 using Xmsl_4Byte = System.UInt32;
 

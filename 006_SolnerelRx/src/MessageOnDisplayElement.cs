@@ -1,6 +1,7 @@
 using NLog;
 using System;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

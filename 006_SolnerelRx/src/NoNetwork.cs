@@ -9,7 +9,7 @@ namespace Solnerel.Rx {
         /// <summary>
         /// The image path is taken from the program's local image folder.
         /// </summary>
-        private static readonly string NoNetworkSplashScreenPath = Path.Combine(LocalImageDir, "no_network.gif");
+        private static readonly string NoNetworkSplashScreenPath = System.IO.Path.Combine(LocalImageDir, "no_network.gif");
 
         public NoNetwork() : base(NoNetworkSplashScreenPath, false)
         {

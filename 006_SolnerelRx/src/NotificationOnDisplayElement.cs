@@ -1,6 +1,7 @@
 using NLog;
 using System.Linq;
 using Utilities.Device;
+using AppAndDevice;
 using Solnerel.Types;
 using Xmsl_MonotonicTimeUsec = System.UInt64;
 

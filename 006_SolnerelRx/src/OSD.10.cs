@@ -106,7 +106,7 @@ namespace Solnerel.Rx
             // Point-to-point recovery runs only when a transmitter was found outside the subnet at
             // a link-local (169.x) address and is not responding; otherwise a normal connect is
             // attempted.
-            if (Receiver.IsPointToPointModeEnabled && monitor.P2PTXFoundOutOfSubnet && !monitor.P2PAddressOfTXOutOfSubnet.IsNullOrEmpty() && monitor.P2PAddressOfTXOutOfSubnet.StartsWith("169.") && monitor.P2PSnapshotfTXOutOfSubnet?.Responsiveness == KVMClient.UnitResponsiveness.NotResponding)
+            if (Receiver.IsPointToPointModeEnabled && monitor.P2PTXFoundOutOfSubnet && !monitor.P2PAddressOfTXOutOfSubnet.IsNullOrEmpty() && monitor.P2PAddressOfTXOutOfSubnet.StartsWith("169.") && monitor.P2PSnapshotfTXOutOfSubnet?.Responsiveness == KVMClient.UnitResponsiveness.InError)
             {
                 MessageDialog messageDialog = new MessageDialog(this, StringHelper.LoadString("RefreshConnection_Title"), StringHelper.LoadString("RefreshConnection_Description"), null, Gtk.MessageType.Info, Gtk.ButtonsType.Ok);
                 // The dialog is modal, so activation starts only after the user dismisses it.
@@ -115,7 +115,7 @@ namespace Solnerel.Rx
             }
             else
             {
-                OSD_Treeview_TxList.Selection.GetSelected(out Gtk.TreeModel model, out Gtk.TreeIter iter);
+                OSD_Treeview_TxList.Selection.GetSelected(out Gtk.ITreeModel model, out Gtk.TreeIter iter);
                 // With no selection, model may be null and selectedItem becomes null; Connect then
                 // decides how to fail, and the error path copes with a null name.
                 IConnectableItem selectedItem = model?.GetValue(iter, (int)ListStoreColumnIndex.IConnectableItem) as IConnectableItem;
@@ -151,7 +151,7 @@ namespace Solnerel.Rx
                 TXMonitor monitor = Receiver.TransmitterMonitor;
                 // Same point-to-point recovery test as the connect button, so both buttons take
                 // the same path for an unreachable link-local transmitter.
-                if (Receiver.IsPointToPointModeEnabled && monitor.P2PTXFoundOutOfSubnet && !monitor.P2PAddressOfTXOutOfSubnet.IsNullOrEmpty() && monitor.P2PAddressOfTXOutOfSubnet.StartsWith("169.") && monitor.P2PSnapshotfTXOutOfSubnet?.Responsiveness == KVMClient.UnitResponsiveness.NotResponding)
+                if (Receiver.IsPointToPointModeEnabled && monitor.P2PTXFoundOutOfSubnet && !monitor.P2PAddressOfTXOutOfSubnet.IsNullOrEmpty() && monitor.P2PAddressOfTXOutOfSubnet.StartsWith("169.") && monitor.P2PSnapshotfTXOutOfSubnet?.Responsiveness == KVMClient.UnitResponsiveness.InError)
                 {
                     MessageDialog messageDialog = new MessageDialog(this, StringHelper.LoadString("RefreshConnection_Title"), StringHelper.LoadString("RefreshConnection_Description"), null, Gtk.MessageType.Info, Gtk.ButtonsType.Ok);
                     messageDialog.Run();
@@ -188,7 +188,7 @@ namespace Solnerel.Rx
                 foreach (IPV4Network network in networksToScan)
                 {
                     int networkAddress = 0;
-                    if (KVMClient.IPV4Address.TryParse(network.IPAddress, ref networkAddress))
+                    if (KVMClient.IPV4Address.TryParse(network.IPAddress, out networkAddress))
                     {
                         int hostMask = KVMClient.IPV4Address.CreateHostMask(32 - network.NetmaskBitCount);
                         int networkMask = ~hostMask;

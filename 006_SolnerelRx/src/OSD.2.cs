@@ -5,13 +5,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using AppAndDevice;
-using Solnerel.Apps.RemoteManager;
 using Solnerel.Types;
 using Gtk;
 using Pango;
 using Utilities.Device;
 using Window = Gtk.Window;
-using Solnerel.Rx.GtkService;
 
 namespace Solnerel.Rx
 {
@@ -31,12 +29,12 @@ namespace Solnerel.Rx
                 {
                     if (OSD_Combobox_Headphone.Model.DoesIterExist(s))
                     {
-                        OSD_Combobox_Headphone.RemoveText(OSD_Combobox_Headphone.Model.GetIterPosition(s));
+                        OSD_Combobox_Headphone.Remove(OSD_Combobox_Headphone.Model.GetIterPosition(s));
                     }
 
                     if (OSD_Combobox_Lineout.Model.DoesIterExist(s))
                     {
-                        OSD_Combobox_Lineout.RemoveText(OSD_Combobox_Lineout.Model.GetIterPosition(s));
+                        OSD_Combobox_Lineout.Remove(OSD_Combobox_Lineout.Model.GetIterPosition(s));
                     }
                 }
 
@@ -44,7 +42,7 @@ namespace Solnerel.Rx
                 {
                     if (OSD_Combobox_BackchannelDestination.Model.DoesIterExist(s))
                     {
-                        OSD_Combobox_BackchannelDestination.RemoveText(OSD_Combobox_BackchannelDestination.Model.GetIterPosition(s));
+                        OSD_Combobox_BackchannelDestination.Remove(OSD_Combobox_BackchannelDestination.Model.GetIterPosition(s));
                     }
                 }
 
@@ -92,7 +90,7 @@ namespace Solnerel.Rx
             var treeView = new TreeView(listStore);
             treeView.Selection.Changed += OnTreeViewUsbSelectionChanged;
             treeView.Selection.Mode = SelectionMode.Single;
-            treeView.AppendColumn(StringHelper.LoadString("GetLogs_ListTitle"), cellRenderer, RenderUsbName);
+            treeView.AppendColumn(StringHelper.LoadString("GetLogs_ListTitle"), cellRenderer, new CellLayoutDataFunc(RenderUsbName));
 
             // UpdateListStore returns true when no USB drive was found, so the prompt tells the
             // user to insert one instead of choosing one.
@@ -288,11 +286,6 @@ namespace Solnerel.Rx
             UpdateStreamSelectionButton();
         }
 
-        protected async void OnConnectButtonClicked(object sender, EventArgs e)
-        {
-            await ConnectButtonClickedAsync().ConfigureAwait(false);
-        }
-
         protected void OnConnectDynamicButtonClicked(object sender, EventArgs e)
         {
             if (OSD_Iconview_Streams.SelectedItems.Length != 0)
@@ -320,7 +313,7 @@ namespace Solnerel.Rx
             UpdateAuthenticationControls();
             UpdateLanguageControls();
 
-            Receiver.LogoutUser();
+            Receiver.LogoutUser(true);
         }
 
         protected void OnPointToPointRebootTxButtonClicked(object sender, EventArgs e)
@@ -364,11 +357,6 @@ namespace Solnerel.Rx
                 // Reboot receiver
                 DeviceHelper.ExecuteProcess("/usr/local/bin/SolvitraReboot", string.Empty);
             }
-        }
-
-        protected async void OnRefreshConnectionButtonClicked(object sender, EventArgs e)
-        {
-            await RefreshConnectionButtonClicked().ConfigureAwait(false);
         }
 
         protected override void OnDestroyed()

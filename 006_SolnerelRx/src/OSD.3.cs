@@ -1,22 +1,15 @@
 using Solnerel.Types;
 using KVM.Types;
-using KVM.WebServiceModel;
 using ServiceStack;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using KVMClient.Model;
-using KVMClient.Model.SettingsRequest;
 using Utilities.Device;
 
 namespace Solnerel.Rx
 {
 	public partial class OSD : MainWindow
 	{
-		private DragDropMainWindow dragDropMainWindowAggregation;
-		private bool aggregationConfigInProgress;
-		private IConnectableItem editingConnectableItem;
-
 		/// <summary>
 		/// Applies the aggregation, i.e. connecting to the multiple transmitters
 		/// </summary>
@@ -35,7 +28,7 @@ namespace Solnerel.Rx
 				var model = OSD_Treeview_TxList.Model.GetSubModel<Gtk.ListStore>();
 				if (TryGetIterByConnectableItem(editingConnectableItem, out var iter))
 				{
-					var itemDetails = model.GetValue(iter, (int)ListStoreColumns.ItemDetails) as ListStoreItemDetailsAggregation;
+					var itemDetails = model.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) as ListStoreItemDetailsAggregation;
 					editingItemMapping = itemDetails?.Mapping;
 				}
 				// The connected reference is grabbed before the aggregation is removed, so
@@ -296,17 +289,17 @@ namespace Solnerel.Rx
 		/// item info, for aggregations while an aggregation is being configured, and in
 		/// point-to-point mode for aggregations whose mapping still holds the default auto uuid.
 		/// </summary>
-		private bool FilterTree(Gtk.TreeModel model, Gtk.TreeIter iter)
+		private bool FilterTree(Gtk.ITreeModel model, Gtk.TreeIter iter)
 		{
 			var filter = latestReceiverSettings.FilterSourcesList;
 			// With FilterSourcesList.None every row passes the mode filter. Other filter modes
 			// decide per row below.
 			var show = filter == FilterSourcesList.None;
 
-			if (!(model.GetValue(iter, (int)ListStoreColumns.ItemInfo) is ListStoreItemInfo info) ||
+			if (!(model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) is ListStoreItemInfo info) ||
 				aggregationConfigInProgress && info is ListStoreItemInfoAggregation ||
 				Receiver.IsPointToPointModeEnabled &&
-				model.GetValue(iter, (int)ListStoreColumns.ItemDetails) is ListStoreItemDetailsAggregation aggregationDetails &&
+				model.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) is ListStoreItemDetailsAggregation aggregationDetails &&
 				aggregationDetails.Mapping.ContainDefaultAutoUuid())
 			{
 				return false;
@@ -348,7 +341,7 @@ namespace Solnerel.Rx
 					filteringTransmitterInfos = new[] { transmitterInfo };
 					break;
 				}
-				case ListStoreItemInfoAggregation _ when (model.GetValue(iter, (int)ListStoreColumns.ItemDetails) is ListStoreItemDetailsAggregation details):
+				case ListStoreItemInfoAggregation _ when (model.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) is ListStoreItemDetailsAggregation details):
 				{
 					// An aggregation counts as free only if none of its transmitters has a
 					// receiver connected, unless it is the item currently connected.
@@ -375,7 +368,7 @@ namespace Solnerel.Rx
 
 				usernameFilter = uuidList.Any(u => u.IndexOf(OSD_Entry_Search.Text, StringComparison.CurrentCultureIgnoreCase) > -1);
 				ipFilter = ipList.Any(i => i?.IndexOf(OSD_Entry_Search.Text, StringComparison.CurrentCultureIgnoreCase) > -1);
-				connectedUsernameFilter = connectedUsernameList.Any(u => u.ContainsIgnoreCase(OSD_Entry_Search.Text));
+				connectedUsernameFilter = connectedUsernameList.Any(u => u?.IndexOf(OSD_Entry_Search.Text, StringComparison.CurrentCultureIgnoreCase) > -1);
 			}
 
 			bool accepted = nameFilter || usernameFilter || ipFilter || connectedUsernameFilter;
@@ -383,15 +376,15 @@ namespace Solnerel.Rx
 			return accepted && show;
 		}
 
-		private bool FilterIconview(Gtk.TreeModel model, Gtk.TreeIter iter)
+		private bool FilterIconview(Gtk.ITreeModel model, Gtk.TreeIter iter)
 		{
-			var show = (bool)model.GetValue(iter, (int)ListStoreStreamsColumns.ShowStream);
+			var show = (bool)model.GetValue(iter, (int)StreamsListStoreColumnIndex.TransmitterIsConnectable);
 
 			// Rows already hidden through the ShowStream column stay hidden whatever the search
 			// text is. The search can only narrow the set further.
 			if (show && !string.IsNullOrWhiteSpace(OSD_Entry_SearchStreams?.Text))
 			{
-				var name = model.GetValue(iter, (int)ListStoreStreamsColumns.Description) as string;
+				var name = model.GetValue(iter, (int)StreamsListStoreColumnIndex.StreamName) as string;
 				show = name?.IndexOf(OSD_Entry_SearchStreams.Text, StringComparison.CurrentCultureIgnoreCase) > -1;
 			}
 
@@ -412,7 +405,7 @@ namespace Solnerel.Rx
 			column.Title = StringHelper.LoadString("ActiveKey");
 
 			column.PackStart(cellRenderer, false);
-			column.SetCellDataFunc(cellRenderer, RenderOSDKey);
+			column.SetCellDataFunc(cellRenderer, new Gtk.CellLayoutDataFunc(RenderOSDKey));
 
 			OSD_Treeview_ActiveKey.AppendColumn(column);
 			OSD_Treeview_ActiveKey.Model = listStore;
@@ -433,23 +426,23 @@ namespace Solnerel.Rx
 			{
 				if (OSD_Treeview_TxList.GetPathAtPos(args.X, args.Y, out var path, out var column) && OSD_Treeview_TxList.Model.GetIter(out var iter, path))
 				{
-					if (OSD_Treeview_TxList.Model.GetValue(iter, (int)ListStoreColumns.ConnectableItem) is IConnectableItem connectableItem &&
-						OSD_Treeview_TxList.Model.GetValue(iter, (int)ListStoreColumns.ItemInfo) is ListStoreItemInfo info &&
+					if (OSD_Treeview_TxList.Model.GetValue(iter, (int)ListStoreColumnIndex.IConnectableItem) is IConnectableItem connectableItem &&
+						OSD_Treeview_TxList.Model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) is ListStoreItemInfo info &&
 						connectableItem != null)
 					{
 						// Each tooltip zone is found from the x range of a cell renderer inside
 						// the same column. The checks run in the order information, user,
 						// shortcut, name, so where ranges overlap, the earlier zone wins.
-						var cellWidthRenderer = column.CellRenderers.ElementAtOrDefault((int)TreeViewColumnCellRenderer.TransmitterInformation);
+						var cellWidthRenderer = column.Cells.ElementAtOrDefault((int)ItemInfoRendererIndex.Availability);
 						column.CellGetPosition(cellWidthRenderer, out var xPosOfCurrentRendererForWidth, out var widthOfCurrentRendererForWidth);
 
-						var cellNameRenderer = column.CellRenderers.ElementAtOrDefault((int)TreeViewColumnCellRenderer.TransmitterName);
+						var cellNameRenderer = column.Cells.ElementAtOrDefault((int)ItemInfoRendererIndex.Name);
 						column.CellGetPosition(cellNameRenderer, out var xPosOfCurrentRendererForName, out var widthOfCurrentRendererForName);
 
-						var cellShortcutRenderer = column.CellRenderers.ElementAtOrDefault((int)TreeViewColumnCellRenderer.ShortcutKey);
+						var cellShortcutRenderer = column.Cells.ElementAtOrDefault((int)ItemInfoRendererIndex.KeyCombination);
 						column.CellGetPosition(cellShortcutRenderer, out var xPosOfCurrentRendererForShortcut, out var widthOfCurrentRendererForShortcut);
 
-						var cellUserRenderer = column.CellRenderers.ElementAtOrDefault((int)TreeViewColumnCellRenderer.User);
+						var cellUserRenderer = column.Cells.ElementAtOrDefault((int)ItemInfoRendererIndex.UserName);
 						column.CellGetPosition(cellUserRenderer, out var xPosOfCurrentRendererForUser, out var widthOfCurrentRendererForUser);
 
 						if (xPosOfCurrentRendererForWidth < args.X && args.X < xPosOfCurrentRendererForWidth + widthOfCurrentRendererForWidth)
@@ -517,9 +510,9 @@ namespace Solnerel.Rx
 							// computed as the width of the first column plus (index - 1)
 							// equal-width columns. For example, a first column of 300 and a width
 							// of 120 put index 2 at 420 to 540.
-							if (column.CellRenderers.Length == 1)
+							if (column.Cells.Length == 1)
 							{
-								var cellAggregationWidthRenderer = column.CellRenderers[0];
+								var cellAggregationWidthRenderer = column.Cells[0];
 								column.CellGetPosition(cellAggregationWidthRenderer, out _, out var aggregationColumnWidth);
 
 								// Get position in MultiView TreeViewColumn and check whether the mouse x position is within the area of the list store column

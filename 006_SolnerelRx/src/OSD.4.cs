@@ -4,22 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AppAndDevice;
-using AppAndDevice.KeepAliveService;
 using Solnerel.Device;
 using Solnerel.KeepAlive;
-using ExtioProject.Extio4_DeviceSupport;
 using Gdk;
 using Gtk;
-using QUALETRO.WebServiceHost.Utils;
 using Utilities.Device;
 using EventArgs = System.EventArgs;
 using Key = Gdk.Key;
 using GLib;
-using ServiceStack.Service;
 using Solnerel.Types;
 using Utilities;
 using Action = System.Action;
-using KVMWebServiceModel;
 using System.Diagnostics;
 using System.Xml.Linq;
 
@@ -324,7 +319,7 @@ namespace Solnerel.Rx
 
             // The Audio row always sorts before every other row. The rest are ordered by
             // description, ignoring case, and null descriptions compare as the smallest.
-            store.SetSortFunc(2, delegate(TreeModel model, TreeIter a, TreeIter b)
+            store.SetSortFunc(2, delegate(ITreeModel model, TreeIter a, TreeIter b)
             {
                 var textA = model.GetValue(a, 2) as string;
                 var textB = model.GetValue(b, 2) as string;
@@ -506,7 +501,7 @@ namespace Solnerel.Rx
 
         private void LanguageHelper_LanguageChanged(object sender, EventArgs e)
         {
-            UIManager.ScheduleOnMainThread(RebuildOSD);
+            UIManager.ScheduleOnMainThread(UpdateControls);
         }
 
         private void OnListStoreItemChanged(object sender, ConnectableItemChangedEventArgs e)
@@ -693,8 +688,8 @@ namespace Solnerel.Rx
                     {
                         if (zipPath != null)
                         {
-                            var filename = Path.GetFileName(zipPath);
-                            var destPath = Path.Combine("/media/usb-drive-getlogs/", filename);
+                            var filename = System.IO.Path.GetFileName(zipPath);
+                            var destPath = System.IO.Path.Combine("/media/usb-drive-getlogs/", filename);
 
                             File.Copy(zipPath, destPath, true);
                             Log.Debug($"{filename} copied to USB drive root.", nameof(USBDeviceGetLogsReady));

@@ -2,13 +2,11 @@ using Solnerel.Device;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Solnerel.ServiceInterface.DataModel;
 using Solnerel.Types;
 using Gdk;
 using Gtk;
 using KVM.Types;
 using KVMClient;
-using QUALETRO.WebServiceHost.Utils;
 using Pango;
 
 namespace Solnerel.Rx
@@ -161,7 +159,7 @@ namespace Solnerel.Rx
                         this.OSD_Checkbutton_DisablePowerButton.Active = updatedCommonSettings.DisablePowerButton;
                         // If no index matches the policy the combo box keeps its previous
                         // selection.
-                        foreach (KeyValuePair<int, PowerRecoveryPolicy> indexToPolicy in this.powerRecoveryPoliciesByIndex)
+                        foreach (KeyValuePair<int, PowerRecoveryPolicy> indexToPolicy in powerRecoveryPoliciesByIndex)
                         {
                             if (updatedCommonSettings.PowerRecoveryPolicy == indexToPolicy.Value)
                             {
@@ -192,9 +190,9 @@ namespace Solnerel.Rx
                         this.OSD_SpinButton_MonitorPowerSavingDelay.Value = updatedReceiverSettings.MonitorPowerSavingDelay;
 
                         // Audio
-                        this.OSD_Combobox_RxHeadphoneAudioSource.Active = this.audioOutputSourceComboBoxItemCollection.FindComboboxActiveIndexFrom(updatedReceiverSettings.HeadphoneAudioSource);
-                        this.OSD_Combobox_RxLineOutAudioSource.Active = this.audioOutputSourceComboBoxItemCollection.FindComboboxActiveIndexFrom(updatedReceiverSettings.LineoutAudioSource);
-                        foreach (KeyValuePair<int, RxBackChannelAudioSource> indexToAudioSource in this.backChannelAudioSourcesByIndex)
+                        this.OSD_Combobox_RxHeadphoneAudioSource.Active = audioOutputSourceComboBoxItemCollection.FindComboboxActiveIndexFrom(updatedReceiverSettings.HeadphoneAudioSource);
+                        this.OSD_Combobox_RxLineOutAudioSource.Active = audioOutputSourceComboBoxItemCollection.FindComboboxActiveIndexFrom(updatedReceiverSettings.LineoutAudioSource);
+                        foreach (KeyValuePair<int, RxBackChannelAudioSource> indexToAudioSource in backChannelAudioSourcesByIndex)
                         {
                             if (updatedReceiverSettings.AudioBackChannel == indexToAudioSource.Value)
                             {
@@ -283,18 +281,18 @@ namespace Solnerel.Rx
             // added.
             if (interfaceInformations.OperationalStatus == OperationalStatus.Up)
             {
-                labelText = cachedOSDStrings[S.NetworkInfo_Connected] + Environment.NewLine +
-                               cachedOSDStrings[S.NetworkInfo_IPv4Address] + ": " + interfaceInformations.Ipv4Address?.ToString();
+                labelText = cachedOSDStrings["NetworkInfo_Connected"] + Environment.NewLine +
+                               cachedOSDStrings["NetworkInfo_IPv4Address"] + ": " + interfaceInformations.Ipv4Address?.ToString();
             }
             else if (interfaceInformations.OperationalStatus == OperationalStatus.Down)
             {
-                labelText = cachedOSDStrings[S.NetworkInfo_Disconnected];
+                labelText = cachedOSDStrings["NetworkInfo_Disconnected"];
             }
 
             if (interfaceInformations.EthernetPort != EthernetPort.None)
             {
                 // Any port other than RJ45 is reported as SFP.
-                string ethernetPort = (ethernetInterfaceInformations.FirstOrDefault(eii => eii?.InUse ?? false)?.EthernetPort == EthernetPort.RJ45) ? cachedOSDStrings[S.NetworkInfo_RJ45Active] : cachedOSDStrings[S.NetworkInfo_SFPActive];
+                string ethernetPort = (ethernetInterfaceInformations.FirstOrDefault(eii => eii?.InUse ?? false)?.EthernetPort == EthernetPort.RJ45) ? cachedOSDStrings["NetworkInfo_RJ45Active"] : cachedOSDStrings["NetworkInfo_SFPActive"];
                 labelText += Environment.NewLine + ethernetPort;
             }
 
@@ -371,7 +369,7 @@ namespace Solnerel.Rx
             this.hideNotificationValueByHideNotificationWindow[HideNotificationWindow.Logout] = true;
         }
 
-        private void RenderItemAvailability(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderItemAvailability(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             var renderer = cell as CellRendererPixbuf;
             if (model.GetValue(iter, 1) is ListStoreItemInfo itemInfo)
@@ -389,7 +387,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private void RenderTxListThumbnail(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderTxListThumbnail(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             CellRendererPixbuf renderer = cell as CellRendererPixbuf;
             TreeViewColumn column = cell_layout as TreeViewColumn;
@@ -398,7 +396,7 @@ namespace Solnerel.Rx
             int columnIndex = OSD_Treeview_TxList.GetColumnIndex(column);
             // Tree view columns and list store columns do not line up one to one, so the view
             // index is converted before reading the model.
-            int listStoreIndex = this.ConvertTreeViewColumnIndexToListStoreIndex(columnIndex);
+            int listStoreIndex = ConvertTreeViewColumnIndexToListStoreIndex(columnIndex);
 
             if (model.GetValue(iter, listStoreIndex) is ListStoreItemDisplayOutputThumbnail thumbnailItem)
             {
@@ -494,7 +492,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private void RenderUsbName(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderUsbName(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             var renderer = cell as CellRendererText;
             if (model.GetValue(iter, 0) is Solnerel.Types.USBDeviceInfo usbInfo)
@@ -506,7 +504,7 @@ namespace Solnerel.Rx
             renderer.Text = null;
         }
 
-        private void RenderItemName(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderItemName(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             if (model.GetValue(iter, 1) is ListStoreItemInfo itemInfo)
             {
@@ -536,7 +534,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private void RenderKeyCombination(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderKeyCombination(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             if (model.GetValue(iter, 1) is ListStoreItemInfo itemInfo)
             {
@@ -553,7 +551,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private void RenderConnectedUsername(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderConnectedUsername(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             var renderer = cell as CellRendererText;
 
@@ -586,7 +584,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private void RenderOSDKey(CellLayout cell_layout, CellRenderer cell, TreeModel model, TreeIter iter)
+        private void RenderOSDKey(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             object obj = model.GetValue(iter, 0);
 
@@ -655,7 +653,7 @@ namespace Solnerel.Rx
             // sides stay in step.
             if (applyResults.All(r => r.IsSuccess))
             {
-                applyResults.Add(Receiver.SetSettings(commonSettingsUpdated).result);
+                applyResults.Add(Receiver.SetSettings(commonSettingsUpdated, null).Item1);
             }
 
             this.UpdateMirrorSettingsControls();
@@ -679,7 +677,7 @@ namespace Solnerel.Rx
             return aggregateResult.IsSuccess;
         }
 
-        private void UpdateTopRightControlsAndTooltip(bool showIcon, string tooltip)
+        private void UpdateTopRightControlsAndTooltip(bool showIcon, string tooltip = null)
         {
             //Top right corner
             if (showIcon)

@@ -4,20 +4,11 @@ using System.Linq;
 using KVMClient;
 using Solnerel.Device;
 using Solnerel.ServiceInterface;
-using KVM.WebServiceModel;
-using Solnerel.Rx.Helper;
 using Solnerel.Types;
 using System.Text;
-using static KVMClient.EthernetInterface;
 using Gdk;
 using Gtk;
-using QUALETRO.WebServiceHost.Utils;
-using Utilities.Device.Gui;
 using Utilities.Device;
-using Solnerel.Rx.DetailsViewModels;
-using Solnerel.Rx.ConnectionsViewModels;
-using RelayCommand = Solnerel.Rx.Controls.RelayCommand;
-using Solnerel.Device.Utility.Extensions;
 
 namespace Solnerel.Rx
 {
@@ -73,7 +64,7 @@ namespace Solnerel.Rx
                 var transmitter = selectedTransmitter as ListStoreItemInfoTransmitter;
                 var isAppliance = transmitter?.DeviceType.IsAppliance() == true;
                 var isQuad = transmitter?.DeviceType.IsQuad() == true;
-                UnitResponsiveness responsiveness = transmitter?.Responsiveness ?? UnitResponsiveness.Undetected;
+                UnitResponsiveness responsiveness = transmitter?.Responsiveness ?? UnitResponsiveness.Unknown;
                 // Network bonding and the back-channel audio source apply only to appliance
                 // transmitters, so all three widgets share a single visibility value.
                 OSD_Checkbutton_EnableNetworkBonding.Visible = OSD_Label_BackChannelAudioSource.Visible = OSD_Combobox_BackChannelAudioSource.Visible = isAppliance;
@@ -81,7 +72,7 @@ namespace Solnerel.Rx
                 // The audio output choices are rebuilt only when receiver settings have arrived
                 // and the transmitter answers; otherwise the combo boxes keep their current
                 // entries.
-                if (latestReceiverSettings != null && responsiveness == UnitResponsiveness.Detected)
+                if (latestReceiverSettings != null && responsiveness == UnitResponsiveness.Responsive)
                 {
                     // The previous flag is saved and restored rather than reset to false, so a
                     // caller that already set internalUpdate still sees it set after this block
@@ -100,7 +91,7 @@ namespace Solnerel.Rx
                     var anyComboboxUpdated = usbHeadphonesVisibilityUpdated || displayInVisibilityUpdated || displayIn2VisibilityUpdated;
                     if (anyComboboxUpdated)
                     {
-                        var audioOutputComboboxes = new List<ComboBox> { OSD_Combobox_RxHeadphoneAudioSource, OSD_Combobox_RxLineOutAudioSource };
+                        var audioOutputComboboxes = new List<ComboBoxText> { OSD_Combobox_RxHeadphoneAudioSource, OSD_Combobox_RxLineOutAudioSource };
                         foreach (var audioOutputComboBox in audioOutputComboboxes)
                         {
                             // The current choice is captured as text before the model is cleared;
@@ -279,7 +270,7 @@ namespace Solnerel.Rx
                 if (OSD_Frame_IconviewAggregationSelection.Visible)
                 {
                     OSD_Table_SelectedAggregationInfo.Show();
-                    OSD_Alignment_P2PInfoState.HideAll();
+                    OSD_Alignment_P2PInfoState.Hide();
                 }
                 else
                 {
@@ -372,7 +363,7 @@ namespace Solnerel.Rx
                         // The checkbox is editable only for the connected transmitter while it is
                         // present and answering. Its checked state still shows the stored setting
                         // otherwise.
-                        bool enableAdvancedDisplayMode = item == connectedItem && selectedTransmitterInfo.IsPresent && selectedTransmitterInfo.Responsiveness == UnitResponsiveness.Detected;
+                        bool enableAdvancedDisplayMode = item == connectedItem && selectedTransmitterInfo.IsPresent && selectedTransmitterInfo.Responsiveness == UnitResponsiveness.Responsive;
                         OSD_Checkbutton_EnableAdvancedDisplayModes.Sensitive = enableAdvancedDisplayMode;
                         OSD_Checkbutton_EnableAdvancedDisplayModes.Active = selectedTransmitterSettings.IsAdvancedDisplayModesEnabled;
                     }
@@ -696,7 +687,7 @@ namespace Solnerel.Rx
                     // output uses this stream, the title stays empty.
                     if (mapping != null && OSD_IconView_AggregationSelection.Model.GetIter(out var iter, OSD_IconView_AggregationSelection.SelectedItems.ElementAtOrDefault(0)))
                     {
-                        var outputs = mapping.DisplayOutputLayoutById.Where(p => p.Value?.StreamIds.Contains(videoStreamPair.Key) == true);
+                        var outputs = mapping.DisplayOutputLayoutById.Where(p => p.Value?.Streams.Contains(videoStreamPair.Key) == true);
                         if (outputs.Any())
                         {
                             // Ports and outputs are shown counting from 1. For example, port index

@@ -96,7 +96,7 @@ namespace Solnerel.Rx
                 // this receiver's revision. This is an exact string comparison, so "1.2" and
                 // "1.2.0" count as a mismatch.
                 if (itemDetailsTx.FirmwareVersion != latestCommonInformation.FirmwareRevision) {
-                    this.OSD_Image_AggregationInfoFirmwareVersionMismatch.TooltipText = this.cachedOSDStrings["FirmwareVersionMismatch"];
+                    this.OSD_Image_AggregationInfoFirmwareVersionMismatch.TooltipText = cachedOSDStrings["FirmwareVersionMismatch"];
                     this.OSD_Image_AggregationInfoFirmwareVersionMismatch.Show();
                 } else {
                     // The tooltip is cleared as well as the icon hidden, so a hidden icon does not
@@ -131,7 +131,7 @@ namespace Solnerel.Rx
             // updated.
             if (listStoreItemInfo is ListStoreItemInfoTransmitter listStoreItemInfoTx && !Receiver.IsPointToPointModeEnabled)
             {
-                foreach (string propertyName in this.PropertiesNameUsedInTxState)
+                foreach (string propertyName in PropertiesNameUsedInTxState)
                 {
                     // Skip the output receiver row if there is no receiver connected
                     if (!listStoreItemInfoTx.IsAReceiverConnected && propertyName == "ConnectedUsername")
@@ -173,7 +173,7 @@ namespace Solnerel.Rx
                     // The value is inserted into Pango markup without escaping, so characters such
                     // as '<' or '&' in a value would be read as markup.
                     var markupText = $"<b>{rowLabelText}</b>:{Environment.NewLine} {rowValueText}";
-                    this.OSD_VBox_AggregationTxState.PackStart(new Label { UseMarkup = true, Markup = markupText, Xalign = 0 });
+                    this.OSD_VBox_AggregationTxState.PackStart(new Label { UseMarkup = true, Markup = markupText, Xalign = 0 }, true, true, 0);
                 }
                 this.OSD_VBox_AggregationState.ShowAll();
                 // The separator is shown only when the aggregation info panel beside it is also
@@ -197,7 +197,7 @@ namespace Solnerel.Rx
                     if (this.OSD_Treeview_TxList.Model.IterNext(ref firstIter))
                         this.OSD_Treeview_TxList.Selection.SelectIter(firstIter);
 
-            if (this.OSD_Treeview_TxList.Selection.GetSelected(out TreeModel treeModel, out var selectedIter))
+            if (this.OSD_Treeview_TxList.Selection.GetSelected(out ITreeModel treeModel, out var selectedIter))
                 return treeModel.GetValue(selectedIter, (int)index);
 
             return null;
@@ -216,14 +216,14 @@ namespace Solnerel.Rx
             settings            = null;
             streams             = null;
             network             = null;
-            if (this.OSD_Treeview_TxList.Selection.GetSelected(out TreeModel treeModel, out var selectedIter))
+            if (this.OSD_Treeview_TxList.Selection.GetSelected(out ITreeModel treeModel, out var selectedIter))
             {
                 connectableItem = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.IConnectableItem) as IConnectableItem;
-                info            = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.Info) as ListStoreItemInfo;
-                details         = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.Details) as ListStoreItemDetails;
-                settings        = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.Settings) as ListStoreItemSettings;
-                streams         = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.IconViewStreams) as ListStoreItemStreams;
-                network         = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.NetworkInformation) as ListStoreItemNetworkInformation;
+                info            = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.ItemInfo) as ListStoreItemInfo;
+                details         = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.ItemDetails) as ListStoreItemDetails;
+                settings        = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.ItemSettings) as ListStoreItemSettings;
+                streams         = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.ItemStreams) as ListStoreItemStreams;
+                network         = treeModel.GetValue(selectedIter, (int)ListStoreColumnIndex.ItemNetwork) as ListStoreItemNetworkInformation;
                 return true;
             }
             return false;
@@ -240,7 +240,7 @@ namespace Solnerel.Rx
                     if (this.OSD_Treeview_TxList.Model.IterNext(ref firstIter))
                         this.OSD_Treeview_TxList.Selection.SelectIter(firstIter);
 
-            if (this.OSD_Treeview_TxList.Selection.GetSelected(out TreeModel _, out var selectedIter))
+            if (this.OSD_Treeview_TxList.Selection.GetSelected(out ITreeModel _, out var selectedIter))
                 return selectedIter;
             return TreeIter.Zero;
         }
@@ -366,7 +366,7 @@ namespace Solnerel.Rx
             OSD_Label_FixedEdidTitle.LabelProp = StringHelper.LoadString("OSD_Label_FixedEdidTitle");
             this.OSD_Radiobutton_EDIDMonitor.Label = StringHelper.LoadString("OSD_Radiobutton_EDIDMonitor");
             this.OSD_Label_AggregationStateTitle_MU.LabelProp = StringHelper.LoadString("OSD_Label_AggregationStateTitle_MU");
-            this.OSD_Button_Connect.Label = this.cachedOSDStrings["ConnectButton"];
+            this.OSD_Button_Connect.Label = cachedOSDStrings["ConnectButton"];
             this.UpdateScanNetworkControls();
             this.UpdateSelectionDetailsVisibility();
             UpdatePointToPointLabelInfoState();
@@ -385,17 +385,17 @@ namespace Solnerel.Rx
         /// </summary>
         private void UpdateTooltipWithNoRelationWithWidgetName()
         {
-            var fixedEDIDTooltip = this.cachedOSDStrings["FixedEDID"];
+            var fixedEDIDTooltip = cachedOSDStrings["FixedEDID"];
             this.OSD_Image_AggregationInfoVideoIn1LockTooltip.TooltipText = fixedEDIDTooltip;
             this.OSD_Image_AggregationInfoVideoIn2LockTooltip.TooltipText = fixedEDIDTooltip;
             this.OSD_Image_AggregationInfoVideoIn3LockTooltip.TooltipText = fixedEDIDTooltip;
             this.OSD_Image_AggregationInfoVideoIn4LockTooltip.TooltipText = fixedEDIDTooltip;
-            var resetButtonTooltip = this.cachedOSDStrings["DefaultValue"];
+            var resetButtonTooltip = cachedOSDStrings["DefaultValue"];
             this.OSD_Button_ResetHeadphone.TooltipText = resetButtonTooltip;
             this.OSD_Button_ResetMicrophone.TooltipText = resetButtonTooltip;
             this.OSD_Button_ResetLineIn.TooltipText = resetButtonTooltip;
             this.OSD_Button_ResetLineOut.TooltipText = resetButtonTooltip;
-            this.OSD_Eventbox_ClearCrossTxSearch.TooltipText = this.cachedOSDStrings["ClearContent"];
+            this.OSD_Eventbox_ClearCrossTxSearch.TooltipText = cachedOSDStrings["ClearContent"];
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace Solnerel.Rx
         {
             if (this.internalUpdate) return;
             var updatedRxSettings = this.latestReceiverSettings.DeepClone() as RxSettings;
-            var audioOutputSource = this.audioOutputSourceComboBoxItemCollection.FindAudioOutputSourceFrom(this.OSD_Combobox_RxHeadphoneAudioSource.ActiveText);
+            var audioOutputSource = audioOutputSourceComboBoxItemCollection.FindAudioOutputSourceFrom(this.OSD_Combobox_RxHeadphoneAudioSource.ActiveText);
             updatedRxSettings.HeadphoneAudioSource = audioOutputSource;
             var (responseResult, updatedAcResponse, updatedRxResponse) = Receiver.SetSettings(null, updatedRxSettings);
             if (!responseResult.IsSuccess)
@@ -450,7 +450,7 @@ namespace Solnerel.Rx
         {
             if (this.internalUpdate) return;
             var updatedRxSettings = this.latestReceiverSettings.DeepClone() as RxSettings;
-            var audioOutputSource = this.audioOutputSourceComboBoxItemCollection.FindAudioOutputSourceFrom(this.OSD_Combobox_RxLineOutAudioSource.ActiveText);
+            var audioOutputSource = audioOutputSourceComboBoxItemCollection.FindAudioOutputSourceFrom(this.OSD_Combobox_RxLineOutAudioSource.ActiveText);
             updatedRxSettings.LineoutAudioSource = audioOutputSource;
             var (responseResult, updatedAcResponse, updatedRxResponse) = Receiver.SetSettings(null, updatedRxSettings);
             if (!responseResult.IsSuccess)
@@ -566,7 +566,7 @@ namespace Solnerel.Rx
             var currentValue = updatedCommonSettings.PowerRecoveryPolicy;
             // The combo box index is used as a key into powerRecoveryPoliciesByIndex, so both must
             // keep the same order.
-            updatedCommonSettings.PowerRecoveryPolicy = this.powerRecoveryPoliciesByIndex[this.OSD_Combobox_PowerRecoveryPolicy.Active];
+            updatedCommonSettings.PowerRecoveryPolicy = powerRecoveryPoliciesByIndex[this.OSD_Combobox_PowerRecoveryPolicy.Active];
             var triggerPayloadCalculationByTx = false;
             if (listStoreItemSettingsTx != null) triggerPayloadCalculationByTx = listStoreItemSettingsTx.PowerRecoveryPolicy != updatedCommonSettings.PowerRecoveryPolicy;
             var failureMessage = StringHelper.LoadString("PowerRecoverPolicy_Apply_Format");
@@ -593,7 +593,7 @@ namespace Solnerel.Rx
             this.GetSelectedItem(out var connectableItem, out var listStoreItemInfo, out var _, out var listStoreItemSettings, out var streams, out var network);
             var listStoreItemInfoTx = listStoreItemInfo as ListStoreItemInfoTransmitter;
             var listStoreItemSettingsTx = listStoreItemSettings as ListStoreItemSettingsTransmitter;
-            if (listStoreItemInfoTx == null || listStoreItemSettingsTx == null || !listStoreItemInfoTx.IsPresent || listStoreItemInfoTx.Responsiveness != UnitResponsiveness.Reachable)
+            if (listStoreItemInfoTx == null || listStoreItemSettingsTx == null || !listStoreItemInfoTx.IsPresent || listStoreItemInfoTx.Responsiveness != UnitResponsiveness.Responsive)
                 messageBoxAdvancedSubText = StringHelper.LoadString("RebootIfApplied_Prompt") + Environment.NewLine + Environment.NewLine + StringHelper.LoadString("TransmitterNotPresent_SettingApplyPending");
             
             var messageBoxAdvanced = new MessageDialog(this,

@@ -437,8 +437,8 @@ namespace Solnerel.Rx
             Button senderButton = sender as Button;
 
             // Buttons in monitor physical layout
-            MonitorOrientation newOrientation = MonitorOrientation.NoRotation;
-            // Any button other than the two rotation buttons gives NoRotation, which leaves the
+            MonitorOrientation newOrientation = MonitorOrientation.Normal;
+            // Any button other than the two rotation buttons gives Normal, which leaves the
             // orientation unchanged. A sender that is not a Button throws here.
             switch (senderButton.Name)
             {
@@ -451,13 +451,13 @@ namespace Solnerel.Rx
             {
                 // Get the existing orientation for selected monitor and add new rotation
                 if (rxDisplayOutputId == RxDisplayOutputId.OUT1)
-                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor1Orientation = this.ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor1Orientation, newOrientation);
+                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor1Orientation = ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor1Orientation, newOrientation);
                 else if (rxDisplayOutputId == RxDisplayOutputId.OUT2)
-                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor2Orientation = this.ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor2Orientation, newOrientation);
+                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor2Orientation = ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor2Orientation, newOrientation);
                 else if (rxDisplayOutputId == RxDisplayOutputId.OUT3)
-                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor3Orientation = this.ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor3Orientation, newOrientation);
+                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor3Orientation = ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor3Orientation, newOrientation);
                 else if (rxDisplayOutputId == RxDisplayOutputId.OUT4)
-                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor4Orientation = this.ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor4Orientation, newOrientation);
+                    Receiver.OSDViewModel.LocalSettingsViewModel.Monitor4Orientation = ComputeNewOrientation(Receiver.OSDViewModel.LocalSettingsViewModel.Monitor4Orientation, newOrientation);
 
                 var monitorOrientations = new[] { Receiver.OSDViewModel.LocalSettingsViewModel.Monitor1Orientation, Receiver.OSDViewModel.LocalSettingsViewModel.Monitor2Orientation, Receiver.OSDViewModel.LocalSettingsViewModel.Monitor3Orientation, Receiver.OSDViewModel.LocalSettingsViewModel.Monitor4Orientation };
                 // Only outputs carrying video are laid out. The four orientations are passed in

@@ -7,27 +7,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using AppAndDevice;
-using AppAndDevice.Extensions;
-using AppAndDevice.Net;
-using AppAndDevice.Net.Implementations;
-using AppAndDevice.Net.Interfaces;
-using Solnerel.Device.Clients;
-using Solnerel.Device.SharedResources;
-using Solnerel.Net.Entities;
-using Solnerel.Rx.Piranha.ShortcutKeyProcessors;
+using Solnerel.Device;
 using Solnerel.Types;
 using GLib;
 using Gtk;
-using KVM.WebServiceModel;
 using KVMClient;
 using NLog;
 using Nito.AsyncEx;
-using QUALETRO.WebServiceHost.Utils;
 using Utilities.Device;
 using Utilities.Internal.Shared;
-using Utilities.Shared.Interfaces.Chronology;
 using Action = System.Action;
 using Application = Gtk.Application;
+using Key = Solnerel.Types.Key;
 using Clipboard = Gtk.Clipboard;
 using Color = Gdk.Color;
 using Process = System.Diagnostics.Process;
@@ -49,21 +40,21 @@ namespace Solnerel.Rx
         internal static readonly double ThumbnailHeight = RowHeight;
         internal static readonly double ThumbnailWidth = 90;
         private static readonly string MultipleStreamsOnTxNameFormat = StringHelper.LoadString("DynamicSource_StreamId_Format");
-        private static readonly Pixbuf Audio = new Pixbuf(Images.Audio.AsSharedStream)
+        private static readonly Pixbuf Audio = new Pixbuf(SharedResources.Images.Audio.AsSharedStream)
             .ScaleSimple(32, 32, Gdk.InterpType.Bilinear);
-        private static readonly Pixbuf Appliance = new Pixbuf(Images.TransmitterAppliance.AsSharedStream)
+        private static readonly Pixbuf Appliance = new Pixbuf(SharedResources.Images.TransmitterAppliance.AsSharedStream)
             .ScaleSimple(70, 32, Gdk.InterpType.Bilinear);
-        private static readonly Pixbuf Board = new Pixbuf(Images.TransmitterBoard.AsSharedStream)
+        private static readonly Pixbuf Board = new Pixbuf(SharedResources.Images.TransmitterBoard.AsSharedStream)
             .ScaleSimple(70, 32, Gdk.InterpType.Bilinear);
-        private static readonly Pixbuf ResetVolumeToDefaultImage = new Pixbuf(Images.Reset.AsSharedStream);
-        private static readonly Pixbuf MuteVolumeImage = new Pixbuf(Images.Mute.AsSharedStream);
-        private static readonly Pixbuf UnmuteVolumeImage = new Pixbuf(Images.Volume.AsSharedStream);
-        private static readonly Pixbuf CounterclockwiseRotationImage = new Pixbuf(Images.ArrowRotateCounterClockwise.AsSharedStream);
-        private static readonly Pixbuf ClockwiseRotationImage = new Pixbuf(Images.ArrowRotateClockwise.AsSharedStream);
-        private static readonly Pixbuf AccessibilityTransmitterResponsiveIcon = new Pixbuf(Images.AccessibilityTransmitterResponsive.AsSharedStream);
-        private static readonly Pixbuf AccessibilityTransmitterUnresponsiveIcon = new Pixbuf(Images.AccessibilityTransmitterUnresponsive.AsSharedStream);
-        private static readonly Pixbuf AccessibilityAggregateResponsiveIcon = new Pixbuf(Images.AccessibilityAggregateResponsive.AsSharedStream);
-        private static readonly Pixbuf AccessibilityAggregateUnresponsiveIcon = new Pixbuf(Images.AccessibilityAggregateUnresponsive.AsSharedStream);
+        private static readonly Pixbuf ResetVolumeToDefaultImage = new Pixbuf(SharedResources.Images.Reset.AsSharedStream);
+        private static readonly Pixbuf MuteVolumeImage = new Pixbuf(SharedResources.Images.Mute.AsSharedStream);
+        private static readonly Pixbuf UnmuteVolumeImage = new Pixbuf(SharedResources.Images.Volume.AsSharedStream);
+        private static readonly Pixbuf CounterclockwiseRotationImage = new Pixbuf(SharedResources.Images.ArrowRotateCounterClockwise.AsSharedStream);
+        private static readonly Pixbuf ClockwiseRotationImage = new Pixbuf(SharedResources.Images.ArrowRotateClockwise.AsSharedStream);
+        private static readonly Pixbuf AccessibilityTransmitterResponsiveIcon = new Pixbuf(SharedResources.Images.AccessibilityTransmitterResponsive.AsSharedStream);
+        private static readonly Pixbuf AccessibilityTransmitterUnresponsiveIcon = new Pixbuf(SharedResources.Images.AccessibilityTransmitterUnresponsive.AsSharedStream);
+        private static readonly Pixbuf AccessibilityAggregateResponsiveIcon = new Pixbuf(SharedResources.Images.AccessibilityAggregateResponsive.AsSharedStream);
+        private static readonly Pixbuf AccessibilityAggregateUnresponsiveIcon = new Pixbuf(SharedResources.Images.AccessibilityAggregateUnresponsive.AsSharedStream);
         private static readonly int OffSetColWidth = 3;
         private static readonly int IConnectableItemColumnWidth = 390;
         /// <summary>
@@ -200,7 +191,7 @@ namespace Solnerel.Rx
                     longestText = currentText;
             }
 
-            var comboBox = ComboBox.NewText();
+            var comboBox = new ComboBoxText();
             comboBox.AppendText(longestText);
             comboBox.Active = 0;
             var size = comboBox.SizeRequest();
@@ -210,38 +201,11 @@ namespace Solnerel.Rx
         }
 
         /// <summary>
-        /// Does nothing in P2P mode or while a scan is already running. The buttons are swapped at
-        /// once for feedback and restored on the main thread after the await. ConfigureAwait(false)
-        /// means the continuation may run off the GTK thread.
-        /// </summary>
-        private async Task StartNetworkScanAsync()
-        {
-            if (Receiver.IsPointToPointModeEnabled || latestReceiverInformation?.IPScanInfo.InProgress == true)
-                return;
-
-            OSD_Button_ScanNetwork.Hide();
-            OSD_Button_CancelScanNetwork.Show();
-
-            // A new source replaces the previous one without disposing it. CancelNetworkScan
-            // cancels whichever source is current.
-            networkScanCancellationSource = new CancellationTokenSource();
-            CancellationToken cancellationToken = networkScanCancellationSource.Token;
-
-            await Receiver.StartNetworkScanAsync(cancellationToken).ConfigureAwait(false);
-
-            UIManager.ScheduleOnMainThread(() =>
-            {
-                OSD_Button_ScanNetwork.Show();
-                OSD_Button_CancelScanNetwork.Hide();
-            });
-        }
-
-        /// <summary>
         /// Points the dynamic full-screen layout of the connected aggregation at the new stream and
         /// notifies listeners. A null stream means dynamic full screen is off. The mapping is then
         /// saved.
         /// </summary>
-        private void UpdateDynamicStreamId(StreamId updatedStreamId)
+        private void UpdateDynamicStreamId(StreamId updatedStreamId = null)
         {
             IConnectableItem connectableItem = Receiver.ConnectionsController.ConnectedItem;
 
@@ -352,8 +316,8 @@ namespace Solnerel.Rx
                         MainWindow.Receiver.UsbController.UpdateLinkedDisplayOutputByDigitizerId(
                             MainWindow.Receiver.UsbController.LinkedDisplayOutputByDigitizerId.ToDictionary(
                                 pair => pair.Key,
-                                pair => pair.Value.Item1 == DigitizerSettings.LinkedDisplayOutput.Unknown
-                                    ? DigitizerSettings.LinkedDisplayOutput.No
+                                pair => pair.Value.Item1 == DigitizerSettings.LinkedDisplayOutput.NotConfigured
+                                    ? DigitizerSettings.LinkedDisplayOutput.None
                                     : pair.Value.Item1
                             )
                         );
@@ -375,7 +339,7 @@ namespace Solnerel.Rx
         /// direct transmitter info. If neither is found, the outputs stay at the type 0 and an
         /// empty name.
         /// </summary>
-        private static void SplitDeviceUuid(string uuid, out DetailedDeviceType deviceType, out string deviceName, ref ListStoreItemInfoAndDetails itemTxInfoAndDetails)
+        private static void SplitDeviceUuid(string uuid, out DetailedDeviceType deviceType, out string deviceName, ref TransmitterAggregationDetails itemTxInfoAndDetails)
         {
             deviceType = 0;
             deviceName = String.Empty;

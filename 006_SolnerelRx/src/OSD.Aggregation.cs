@@ -427,7 +427,7 @@ namespace Solnerel.Rx
 		/// <summary>
 		/// Select the entry of an audio combobox: a pending selection for the audio type wins over the given value
 		/// </summary>
-		private void SetAudioCombobox(ComboBox comboBox, Enum enumValueToLoad, AggregateAudioType audioType)
+		private void SetAudioCombobox(ComboBoxText comboBox, Enum enumValueToLoad, AggregateAudioType audioType)
 		{
 			bool hasPendingSelection = audioTypeToSelectionString.TryGetValue(audioType, out string pendingSelection);
 
@@ -465,7 +465,7 @@ namespace Solnerel.Rx
 				OSD_Image_TopRightIcon.Pixbuf = genderNeutralUser.ScaleSimple(20, 20, Gdk.InterpType.Bilinear);
 			}
 
-			OSD_Alignment_P2PInfoState.HideAll();
+			OSD_Alignment_P2PInfoState.Hide();
 
             if (!LatestCommonSettings.DisableAudio)
 			{

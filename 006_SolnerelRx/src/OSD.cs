@@ -11,29 +11,13 @@ using NLog.Layouts;
 
 using KVM.Types;
 using KVMClient;
-using KVM.WebServiceModel;
 
-using Solnerel.Device.Types;
-using Solnerel.KeepAlive.Interface;
-using Solnerel.ServiceInterface.ServiceModel;
 
-using Utilities.Internal.ProOSD;
-using Utilities.Shared.EdidUtils;
-using Utilities.External.KVMLocale;
-using Utilities.Internal.DateUtil;
-using Utilities.Internal.NotifyTypeChanged;
-using Utilities.Internal.Shared.Device.Types;
-using Utilities.Internal.Shared.Extensions;
 
 using Solnerel.Rx;
 using Utilities.Internal.Shared;
-using Utilities.Internal.RX.MessageTypes;
-using QUALETRO.WebServiceHost.Utils;
 using Solnerel.Types;
-using QUALETRO.WebServiceHost.Utils.ADClient;
-using static QUALETRO.WebServiceHost.Utils.LicensedTokensValidation;
 using System.Collections.Concurrent;
-using KVMClient.Active;
 using System.Runtime.Serialization.Json;
 using Nito.AsyncEx;
 using Solnerel.Device;
@@ -47,9 +31,6 @@ using AppAndDevice;
 using Application = Gtk.Application;
 using Key = Solnerel.Types.Key;
 using Utilities.Device;
-using static Utilities.Device.DeviceUI;
-using static Utilities.Internal.Shared.Type.Enums.MapBasedEnumEvaluator;
-using Solnerel.Types.GroupTypes;
 
 namespace Solnerel.Rx
 {
@@ -150,7 +131,7 @@ namespace Solnerel.Rx
       mainColumn.SortColumnId = 0;
 
       // Aggregations first, then items of the same kind by name
-      txListStore.SetSortFunc(mainColumn.SortColumnId, (TreeModel model, TreeIter a, TreeIter b) =>
+      txListStore.SetSortFunc(mainColumn.SortColumnId, (ITreeModel model, TreeIter a, TreeIter b) =>
       {
         IConnectableItem first = model.GetValue(a, 0) as IConnectableItem;
         IConnectableItem second = model.GetValue(b, 0) as IConnectableItem;
@@ -272,7 +253,7 @@ namespace Solnerel.Rx
       OSD_Iconview_Streams.SetCellDataFunc(streamNameRenderer, new CellLayoutDataFunc(RendererStreamNameForIconview));
 
       ListStore streamsListStore = new(typeof(StreamId), typeof(string), typeof(string), typeof(byte[]), typeof(bool), typeof(bool));
-      streamsListStore.SetSortFunc(0, (TreeModel model, TreeIter a, TreeIter b) =>
+      streamsListStore.SetSortFunc(0, (ITreeModel model, TreeIter a, TreeIter b) =>
         string.Compare(model.GetValue(a, 2) as string, model.GetValue(b, 2) as string, true));
       streamsListStore.SetSortColumnId(0, SortType.Ascending);
 
@@ -471,7 +452,7 @@ namespace Solnerel.Rx
 
       // active key
       Key activeKey = default;
-      if (OSD_Treeview_ActiveKey.Selection.GetSelected(out TreeModel model, out TreeIter iter)
+      if (OSD_Treeview_ActiveKey.Selection.GetSelected(out ITreeModel model, out TreeIter iter)
           && model.GetValue(iter, 0) is Key k)
       {
         activeKey = k;

@@ -61,10 +61,10 @@ namespace Solnerel.Rx {
         private Gtk.Label OSD_Label_ConfigureAggregatorMode_MU;
         private Gtk.Image OSD_Image_TooltipHelperAggregation;
         private Gtk.Table OSD_Table_ConfigurationAudioAggregation;
-        private Gtk.ComboBox OSD_Combobox_Backchannel;
-        private Gtk.ComboBox OSD_Combobox_BackchannelDestination;
-        private Gtk.ComboBox OSD_Combobox_Headphone;
-        private Gtk.ComboBox OSD_Combobox_Lineout;
+        private Gtk.ComboBoxText OSD_Combobox_Backchannel;
+        private Gtk.ComboBoxText OSD_Combobox_BackchannelDestination;
+        private Gtk.ComboBoxText OSD_Combobox_Headphone;
+        private Gtk.ComboBoxText OSD_Combobox_Lineout;
         private Gtk.HBox OSD_HBox_TooltipBackChannel;
         private Gtk.Label OSD_Label_BackchannelTitle;
         private Gtk.Image OSD_Image_TooltipBackChannel;
@@ -210,9 +210,9 @@ namespace Solnerel.Rx {
         private Gtk.Button OSD_Button_MuteMicrophone;
         private Gtk.VSeparator OSD_VSeparator_Audio;
         private Gtk.Table OSD_Table_AudioSourceSelectionSettings;
-        private Gtk.ComboBox OSD_Combobox_BackChannelAudioSource;
-        private Gtk.ComboBox OSD_Combobox_RxHeadphoneAudioSource;
-        private Gtk.ComboBox OSD_Combobox_RxLineOutAudioSource;
+        private Gtk.ComboBoxText OSD_Combobox_BackChannelAudioSource;
+        private Gtk.ComboBoxText OSD_Combobox_RxHeadphoneAudioSource;
+        private Gtk.ComboBoxText OSD_Combobox_RxLineOutAudioSource;
         private Gtk.Label OSD_Label_BackChannelAudioSource;
         private Gtk.Label OSD_Label_HeadphoneAudioSource;
         private Gtk.Label OSD_Label_LineOutAudioSource;
@@ -316,7 +316,7 @@ namespace Solnerel.Rx {
         private Gtk.CheckButton OSD_Checkbutton_EnableNetworkBonding;
         private Gtk.HBox OSD_HBox_PowerRecoveryPolicy;
         private Gtk.Label OSD_Label_PowerRecoveryPolicy;
-        private Gtk.ComboBox OSD_Combobox_PowerRecoveryPolicy;
+        private Gtk.ComboBoxText OSD_Combobox_PowerRecoveryPolicy;
         private Gtk.HBox OSD_HBox_RebootButtons;
         private Gtk.Label OSD_Label_Reboot;
         private Gtk.Button OSD_Button_PointToPointTxReboot;

@@ -13,7 +13,10 @@ using Gtk;
 using KVMClient;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 using Application = Gtk.Application;
+using DateTime = System.DateTime;
+using Thread = System.Threading.Thread;
 
 namespace Solnerel.Rx
 {
@@ -50,7 +53,7 @@ namespace Solnerel.Rx
 			// protocol bits already enabled.
 			ServicePointManager.SecurityProtocol = (ServicePointManager.SecurityProtocol & ~(SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11)) | SecurityProtocolType.Tls12;
 			ServicePointManager.DefaultConnectionLimit = 10;
-			var persistentInfo = new DevicePersistentInfo();
+			var persistentInfo = DevicePersistentInfo.Instance;
 			KVMClient.UnitURN.Override(persistentInfo.TxUrn, persistentInfo.RxUrn);
 			Receiver = new Receiver();
 		}
@@ -137,7 +140,7 @@ namespace Solnerel.Rx
 			}
 
 			IntervalWatch.WatchOutput = Log.DebugRaw;
-			IntervalWatch.Enable = Device.Extio3Device.EnableTimingLogging;
+			IntervalWatch.Enable = Device.XDirect.XSession.EnableTimingLogging;
 
 			var watchdog = new WatchdogListener(OnIsAlive);
 			Log.Debug("Writer Access Instance Created");
@@ -243,7 +246,7 @@ namespace Solnerel.Rx
 				Log.Fatal("Unhandled exception, not an exception type: " + nullMessage);
 			}
 			Device.LedController ledController = new Device.LedController(Program.Receiver.GetCommonInformationClone().IsAppliance);
-			ledController.SetExplicitlyPowerAndStatusLed(Device.LedID.LedPower, Device.LedBlinkMode.Planned1, Device.LedColor.Red);
+			ledController.SetExplicitlyPowerAndStatusLed(Device.LedID.Power, Device.LedBlinkMode.FastBlink, Device.LedColor.Red);
 			Environment.Exit(-1);
 		}
 	}

@@ -4,6 +4,7 @@ using Solnerel.Device.XDirect;
 using Solnerel.Types;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using KVMClient;
 using Solnerel.Device;
+using KeepAliveInfo = Solnerel.Device.KeepAliveInfo;
 using Solnerel.Types;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -188,7 +189,7 @@ namespace Solnerel.Rx
             // Transient transmitters (devices that starts very slowly) have a max boot time.
             // We should allow transient devices to establish the connection when the connection continuity
             // is disturbed (PF, QoS, ...)
-            isTransmitterToConnect = establishedConnectionReset && txParameters.Responsiveness == UnitResponsiveness.Transient;
+            isTransmitterToConnect = establishedConnectionReset && txParameters.Responsiveness == UnitResponsiveness.Responsive;
           }
 
           // The link is kept only if it was accepted, the transmitter is present, nothing forces a
@@ -266,7 +267,7 @@ namespace Solnerel.Rx
         else
         {
           // A transmitter with no recorded state is connected here only when it is transient.
-          isTransmitterToConnect = txParameters.Responsiveness == UnitResponsiveness.Transient;
+          isTransmitterToConnect = txParameters.Responsiveness == UnitResponsiveness.Responsive;
         }
 
         if (isTransmitterToConnect && !txParameters.IsWhiteListMismatched)
@@ -321,7 +322,7 @@ namespace Solnerel.Rx
             {
               establishedConnectionServerState.CompleteAcceptedConnection(netChannelBasePort, isBackChannelAvailable);
 
-              KeepAliveInfo info = new KeepAliveInfo(txParameters.Uuid, txParameters.Address, KeepAliveUsing.Video);
+              KeepAliveInfo info = new KeepAliveInfo(txParameters.Uuid, txParameters.Address, KeepAliveUsing.Connection);
               KeepAliveClient<KeepAliveInfo> keepAliveClient = this.CreateKeepAliveClient(info);
 
               // When a keep-alive for this uuid is already running, the controller returns the

@@ -115,7 +115,7 @@ namespace Solnerel.Rx
                     // restored and holds a matching name, compared without regard to case. In any
                     // other case the name is dropped and the cleared settings are written back at
                     // once, so the check does not fail again on every boot.
-                    if (!File.Exists(UsersPasswordFile) || !ProtectedFile.Restore(UsersPasswordFile, ref userList)
+                    if (!File.Exists(UsersPasswordFile) || !ProtectedFile.Restore(UsersPasswordFile, out userList)
                                                         || userList?.Keys.Any(x => x.ToUpperInvariant() == restoredRxSettings.AutomaticLoginUserName.ToUpperInvariant()) != true)
                     {
                         // User not found in the user database, so we clear the username from restored settings and update the saved settings
@@ -214,7 +214,7 @@ namespace Solnerel.Rx
             {
                 UpdateSpecificDisplayInformation(info);
                 ReportCommonInfoChanged();
-                LedController?.UpdatePowerAndStatusLeds(null, monitorsHotPlug: mediaController.IsDisplayDetected);
+                LedController?.UpdatePowerAndStatusLeds(null, isMonitorDetected: mediaController.IsDisplayDetected);
             };
 
             aggregationsController = new AggregationsController(IsPointToPointModeEnabled);
@@ -318,12 +318,14 @@ namespace Solnerel.Rx
             // Local settings count as usable only when they were loaded and the hardware reports
             // gain ranges for both analog inputs and volume ranges for both analog outputs. If any
             // lookup fails, the saved file is replaced by defaults below.
+            (int MinGain, int MaxGain, double MinGainInDb, double MaxGainInDb) extio3MicroGainRange = default, extio3LineInGainRange = default;
+            (int MinVolume, int MaxVolume, double MinVolumeInDb, double MaxVolumeInDb) extio3HeadphoneVolumeRange = default, extio3LineOutVolumeRange = default;
             var validLocalSettings =
                 localSettings != null &&
-                LowLevelFrontEndSessionData.GainRangesByInputPortIndex.TryGetValue(LowLevelFrontEndSessionData.MicrophoneInputPortIndex, out var extio3MicroGainRange) &&
-                LowLevelFrontEndSessionData.GainRangesByInputPortIndex.TryGetValue(LowLevelFrontEndSessionData.LineInInputPortIndex, out var extio3LineInGainRange) &&
-                LowLevelFrontEndSessionData.VolumeRangesByOutputPortIndex.TryGetValue(LowLevelFrontEndSessionData.HeadphoneOutputPortIndex, out var extio3HeadphoneVolumeRange) &&
-                LowLevelFrontEndSessionData.VolumeRangesByOutputPortIndex.TryGetValue(LowLevelFrontEndSessionData.LineOutOutputPortIndex, out var extio3LineOutVolumeRange);
+                LowLevelFrontEndSessionData.GainRangesByInputPortIndex.TryGetValue(LowLevelFrontEndSessionData.MicrophoneInputPortIndex, out extio3MicroGainRange) &&
+                LowLevelFrontEndSessionData.GainRangesByInputPortIndex.TryGetValue(LowLevelFrontEndSessionData.LineInInputPortIndex, out extio3LineInGainRange) &&
+                LowLevelFrontEndSessionData.VolumeRangesByOutputPortIndex.TryGetValue(LowLevelFrontEndSessionData.HeadphoneOutputPortIndex, out extio3HeadphoneVolumeRange) &&
+                LowLevelFrontEndSessionData.VolumeRangesByOutputPortIndex.TryGetValue(LowLevelFrontEndSessionData.LineOutOutputPortIndex, out extio3LineOutVolumeRange);
             if (validLocalSettings)
             {
                 bool checkMicrophoneGain = localSettings.AnalogAudioInSettings.MicrophoneGain <= extio3MicroGainRange.MaxGain && localSettings.AnalogAudioInSettings.MicrophoneGain >= extio3MicroGainRange.MinGain;
@@ -391,7 +393,7 @@ namespace Solnerel.Rx
             OSDViewModel.LocalSettingsViewModel.UpdateViewModelWithSettings(localSettings);
 
             // Reset the connection file
-            WriteCurrentConnectionFile();
+            WriteCurrentConnectionFile(false);
 
             BootMark = ServicesHelper.Instance.Init(this, this, null);
 

@@ -351,7 +351,7 @@ namespace Solnerel.Rx
                                 // Any entry that fails to parse rejects the whole address list.
                                 // monitorCount is passed by ref only to satisfy this TryParse
                                 // overload, and the value it ends up with is never read.
-                                if (!IPV4Address.TryParse(a, ref monitorCount))
+                                if (!IPV4Address.TryParse(a, out monitorCount))
                                 {
                                     isIpListValid = false;
                                 }
@@ -384,7 +384,7 @@ namespace Solnerel.Rx
                             {
                                 // The allowed prefix length is 1 to 31, so /0 and /32 are
                                 // rejected.
-                                if (!IPV4Address.TryParse(n.IPAddress, out var address) || n.NetmaskBitCount > 31 || n.NetmaskBitCount < 1)
+                                if (!IPV4Address.TryParse(n.IPAddress, out IPV4Address address) || n.NetmaskBitCount > 31 || n.NetmaskBitCount < 1)
                                 {
                                     isIpNetworkListValid = false;
                                 }
@@ -508,7 +508,7 @@ namespace Solnerel.Rx
                     // stream is dropped and the OSD is shown so that the user can pick again.
                     if (!ConnectionsController.IsCurrentReferenceToConnectStillPresentInAllConnectedItem())
                     {
-                        mediaController.Disconnect();
+                        mediaController.Disconnect(false);
                         ShowOSD();
                     }
                 }
@@ -724,7 +724,7 @@ namespace Solnerel.Rx
                     {
                         // A failed restore is only logged. If users stays null, the loop below
                         // throws a NullReferenceException, which the filter does not catch.
-                        if (!ProtectedFile.Restore(UsersPasswordFile, ref users))
+                        if (!ProtectedFile.Restore(UsersPasswordFile, out users))
                         {
                             Log.Warn("AutomaticLogin Error restoring the users database.");
                         }

@@ -8,22 +8,15 @@ using System.Security;
 using NLog;
 using Mono.Unix;
 using AppAndDevice;
-using AppAndDevice.Services;
-using AppAndDevice.Utilities;
-using AppAndDevice.Window;
 using Solnerel.Device;
 using Solnerel.ServiceInterface;
 using KVM.Types;
 using KVMClient;
 using ServiceStack;
-using QUALETRO.WebServiceHostUtils;
 using Utilities.Device;
-using Utilities.Device.ClientConenctions;
-using Utilities.Device.UDPFastChannel;
 using Utilities.Internal.Shared;
 using Device = Solnerel.Device;
 using Solnerel.Types;
-using Utilities.Device.NetworkScan;
 
 namespace Solnerel.Rx
 {
@@ -77,7 +70,7 @@ namespace Solnerel.Rx
             // and no logout or dialog happens.
             if (string.IsNullOrWhiteSpace(loggedInUserCredentials?.UserName) && string.IsNullOrWhiteSpace(loggedInUserCredentials?.Password))
             {
-                return new Result((ResultValue)ResultValue.Failure, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User was already disconnected", null);
+                return new Result((ResultValue)ResultValue.Failure, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User was already disconnected");
             }
 
             // The automatic-login user is matched without regard to case. That user gets its
@@ -87,7 +80,7 @@ namespace Solnerel.Rx
 
             // The session is ended and the OSD shown before the dialog is raised, so the warning
             // appears on top of the login screen.
-            LogoutUser(autoReconnect: false, restoreSessionInfo: isAutologinUser);
+            LogoutUser(false, isAutologinUser);
             mediaController.ShowOSD();
 
             if (isAutologinUser == false)
@@ -112,7 +105,7 @@ namespace Solnerel.Rx
                 ShowMessageToUser?.Invoke(this, new UserMessageDialogEventArgs(Gtk.MessageType.Warning, Gtk.ButtonsType.Close, resultMessageDialog.Source, messageDescription, resultMessageDialog, OSD.HideNotificationWindow.Logout));
             }
 
-            return new Result((ResultValue)ResultValue.Success, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User is disconnected", null);
+            return new Result((ResultValue)ResultValue.Success, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User is disconnected");
         }
 
 
@@ -138,7 +131,7 @@ namespace Solnerel.Rx
                         // Domain users are dropped from the cache each time it is loaded. Only
                         // local accounts have cached passwords, so a save also removes any domain
                         // entries left in the file.
-                        Utilities.Device.ProtectedFile.Restore(UsersPasswordFile, ref usersPasswords);
+                        Utilities.Device.ProtectedFile.Restore(UsersPasswordFile, out usersPasswords);
 
                         var tmpUserPasswords = new Dictionary<string, string>();
                         foreach (var userPassword in usersPasswords)
@@ -236,7 +229,7 @@ namespace Solnerel.Rx
             if (!string.IsNullOrEmpty(userName))
             {
                 Dictionary<string, string> usersPasswords = null;
-                if (!File.Exists(UsersPasswordFile) || !Utilities.Device.ProtectedFile.Restore(UsersPasswordFile, ref usersPasswords) || usersPasswords?.Keys.Any(x => x.ToUpperInvariant() == userName.ToUpperInvariant()) != true)
+                if (!File.Exists(UsersPasswordFile) || !Utilities.Device.ProtectedFile.Restore(UsersPasswordFile, out usersPasswords) || usersPasswords?.Keys.Any(x => x.ToUpperInvariant() == userName.ToUpperInvariant()) != true)
                 {
                     return new Result((ResultValue)ResultValue.InternalError, $"{nameof(SetAutoLoginUserName)}", "Automatic login user could not be set, please recreate user privileges on the device");
                 }
@@ -280,7 +273,7 @@ namespace Solnerel.Rx
                 // ended and its session info restored, so the OSD returns to the login screen.
                 if (loggedInUserCredentials.UserName != userName)
                 {
-                    LogoutUser(autoReconnect: false, restoreSessionInfo: true);
+                    LogoutUser(false, true);
                     mediaController.ShowOSD();
                 }
 

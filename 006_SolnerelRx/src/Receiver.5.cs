@@ -6,8 +6,6 @@ using Solnerel.ServiceInterface;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
 using KVMClient;
-using KVMClient.Configuration;
-using KVMClient.WebServices;
 using Nito.AsyncEx;
 using ServiceStack;
 using System;
@@ -31,7 +29,7 @@ namespace Solnerel.Rx
 
             var alreadyLinkedDigitizerWithDisabledDisplayOutput
                = linkedDisplayOutputByDigitizerId
-                  .Any(i => i.Value.linkedDisplayOutput == DigitizerSettings.LinkedDisplayOutput.Disabled &&
+                  .Any(i => i.Value.linkedDisplayOutput == DigitizerSettings.LinkedDisplayOutput.NotConfigured &&
                      i.Value.isDigitizerDisplayEnabled);
 
             if (alreadyLinkedDigitizerWithDisabledDisplayOutput)
@@ -61,10 +59,10 @@ namespace Solnerel.Rx
                   // The keys are copied with ToList first, because assigning to the dictionary
                   // while enumerating it would throw.
                   foreach (var digitizerKey in linkedDisplayOutputUsbBoundaryToUpdate
-                     .Where(i => i.Value == DigitizerSettings.LinkedDisplayOutput.Disabled)
+                     .Where(i => i.Value == DigitizerSettings.LinkedDisplayOutput.NotConfigured)
                      .Select(i => i.Key).ToList())
                   {
-                     linkedDisplayOutputUsbBoundaryToUpdate[digitizerKey] = DigitizerSettings.LinkedDisplayOutput.AutoDetect;
+                     linkedDisplayOutputUsbBoundaryToUpdate[digitizerKey] = DigitizerSettings.LinkedDisplayOutput.None;
                   }
 
                   UsbController.UpdateLinkedDisplayOutputByDigitizerId(linkedDisplayOutputUsbBoundaryToUpdate);
@@ -340,12 +338,12 @@ namespace Solnerel.Rx
                {
                   // One output can carry several regions. The per-output entry takes the paired
                   // region, or the single region when there is no choice.
-                  if (portIndexOutputStat.Value.isPaired || pairedOutputsStatisticsByPortIndex.Keys.Count(k => k.OutputIndex == portIndexOutputStat.Key.OutputIndex) == 1)
+                  if (portIndexOutputStat.Value.isVirtualScreenMapped || pairedOutputsStatisticsByPortIndex.Keys.Count(k => k.OutputIndex == portIndexOutputStat.Key.OutputIndex) == 1)
                   {
-                     receiverStatistics.OutputsStatisticsByPortIndex[portIndexOutputStat.Key.OutputIndex] = portIndexOutputStat.Value.stats;
+                     receiverStatistics.OutputsStatisticsByPortIndex[portIndexOutputStat.Key.OutputIndex] = portIndexOutputStat.Value.outputStatistics;
                   }
 
-                  receiverStatistics.OutputsStatisticsByRegion[portIndexOutputStat.Key] = portIndexOutputStat.Value.ToTuple();
+                  receiverStatistics.OutputsStatisticsByRegion[portIndexOutputStat.Key] = new OutputRegionStatistics(portIndexOutputStat.Value.isVirtualScreenMapped, portIndexOutputStat.Value.outputStatistics);
                }
             }
 
@@ -448,20 +446,20 @@ namespace Solnerel.Rx
                   // on that output. This mirrors the rule used for OutputsStatisticsByPortIndex
                   // above.
                   if ((x.Key.OutputIndex == currentOutputAudioGlitchStat.Key) &&
-                      (x.Value.Item1 ||
+                      (x.Value.IsMasterStream ||
                       receiverStatistics?.OutputsStatisticsByRegion?.Keys.Count(k => k.OutputIndex == currentOutputAudioGlitchStat.Key) == 1) &&
-                      (x.Value.Item2?.Audio != null))
+                      (x.Value.Statistics?.Audio != null))
                   {
                      ulong runningAudioDuration = 0;
                      // This uses the same restart rule as the inputs: if the duration did not
                      // grow, all of it counts as new time.
-                     if (x.Value.Item2.Audio.Duration > currentOutputAudioGlitchStat.Value.TimeRunningAudio)
+                     if (x.Value.Statistics.Audio.Duration > currentOutputAudioGlitchStat.Value.TimeRunningAudio)
                      {
-                        runningAudioDuration = x.Value.Item2.Audio.Duration - currentOutputAudioGlitchStat.Value.TimeRunningAudio;
+                        runningAudioDuration = x.Value.Statistics.Audio.Duration - currentOutputAudioGlitchStat.Value.TimeRunningAudio;
                      }
                      else
                      {
-                        runningAudioDuration = x.Value.Item2.Audio.Duration;
+                        runningAudioDuration = x.Value.Statistics.Audio.Duration;
                      }
 
                      if (!GlobalOutputsAudioGlitchesStatisticsByPortIndex.TryGetValue(currentOutputAudioGlitchStat.Key, out var globalStat))
@@ -471,9 +469,9 @@ namespace Solnerel.Rx
                      }
 
                      globalStat.TimeRunningAudio += runningAudioDuration;
-                     currentOutputAudioGlitchStat.Value.TimeRunningAudio = x.Value.Item2.Audio.Duration;
+                     currentOutputAudioGlitchStat.Value.TimeRunningAudio = x.Value.Statistics.Audio.Duration;
 
-                     x.Value.Item2.Audio.AudioGlitches = currentOutputAudioGlitchStat.Value.DeepClone() as AudioGlitchesStatistics;
+                     x.Value.Statistics.Audio.AudioGlitches = currentOutputAudioGlitchStat.Value.DeepClone() as AudioGlitchesStatistics;
                   }
                   else
                   {

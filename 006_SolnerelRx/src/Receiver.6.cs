@@ -17,7 +17,6 @@ using Nito.AsyncEx;
 using NLog;
 using ServiceStack;
 using ServiceStack.OrmLite;
-using QUALETRO.WebServiceHost.Utils;
 using Utilities.Device;
 using Solnerel.KeepAlive;
 
@@ -651,7 +650,7 @@ namespace Solnerel.Rx
             {
                 // Offline or white-list mismatched transmitters are expected to have no
                 // established state and do not trigger an update.
-                if (transmitterParameters.Responsiveness == UnitResponsiveness.Online &&
+                if (transmitterParameters.Responsiveness == UnitResponsiveness.Responsive &&
                     !transmitterParameters.IsWhiteListMismatched &&
                     !establishedConnectionServerStateByUuids.TryGetValue(transmitterParameters.Uuid, out state))
                 {

@@ -1,13 +1,10 @@
 using AppAndDevice;
 using Solnerel.Device;
-using Solnerel.Device.NativeMethods;
+using static Solnerel.Device.NativeMethods;
 using Solnerel.Device.XDirect;
 using Solnerel.ServiceInterface;
 using Solnerel.Types;
-using Solnerel.Types.Image;
 using KVMClient;
-using KVMClient.Enumerations;
-using KVMClient.Types;
 using KVM.Types;
 using NativeP = Solnerel.Device.NativeMethods;
 using Utilities.Device;
@@ -509,14 +506,14 @@ namespace Solnerel.Rx
 
             switch (e.EventType)
             {
-                case ContentKeyStatusChangedEventType.ContentKeyAdded:
-                case ContentKeyStatusChangedEventType.ContentKeyRestored:
-                case ContentKeyStatusChangedEventType.ContentKeyUpdated:
-                case ContentKeyStatusChangedEventType.ContentKeyRenewed:
+                case ContentKeyStatusChangedEventType.NewContentKeyWithUUID:
+                case ContentKeyStatusChangedEventType.NewContentKeyWithoutUUID:
+                case ContentKeyStatusChangedEventType.UpdatedContentKeyWithUUID:
+                case ContentKeyStatusChangedEventType.UpdatedContentKeyWithoutUUID:
 
                     // Added and Restored are logged at Info, once with the [ContentKey] tag and
                     // once without. Updated and Renewed are logged only at Debug, with the tag.
-                    var isAdded = e.EventType == ContentKeyStatusChangedEventType.ContentKeyAdded || e.EventType == ContentKeyStatusChangedEventType.ContentKeyRestored;
+                    var isAdded = e.EventType == ContentKeyStatusChangedEventType.NewContentKeyWithUUID || e.EventType == ContentKeyStatusChangedEventType.NewContentKeyWithoutUUID;
                     var beginMessage = $"Content key from \"{uuidDescription}\"({address}) " +
                         $"has been {(isAdded ? "added" : "updated")} " +
                         $"with a content key of {e.ContentKey?.Length ?? 0} B. " +
@@ -532,8 +529,8 @@ namespace Solnerel.Rx
                     }
                     break;
 
-                case ContentKeyStatusChangedEventType.ContentKeyInvalidated:
-                case ContentKeyStatusChangedEventType.ContentKeyNull:
+                case ContentKeyStatusChangedEventType.InvalidatedContentKeyWithUUID:
+                case ContentKeyStatusChangedEventType.InvalidatedContentKeyWithoutUUID:
                     // The reason is added only when AdditionalMessage has non-blank text.
                     var reason = string.IsNullOrWhiteSpace(e.AdditionalMessage) ? string.Empty : $"The reason is: {e.AdditionalMessage}. ";
                     var message =
@@ -544,7 +541,7 @@ namespace Solnerel.Rx
                     Log.Info($"{message}");
                     break;
 
-                case ContentKeyStatusChangedEventType.NewUuidFromExistingAddress:
+                case ContentKeyStatusChangedEventType.SwitchedFromAddressToUUID:
                     var newUuidMessage =
                         $"Content key from {address} is now associated to {uuidDescription}. " +
                         $"{messageRest}";

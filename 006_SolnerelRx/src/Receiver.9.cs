@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Utilities.Device;
 using System.Threading;
-using Solnerel.Device.Utilities;
 using Solnerel.Device.XDirect;
 using Solnerel.ServiceInterface;
 using Solnerel.ServiceInterface.WebServiceModel;
@@ -17,17 +16,12 @@ using Solnerel.Types;
 using Microsoft.Win32.SafeHandles;
 using System.Security.Cryptography.X509Certificates;
 using KVMClient;
-using KVMClient.WSHInterface;
-using KVM.WebServiceModel;
 using Nito.AsyncEx;
 using ServiceStack;
-using Unit = Solnerel.Types.Unit;
 using Solnerel.WebServiceModel;
 using Solnerel.KeepAlive;
-using LocalResource = Solnerel.Types.LocalResource;
 using Regex = System.Text.RegularExpressions.Regex;
 using System.Runtime.CompilerServices;
-using Utilities.Device.Debug;
 
 namespace Solnerel.Rx
 {
@@ -545,7 +539,7 @@ namespace Solnerel.Rx
             // and not involved in a fail secure link
             bool dedicatedNetChannelEstablished = false;
             // Transmitters in a fail-secure link get neither a new channel nor a pre-connection.
-            if (transmitter.Responsiveness == UnitResponsiveness.Present && !uuidInvolvedFailSecureLink.Contains(transmitter.Uuid))
+            if (transmitter.Responsiveness == UnitResponsiveness.Responsive && !uuidInvolvedFailSecureLink.Contains(transmitter.Uuid))
             {
                 lock (dedicatedNetChannelSyncLock)
                 {

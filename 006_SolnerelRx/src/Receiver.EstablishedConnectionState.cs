@@ -2,7 +2,6 @@ using System;
 
 using Solnerel.Types;
 using KVM.Types;
-using QUALETRO.Channel;
 
 namespace Solnerel.Rx
 {

@@ -8,71 +8,38 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using AppAndDevice.Comparers;
-using AppAndDevice.Extensions;
-using AppAndDevice.Interaction.Core;
-using AppAndDevice.Windows.Extensions;
-using AppAndDevice.Windows.Presentation.ViewModels;
 using Solnerel.Device;
+using KeepAliveInfo = Solnerel.Device.KeepAliveInfo;
 using Solnerel.Device.XDirect;
 using Solnerel.KeepAlive;
-using Solnerel.Rx.Model.Rx;
-using Solnerel.Rx.PropertyRegistration;
-using Solnerel.Rx.Services;
-using Solnerel.Rx.ViewMan.FlatDesign;
-using Solnerel.Rx.Windows.Presentation;
-using Solnerel.Rx.Windows.Presentation.Converters;
-using Solnerel.Rx.Windows.Presentation.ViewModels;
-using Solnerel.Rx.Windows.Presentation.Views;
-using Solnerel.Rx.Windows.UserControls;
 using Solnerel.ServiceInterface;
 using Solnerel.ServiceInterface.WebServiceModel;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
 using Images;
-using KVM.InstanceModel;
-using KVM.Licensing;
 using KVMClient;
-using Microphones;
 using NLog;
-using Utilities.Ck;
 using Utilities.Device;
-using Utilities.Device.Data.AddInStore;
-using Utilities.Device.Managers;
-using Utilities.Device.Utils;
-using Utilities.DevOps;
-using Utilities.File.Internal.Shared;
-using Utilities.File.Shared;
-using Utilities.File.Shared.Logger;
+using AppAndDevice;
 using Utilities.Internal.Shared;
 using Application = Gtk.Application;
 using Button = Gtk.Button;
 using CheckButton = Gtk.CheckButton;
 using CheckMenuItem = Gtk.CheckMenuItem;
 using ComboBox = Gtk.ComboBox;
-using ComboBoxEntry = Gtk.ComboBoxEntry;
 using DateTime = System.DateTime;
 using Dialog = Gtk.Dialog;
-using Disposable = Solnerel.KeepAlive.Disposable;
 using Frame = Gtk.Frame;
 using HBox = Gtk.HBox;
 using HButtonBox = Gtk.HButtonBox;
-using Image = Solnerel.Types.Image;
-using ImageConverter = Solnerel.Rx.Windows.Presentation.Converters.ImageConverter;
 using Label = Gtk.Label;
 using Menu = Gtk.Menu;
 using MenuItem = Gtk.MenuItem;
 using ProgressBar = Gtk.ProgressBar;
-using RenderingMethod = Solnerel.Rx.Services.RenderingMethod;
 using RigidRectangle = Solnerel.Types.Rectangle;
 using RigidResult = Solnerel.Types.Result;
-using ScenarioStep = Solnerel.Rx.Services.ScenarioStep;
-using ServiceInterfaceCanilKitManagementMode = Solnerel.ServiceInterface.CanilKitManagementMode;
 using Timer = System.Threading.Timer;
 using TreeView = Gtk.TreeView;
-using ViewMode = Solnerel.Rx.Services.ViewMode;
-using VISIndicator = Solnerel.Rx.Windows.UserControls.VISIndicator;
-using WebServiceHostUtilStatus = QUALETRO.WebServiceHost.Utils.Status;
 
 namespace Solnerel.Rx
 {
@@ -85,7 +52,7 @@ namespace Solnerel.Rx
 
         public static readonly Color OsdBackgroundColor = new Color(0, 0, 128, 255);
         public static readonly Color TextOnOsdBackgroundColor = new Color(255, 255, 255, 255);
-        public static readonly DevicePersistentInfo PersistentInfo = new DevicePersistentInfo();
+        public static readonly DevicePersistentInfo PersistentInfo = DevicePersistentInfo.Instance;
 
         internal const string UsersPasswordFile = "/rw/config/Solnerel.Users.dat";
         internal const string VolatileAutomaticLoginFile = "/rw/config/Solnerel.User.dat";
@@ -107,7 +74,7 @@ namespace Solnerel.Rx
 
         private readonly List<string> uuidInvolvedFailSecureLink = new List<string>();
 
-        private Utilities.Device.LocalSettings localSettings = new Utilities.Device.LocalSettings
+        private LocalSettings localSettings = new LocalSettings
         {
             AnalogAudioInSettings = new AnalogAudioInSettings(),
             AnalogAudioOutSettings = new AnalogAudioOutSettings()
@@ -338,92 +305,6 @@ namespace Solnerel.Rx
             Log.Debug($"Completed {nameof(ActivateTxPointToPointAsync)}");
         }
 
-        public async Task<AggregateResult> SetRxPointToPointAsync(bool isTransmitterAppliance, bool isTransmitterQuad, IProgress<PointToPointProgressInfo> progress, System.Threading.CancellationToken cancellationToken)
-        {
-            if (isTransmitterAppliance)
-            {
-                ConnectionSetup connectionSetup = this.ConnectionsController.GetConnectionSetup(ConnectionsController.P2PConnection);
-
-                Ck.Assert(connectionSetup.ScenarioSteps.Count == 1, nameof(SetRxPointToPointAsync));
-                // Point-to-point with an appliance transmitter assumes exactly one scenario step.
-                // That step is forced to per-display rendering before the aggregation is computed.
-                connectionSetup.ScenarioSteps[0].RenderingMethod = RenderingMethod.Each;
-                ScenarioStep scenarioStep = connectionSetup.ScenarioSteps[0];
-
-                foreach(TxStreamSetup streamSetup in scenarioStep.TxStreamSetups)
-                {
-                    ConnectionParameters connectionParameters = ConnectionsController.LastConnectionParameters[ConnectionsController.P2PConnection];
-                    Ck.Assert(connectionParameters != null, nameof(SetRxPointToPointAsync));
-
-                    TransmitterConnectionParameters txConnectionParameters;
-                    // A transmitter that is in the setup but missing from the last saved P2P
-                    // connection parameters is skipped with a warning. Its streams keep whatever
-                    // address they already had.
-                    if (!connectionParameters.TransmittersByUuid.TryGetValue(streamSetup.TxUuid, out txConnectionParameters))
-                    {
-                        Log.Warn($"{nameof(SetRxPointToPointAsync)} TX: [{streamSetup.TxUuid}] not found in connectionParameters.TransmittersByUuid");
-                        continue;
-                    }
-
-                    string[] txPointToPointIpAddresses = TransmitterMonitor.GetTxPointToPointIpAddresses(streamSetup.TxUuid);
-                    Ck.Assert(txPointToPointIpAddresses != null, nameof(SetRxPointToPointAsync));
-                    // Each receive stream is matched by position to one transmitter point-to-point
-                    // address, so both lists must have the same length.
-                    Ck.Assert(txPointToPointIpAddresses.Length == streamSetup.RxStreamSetups.Length, nameof(SetRxPointToPointAsync));
-
-                    int i = 0;
-                    foreach(RxStreamSetup rxStreamSetup in streamSetup.RxStreamSetups)
-                    {
-                        // Stream setups with no display instance get no address or port and do not
-                        // move the address index forward.
-                        if (rxStreamSetup.RxDisplayAddInInstanceIds.Count == 0)
-                        {
-                            continue;
-                        }
-                        // This queries the same point-to-point addresses that were just checked
-                        // above. The index i only advances for stream setups that have at least
-                        // one display instance, so skipped setups do not use up an address.
-                        string[] snapshotUris = TransmitterMonitor.GetTxPointToPointIpAddresses(streamSetup.TxUuid);
-                        // If the transmitter reports fewer addresses than there are stream setups,
-                        // the first address is reused rather than indexing past the end.
-                        string snapshotUri = snapshotUris[i < snapshotUris.Length? i : 0];
-                        // Entries are expected as "address:port". An entry with no colon makes
-                        // split[1] throw here, so an address without a port is never accepted.
-                        string[] split = snapshotUri.Split(':');                        
-                        int snapshotPort = split[1].ToInt();
-                        rxStreamSetup.IPAddress = split[0];
-                        // Rebases the snapshot port to an offset from the highest of 8600, 8500 or
-                        // 8400 that it reaches. For example, 8601 gives 1, 8502 gives 2 and 8403
-                        // gives 3. Any port below 8400 would give a negative number, which wraps
-                        // to a very large value in the uint cast.
-                        rxStreamSetup.Port = (uint)(snapshotPort - (snapshotPort >= 8600? 8600 : (snapshotPort >= 8500?8500: 8400)));
-                        rxStreamSetup.EmptyInputStreamTimeBeforeClosure = txConnectionParameters.EmptyInputStreamTime;
-                        ++i;
-                    }
-                }
-
-                // The virtual aggregation must succeed before connecting, because it uses the
-                // addresses and ports written into the stream setups above.
-                bool algorithmResult = this.ConnectionsController.VirtualAggregate(new List<XDisplayAddIn>(this.AggregationsController.GetDisplayAddIns(scenarioStep)), connectionSetup, scenarioStep, appliedBy: AppliedBy.Client, AggregationsController.RenderingMethod);
-                Ck.Assert(algorithmResult, nameof(SetRxPointToPointAsync));
-
-                AggregateResult connectionResult = await ConnectCoreAsync(connectionSetup, cancellationToken).ConfigureAwait(false);
-                return connectionResult;
-            }
-            else
-            {
-                // Path used when no appliance transmitter is involved. The monitor's connected
-                // flag is set only on a non-null, successful result, so a failed or cancelled
-                // attempt leaves it as it was.
-                AggregateResult aggregateResult = await this.ConnectInPointToPointAsync(progress, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-                if (aggregateResult != null && aggregateResult.IsSuccess)
-                {
-                    TransmitterMonitor.IsRxConnectedInPointToPoint = true;
-                }
-                return aggregateResult;
-            }
-        }
-
         public void PreparePointToPoint(IProgress<PointToPointProgressInfo> progress)
         {
             EthernetInterface pointToPointEthernetInterfaceSettings = this.GetCommonSettingsClone().EthernetInterface;
@@ -431,10 +312,10 @@ namespace Solnerel.Rx
             // Both white list and subnet data are cleared before the subnet is reset from the
             // current Ethernet settings. Progress index 0 tells listeners that preparation is done
             // and no transmitter has been found yet.
-            TransmitterMonitor.UpdateWhiteList(clear: true);
-            TransmitterMonitor.UpdateSubnetInformation(clear: true, this.IsPointToPointModeEnabled, pointToPointEthernetInterfaceSettings?.Ipv4Address, pointToPointEthernetInterfaceSettings?.Ipv4NetMask);
+            TransmitterMonitor.UpdateWhiteList(true, null);
+            TransmitterMonitor.UpdateSubnetInformation(true, this.IsPointToPointModeEnabled, pointToPointEthernetInterfaceSettings?.Ipv4Address, pointToPointEthernetInterfaceSettings?.Ipv4NetMask);
 
-            progress?.Report(new PointToPointProgressInfo(index: 0, uuid: null, ipAddress: null));
+            progress?.Report(new PointToPointProgressInfo(index: 0, uuid: null, iPAddress: null));
         }
 
         public RigidResult RebootConnectedTxInPointToPoint(string transmitterUuid)
@@ -454,7 +335,7 @@ namespace Solnerel.Rx
             {
                 Log.Error("[MainWindow] Point to point mode is disabled, unable to reboot Tx");
 
-                return new RigidResult(resultValue: ResultValue.FailureDomain, resultTitle: nameof(RebootConnectedTxInPointToPoint), resultDescription: "Not in point-to-point or not connected");
+                return new RigidResult(ResultValue.FailureDomain, nameof(RebootConnectedTxInPointToPoint), "Not in point-to-point or not connected");
             }
 
             try
@@ -464,9 +345,9 @@ namespace Solnerel.Rx
                 ResultResponse response = UnitAccess.Instance.SV2Controller.SendRequest<ResultResponse>(
                     request,
                     method: "POST",
-                    requestUri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
+                    uri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
                     credentials: this.loggedInUserCredentials,
-                    connectionTimeout: TimeSpan.FromSeconds(2));
+                    timeout: TimeSpan.FromSeconds(2));
 
                 if (response.Result.IsSuccess)
                 {
@@ -491,7 +372,7 @@ namespace Solnerel.Rx
                     Log.Warn("Failed to reboot point-to-point TX " + (string.IsNullOrWhiteSpace(transmitterUuid) ? "unknown UUID" : transmitterUuid), e);
                 }
 
-                return new RigidResult(resultValue: ResultValue.FailureDevice, resultTitle: nameof(RebootConnectedTxInPointToPoint), resultDescription: e.ToString());
+                return new RigidResult(ResultValue.FailureDevice, nameof(RebootConnectedTxInPointToPoint), e.ToString());
             }
         }
 
@@ -543,9 +424,9 @@ namespace Solnerel.Rx
                 AggregateResultResponse response = UnitAccess.Instance.SV2Controller.SendRequest<AggregateResultResponse>(
                     request,
                     method: "PUT",
-                    requestUri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
+                    uri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
                     credentials: this.loggedInUserCredentials,
-                    connectionTimeout: TimeSpan.FromMilliseconds(500));
+                    timeout: TimeSpan.FromMilliseconds(500));
                 Log.Debug("Setting mirror settings in point to point returned " + (response.AggregateResult.IsSuccess ? "success" : "fail"));
 
                 // Ask for a new status before PropertyInfoArrived of actual PropertyInfo.DISPLAYADDINTXMIRRORED,
@@ -639,9 +520,9 @@ namespace Solnerel.Rx
                 UpdateFixedEdidSettingsResponse response = UnitAccess.Instance.SV2Controller.SendRequest<UpdateFixedEdidSettingsResponse>(
                     request,
                     method: "PUT",
-                    requestUri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
+                    uri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
                     credentials: this.loggedInUserCredentials,
-                    connectionTimeout: TimeSpan.FromSeconds(10));
+                    timeout: TimeSpan.FromSeconds(10));
 
                 result = response.Result;
             }
@@ -693,9 +574,9 @@ namespace Solnerel.Rx
                 AggregateResultResponse response = UnitAccess.Instance.SV2Controller.SendRequest<AggregateResultResponse>(
                     request,
                     method: "PUT",
-                    requestUri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
+                    uri: new Uri("https://" + tuple.transmitterPointToPointIPAddress),
                     credentials: this.loggedInUserCredentials,
-                    connectionTimeout: TimeSpan.FromMilliseconds(500));
+                    timeout: TimeSpan.FromMilliseconds(500));
 
                 Log.Debug("Setting advanced display modes in point to point returned " + (response.AggregateResult.IsSuccess
                         ? "success"
@@ -742,10 +623,10 @@ namespace Solnerel.Rx
                 AggregateResultResponse response = await UnitAccess.Instance.SV2Controller.SendRequestAsync<AggregateResultResponse>(
                         new PointToPointModeRequest(),
                         method: "PUT",
-                        requestUri: transmitterSnapshot.Uri,
+                        uri: transmitterSnapshot.Uri,
                         credentials: this.loggedInUserCredentials,
-                        cancellationToken: null,
-                        connectionTimeout: TimeSpan.FromSeconds(10))
+                        cancelToken: null,
+                        timeout: TimeSpan.FromSeconds(10))
                     .ConfigureAwait(false);
                 result = response.AggregateResult;
             }

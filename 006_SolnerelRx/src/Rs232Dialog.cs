@@ -26,11 +26,11 @@ namespace Solnerel.Rx
 		private Gtk.Table RS232Dialog_Table_Settings;
 		private Gtk.CheckButton RS232Dialog_CheckBox_Enable;
 		private Gtk.Table RS232Dialog_Table_EditSettings;
-		private Gtk.ComboBox RS232Dialog_Combobox_EditBaudRate;
-		private Gtk.ComboBox RS232Dialog_Combobox_EditDataBits;
-		private Gtk.ComboBox RS232Dialog_Combobox_EditFlowControl;
-		private Gtk.ComboBox RS232Dialog_Combobox_EditParity;
-		private Gtk.ComboBox RS232Dialog_Combobox_EditStopBits;
+		private Gtk.ComboBoxText RS232Dialog_Combobox_EditBaudRate;
+		private Gtk.ComboBoxText RS232Dialog_Combobox_EditDataBits;
+		private Gtk.ComboBoxText RS232Dialog_Combobox_EditFlowControl;
+		private Gtk.ComboBoxText RS232Dialog_Combobox_EditParity;
+		private Gtk.ComboBoxText RS232Dialog_Combobox_EditStopBits;
 		private Gtk.Label RS232Dialog_Label_EditRs232BaudRate;
 		private Gtk.Label RS232Dialog_Label_EditRs232DataBits;
 		private Gtk.Label RS232Dialog_Label_EditRs232FlowControl;
@@ -374,7 +374,6 @@ namespace Solnerel.Rx
 			this.Name = "Solnerel.Rx.Rs232Dialog";
 			this.Title = Mono.Unix.Catalog.GetString("Window");
 			this.WindowPosition = ((Gtk.WindowPosition)(1));
-			this.AllowShrink = true;
 			// Container child Solnerel.Rx.Rs232Dialog.Gtk.Container+ContainerChild
 			this.RS232Dialog_Frame = new Gtk.Frame();
 			this.RS232Dialog_Frame.Name = "RS232Dialog_Frame";
@@ -418,7 +417,7 @@ namespace Solnerel.Rx
 			this.RS232Dialog_Table_EditSettings.RowSpacing = ((uint)(6));
 			this.RS232Dialog_Table_EditSettings.ColumnSpacing = ((uint)(6));
 			// Container child RS232Dialog_Table_EditSettings.Gtk.Table+TableChild
-			this.RS232Dialog_Combobox_EditBaudRate = Gtk.ComboBox.NewText();
+			this.RS232Dialog_Combobox_EditBaudRate = new Gtk.ComboBoxText();
 			this.RS232Dialog_Combobox_EditBaudRate.Name = "RS232Dialog_Combobox_EditBaudRate";
 			this.RS232Dialog_Table_EditSettings.Add(this.RS232Dialog_Combobox_EditBaudRate);
 			Gtk.Table.TableChild w3 = ((Gtk.Table.TableChild)(this.RS232Dialog_Table_EditSettings[this.RS232Dialog_Combobox_EditBaudRate]));
@@ -427,7 +426,7 @@ namespace Solnerel.Rx
 			w3.XOptions = ((Gtk.AttachOptions)(4));
 			w3.YOptions = ((Gtk.AttachOptions)(4));
 			// Container child RS232Dialog_Table_EditSettings.Gtk.Table+TableChild
-			this.RS232Dialog_Combobox_EditDataBits = Gtk.ComboBox.NewText();
+			this.RS232Dialog_Combobox_EditDataBits = new Gtk.ComboBoxText();
 			this.RS232Dialog_Combobox_EditDataBits.Name = "RS232Dialog_Combobox_EditDataBits";
 			this.RS232Dialog_Table_EditSettings.Add(this.RS232Dialog_Combobox_EditDataBits);
 			Gtk.Table.TableChild w4 = ((Gtk.Table.TableChild)(this.RS232Dialog_Table_EditSettings[this.RS232Dialog_Combobox_EditDataBits]));
@@ -438,7 +437,7 @@ namespace Solnerel.Rx
 			w4.XOptions = ((Gtk.AttachOptions)(4));
 			w4.YOptions = ((Gtk.AttachOptions)(4));
 			// Container child RS232Dialog_Table_EditSettings.Gtk.Table+TableChild
-			this.RS232Dialog_Combobox_EditFlowControl = Gtk.ComboBox.NewText();
+			this.RS232Dialog_Combobox_EditFlowControl = new Gtk.ComboBoxText();
 			this.RS232Dialog_Combobox_EditFlowControl.Name = "RS232Dialog_Combobox_EditFlowControl";
 			this.RS232Dialog_Table_EditSettings.Add(this.RS232Dialog_Combobox_EditFlowControl);
 			Gtk.Table.TableChild w5 = ((Gtk.Table.TableChild)(this.RS232Dialog_Table_EditSettings[this.RS232Dialog_Combobox_EditFlowControl]));
@@ -449,7 +448,7 @@ namespace Solnerel.Rx
 			w5.XOptions = ((Gtk.AttachOptions)(4));
 			w5.YOptions = ((Gtk.AttachOptions)(4));
 			// Container child RS232Dialog_Table_EditSettings.Gtk.Table+TableChild
-			this.RS232Dialog_Combobox_EditParity = Gtk.ComboBox.NewText();
+			this.RS232Dialog_Combobox_EditParity = new Gtk.ComboBoxText();
 			this.RS232Dialog_Combobox_EditParity.Name = "RS232Dialog_Combobox_EditParity";
 			this.RS232Dialog_Table_EditSettings.Add(this.RS232Dialog_Combobox_EditParity);
 			Gtk.Table.TableChild w6 = ((Gtk.Table.TableChild)(this.RS232Dialog_Table_EditSettings[this.RS232Dialog_Combobox_EditParity]));
@@ -460,7 +459,7 @@ namespace Solnerel.Rx
 			w6.XOptions = ((Gtk.AttachOptions)(4));
 			w6.YOptions = ((Gtk.AttachOptions)(4));
 			// Container child RS232Dialog_Table_EditSettings.Gtk.Table+TableChild
-			this.RS232Dialog_Combobox_EditStopBits = Gtk.ComboBox.NewText();
+			this.RS232Dialog_Combobox_EditStopBits = new Gtk.ComboBoxText();
 			this.RS232Dialog_Combobox_EditStopBits.Name = "RS232Dialog_Combobox_EditStopBits";
 			this.RS232Dialog_Table_EditSettings.Add(this.RS232Dialog_Combobox_EditStopBits);
 			Gtk.Table.TableChild w7 = ((Gtk.Table.TableChild)(this.RS232Dialog_Table_EditSettings[this.RS232Dialog_Combobox_EditStopBits]));

@@ -38,7 +38,6 @@ namespace Solnerel.Rx
       this.Title = Mono.Unix.Catalog.GetString("ChooseOperationalMode");
       this.WindowPosition = Gtk.WindowPosition.Center;
       this.Resizable = false;
-      this.AllowGrow = false;
       // This is an undecorated, fixed-size, centered window with no title bar or resize handles.
       this.Decorated = false;
       // Container child Solnerel.Rx.ChooseOperationalMode.Gtk.Container+ContainerChild

@@ -23,7 +23,7 @@ namespace Solnerel.Rx
 		private Gtk.Label ConfigureDialog_Label_SeamlessMouseCompatibilityMessage;
 		private Gtk.Label ConfigureDialog_Label_WarningCompleteLayout_MU;
 		private Gtk.Label ConfigureDialog_Label_WindowTitle;
-		private Gtk.ComboBox ConfigureLayoutDialog_Combobox_Layouts;
+		private Gtk.ComboBoxText ConfigureLayoutDialog_Combobox_Layouts;
 
 		/// <summary>
 		/// Builds the widget tree: a framed table of seven rows holding the title, layout combo,
@@ -38,7 +38,6 @@ namespace Solnerel.Rx
 			this.WindowPosition = Gtk.WindowPosition.Center;
 			// Undecorated, so the title is drawn by ConfigureDialog_Label_WindowTitle inside the
 			// frame rather than by the window manager.
-			this.AllowShrink = true;
 			this.Decorated = false;
 
 			this.ConfigureDialog_Frame = new Gtk.Frame();
@@ -206,7 +205,7 @@ namespace Solnerel.Rx
 
 			// A text combo, so entries are added and removed by string, and the layout is read
 			// back from ActiveText.
-			this.ConfigureLayoutDialog_Combobox_Layouts = Gtk.ComboBox.NewText();
+			this.ConfigureLayoutDialog_Combobox_Layouts = new Gtk.ComboBoxText();
 			this.ConfigureLayoutDialog_Combobox_Layouts.CanFocus = true;
 			this.ConfigureLayoutDialog_Combobox_Layouts.Name = "ConfigureLayoutDialog_Combobox_Layouts";
 			this.ConfigureDialog_Table.Add(this.ConfigureLayoutDialog_Combobox_Layouts);

@@ -13,8 +13,8 @@ namespace Solnerel.Rx
         private Gtk.Label LanguageKeyboardDialog_Label_FriendlyName;
         private Gtk.HButtonBox LanguageKeyboardDialog_HButtonBox;
         private Gtk.Table LanguageKeyboardDialog_Table;
-        private Gtk.ComboBox LanguageKeyboardDialog_Combobox_KeyboardSelection;
-        private Gtk.ComboBox LanguageKeyboardDialog_Combobox_LanguageSelection;
+        private Gtk.ComboBoxText LanguageKeyboardDialog_Combobox_KeyboardSelection;
+        private Gtk.ComboBoxText LanguageKeyboardDialog_Combobox_LanguageSelection;
         private Gtk.Entry LanguageKeyboardDialog_Entry_KeyboardTest;
         private Gtk.Label LanguageKeyboardDialog_Label_KeyboardSelection;
         private Gtk.Label LanguageKeyboardDialog_Label_KeyboardTest;
@@ -124,7 +124,7 @@ namespace Solnerel.Rx
             this.LanguageKeyboardDialog_Table.RowSpacing = 6u;
             this.LanguageKeyboardDialog_Table.ColumnSpacing = 6u;
 
-            this.LanguageKeyboardDialog_Combobox_KeyboardSelection = Gtk.ComboBox.NewText();
+            this.LanguageKeyboardDialog_Combobox_KeyboardSelection = new Gtk.ComboBoxText();
             this.LanguageKeyboardDialog_Combobox_KeyboardSelection.Name = "LanguageKeyboardDialog_Combobox_KeyboardSelection";
             this.LanguageKeyboardDialog_Table.Add(this.LanguageKeyboardDialog_Combobox_KeyboardSelection);
             Gtk.Table.TableChild keyboardComboChild = (Gtk.Table.TableChild)this.LanguageKeyboardDialog_Table[this.LanguageKeyboardDialog_Combobox_KeyboardSelection];
@@ -135,7 +135,7 @@ namespace Solnerel.Rx
             keyboardComboChild.XOptions = Gtk.AttachOptions.Fill;
             keyboardComboChild.YOptions = Gtk.AttachOptions.Fill;
 
-            this.LanguageKeyboardDialog_Combobox_LanguageSelection = Gtk.ComboBox.NewText();
+            this.LanguageKeyboardDialog_Combobox_LanguageSelection = new Gtk.ComboBoxText();
             this.LanguageKeyboardDialog_Combobox_LanguageSelection.Name = "LanguageKeyboardDialog_Combobox_LanguageSelection";
             this.LanguageKeyboardDialog_Table.Add(this.LanguageKeyboardDialog_Combobox_LanguageSelection);
             Gtk.Table.TableChild languageComboChild = (Gtk.Table.TableChild)this.LanguageKeyboardDialog_Table[this.LanguageKeyboardDialog_Combobox_LanguageSelection];

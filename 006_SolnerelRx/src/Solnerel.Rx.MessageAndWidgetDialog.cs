@@ -22,7 +22,6 @@ namespace Solnerel.Rx
 			this.Title = global::Mono.Unix.Catalog.GetString ("MessageAndWidgetDialog");
 			this.WindowPosition = ((global::Gtk.WindowPosition)(global::Gtk.WindowPosition.Center));
 			this.Resizable = false;
-			this.AllowGrow = false;
 			// Without decorations there is no window-manager title bar; the title label in table
 			// row 0 carries the title instead.
 			this.Decorated = false;

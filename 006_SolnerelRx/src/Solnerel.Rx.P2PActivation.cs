@@ -20,7 +20,6 @@ namespace Solnerel.Rx
             this.Title = global::Mono.Unix.Catalog.GetString("P2PActivation");
             this.WindowPosition = global::Gtk.WindowPosition.Center;
             this.Resizable = false;
-            this.AllowGrow = false;
             this.Decorated = false;
 
             // Zero scale keeps the table at its natural size, centred in the fixed 1024x720

@@ -28,7 +28,6 @@ namespace Solnerel.Rx
             this.Title = Catalog.GetString("SplashScreen");
             this.WindowPosition = global::Gtk.WindowPosition.Center;
             this.Resizable = false;
-            this.AllowGrow = false;
             this.Decorated = false;
             // Container child Solnerel.Rx.SplashScreen.Gtk.Container+ContainerChild
             this.SplashScreen_Alignment = new global::Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -69,20 +68,14 @@ namespace Solnerel.Rx
             this.Show();
         }
         /// <summary>
-        /// When clearCursor is set, the pointer on the root window is replaced by a cursor built
-        /// from a 1x1 one-bit pixmap, making it invisible over the whole screen, not just this
-        /// window.
+        /// When clearCursor is set, the pointer on the root window is replaced by the blank cursor,
+        /// making it invisible over the whole screen, not just this window.
         /// </summary>
         public SplashScreen(string pathToImage, bool clearCursor)
         {
             if (clearCursor)
             {
-                // The pixmap is disposed right after the cursor is created from it, so only the
-                // cursor refers to it afterwards.
-                using (var pixmap = new Gdk.Pixmap(null, 1, 1, 1))
-                {
-                    this.RootWindow.Cursor = new Gdk.Cursor(pixmap, pixmap, Gdk.Color.Zero, Gdk.Color.Zero, 0, 0);
-                }
+                this.RootWindow.Cursor = new Gdk.Cursor(Gdk.CursorType.BlankCursor);
             }
             this.Build();
             // Colouring runs after Build because the label does not exist before it.

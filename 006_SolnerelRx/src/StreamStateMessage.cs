@@ -3,6 +3,7 @@ using Solnerel.Device.XDirect;
 using Solnerel.Types;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

@@ -18,7 +18,7 @@ namespace Solnerel.Rx
     private static readonly string TransmitterNameToken = @"%TransmitterName%";
     private static readonly string ReceiverNameToken = @"%ReceiverName%";
 
-    public static readonly Utilities.Device.DevicePersistentInfo PersistentInfo = new Utilities.Device.DevicePersistentInfo();
+    public static readonly Utilities.Device.DevicePersistentInfo PersistentInfo = Utilities.Device.DevicePersistentInfo.Instance;
 
     /// <summary>
     /// Returns null when the key is missing; literal "\n" sequences in resources become newlines.

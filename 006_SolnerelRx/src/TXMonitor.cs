@@ -530,7 +530,7 @@ namespace Solnerel.Rx
 					var knownTxToUpdate = knownTxUnits.FirstOrDefault(c => c.Uuid == snapshot.Uuid);
 					// A stored entry is replaced only from a very responsive snapshot, so a flaky
 					// reply does not overwrite good data.
-					if (knownTxToUpdate != null && !knownTxToUpdate.Match(snapshot) && snapshot.Responsiveness == UnitResponsiveness.VeryResponsive)
+					if (knownTxToUpdate != null && !knownTxToUpdate.Match(snapshot) && snapshot.Responsiveness == UnitResponsiveness.Responsive)
 					{
 						knownTxUnits.Remove(knownTxToUpdate);
 						knownTxUnits.Add(new KnownUnit(snapshot));
@@ -626,7 +626,7 @@ namespace Solnerel.Rx
 				// A very responsive unit outside the subnet on a 169.x address is reported as an
 				// out-of-subnet transmitter. The unit is still rejected, and the fixed-address
 				// finding is cleared so that only one of the two flags is set.
-				if (snapshot.Uri.Host.StartsWith("169.") && snapshot.Responsiveness == UnitResponsiveness.VeryResponsive)
+				if (snapshot.Uri.Host.StartsWith("169.") && snapshot.Responsiveness == UnitResponsiveness.Responsive)
 				{
 					P2PSnapshotOfTXAtFixedAddress = null;
 					P2PTXFoundAtFixedAddress = false;
@@ -665,7 +665,7 @@ namespace Solnerel.Rx
 				// cannot be parsed, the unit is rejected rather than accepted.
 				if (networkMask != null
 					&& addressInUse != null
-				   && IPV4Address.TryParse(address, out var peerAddress))
+				   && IPV4Address.TryParse(address, out IPV4Address peerAddress))
 				{
 					return addressInUse.IsInSameSubnet(peerAddress, networkMask);
 				}

@@ -5,6 +5,7 @@ using Solnerel.Device;
 using Solnerel.Device.XDirect;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 using static Solnerel.Device.NativeMethods;
 using Solnerel.Types;
 using Rectangle = Solnerel.Types.Rectangle;
@@ -642,7 +643,7 @@ namespace Solnerel.Rx
             }
         }
 
-        private static readonly Utilities.Device.LoggerExt Log = new LoggerExt(LogManager.GetCurrentClassLogger());
+        private static readonly AppAndDevice.LoggerExt Log = new LoggerExt(LogManager.GetCurrentClassLogger());
 
 
         /// <summary>

@@ -26,10 +26,7 @@ namespace Solnerel.Rx
             {
                 switch (priority)
                 {
-                    case TransmitterMonitorPriority.Every10Seconds:
-                        // Only one periodic poll entry is kept for this priority.
-                        base.InitializePriorityLists(priority, 1);
-                        break;
+                    case TransmitterMonitorPriority.AggregationUpdate:
                     case TransmitterMonitorPriority.Add:
                     case TransmitterMonitorPriority.TxUpdate:
                     case TransmitterMonitorPriority.Remove:
@@ -60,12 +57,8 @@ namespace Solnerel.Rx
                     case TransmitterMonitorPriority.TxUpdate:
                     case TransmitterMonitorPriority.Remove:
                     case TransmitterMonitorPriority.LogOff:
+                    case TransmitterMonitorPriority.AggregationUpdate:
                         patternToMatch = matcher.StringValue;
-                        break;
-
-                    // Periodic polls carry no pattern, so they are never matched against each
-                    // other.
-                    case TransmitterMonitorPriority.Every10Seconds:
                         break;
                 }
             }
@@ -82,21 +75,21 @@ namespace Solnerel.Rx
             return this.GetPatternToMatchForEnqueue(priority, entry);
         }
 
-        protected override ReactiveQueueEntry<TEntry> DequeueItem((TransmitterMonitorPriority tcmPriority, Int32 index) item)
+        protected override ReactiveQueueEntry<TEntry> DequeueItem((TransmitterMonitorPriority priority, Int32 index) item)
         {
             // Dequeue and flush happen under one lock, so no entry can be added between them.
             lock (QueueLock)
             {
                 ReactiveQueueEntry<TEntry> entry = base.DequeueItem(item);
 
-                if (item.tcmPriority.Equals(TransmitterMonitorPriority.Remove))
+                if (item.priority.Equals(TransmitterMonitorPriority.Remove))
                 {
                     // A Remove discards the earlier pending TxUpdate and Add entries that match
                     // it, because they no longer apply.
                     base.FlushEntries(entry.SequenceNumber, TransmitterMonitorPriority.Remove, entry, TransmitterMonitorPriority.TxUpdate);
                     base.FlushEntries(entry.SequenceNumber, TransmitterMonitorPriority.Remove, entry, TransmitterMonitorPriority.Add);
                 }
-                else if (item.tcmPriority.Equals(TransmitterMonitorPriority.LogOff))
+                else if (item.priority.Equals(TransmitterMonitorPriority.LogOff))
                 {
                     // A LogOff flushes every pending entry older than it, whatever its priority.
                     base.FlushEntries(entry.SequenceNumber);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {
@@ -35,7 +36,7 @@ namespace Solnerel.Rx
     /// On a miss, treeIter is left on the last row rather than being invalid, so callers must check
     /// the return value.
     /// </summary>
-    internal static bool TryGetIterByUuid(this TreeModel treeModel, string uuid, out TreeIter treeIter)
+    internal static bool TryGetIterByUuid(this ITreeModel treeModel, string uuid, out TreeIter treeIter)
     {
       treeIter = new TreeIter();
 
@@ -50,7 +51,7 @@ namespace Solnerel.Rx
       {
         do
         {
-          var value = treeModel.GetValue(treeIter, (int)TreeModelColumnNames.TransmitterInfo);
+          var value = treeModel.GetValue(treeIter, (int)OSD.ListStoreColumnIndex.ItemInfo);
           if (value is ListStoreItemInfoTransmitter tInfo && tInfo.Uuid == uuid)
           {
             isIterFound = true;
@@ -61,7 +62,7 @@ namespace Solnerel.Rx
       return isIterFound;
     }
 
-    internal static bool TryGetIterByName(this TreeModel treeModel, string name, out TreeIter treeIter)
+    internal static bool TryGetIterByName(this ITreeModel treeModel, string name, out TreeIter treeIter)
     {
       treeIter = new TreeIter();
 
@@ -76,7 +77,7 @@ namespace Solnerel.Rx
       {
         do
         {
-          var value = treeModel.GetValue(treeIter, (int)TreeModelColumnNames.TransmitterInfo);
+          var value = treeModel.GetValue(treeIter, (int)OSD.ListStoreColumnIndex.ItemInfo);
           if (value is ListStoreItemInfo tInfo && tInfo.Name == name)
           {
             isIterFound = true;
@@ -87,7 +88,7 @@ namespace Solnerel.Rx
       return isIterFound;
     }
 
-    internal static int ItersCount(this TreeModel treeModel)
+    internal static int ItersCount(this ITreeModel treeModel)
     {
       int counter = 0;
       if (treeModel == null)
@@ -106,7 +107,7 @@ namespace Solnerel.Rx
       return counter;
     }
 
-    internal static int TxItersCount(this TreeModel treeModel)
+    internal static int TxItersCount(this ITreeModel treeModel)
     {
       int txCounter = 0;
       if (treeModel == null)
@@ -130,7 +131,7 @@ namespace Solnerel.Rx
       return txCounter;
     }
 
-    internal static int AggregationItersCount(this TreeModel treeModel)
+    internal static int AggregationItersCount(this ITreeModel treeModel)
     {
       int txCounter = 0;
       if (treeModel == null)
@@ -153,7 +154,7 @@ namespace Solnerel.Rx
       return txCounter;
     }
 
-    internal static bool DoesIterExist(this TreeModel treeModel, string name)
+    internal static bool DoesIterExist(this ITreeModel treeModel, string name)
     {
       if (treeModel == null)
       {
@@ -182,7 +183,7 @@ namespace Solnerel.Rx
     /// <summary>
     /// Zero-based row index of the first match, or -1.
     /// </summary>
-    internal static int GetIterPosition(this TreeModel treeModel, string name)
+    internal static int GetIterPosition(this ITreeModel treeModel, string name)
     {
       if (treeModel == null)
       {
@@ -207,12 +208,12 @@ namespace Solnerel.Rx
       return idx;
     }
 
-    internal static void Refilter(this TreeModel treeModel)
+    internal static void Refilter(this ITreeModel treeModel)
     {
       (treeModel as TreeModelFilter)?.Refilter();
     }
 
-    internal static T GetSubModel<T>(this TreeModel treeModel)
+    internal static T GetSubModel<T>(this ITreeModel treeModel)
     {
       return tryGetSubModel<T>(treeModel);
     }
@@ -226,7 +227,7 @@ namespace Solnerel.Rx
     /// Unwraps only a TreeModelFilter whose child model is exactly T; subclasses and unfiltered
     /// models give default(T).
     /// </summary>
-    private static T tryGetSubModel<T>(TreeModel treeModel)
+    private static T tryGetSubModel<T>(ITreeModel treeModel)
     {
       if (treeModel == null)
       {
@@ -242,7 +243,7 @@ namespace Solnerel.Rx
       return default(T);
     }
 
-    internal static string GetLongestEntry(this TreeModel treeModel)
+    internal static string GetLongestEntry(this ITreeModel treeModel)
     {
       string longestString = string.Empty;
       if (treeModel == null)
@@ -273,7 +274,7 @@ namespace Solnerel.Rx
     /// Reads the first column whose declared type is exactly T; returns null, not an empty list,
     /// when no such column exists.
     /// </summary>
-    internal static List<T> GetEntries<T>(this TreeModel treeModel)
+    internal static List<T> GetEntries<T>(this ITreeModel treeModel)
     {
       int targetColumn = -1;
       for (int i = 0; i < (treeModel?.NColumns ?? 0); i++)

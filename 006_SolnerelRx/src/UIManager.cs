@@ -1,6 +1,6 @@
 using AppAndDevice;
 using Solnerel.Device;
-using Solnerel.Device.SharedResources;
+using static Solnerel.Device.SharedResources;
 using Solnerel.ServiceInterface;
 using Solnerel.Types;
 using Gdk;
@@ -32,7 +32,7 @@ namespace Solnerel.Rx
     #endregion
 
     #region Private static members
-    private static readonly Utilities.Device.LoggerExt Log = new Utilities.Device.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
+    private static readonly AppAndDevice.LoggerExt Log = new AppAndDevice.LoggerExt(NLog.LogManager.GetCurrentClassLogger());
     private static readonly LoginWindow LoginWindow = new LoginWindow();
     private static readonly OSD OSD = new OSD();
     internal static readonly Pixbuf CursorImage = new Pixbuf(Solnerel.Device.SharedResources.Images.Cursor.AsSharedStream);
@@ -362,11 +362,8 @@ namespace Solnerel.Rx
         if (this.plainCursorDisplayed)
         {
           this.plainCursorDisplayed = false;
-          // 1x1 one-bit pixmap used as both source and mask gives an invisible pointer.
-          using (var cursor = new Pixmap(null, 1, 1, 1))
-          {
-            this.RootWindow.Cursor = new Cursor(cursor, cursor, Gdk.Color.Zero, Gdk.Color.Zero, 0, 0);
-          }
+          // The blank cursor gives an invisible pointer.
+          this.RootWindow.Cursor = new Cursor(CursorType.BlankCursor);
         }
       }
     }

@@ -9,14 +9,12 @@ namespace Solnerel.Rx
     using Solnerel.Device;
     using Solnerel.Device.XDirect;
     using Solnerel.Types;
-    using Solnerel.Types.Exceptions;
-    using Solnerel.Types.Uuid;
 
     using FrameworkHelper;
 
     using Utilities.Device;
 
-    using LoggerExt = Utilities.Device.LoggerExt;
+    using LoggerExt = AppAndDevice.LoggerExt;
 
     internal partial class UsbXmslController : IDisposable
     {
@@ -42,7 +40,7 @@ namespace Solnerel.Rx
                     // so the caller should not reuse it afterward.
                     if (!newLinkedDisplayOutputByDigitizerId.ContainsKey(digitizerID))
                     {
-                        newLinkedDisplayOutputByDigitizerId.Add(digitizerID, DigitizerSettings.LinkedDisplayOutput.OSD);
+                        newLinkedDisplayOutputByDigitizerId.Add(digitizerID, DigitizerSettings.LinkedDisplayOutput.None);
                     }
                 }
 

@@ -98,7 +98,7 @@ namespace Solnerel.Rx
                         // between regions.
                         SetFocusLostCursorPos(Xmsl_CursorPos.Xmls_CursorPosInvisible);
 
-                        var entireScreenClone = clonesTopology.RelativeToAbsolutePosition();
+                        var entireScreenClone = UsbXmslControllerHelper.RelativeToAbsolutePosition(clonesTopology);
                         foreach (var (display, mouseRegion, streams) in entireScreenClone)
                         {
                             lowLevelResults.Add(SetMouseRegion(mouseRegion, display));
@@ -144,7 +144,7 @@ namespace Solnerel.Rx
                         // An empty focus state is queued because in region mode focus follows the
                         // mouse instead of a single transmitter.
                         AddAction(new ConformToStateAction(
-                            focus: new UsbState.UsbFocusState()
+                            focusState: new UsbState.UsbFocusState()
                         ));
                     }
                     else
@@ -173,7 +173,7 @@ namespace Solnerel.Rx
 
                                             newFocusUUID = input.Uuid;
                                             CurrentlyFocusedTransmitterUUID = newFocusUUID;
-                                            AddAction(new ConformToStateAction(focus: new UsbState.UsbFocusState(newFocusUUID)));
+                                            AddAction(new ConformToStateAction(focusState: new UsbState.UsbFocusState(newFocusUUID)));
                                             newFocus = true;
                                             break;
                                         }
@@ -203,7 +203,7 @@ namespace Solnerel.Rx
 
                         newFocusUUID = connectedUuids[0];
                         CurrentlyFocusedTransmitterUUID = newFocusUUID;
-                        AddAction(new ConformToStateAction(focus: new UsbState.UsbFocusState(newFocusUUID)));
+                        AddAction(new ConformToStateAction(focusState: new UsbState.UsbFocusState(newFocusUUID)));
                         newFocus = true;
                     }
                     else
@@ -296,7 +296,7 @@ namespace Solnerel.Rx
                     {
                         // Called while the lock is already held; this depends on operationLock
                         // being re-entrant, as a Monitor lock is.
-                        lowLevelResults.Add(ConnectInternal(currentConnectivityParameters.Value.PhysicalLayout, currentConnectivityParameters.Value.CompleteConnectionParameters));
+                        lowLevelResults.Add(ConnectInternal(currentConnectivityParameters.Value.layout, currentConnectivityParameters.Value.ccp));
                     }
                 }
             }
@@ -395,7 +395,7 @@ namespace Solnerel.Rx
                             serialNumber: serialNumber,
                             vendorName: vendorName,
                             productName: productName,
-                            deviceID: deviceId,
+                            deviceId: deviceId,
                             type: type,
                             @class: @class
                         );
@@ -415,7 +415,7 @@ namespace Solnerel.Rx
                             // for its generated id is kept across unplug and replug.
                             if (!linkedDisplayOutputByDigitizerId.ContainsKey(generatedIDForCurrentConnectedDevice))
                             {
-                                linkedDisplayOutputByDigitizerId.Add(generatedIDForCurrentConnectedDevice, DigitizerSettings.LinkedDisplayOutput.Disabled);
+                                linkedDisplayOutputByDigitizerId.Add(generatedIDForCurrentConnectedDevice, DigitizerSettings.LinkedDisplayOutput.NotConfigured);
                             }
                         }
                         completeUsbDeviceInfoAndStatusList.Add(addedDevice);
@@ -426,7 +426,7 @@ namespace Solnerel.Rx
                         // A new device gets the global whitelist rule and then every
                         // per-transmitter exclusion already required, so it matches devices that
                         // were present when those rules were set.
-                        lowLevelResults.Add(GlobalExcludeUsbDevice(addedDevice, !IsUsbDevicePermitted(addedDevice.device)));
+                        lowLevelResults.Add(GlobalExcludeUsbDevice(addedDevice, !IsUsbDevicePermitted(addedDevice.Item1)));
 
                         var exclusionStateByUuid = RequiredState.ExcludeState?.ExclusionStateByUuid;
                         if (exclusionStateByUuid != null)

@@ -15,6 +15,7 @@ using KVM.Types;
 using KVMClient;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 #endregion
 
 namespace Solnerel.Rx
@@ -522,7 +523,7 @@ namespace Solnerel.Rx
                     // still stopped below.
                     if (linkedDisplayOutputByDigitizerId != null)
                     {
-                        var presentDigitizerIds = completeUsbDeviceInfoAndStatusList.Where(i => i.Info.Type == USBDeviceType.VideoCapture).Select(i => GetDigitizerGeneratedID(i.Info)).ToList();
+                        var presentDigitizerIds = completeUsbDeviceInfoAndStatusList.Where(i => i.device.Type == USBDeviceType.VideoCapture).Select(i => GetDigitizerGeneratedID(i.device)).ToList();
                         // Keeps a link only when its digitizer is still present as a video capture
                         // device or its value is above zero. This drops zero-valued links of
                         // digitizers that are gone once the post-boot inactivity period is over.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Solnerel.ChannelInterface;
 using Solnerel.Device;
 using Solnerel.ServiceInterface;
 using Solnerel.Types;

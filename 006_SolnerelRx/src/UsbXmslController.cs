@@ -37,7 +37,7 @@ namespace Solnerel.Rx
 
 		private readonly Dictionary<string, IPAddressEx> registeredTransmitterAddressByUuid = new Dictionary<string, IPAddressEx>();
 
-		private readonly List<(USBDeviceInfo, USBDeviceStatus)> completeUsbDeviceInfoAndStatusList = new List<(USBDeviceInfo, USBDeviceStatus)>();
+		private readonly List<(USBDeviceInfo device, USBDeviceStatus status)> completeUsbDeviceInfoAndStatusList = new List<(USBDeviceInfo device, USBDeviceStatus status)>();
 
 		private uint currentMouseLayoutId;
 
@@ -376,27 +376,27 @@ namespace Solnerel.Rx
 
 		public void SetFocusToOsd()
 		{
-			AddAction(new ConformToStateAction(uoriState: new UsbState.UsbOsdState(true)));
+			AddAction(new ConformToStateAction(osdState: new UsbState.UsbOsdState(true)));
 		}
 
 		public void UnsetFocusFromOsd()
 		{
-			AddAction(new ConformToStateAction(uoriState: new UsbState.UsbOsdState(false)));
+			AddAction(new ConformToStateAction(osdState: new UsbState.UsbOsdState(false)));
 		}
 
 		public void ForceUsbToOSD(USBDeviceInfo usbDeviceInfo, bool forceToOSD)
 		{
-			AddAction(new ConformToStateAction(funcState: new UsbState.GetLogUsbState(usbDeviceInfo, forceToOSD)));
+			AddAction(new ConformToStateAction(getLogUsbState: new UsbState.GetLogUsbState(usbDeviceInfo, forceToOSD)));
 		}
 
 		public void Connect(PhysicalMonitorsLayout physicalLayout, CompleteConnectionParameters completeConnectionParameters)
 		{
-			AddAction(new ConformToStateAction(ccpState: new UsbState.UsbConnectivityState(physicalLayout, completeConnectionParameters)));
+			AddAction(new ConformToStateAction(connectivityState: new UsbState.UsbConnectivityState(physicalLayout, completeConnectionParameters)));
 		}
 
 		public void Disconnect()
 		{
-			AddAction(new ConformToStateAction(ccpState: UsbState.UsbConnectivityState.Disconnected));
+			AddAction(new ConformToStateAction(connectivityState: UsbState.UsbConnectivityState.Disconnected));
 		}
 
 		public void UpdateHotkeys(uint[] hotkeys, bool useHotkeysToSwitchUsbFocus)
@@ -410,12 +410,12 @@ namespace Solnerel.Rx
 		{
 			// The whitelist is copied for the same reason; a null list throws here rather than on
 			// the processing thread.
-			AddAction(new ConformToStateAction(whitelistState: new UsbState.UsbWhiteListState(permitAllHidDevices, permitAllNonHidDevices, new List<USBDeviceInfoBase>(usbDevicesWhiteList))));
+			AddAction(new ConformToStateAction(whiteListState: new UsbState.UsbWhiteListState(permitAllHidDevices, permitAllNonHidDevices, new List<USBDeviceInfoBase>(usbDevicesWhiteList))));
 		}
 
 		public void EnablePointToPoint()
 		{
-			AddAction(new ConformToStateAction(pointToPointState: UsbState.UsbEnablePointToPointState.PointToPointEnabled));
+			AddAction(new ConformToStateAction(enablePointToPointState: UsbState.UsbEnablePointToPointState.PointToPointEnabled));
 		}
 
 		public void ExcludeUsbDevices(string transmitterUuid, bool exclude)
@@ -429,7 +429,7 @@ namespace Solnerel.Rx
 				usbStateExclusionStateByUuid[transmitterUuid] = exclude;
 				usbExcludeState = new UsbState.UsbExcludeState(usbStateExclusionStateByUuid);
 			}
-			AddAction(new ConformToStateAction(exclusionState: usbExcludeState));
+			AddAction(new ConformToStateAction(excludeState: usbExcludeState));
 		}
 
 		public void ChangeUsbFocus(string uuid)
@@ -464,7 +464,7 @@ namespace Solnerel.Rx
 		public event EventHandler UsbWhitelistChanged;
 		public event EventHandler LinkedDisplayOutputByDigitizerIdChanged;
 
-		public Dictionary<string, (DigitizerSettings.LinkedDisplayOutput, bool)> LinkedDisplayOutputByDigitizerId
+		public Dictionary<string, (DigitizerSettings.LinkedDisplayOutput linkedDisplayOutput, bool isDigitizerDisplayEnabled)> LinkedDisplayOutputByDigitizerId
 		{
 			get
 			{

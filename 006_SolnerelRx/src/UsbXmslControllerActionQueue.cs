@@ -2,6 +2,7 @@ using System;
 using Solnerel.Device;
 using NLog;
 using Utilities.Device;
+using AppAndDevice;
 
 namespace Solnerel.Rx
 {

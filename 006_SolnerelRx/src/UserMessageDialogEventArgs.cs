@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using OSD;
+using static Solnerel.Rx.OSD;
 using Solnerel.Types;
 
 namespace Solnerel.Rx

@@ -4,13 +4,13 @@ namespace Solnerel.Rx
 
     using Solnerel.Device;
     using Solnerel.Device.XDirect;
-    using Solnerel.Rx.Definitions;
     using Solnerel.Rx;
     using Solnerel.Types;
 
     using NLog;
 
     using Utilities.Device;
+    using AppAndDevice;
 
     using Device = Solnerel.Device;
 

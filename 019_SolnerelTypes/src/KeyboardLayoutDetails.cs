@@ -27,6 +27,17 @@ namespace Solnerel.Types
         }
 
         /// <summary>
+        /// Constructor for a main layout with its variants (the list is stored as given).
+        /// </summary>
+#pragma warning disable CS0618
+        public KeyboardLayoutDetails(string name, string description, string shortDescription, List<KeyboardLayoutDetails> variants)
+            : this(name, description, shortDescription)
+        {
+            Variants = variants;
+        }
+#pragma warning restore CS0618
+
+        /// <summary>
         /// Constructor for a variant layout.
         /// </summary>
         public KeyboardLayoutDetails(string name, string description, string shortDescription,

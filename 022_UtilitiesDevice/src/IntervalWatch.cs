@@ -20,7 +20,7 @@ namespace Utilities.Device
         private readonly string callSite;
         private readonly Stopwatch stopwatch = Stopwatch.StartNew();
 
-        public IntervalWatch(string name, bool enabled = false, TimeSpan? warningLimit = null, [CallerMemberName] string callSite = "")
+        public IntervalWatch(string name = "", bool enabled = false, TimeSpan? warningLimit = null, [CallerMemberName] string callSite = "")
         {
             this.name = name;
             this.enabled = enabled;
@@ -30,12 +30,19 @@ namespace Utilities.Device
 
         public TimeSpan Elapsed => stopwatch.Elapsed;
 
+        /// <summary>Process-wide: when set, every watch logs its duration; WatchOutput (if set) receives the text.</summary>
+        public static bool Enable { get; set; }
+
+        public static Action<object> WatchOutput { get; set; }
+
         public void Dispose()
         {
             stopwatch.Stop();
             if (warningLimit.HasValue && stopwatch.Elapsed > warningLimit.Value)
                 Log.Warn($"{callSite} {name} took {stopwatch.Elapsed.TotalMilliseconds:0} ms (limit {warningLimit.Value.TotalMilliseconds:0} ms)");
-            else if (enabled)
+            else if ((enabled || Enable) && WatchOutput != null)
+                WatchOutput($"{callSite} {name} took {stopwatch.Elapsed.TotalMilliseconds:0} ms");
+            else if (enabled || Enable)
                 Log.Debug($"{callSite} {name} took {stopwatch.Elapsed.TotalMilliseconds:0} ms");
         }
     }

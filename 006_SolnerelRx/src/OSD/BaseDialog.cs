@@ -5,11 +5,13 @@ using System.Threading;
 using Solnerel.Rx;
 using Gdk;
 using Gtk;
-using LanguageServices;
 using Utilities.Device;
+using AppAndDevice;
 using NLog;
+using static Solnerel.Rx.OSD;
+using Window = Gtk.Window;
 
-namespace OSD
+namespace Solnerel.Rx
 {
     /// <summary>
     /// Modal top-level window with stock buttons that holds pointer and keyboard grabs while shown.
@@ -49,7 +51,7 @@ namespace OSD
         /// </summary>
         public BaseDialog(Window windowParent, string title, string description, string details = null,
                           MessageType messageType = MessageType.Info, ButtonsType buttonType = ButtonsType.Close)
-            : base(WindowType.Toplevel)
+            : base(Gtk.WindowType.Toplevel)
         {
             this.widget = windowParent;
             this.title = title;
@@ -91,7 +93,7 @@ namespace OSD
         /// only once.
         /// </summary>
         public void Run(System.Collections.Generic.Dictionary<HideNotificationWindow, bool> hideabilityByNotificationWindow = null,
-                        HideNotificationWindow notificationWindow = HideNotificationWindow.None)
+                        HideNotificationWindow hideNotificationWindow = HideNotificationWindow.None)
         {
             this.ShowAll();
 
@@ -105,7 +107,7 @@ namespace OSD
             {
                 // TryGetValue writes false when the key is missing, so a missing entry keeps the
                 // loop running.
-                hideabilityByNotificationWindow?.TryGetValue(notificationWindow, out isHideable);
+                hideabilityByNotificationWindow?.TryGetValue(hideNotificationWindow, out isHideable);
 
                 if (Application.EventsPending())
                     Application.RunIteration();
@@ -173,7 +175,7 @@ namespace OSD
 
             windowTitle.Markup = $"<span size=\"x-large\"><b>{this.title}</b></span>";
 
-            this.HideAll();
+            this.Hide();
             // Runs after the shortcuts are set so the localized labels actually get applied.
             this.UpdateButtons();
         }

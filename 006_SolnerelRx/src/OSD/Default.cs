@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace OSD
+namespace Solnerel.Rx
 {
     /// <summary>
     /// Splash screen that plays the bundled GIF from the local image directory.
@@ -10,7 +10,7 @@ namespace OSD
         #region Constants
 
         private static readonly string DefaultSplashScreenPath =
-            Path.Combine(Program.LocalImageDir, "splash_screen.gif");
+            System.IO.Path.Combine(Program.LocalImageDir, "splash_screen.gif");
 
         #endregion
 

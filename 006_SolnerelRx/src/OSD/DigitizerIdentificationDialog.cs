@@ -5,11 +5,10 @@ using AppAndDevice;
 using Utilities.Device;
 using Solnerel.Rx;
 using Gtk;
-using LanguageServices;
 using NLog;
 using DigitizerSettings = Utilities.Device.DigitizerSettings;
 
-namespace OSD
+namespace Solnerel.Rx
 {
     /// <summary>
     /// Walks through the present monitors in order, recording which digitizer ID was touched while
@@ -103,7 +102,7 @@ namespace OSD
 
             this.dialog = new MessageAndWidgetDialog(parent, StringHelper.LoadString("OSD_Button_DigitizerIdentificationDialog"), string.Empty,
                                                      widget: blackSpacedVerticalBox,
-                                                     buttonType: ButtonsType.OkCancel);
+                                                     buttonsType: ButtonsType.OkCancel);
         }
 
         #endregion
