@@ -42,6 +42,7 @@ namespace Solnerel.Rx
 
             var searchedType = typeof(T);
 
+            GtkInternalIcon.EnsureRegistered();
             foreach (var child in container.AllChildren)
             {
                 if (child.GetType() == searchedType)

@@ -24,6 +24,7 @@ namespace Solnerel.Rx
             {
                 return;
             }
+            GtkInternalIcon.EnsureRegistered();
             foreach (var child in container.AllChildren)
             {
                 ReloadStrings(child as Widget);

@@ -44,6 +44,110 @@ namespace Solnerel.Rx
 
                 var rxSetting = GetRxSettings();
 
+#if RX_AUDIO_SOURCE_PICKER
+                // Left out of the build (the symbol is defined nowhere): this picker is written against
+                // RxAudioSource, AudioInput, PortType, AudioOptional, RegionKey and the other audio types of
+                // a receiver model that exists in no part of the tree.
+                // Picks at most one audio input per region and returns them in key order. A null
+                // selector or input list gives an empty source.
+                RxAudioSource ConfigureSourceAudioSelector(RxAudioSource inputAudioSelector)
+                {
+                    #region local methods
+
+                    bool IsAudioInputMatchSourceDisplayColorPort(AudioInput audioInput, DisplayOutput displayOutput) =>
+                        audioInput.IsOptional == displayOutput.RequirePortForAudio &&
+                        audioInput.AssociatedDisplayOutputId == displayOutput.Id &&
+                        audioInput.Id.Source == PortType.Color;
+
+                    bool IsAudioInputMatchSourceAnalog(AudioInput audioInput) =>
+                        audioInput.IsOptional == AudioOptional.IfAnalogVideo &&
+                        audioInput.AssociatedDisplayOutputId == DisplayOutputId.None &&
+                        audioInput.Id.Source == PortType.Analog;
+
+                    bool IsAudioInputMatchSourceNotDisplayColorPort(AudioInput audioInput,
+                                                                    RxDisplayOutputAttributes rxDisplayOutputAttributes) =>
+                        audioInput.Id.Source != PortType.Color ||
+                        (!rxDisplayOutputAttributes.IsDisplayDetected ||
+                         rxDisplayOutputAttributes.DvmtStatus == DisplayStreamDetectionStatus.Unauthorized);
+
+                    #endregion
+
+                    // The parentheses do not change the value; this simply returns an empty audio
+                    // source.
+                    if (inputAudioSelector?.AudioInputs == null) return (new RxAudioSource());
+
+                    var displayOutputs = this.CommonInformation.OutputsInformation
+                                             .Where(o => o.AVSupport == AVCombination.Video ||
+                                                         o.AsAObject<OutputInformation>().AVSupport ==
+                                                         AVCombination.AudioVideo)
+                                             .SelectMany(o => o.DisplayOutputs).ToArray();
+
+                    // The comparer ignores the key type, so two keys that differ only by type
+                    // count as one region. Without it, Add below could throw on a duplicate.
+                    var regionKeys = inputAudioSelector.AudioInputs.Select(i => i.RegionKey)
+                                                       .Distinct(RegionKey.EqualityComparerIgnoreType);
+
+                    var receiverAudioInputsByRegion =
+                        new Dictionary<RegionKey, AudioInput>(RegionKey.EqualityComparerIgnoreType);
+
+                    foreach (var regionKey in regionKeys)
+                    {
+                        // This uses ==, not the type-ignoring comparer, so it can miss inputs
+                        // whose key differs only by type.
+                        var inputsPerRegion = inputAudioSelector.AudioInputs.Where(i => i.RegionKey == regionKey);
+
+                        // Regions with no display attributes are skipped, and no input is chosen
+                        // for them.
+                        if (!this.RxDisplayOutputsAttributesByRegion.TryGetValue(regionKey,
+                                                                                 out var rxDisplayOutputAttributes))
+                            continue;
+
+                        AudioInput selectAutoAudioInput = null;
+                        var displayOutput =
+                            displayOutputs.FirstOrDefault(o => o.Id.DisplayOutputIndex == regionKey.OutputIndex &&
+                                                               o.Id.RegionIndex == regionKey.RegionIndex);
+
+                        // Fallback order: first a colour-port input tied to this display output,
+                        // then an optional analog input with no display, then any non-colour
+                        // input. A colour input also passes the last test when no display is
+                        // detected or the stream is unauthorized.
+                        if (displayOutput != null)
+                        {
+                            selectAutoAudioInput =
+                                inputsPerRegion.FirstOrDefault(i => IsAudioInputMatchSourceDisplayColorPort(i,
+                                                                   displayOutput));
+                        }
+
+                        if (selectAutoAudioInput == null)
+                        {
+                            selectAutoAudioInput = inputsPerRegion.FirstOrDefault(IsAudioInputMatchSourceAnalog);
+                        }
+
+                        if (selectAutoAudioInput == null)
+                        {
+                            selectAutoAudioInput =
+                                inputsPerRegion.FirstOrDefault(i => IsAudioInputMatchSourceNotDisplayColorPort(i,
+                                                                   rxDisplayOutputAttributes));
+                        }
+
+                        if (selectAutoAudioInput != null)
+                            receiverAudioInputsByRegion.Add(regionKey, selectAutoAudioInput);
+                    }
+
+                    return new RxAudioSource
+                    {
+                        AudioInputs = receiverAudioInputsByRegion.OrderBy(kvp => kvp.Key)
+                                                                 .Select(kvp => kvp.Value).ToList()
+                    };
+                }
+
+                rxSetting.HeadphoneAudioSource =
+                    ConfigureSourceAudioSelector(rxSetting.HeadphoneAudioSource);
+
+                rxSetting.LineoutAudioSource =
+                    ConfigureSourceAudioSelector(rxSetting.LineoutAudioSource);
+#endif
+
                 // Keeps the audio back channel only when the transmitter is an appliance.
                 // Otherwise it is reset to its default value.
                 rxSetting.AudioBackChannel =

@@ -38,7 +38,7 @@ namespace Solnerel.Rx
                 // currently available. The count decides the mode: more than one gives shared
                 // mouse regions or hotkey focus, exactly one gives direct focus, and zero leaves
                 // focus untouched.
-                var connectedUuids = outputLayoutByOutputId.Values.Where(d => d != null).SelectMany(d => d.Streams).Where(s => AreTransmitterStreamCurrentlyAvailable(completeConnectionParameters.AvailableStreamsById.FirstOrDefault(pair => pair.Key == s).Value?.Variable)).Select(s => s.Uuid).Distinct().ToList();
+                var connectedUuids = outputLayoutByOutputId.Values.Where(d => d != null).SelectMany(d => d.Streams).Where(s => IsUnitPresentAndWhiteListMatched(completeConnectionParameters.AvailableStreamsById.FirstOrDefault(pair => pair.Key == s).Value?.Variable)).Select(s => s.Uuid).Distinct().ToList();
 
                 // Reset on every connect; only the hotkey fallback below sets it again, so a later
                 // valid layout clears it.
@@ -59,7 +59,7 @@ namespace Solnerel.Rx
                             // Stream i of the layout is paired with region i, but only after
                             // invalid or unavailable streams are dropped, so a dropped stream
                             // shifts the later streams onto lower region indexes.
-                            var streamIds = layout.Streams.Where(streamId => streamId != null && streamId.IsValid() && completeConnectionParameters.AvailableStreamsById.TryGetValue(streamId, out StreamInfo streamInfo) && streamInfo?.AtConnectionTime != null && AreTransmitterStreamCurrentlyAvailable(streamInfo?.Variable)).ToList();
+                            var streamIds = layout.Streams.Where(streamId => streamId != null && streamId.IsValid() && completeConnectionParameters.AvailableStreamsById.TryGetValue(streamId, out StreamInfo streamInfo) && streamInfo?.AtConnectionTime != null && IsUnitPresentAndWhiteListMatched(streamInfo?.Variable)).ToList();
                             for (int i = 0; i < streamIds.Count; i++)
                             {
                                 if (regions.RegionsByIndex.TryGetValue(i, out var region))
@@ -108,7 +108,7 @@ namespace Solnerel.Rx
                                 uint masterStreamPort = 0;
                                 uint slaveStreamPort = 0;
 
-                                if (masterStream?.IsValid() == true && completeConnectionParameters.AvailableStreamsById.TryGetValue(masterStream, out StreamInfo masterStreamInfo) && masterStreamInfo.AtConnectionTime != null && AreTransmitterStreamCurrentlyAvailable(masterStreamInfo.Variable))
+                                if (masterStream?.IsValid() == true && completeConnectionParameters.AvailableStreamsById.TryGetValue(masterStream, out StreamInfo masterStreamInfo) && masterStreamInfo.AtConnectionTime != null && IsUnitPresentAndWhiteListMatched(masterStreamInfo.Variable))
                                 {
                                     masterStreamPort = (uint)(masterStreamInfo.AtConnectionTime.NetChannelBasePort + masterStream.PortIndex);
 
@@ -117,7 +117,7 @@ namespace Solnerel.Rx
                                     // this pair is skipped rather than positioned against port 0.
                                     if (newXmsl_Positioning != 0)
                                     {
-                                        if (slaveStream?.IsValid() != true || !completeConnectionParameters.AvailableStreamsById.TryGetValue(slaveStream, out StreamInfo slaveStreaminfo) || slaveStreaminfo.AtConnectionTime == null || !AreTransmitterStreamCurrentlyAvailable(slaveStreaminfo.Variable))
+                                        if (slaveStream?.IsValid() != true || !completeConnectionParameters.AvailableStreamsById.TryGetValue(slaveStream, out StreamInfo slaveStreaminfo) || slaveStreaminfo.AtConnectionTime == null || !IsUnitPresentAndWhiteListMatched(slaveStreaminfo.Variable))
                                         {
                                             continue;
                                         }
@@ -161,7 +161,7 @@ namespace Solnerel.Rx
                             {
                                 foreach (var input in layout.Streams)
                                 {
-                                    if ((input?.IsValid() ?? false) && completeConnectionParameters.AvailableStreamsById.TryGetValue(input, out var streamInfo) && AreTransmitterStreamCurrentlyAvailable(streamInfo?.Variable))
+                                    if ((input?.IsValid() ?? false) && completeConnectionParameters.AvailableStreamsById.TryGetValue(input, out var streamInfo) && IsUnitPresentAndWhiteListMatched(streamInfo?.Variable))
                                     {
                                         // Focus goes to the first available stream of the first
                                         // output in physical order. If the current focus is
@@ -570,7 +570,7 @@ namespace Solnerel.Rx
         private void StartUsbActionProcessingThread()
         {
             // A background thread, so it does not keep the process alive at shutdown.
-            Thread usbActionProcessingThread = new Thread(UsbActionProcessingThreadExecution)
+            Thread usbActionProcessingThread = new Thread(ProcessUsbActionQueue)
             {
                 Name = "USB_OpProc",
                 IsBackground = true,

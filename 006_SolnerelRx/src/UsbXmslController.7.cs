@@ -318,8 +318,8 @@ namespace Solnerel.Rx
 
                     return
                         FrameworkHelper.DictionaryHelper.CompareDictionaries(
-                            ExclusionStateByUuid, 
-                            other.ExclusionStateByUuid);
+                            ExclusionStateByUuid as IDictionary<string, bool>, 
+                            other.ExclusionStateByUuid as IDictionary<string, bool>);
                 }
                 
                 /// <summary>
@@ -478,6 +478,7 @@ namespace Solnerel.Rx
             Unknown,
             ConformToState,
             UpdateUsbDevices,
+            GetConfiguration,
         }
 
         #endregion

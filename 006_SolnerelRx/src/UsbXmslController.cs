@@ -275,7 +275,7 @@ namespace Solnerel.Rx
 						}
 
 						// needed until bus id refresh on UsbDeviceUpdateCallback is available
-						usbCallbackBootInactivityTimer = new Timer(OnUsbCallbackBootInactivityTimeout, null, UsbCallbackBootInactivityTimeout, Timeout.InfiniteTimeSpan);
+						usbCallbackBootInactivityTimer = new Timer(TryDeactivateUsbCallbackBootInactivityTimer, null, UsbCallbackBootInactivityTimeout, Timeout.InfiniteTimeSpan);
 						// The processing thread starts before the initial register action is
 						// queued, and both happen only after the digitizer map exists, since
 						// queued actions may read it.

@@ -29,17 +29,17 @@ namespace Solnerel.Rx
       for (var idx = 12346; idx < 12752; idx += 30)
       {
         unassignedBasePort.Enqueue(idx);
-        WriterAccess.Instance.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
+        WriterAccess.Instance?.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
       }
       for (var idx = 13401; idx < 13719; idx += 30)
       {
         unassignedBasePort.Enqueue(idx);
-        WriterAccess.Instance.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
+        WriterAccess.Instance?.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
       }
 
       // Built after both loops, so Free accepts only ports from these two ranges.
       validBasePort = new HashSet<int>(unassignedBasePort);
-      WriterAccess.Instance.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.validBasePort", string.Join(", ", validBasePort));
+      WriterAccess.Instance?.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.validBasePort", string.Join(", ", validBasePort));
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ namespace Solnerel.Rx
       }
 
       var basePort = unassignedBasePort.Dequeue();
-      WriterAccess.Instance.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
+      WriterAccess.Instance?.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
       return basePort;
     }
 
@@ -80,7 +80,7 @@ namespace Solnerel.Rx
       if (validBasePort.Contains(basePort) && !unassignedBasePort.Contains(basePort))
       {
         unassignedBasePort.Enqueue(basePort);
-        WriterAccess.Instance.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
+        WriterAccess.Instance?.AddOrUpdate("Controller.ConnectionController.Net Channel Port Store.unassignedBasePort", unassignedBasePort.ToArray());
       }
     }
   }

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The Rx tests build Program.Receiver and UIManager as Program.Main does.
+[assembly: InternalsVisibleTo("Rx.Tests")]
