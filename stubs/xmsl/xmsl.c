@@ -3,7 +3,11 @@
  * library with no hardware behind it. It answers every function that Solnerel.Device's
  * NativeMethods declares: success codes, the monotonic clock, one device with plain
  * information, sessions and modules as handles. It also answers the board and IP change calls
- * that Utilities.Device declares. It sends no events. */
+ * that Utilities.Device declares. It sends no events.
+ * The board answered is the one of the program that loads it, named by the setting
+ * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
+ * "rx", a receiver board (no video input, two video outputs, microphone and line-in, headphone
+ * and line-out), or "tx" (the default), a transmitter board (one video input and output). */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -72,6 +76,12 @@ static int g_iBoard = 1;
 
 /* Library, board and session */
 
+static int IsReceiverBoard(void)
+{
+    const char *szBoard = getenv("XMSL_STANDIN_BOARD");
+    return szBoard != NULL && strcmp(szBoard, "rx") == 0;
+}
+
 Xmsl_Version Xmsl_GetVersion(void)
 {
     Xmsl_Version oVersion = { 0, 0, 1 };
@@ -100,11 +110,23 @@ int Xmsl_GetDeviceInfo(uint32_t uiDeviceIndex, Xmsl_DeviceInfo *poDeviceInfo)
     strcpy(poDeviceInfo->m_szFirmwareVersion, "0.0.0");
     strcpy(poDeviceInfo->m_szPinsReleaseDate, "2000-01-01");
     poDeviceInfo->m_uiChipCount = 1;
-    poDeviceInfo->m_uiVinCount = 1;
-    poDeviceInfo->m_uiVoutCount = 1;
-    poDeviceInfo->m_uiOnBoardVoutCount = 1;
-    poDeviceInfo->m_uiAinCount = 1;
-    poDeviceInfo->m_uiAoutCount = 1;
+    if (IsReceiverBoard())
+    {
+        /* audio ports: the embedded ones of the video ports first, then the analog ones */
+        poDeviceInfo->m_uiVinCount = 0;
+        poDeviceInfo->m_uiVoutCount = 2;
+        poDeviceInfo->m_uiOnBoardVoutCount = 2;
+        poDeviceInfo->m_uiAinCount = 2;
+        poDeviceInfo->m_uiAoutCount = 4;
+    }
+    else
+    {
+        poDeviceInfo->m_uiVinCount = 1;
+        poDeviceInfo->m_uiVoutCount = 1;
+        poDeviceInfo->m_uiOnBoardVoutCount = 1;
+        poDeviceInfo->m_uiAinCount = 1;
+        poDeviceInfo->m_uiAoutCount = 1;
+    }
     poDeviceInfo->m_uiThermometerCount = 1;
     strcpy(poDeviceInfo->m_aoThermoInfo[0].m_szName, "Board");
     return XMSL_OK;
@@ -137,7 +159,27 @@ int Xmsl_CreateSession(void **phSession, uint32_t uiDeviceIndex, Xmsl_EventNotif
 int Xmsl_DestroySession(void *hSession) { free(hSession); return XMSL_OK; }
 int32_t Xmsl_IsHdcpCapable(void *hSession) { (void)hSession; return 0; }
 int32_t Xmsl_IsHdcpEnabled(void *hSession) { (void)hSession; return 0; }
-int Xmsl_GetIoInfo(void *hSession, uint32_t uiPortIndex, void *poIoInfo) { (void)hSession; (void)uiPortIndex; (void)poIoInfo; return XMSL_OK; }
+typedef struct
+{
+    int32_t m_eType; /* audio in 0, audio out 1 */
+    int32_t m_eAudioType; /* digital 0, analog 1 */
+    int32_t m_flSupportedFormats;
+} Xmsl_IoInfo;
+
+int Xmsl_GetIoInfo(void *hSession, uint32_t uiPortIndex, Xmsl_IoInfo *poIoInfo)
+{
+    Xmsl_DeviceInfo oDeviceInfo;
+    Xmsl_GetDeviceInfo(((Session *)hSession)->uiDeviceIndex, &oDeviceInfo);
+    uint32_t uiVideoCount = (poIoInfo->m_eType == 0) ? oDeviceInfo.m_uiVinCount : oDeviceInfo.m_uiVoutCount;
+    uint32_t uiAudioCount = (poIoInfo->m_eType == 0) ? oDeviceInfo.m_uiAinCount : oDeviceInfo.m_uiAoutCount;
+    if (uiPortIndex >= uiAudioCount)
+    {
+        return 2; /* no such port */
+    }
+    poIoInfo->m_eAudioType = (uiPortIndex < uiVideoCount) ? 0 : 1;
+    poIoInfo->m_flSupportedFormats = 1 << 4; /* 16-bit stereo 48000 Hz */
+    return XMSL_OK;
+}
 int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, void *poVolumeInfo) { (void)hSession; (void)bInput; (void)uiPortIndex; (void)poVolumeInfo; return XMSL_OK; }
 int Xmsl_SetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, uint32_t uiVolume) { (void)hSession; (void)bInput; (void)uiPortIndex; (void)uiVolume; return XMSL_OK; }
 int Xmsl_MuteAudio(void *hSession, int32_t bInput, uint32_t uiPortIndex, int32_t bMute) { (void)hSession; (void)bInput; (void)uiPortIndex; (void)bMute; return XMSL_OK; }
