@@ -530,7 +530,7 @@ namespace Solnerel.Device
             /// 32-bit process and 8 bytes in a 64-bit one.
             /// </summary>
             [MarshalAs(UnmanagedType.SysUInt)]
-            public uint m_uiDecoderLimit;                               //! Number of video input ports
+            public nuint m_uiDecoderLimit;                               //! Number of video input ports
 
             public static bool operator ==(XtoEdid_EdidData value1, XtoEdid_EdidData value2)
             {

@@ -22,7 +22,7 @@ namespace Solnerel.Tx
         /// <param name="inputPortIndex">DisplayPort index to be captured.</param>
         /// <param name="thumbnailRevisionUpdateDelegate">Thumbnail revision update delegate.</param>
         /// <param name="isPointToPointEnabled">States if point to point mode is enabled.</param>
-        public DisplayPortCapture(XDirect.XSession session, int inputPortIndex, string thumbnailFilePrefix, Transmitter.UpdatePreviewsRevisionCallBack thumbnailRevisionUpdateDelegate, bool isPointToPointEnabled)
+        public DisplayPortCapture(XSession session, int inputPortIndex, string thumbnailFilePrefix, Transmitter.UpdatePreviewsRevisionCallBack thumbnailRevisionUpdateDelegate, bool isPointToPointEnabled)
             : base(session, inputPortIndex)
         {
             // The file name combines the prefix and the port index, so captures with the same
@@ -430,7 +430,7 @@ namespace Solnerel.Tx
 
             NativeMethods.Xmsl_GetAudioParameters(AudioCapture.Handle, out var parameters);
             var normalizedAudioParameters = parameters;
-            return (normalizedAudioParameters == ToNative(DetectedAudioParameters));
+            return (normalizedAudioParameters == DetectedAudioParameters.ToNative());
         }
         private LowLevelReturnCode CreateVideoCaptureModule()
         {

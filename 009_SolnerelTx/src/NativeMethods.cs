@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Solnerel.Tx
+namespace Solnerel.Tx.UsbIp
 {
     /// <summary>
     /// P/Invoke declarations for the native transmitter library; every call uses the Cdecl

@@ -137,15 +137,14 @@ namespace Solnerel.Tx
       // The red fast-blinking LED is set before Environment.Exit(-1), because nothing runs after
       // exit.
       new LedController(transmitter.GetCommonInformationClone().IsAppliance).
-        SetExplicitlyPowerAndStatusLed(LedID.Transmitter, LedBlinkMode.blink_fast, LedColor.red);
+        SetExplicitlyPowerAndStatusLed(LedID.Power, LedBlinkMode.FastBlink, LedColor.Red);
       Environment.Exit(-1);
     }
 
     /// <summary>
-    /// Depends on assembly, which is declared later; it is used only after static initialization
-    /// finishes.
+    /// Depends on assembly, which is declared later, so it is computed when read.
     /// </summary>
-    internal static string LocalPath { get; } = Path.GetDirectoryName(assembly.Location);
+    internal static string LocalPath => Path.GetDirectoryName(assembly.Location);
     private static readonly Log4NetExt Log = new Log4NetExt(log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType));
     private static Assembly assembly = Assembly.GetEntryAssembly();
 

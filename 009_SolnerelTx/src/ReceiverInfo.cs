@@ -25,6 +25,6 @@ namespace Solnerel.Tx
     public List<USBDeviceInfo> UsbDevices { get; set; }
     public bool IsRs232Enabled { get; set; }
     public int BasePort { get; set; }
-    public Types.Shared.OperationalMode OperationalMode { get; set; }
+    public OperationalMode OperationalMode { get; set; }
   }
 }

@@ -427,7 +427,7 @@ namespace Solnerel.Tx
       // do not ask for it.
       if (streamingParameters.EncryptStream || forceUnicast == true) // mandatory if unicast transport is used
       {
-        netServer.Parameters.m_uiOptions = NetChannelServerOptions.EncryptPayload;
+        netServer.Parameters.m_uiNetChannelOptions = NetChannelServerOptions.EncryptPayload;
         Log.Debug(string.Format("StreamingServer{0}: Creating NetServer: Stream is encrypted", this.portIndex));
       }
 
@@ -449,7 +449,7 @@ namespace Solnerel.Tx
       if (!Extio3Device.DisableMaQoS)
       {
         // This is ORed in after encryption is set, so both options can be active at once.
-        netServer.Parameters.m_uiOptions |= NetChannelServerOptions.MaQosTransport;
+        netServer.Parameters.m_uiNetChannelOptions |= NetChannelServerOptions.MaQosTransport;
       }
       Log.Debug(string.Format("StreamingServer{0}: Creating NetServer with disableMaQoS = {1}", portIndex, Extio3Device.DisableMaQoS));
 

@@ -1,11 +1,9 @@
 using AppAndDevice;
 using EdidParser;
 using Solnerel.Device;
-using Solnerel.Device.Mdns;
 using Solnerel.Device.XDirect;
 using Solnerel.ServiceInterface;
 using Solnerel.Types;
-using Solnerel.Types.Shared;
 using log4net;
 using ServiceStack;
 using System;
@@ -92,7 +90,7 @@ namespace Solnerel.Tx
             // first time the network comes up.
             needToOverrideDefaultMulticastAddesses = savedSettings == null;
 
-            if (!DeviceInit())
+            if (!DeviceInit(savedSettings?.IsPointToPointModeEnabled ?? false))
             {
                 return false;
             }
@@ -164,7 +162,7 @@ namespace Solnerel.Tx
             RS232Controller.StartRS232ProcesssingThread(CommonInformation.DeviceType);
 
             usbController = new UsbXmslController(
-                Session,
+                LowLevelFrontEndSessionData.Session,
                 UuidAddressInterdependencyController,
                 LowLevelFrontEnd);
             usbController.HostConnectivityChanged += UsbController_HostConnectivityChanged;
@@ -177,7 +175,7 @@ namespace Solnerel.Tx
             NativeMethods.XtoEdid_SetFrameDecimationOption(txSettings.IsAdvancedDisplayModesEnabled);
 
             mediaController = new AVController(
-                Session,
+                LowLevelFrontEndSessionData.Session,
                 commonInformation.InputsInformation,
                 commonInformation.OutputsInformation,
                 commonInformation.SerialNumber,
@@ -209,6 +207,51 @@ namespace Solnerel.Tx
             NetworkController.StartConsumingIpChangeProcesssingThread();
 
             return true;
+        }
+
+        /// <summary>
+        /// Waits, on a thread-pool thread, until the web API started after Init answers that its
+        /// host is initialized. The transmitter has no automatic login to run then, so the outcome
+        /// is only logged.
+        /// </summary>
+        public void CompleteInitWhenAppHostIsReady()
+        {
+            bool isAppHostReady = false;
+            const int retryCountMax = 50;
+            int retryCount = 0;
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                do
+                {
+                    try
+                    {
+                        using (var client = new JsonServiceClient("http://127.0.0.1:8080/"))
+                        {
+                            client.Timeout = TimeSpan.FromMilliseconds(750);
+                            isAppHostReady = client.Get<bool>(new Solnerel.ServiceInterface.WebServiceModel.RetrieveAppHostInitRequest());
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // ignored
+                    }
+
+                    if (!isAppHostReady)
+                    {
+                        Thread.Sleep(TimeSpan.FromMilliseconds(500));
+                    }
+                    retryCount++;
+                } while (!isAppHostReady && retryCount < retryCountMax);
+
+                if (!isAppHostReady)
+                {
+                    Log.Warn("The app host did not confirm that it is initialized.");
+                }
+                else
+                {
+                    Log.Info($"App host is ready after {retryCount} tries.");
+                }
+            });
         }
 
         public TxInformation GetTxInformationClone()
@@ -285,6 +328,7 @@ namespace Solnerel.Tx
             string receiverIpAddress,
             string receiverSerialNumber,
             string receiverUserName,
+            string receiverFriendlyName,
             int basePortLowerBound,
             Dictionary<int, VideoOutputInformation> videoOutputInfoByOutputIndex,
             int decodeBudget,
@@ -552,7 +596,7 @@ namespace Solnerel.Tx
                                     i < updatedTxSettings.MulticastAddresses.Count && i < transmitterSettings.MulticastAddresses.Count;
                                     i++)
                                 {
-                                    if (IPAddressStringHelper.IsMulticastIPAddress(updatedTxSettings.MulticastAddresses[i]))
+                                    if (IPAddressStringHelper.IsMulticastIPAddress(updatedTxSettings.MulticastAddresses[i], false))
                                     {
                                         transmitterSettings.MulticastAddresses[i] =
                                             updatedTxSettings.MulticastAddresses[i];
@@ -1065,7 +1109,7 @@ namespace Solnerel.Tx
 
         protected override void RestartModulesIP(bool interfaceIdChanged, bool fromFailSecure = false)
         {
-            using (new IntervalWatch(unitTestModificationIgnore: true))
+            using (new IntervalWatch())
             {
                 // Before initialization there is nothing to stop. Streaming is restarted later by
                 // OnEthernetInterfaceChanged.
@@ -1367,7 +1411,7 @@ namespace Solnerel.Tx
 
         private LowLevelReturnCode CreateDedicatedNetChannelServer(out XNetServer netServer)
         {
-            XNetServer netChannelServer = new XNetServer(Session)
+            XNetServer netChannelServer = new XNetServer(LowLevelFrontEndSessionData.Session)
             {
                 Name = "NetChannel"
             };
@@ -1389,7 +1433,7 @@ namespace Solnerel.Tx
             netChannelServer.Parameters.m_uiMcastTTL = 16;
             netChannelServer.Parameters.m_szNetInterface = interfaceIdentifier;
             netChannelServer.Parameters.m_uiNetChannelPort = 8884;
-            netChannelServer.Parameters.m_uiOptions =
+            netChannelServer.Parameters.m_uiNetChannelOptions =
                 NetChannelServerOptions.NoSessionManagement |
                 NetChannelServerOptions.NoContentAuthentication |
                 NetChannelServerOptions.CenterSyncOnMcastLayer;
@@ -1764,13 +1808,13 @@ namespace Solnerel.Tx
                 $"{(e.ContentKeyCount > 1 ? "keys" : "key")}.";
             switch (e.EventType)
             {
-                case ContentKeyStatusChangedEventType.AddedNewKey:
-                case ContentKeyStatusChangedEventType.UpdatedKeyWithNewValidity:
-                case ContentKeyStatusChangedEventType.UpdatedKeyWithNewAddress:
-                case ContentKeyStatusChangedEventType.UpdatedKeyWithNewUUID:
+                case ContentKeyStatusChangedEventType.NewContentKeyWithUUID:
+                case ContentKeyStatusChangedEventType.NewContentKeyWithoutUUID:
+                case ContentKeyStatusChangedEventType.UpdatedContentKeyWithUUID:
+                case ContentKeyStatusChangedEventType.UpdatedContentKeyWithoutUUID:
                     {
-                        var isAdded = e.EventType == ContentKeyStatusChangedEventType.AddedNewKey ||
-                            e.EventType == ContentKeyStatusChangedEventType.UpdatedKeyWithNewValidity;
+                        var isAdded = e.EventType == ContentKeyStatusChangedEventType.NewContentKeyWithUUID ||
+                            e.EventType == ContentKeyStatusChangedEventType.NewContentKeyWithoutUUID;
                         var message = $"Content key from \"{uuid}\"({address}) has been " +
                             $"{(isAdded ? "added" : "updated")} " +
                             $"with a content key of {e.ContentKey?.Length ?? 0} B. {extraInfo}";
@@ -1785,8 +1829,8 @@ namespace Solnerel.Tx
                         }
                     }
                     break;
-                case ContentKeyStatusChangedEventType.RemovedExisting:
-                case ContentKeyStatusChangedEventType.Expired:
+                case ContentKeyStatusChangedEventType.InvalidatedContentKeyWithUUID:
+                case ContentKeyStatusChangedEventType.InvalidatedContentKeyWithoutUUID:
                     {
                         string reason = string.IsNullOrWhiteSpace(e.AdditionalMessage) ? string.Empty :
                             $"The reason is: {e.AdditionalMessage}. ";
@@ -1796,7 +1840,7 @@ namespace Solnerel.Tx
                         Log.Info($"{message ?? ""}", nameof(ContentKeyController_ContentKeyStatusChangedHandler));
                     }
                     break;
-                case ContentKeyStatusChangedEventType.Refreshed:
+                case ContentKeyStatusChangedEventType.SwitchedFromAddressToUUID:
                     {
                         var message = $"Content key from {address} is now associated to " +
                             $"{uuid}. {extraInfo}";

@@ -12,6 +12,7 @@ using Solnerel.ServiceInterface;
 using Solnerel.Types;
 using Utilities.Device;
 using EventArgs = System.EventArgs;
+using NativeMethods = Solnerel.Tx.UsbIp.NativeMethods;
 
 namespace Solnerel.Tx
 {

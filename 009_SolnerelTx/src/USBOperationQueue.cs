@@ -32,19 +32,19 @@ namespace Solnerel.Tx
                 switch( operation )
                 {
                 case USBOperationPriority.RemoveDevice:
-                    InitializePriorityList( operation, 24 );
+                    InitializePriorityLists( operation, 24 );
                     break;
 
                 case USBOperationPriority.Connection:
-                    InitializePriorityList( operation, 24 );
+                    InitializePriorityLists( operation, 24 );
                     break;
 
                 case USBOperationPriority.Preconnection:
-                    InitializePriorityList( operation, 24 );
+                    InitializePriorityLists( operation, 24 );
                     break;
 
                 case USBOperationPriority.UpdateConnectivity:
-                    InitializePriorityList( operation, 24 );
+                    InitializePriorityLists( operation, 24 );
                     break;
 
                 // A new enum member without a case here throws on construction instead of running
@@ -111,13 +111,13 @@ namespace Solnerel.Tx
         /// The base dequeue and the flush run under one QueueLock hold, so no enqueue can slip
         /// between taking an entry and dropping the stale updates.
         /// </summary>
-        protected override ReactiveQueueEntry<TEntry> DequeueItem( ( USBOperationPriority Priority, int Index ) item )
+        protected override ReactiveQueueEntry<TEntry> DequeueItem( ( USBOperationPriority priority, int index ) item )
         {
             lock( QueueLock )
             {
                 ReactiveQueueEntry<TEntry> theEntry = base.DequeueItem( item );
 
-                switch( item.Priority )
+                switch( item.priority )
                 {
                 case USBOperationPriority.UpdateConnectivity:
                     break;
@@ -126,7 +126,7 @@ namespace Solnerel.Tx
                     // Taking any operation other than UpdateConnectivity flushes queued
                     // UpdateConnectivity entries against this entry's sequence number, so a
                     // connectivity update queued before the operation is not replayed afterward.
-                    base.FlushEntries( theEntry.SequenceNumber, item.Priority, theEntry, USBOperationPriority.UpdateConnectivity );
+                    base.FlushEntries( theEntry.SequenceNumber, item.priority, theEntry, USBOperationPriority.UpdateConnectivity );
                     break;
                 }
 

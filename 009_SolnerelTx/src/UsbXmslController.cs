@@ -99,7 +99,7 @@ namespace Solnerel.Tx
                     this.UuidAddressInterdependencyController_InterdependencyChanged;
 
                 using (var intervalWatch = new IntervalWatch($"{USBPrefix} Xmsl_TxUsb_IsAvailable",
-                                                             runtimeThreshold: TimeSpan.FromSeconds(1)))
+                                                             warningLimit: TimeSpan.FromSeconds(1)))
                 {
                     // Availability is read once here and never re-checked. When it is false, every
                     // later operation returns NotAvailable.
@@ -150,7 +150,7 @@ namespace Solnerel.Tx
                 }
                 LowLevelReturnCode result;
                 using (var intervalWatch = new IntervalWatch($"{USBPrefix} Xmsl_TxUsb_Enable",
-                                                             runtimeThreshold: TimeSpan.FromSeconds(1)))
+                                                             warningLimit: TimeSpan.FromSeconds(1)))
                 {
                     result = NativeMethods.Xmsl_TxUsb_Enable(this.session.Handle);
                 }
@@ -186,7 +186,7 @@ namespace Solnerel.Tx
                     return checkedResult;
                 }
                 using (var intervalWatch = new IntervalWatch($"{USBPrefix} Xmsl_TxUsb_Disable",
-                                                             runtimeThreshold: TimeSpan.FromSeconds(1)))
+                                                             warningLimit: TimeSpan.FromSeconds(1)))
                 {
                     NativeMethods.Xmsl_TxUsb_Disable(this.session.Handle);
                 }
@@ -515,7 +515,7 @@ namespace Solnerel.Tx
                                                              $"{nameof(NativeMethods.Xmsl_TxUsb_RegisterRx)}" +
                                                              $"(pszRxIpAddr={(enable ? receiverAddress : ipAddress)}, " +
                                                              $"pszNetInterface={netInterfaceName}, bEnable={enable})",
-                                                             runtimeThreshold: TimeSpan.FromSeconds(1)))
+                                                             warningLimit: TimeSpan.FromSeconds(1)))
                 {
                     // Enable sends the address just looked up. Disable sends the address stored
                     // when the receiver was registered, which may differ from the current mapping

@@ -820,18 +820,18 @@ namespace Solnerel.Tx.Pipeline
 				switch (priority)
 				{
 					case TxPipelinePriority.NoInterest:
-						InitializePriorityList(priority, 0);
+						InitializePriorityLists(priority, 0);
 						break;
 					case TxPipelinePriority.FailSecureSession:
 					case TxPipelinePriority.Capture:
 					case TxPipelinePriority.Streaming:
 					case TxPipelinePriority.PeriodicProcessing:
-						InitializePriorityList(priority, 1);
+						InitializePriorityLists(priority, 1);
 						break;
 					case TxPipelinePriority.Server:
 					case TxPipelinePriority.Update:
 					case TxPipelinePriority.Failure:
-						InitializePriorityList(priority, 16);
+						InitializePriorityLists(priority, 16);
 						break;
 					default:
 						throw new NotImplementedException($"{priority} is not correctly initialized.");
