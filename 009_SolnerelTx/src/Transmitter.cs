@@ -2163,7 +2163,7 @@ namespace Solnerel.Tx
                 // UsbOnly.
                 if (connectionOwnerReceiver == null || (isGuest && canConnectUsbDevices))
                 {
-                    usbController.AcceptConnectionToRx(receiverSerialNumber, ethernetInterface.InterfaceID);
+                    usbController.AcceptConnectionToRx(receiverSerialNumber, ethernetInterface?.InterfaceID ?? string.Empty);
                 }
 
                 received.ConnectionState = ConnectionState.Connected;

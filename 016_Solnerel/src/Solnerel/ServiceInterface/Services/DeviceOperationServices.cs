@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 
 using AppAndDevice;
 using NLog;
 using ServiceStack;
+using ServiceStack.Auth;
 using Solnerel.ServiceInterface.WebServiceModel;
 using Solnerel.Types;
 using Solnerel.WebServiceModel;
@@ -29,8 +33,25 @@ namespace Solnerel.ServiceInterface.Services
 		public AggregateResultResponse Delete(PreConnectionFromRxRequest request) => Handle(request, DeviceType.Transmitter, () =>
 			Transmitter.AcceptPreConnectionTearDownFromRx(request.Address, request.SerialNumber));
 
-		public AggregateResultResponse Delete(ConnectionFromReceiverRequest request) => Handle(request, DeviceType.Transmitter, () =>
-			Transmitter.AcceptDisconnectionFromRx(request.Address, request.SerialNumber, false));
+		/// <summary>
+		/// What the transmitter answered to each receiver's connection begin (PUT), by receiver serial number:
+		/// the receiver's complete (GET) reads it back.
+		/// </summary>
+		private static readonly ConcurrentDictionary<string, ConnectionFromRxResponse> ConnectionsBySerialNumber = new ConcurrentDictionary<string, ConnectionFromRxResponse>();
+
+		public ConnectionFromRxResponse Put(ConnectionFromReceiverRequest request) => Connect(request, request.Address, request.SerialNumber, request.FriendlyName,
+			request.BasePortLowerBound, request.EdidSettingsByOutputIndex, request.DecodeBudget, request.IsRs232Enabled, request.OperationalMode);
+
+		public ConnectionFromRxResponse Get(ConnectionFromReceiverRequest request) => ReadBackConnection(request, request.SerialNumber);
+
+		public ConnectionFromRxResponse Delete(ConnectionFromReceiverRequest request) => Disconnect(request, request.Address, request.SerialNumber);
+
+		public ConnectionFromRxResponse Put(ConnectionFromRxRequest request) => Connect(request, request.Address, request.SerialNumber, request.FriendlyName,
+			request.BasePortLowerBound, request.EdidSettingsByOutputIndex, request.DecodeBudget, request.IsRs232Enabled, OperationalMode.Unknown);
+
+		public ConnectionFromRxResponse Get(ConnectionFromRxRequest request) => ReadBackConnection(request, request.SerialNumber);
+
+		public ConnectionFromRxResponse Delete(ConnectionFromRxRequest request) => Disconnect(request, request.Address, request.SerialNumber);
 
 		public ResultResponse Post(RS232SettingsUpdateFromRXRequest request) => HandleResult(request, DeviceType.Transmitter, () =>
 			Transmitter.UpdateRS232SettingsFromRx(request.Address, request.SerialNumber, request.IsRS232Enabled));
@@ -63,6 +84,62 @@ namespace Solnerel.ServiceInterface.Services
 		[RequiredRole("Admin")]
 		public ResultResponse Delete(DisableBoardIdentificationModeRequest request) => HandleResult(request, DeviceType.Transmitter, () =>
 			Transmitter.UpdateBoardIdentificationMode(false));
+
+		private ConnectionFromRxResponse Connect(object request, string address, string serialNumber, string friendlyName, int basePortLowerBound,
+			Dictionary<int, EdidSettings> edidSettingsByOutputIndex, int decodeBudget, bool isRs232Enabled, OperationalMode operationalMode)
+		{
+			var response = new ConnectionFromRxResponse();
+			response.Result = Handle(request, DeviceType.Transmitter, () =>
+			{
+				AggregateResult result = Transmitter.AcceptConnectionFromRx(address, serialNumber, SessionAs<AuthUserSession>()?.UserName, friendlyName, basePortLowerBound,
+					edidSettingsByOutputIndex?.ToDictionary(edid => edid.Key, edid => ToVideoOutputInformation(edid.Value)), decodeBudget, null, isRs232Enabled, operationalMode,
+					out bool isConnectedAsGuest, out bool canConnectUsbDevices, out int netChannelBasePort);
+				response.IsConnectedAsGuest = isConnectedAsGuest;
+				response.CanConnectUsbDevices = canConnectUsbDevices;
+				response.NetChannelBasePort = netChannelBasePort;
+				return result;
+			})?.AggregateResult;
+			if (response.Result == null)
+			{
+				return null;
+			}
+			ConnectionsBySerialNumber[serialNumber ?? string.Empty] = response;
+			return response;
+		}
+
+		private ConnectionFromRxResponse ReadBackConnection(object request, string serialNumber)
+		{
+			ConnectionFromRxResponse begun = null;
+			AggregateResult result = Handle(request, DeviceType.Transmitter, () =>
+				ConnectionsBySerialNumber.TryGetValue(serialNumber ?? string.Empty, out begun) ? begun.Result
+					: new AggregateResult(ResultValue.NotRunning, request.GetType().Name, "No connection begun by " + serialNumber))?.AggregateResult;
+			return begun ?? (result == null ? null : new ConnectionFromRxResponse { Result = result });
+		}
+
+		private ConnectionFromRxResponse Disconnect(object request, string address, string serialNumber)
+		{
+			ConnectionsBySerialNumber.TryRemove(serialNumber ?? string.Empty, out _);
+			AggregateResult result = Handle(request, DeviceType.Transmitter, () => Transmitter.AcceptDisconnectionFromRx(address, serialNumber, false))?.AggregateResult;
+			return result == null ? null : new ConnectionFromRxResponse { Result = result };
+		}
+
+		/// <summary>
+		/// The receiver sends each output's monitor as the EdidSettings its EdidMapping makes of the output information
+		/// (the empty EDID for an output with no monitor); the transmitter takes it back as that output information.
+		/// </summary>
+		private static VideoOutputInformation ToVideoOutputInformation(EdidSettings settings)
+		{
+			byte[] edid = settings?.Information?.Edid ?? EdidInformation.EmptyEDID;
+			return new VideoOutputInformation
+			{
+				Edid = edid,
+				IsConnected = !edid.SequenceEqual(EdidInformation.EmptyEDID),
+				MonitorManufacturer = settings?.Information?.Manufacturer,
+				MonitorModel = settings?.Information?.Model,
+				MonitorSerialNumber = settings?.Information?.SerialNumber,
+				MonitorRecommendedMode = settings?.Information?.RecommendedMode
+			};
+		}
 
 		/// <summary>
 		/// A device that is not the one the request is meant for answers FunctionNotSupported.

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using ServiceStack;
+using Solnerel.ServiceInterface;
+using Solnerel.ServiceInterface.WebServiceModel;
+using Solnerel.Tx;
+using Solnerel.WebServiceHost.Utils;
+using Solnerel.Types;
+using Xunit;
+
+namespace Tx.Tests
+{
+    /// <summary>
+    /// The transmitter as Program builds it (new Transmitter(), Init()), on the hardware stand-in.
+    /// Initialised once: the device layer holds process-wide state.
+    /// </summary>
+    public sealed class TransmitterFixture
+    {
+        public const string Owner = "RX-OWNER";
+        public const string Guest = "RX-GUEST";
+
+        public TransmitterFixture()
+        {
+            IsInitialized = Transmitter.Init();
+            var common = Transmitter.GetCommonSettingsClone();
+            common.AllowedUnits = new HashSet<string> { Owner, Guest };
+            Transmitter.SetSettings(common, null);
+        }
+
+        public Transmitter Transmitter { get; } = new Transmitter();
+
+        public bool IsInitialized { get; }
+    }
+
+    [CollectionDefinition("Transmitter")]
+    public sealed class TransmitterCollection : ICollectionFixture<TransmitterFixture>
+    {
+    }
+
+    [Collection("Transmitter")]
+    public class TransmitterTests
+    {
+        private readonly Transmitter tx;
+
+        public TransmitterTests(TransmitterFixture fixture)
+        {
+            Assert.True(fixture.IsInitialized);
+            tx = fixture.Transmitter;
+        }
+
+        private AggregateResult Connect(string serialNumber, string address, out bool isGuest)
+        {
+            return tx.AcceptConnectionFromRx(address, serialNumber, "user", serialNumber, 6720,
+                new Dictionary<int, VideoOutputInformation>(), 100, new List<USBDeviceInfo>(), false,
+                OperationalMode.Unknown, out isGuest, out _, out _);
+        }
+
+        [Fact]
+        public void Init_ComputesTheTransmitterInformationFromTheDevice()
+        {
+            var common = tx.GetCommonInformationClone();
+            Assert.Equal(DeviceType.Tx, common.DeviceType);
+            Assert.False(string.IsNullOrEmpty(common.SerialNumber));
+            Assert.Equal(common.InputsInformation.Length, tx.GetTxInformationClone().StreamsInformation.Length);
+        }
+
+        [Theory]
+        [InlineData(TransmitterFixture.Owner, "127.0.0.2", ResultValue.OK)]
+        [InlineData("RX-UNKNOWN", "127.0.0.9", ResultValue.RxRefused)]
+        [InlineData(TransmitterFixture.Owner, " ", ResultValue.WrongInput)]
+        public void PreConnection_IsAcceptedFromAnAllowedReceiverOnly(string serialNumber, string address, ResultValue expected)
+        {
+            var result = tx.AcceptPreConnectionFromRx(address, serialNumber, new List<USBDeviceInfo>(), 1);
+            Assert.Equal(expected, result.Value);
+        }
+
+        [Fact]
+        public void Connection_FirstReceiverOwnsTheTransmitterAndAMutedGuestIsRefused()
+        {
+            var settings = tx.GetTxSettingsClone();
+            settings.GuestConstraint = GuestConnectionConstraint.Muted;
+            Assert.True(tx.SetSettings(null, settings).Item1.IsSuccess);
+
+            var result = Connect(TransmitterFixture.Owner, "127.0.0.2", out bool isGuest);
+            Assert.True(result.IsSuccess, result.ToString());
+            Assert.False(isGuest);
+            Assert.Equal(KeepAliveAction.Continue, tx.RxKeepAliveHandler(TransmitterFixture.Owner));
+
+            Assert.Equal(ResultValue.RejectedGuest, Connect(TransmitterFixture.Guest, "127.0.0.3", out _).Value);
+            Assert.Equal(ResultValue.RxRefused, Connect("RX-UNKNOWN", "127.0.0.9", out _).Value);
+
+            Assert.True(tx.AcceptDisconnectionFromRx("127.0.0.2", TransmitterFixture.Owner, false).IsSuccess);
+        }
+
+        [Fact]
+        public void WebApi_AReceiversConnectionBeginReachesTheTransmitterAndItsCompleteReadsBackTheRole()
+        {
+            // The web API as Program starts it after Init, on a free loopback port, over a fresh user store.
+            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            using var appHost = new AppHost("Extio3RxSelfHosted").Init().Start(url);
+            var client = new JsonServiceClient(url) { UserName = UserDatabase.DefaultAdminUserName, Password = UserDatabase.DefaultAdminPassword };
+            var monitor = new EdidInformation(new byte[] { 0, 255, 255, 255, 255, 255, 255, 0 }) { Manufacturer = "ACM" };
+
+            // As the receiver's BeginTxConnection (PUT) then CompleteTxConnection (GET) send it.
+            var begun = client.Put(new ConnectionFromReceiverRequest
+            {
+                Address = "127.0.0.2", SerialNumber = TransmitterFixture.Owner, BasePortLowerBound = 6720, DecodeBudget = 100,
+                EdidSettingsByOutputIndex = new Dictionary<int, EdidSettings> { [0] = new EdidSettings { Information = monitor } }
+            });
+            Assert.True(begun.Result.IsSuccess, begun.Result.ToString());
+            Assert.Equal("ACM", tx.GetFixedEDIDSettings()[0].Information.Manufacturer);
+            var completed = client.Get(new ConnectionFromReceiverRequest { Address = "127.0.0.2", SerialNumber = TransmitterFixture.Owner });
+            Assert.True(completed.Result.IsSuccess);
+            Assert.False(completed.IsConnectedAsGuest);
+            Assert.Equal(begun.NetChannelBasePort, completed.NetChannelBasePort);
+
+            Assert.Equal(ResultValue.NotRunning, client.Get(new ConnectionFromReceiverRequest { SerialNumber = TransmitterFixture.Guest }).Result.Value);
+            Assert.True(client.Delete(new ConnectionFromReceiverRequest { Address = "127.0.0.2", SerialNumber = TransmitterFixture.Owner }).Result.IsSuccess);
+        }
+
+        [Fact]
+        public void KeepAlive_FromAnUnknownReceiverTearsDown()
+        {
+            Assert.Equal(KeepAliveAction.TearDown, tx.RxKeepAliveHandler("RX-UNKNOWN"));
+        }
+
+        [Fact]
+        public void Settings_AChangedFriendlyNameIsReadBackAndNoSettingsAreRefused()
+        {
+            var common = tx.GetCommonSettingsClone();
+            common.FriendlyName = "Tx under test";
+            Assert.True(tx.SetSettings(common, null).Item1.IsSuccess);
+            Assert.Equal("Tx under test", tx.GetCommonSettingsClone().FriendlyName);
+
+            Assert.Equal(ResultValue.OperationIncomplete, tx.SetSettings(null, null).Item1.Value);
+        }
+    }
+}
