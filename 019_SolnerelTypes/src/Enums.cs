@@ -119,21 +119,25 @@ namespace Solnerel.Types
         LogLevelFatal = Fatal,
     }
 
+    /// <summary>
+    /// Bit-like values, as Utilities.Device.Layout has them: Layout2x2 (15) masks the layouts of up to
+    /// two outputs, Any (240) those of three or four.
+    /// </summary>
     public enum MonitorsLayout
     {
         Unknown = 0,
         L1x1 = 1,
         L1x2 = 2,
         OneByTwo = L1x2,
-        L2x1 = 3,
-        L3x1 = 4,
-        L2x2 = 5,
-        Layout2x2 = L2x2,
-        L4x1 = 6,
+        L2x1 = 4,
+        L3x1 = 16,
+        L2x2 = 32,
+        L4x1 = 128,
         OneByFour = L4x1,
         Quad_Monitors_Horizontal = L4x1,
-        Progressive = 7,
+        Layout2x2 = 15,
         Any = 0xF0,
+        Progressive = 0x100,
     }
 
     public enum Location

@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Solnerel.Rx;
+using Solnerel.WebServiceHost.Utils;
+using Xunit;
+
+namespace Rx.Tests
+{
+    /// <summary>
+    /// Builds the receiver and its screens the way Program.Main does (GTK under Xvfb, then
+    /// UIManager over Program.Receiver), once for all tests, on a fresh user database.
+    /// </summary>
+    public sealed class ReceiverFixture
+    {
+        public const string Admin = "rxAdmin", AdminPassword = "Rx1!Passw0rd#";
+
+        public ReceiverFixture()
+        {
+            File.Delete("/rw/web/usersauth.db");
+            Gtk.Application.Init();
+            UIManager = new UIManager(Program.Receiver);
+            var firstAdmin = Send(HttpMethod.Put, "api/users/firstadmin", UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword,
+                $"{{\"UserName\":\"{Admin}\",\"Password\":\"{AdminPassword}\"}}");
+            Assert.True(firstAdmin.IsSuccessStatusCode);
+        }
+
+        public UIManager UIManager { get; }
+
+        public static HttpResponseMessage Send(HttpMethod method, string path, string user = null, string password = null, string json = null)
+        {
+            using var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:8080/") };
+            var request = new HttpRequestMessage(method, path);
+            if (user != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+            if (json != null)
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            return client.Send(request);
+        }
+
+        /// <summary>
+        /// Runs the GTK loop for a while, so work scheduled on the UI thread is done; with a
+        /// condition, until it holds (the splash screen stays 4 s after start).
+        /// </summary>
+        public static void PumpUi(int milliseconds = 500, Func<bool> until = null)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < end && !(until?.Invoke() ?? false))
+            {
+                while (Gtk.Application.EventsPending())
+                    Gtk.Application.RunIteration();
+                Thread.Sleep(20);
+            }
+        }
+
+        public static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    [CollectionDefinition("Receiver")]
+    public class ReceiverCollection : ICollectionFixture<ReceiverFixture>
+    {
+    }
+
+    [Collection("Receiver")]
+    public class ReceiverTests
+    {
+        private static readonly LoginWindow LoginWindow = (LoginWindow)typeof(UIManager).GetField("LoginWindow", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        private static readonly OSD OSD = (OSD)typeof(UIManager).GetField("OSD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        public ReceiverTests(ReceiverFixture fixture)
+        {
+        }
+
+        private static bool IsUserLoggedIn() =>
+            ReceiverFixture.Send(HttpMethod.Get, "api/context/info/rx").Content.ReadAsStringAsync().Result.Contains("\"IsUserLoggedIn\":true");
+
+        private static void LogIn(string userName, string password)
+        {
+            ReceiverFixture.Field<Gtk.Entry>(LoginWindow, "LoginWindow_Entry_UserName").Text = userName;
+            ReceiverFixture.Field<Gtk.Entry>(LoginWindow, "LoginWindow_Entry_Password").Text = password;
+            ReceiverFixture.Field<Gtk.Button>(LoginWindow, "LoginWindow_Button_Login").Click();
+            ReceiverFixture.PumpUi();
+        }
+
+        [Fact]
+        public void ReceiverInitOnTheStandInAnswersTheWebApi()
+        {
+            Assert.NotNull(Program.Receiver.GetCommonInformationClone());
+
+            var response = ReceiverFixture.Send(HttpMethod.Get, "api/context/info/rx");
+
+            Assert.True(response.IsSuccessStatusCode);
+            Assert.Contains("\"RxInformation\"", response.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void LoginWindowAcceptsTheFirstAdminAndOpensTheOsd()
+        {
+            try
+            {
+                LogIn(ReceiverFixture.Admin, ReceiverFixture.AdminPassword);
+
+                Assert.True(IsUserLoggedIn());
+                ReceiverFixture.PumpUi(10000, () => OSD.Visible);
+                Assert.True(OSD.Visible);
+                Assert.False(LoginWindow.Visible);
+            }
+            finally
+            {
+                Program.Receiver.LogoutUser(true);
+                ReceiverFixture.PumpUi();
+            }
+        }
+
+        [Fact]
+        public void LoginWindowRefusesAWrongPassword()
+        {
+            LogIn(ReceiverFixture.Admin, "wrong password");
+
+            Assert.False(IsUserLoggedIn());
+            Assert.True(ReceiverFixture.Field<Gtk.HBox>(LoginWindow, "LoginWindow_HBox_LoginFailed").Visible);
+        }
+
+        [Fact]
+        public void LoginWithEmptyUserNameIsIgnored()
+        {
+            Program.Receiver.LoginUser(string.Empty, ReceiverFixture.AdminPassword);
+
+            Assert.False(IsUserLoggedIn());
+        }
+
+        [Fact]
+        public void Rs232DialogSavesTheSettings()
+        {
+            bool enabled = Program.Receiver.GetRxSettings().Rs232.Enable;
+            var dialog = new Rs232Dialog(OSD, "RS232");
+            ReceiverFixture.Field<Gtk.CheckButton>(dialog, "RS232Dialog_CheckBox_Enable").Active = !enabled;
+
+            dialog.OkButton.Click();
+
+            Assert.Equal(!enabled, Program.Receiver.GetRxSettings().Rs232.Enable);
+            Assert.False(dialog.Visible);
+        }
+
+        [Fact]
+        public void IncompleteRxSettingsAreRefused()
+        {
+            var rxSettings = Program.Receiver.GetRxSettings();
+            rxSettings.HotKeys = null;
+
+            Assert.False(Program.Receiver.SetSettings(null, rxSettings).Item1.IsSuccess);
+            Assert.NotNull(Program.Receiver.GetRxSettings().HotKeys);
+        }
+    }
+}
