@@ -3,7 +3,8 @@
  * library with no hardware behind it. It answers every function that Solnerel.Device's
  * NativeMethods declares: success codes, the monotonic clock, one device with plain
  * information, sessions and modules as handles. It also answers the board and IP change calls
- * that Utilities.Device declares. It sends no events.
+ * that Utilities.Device declares. Of events it sends only the IP addresses the machine holds
+ * when IP change monitoring starts.
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
  * "rx", a receiver board (no video input, two video outputs, microphone and line-in, headphone
@@ -12,6 +13,9 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <arpa/inet.h>
+#include <ifaddrs.h>
+#include <net/if.h>
 
 #define XMSL_OK 0
 
@@ -228,12 +232,40 @@ int LBoard_GetBoardInformation(void *hDevice, LBoard_Info *poBoardInfo)
     return XMSL_OK;
 }
 
-/* IP change notifications: the callback is kept; no change is ever reported. */
+/* IP change notifications: when monitoring starts, each interface of the machine that holds an
+ * IPv4 address (loopback aside) is reported once as added; later changes are not watched. */
 
-typedef void (*OnIPChange)(void *poReturnData);
+typedef struct
+{
+    int32_t eOperation; /* 0: added */
+    char szInterfaceName[16];
+    char szIPAddress[46];
+    int32_t iEventMark;
+} InterfaceChangeValue;
+
+typedef void (*OnIPChange)(InterfaceChangeValue *poReturnData);
 static OnIPChange g_pfnOnIPChange = NULL;
+static int32_t g_iEventMark = 0;
 
-int StartMonitoringIPChanges(OnIPChange pfnCallback) { g_pfnOnIPChange = pfnCallback; return XMSL_OK; }
+int StartMonitoringIPChanges(OnIPChange pfnCallback)
+{
+    struct ifaddrs *poList, *poItem;
+    g_pfnOnIPChange = pfnCallback;
+    if (getifaddrs(&poList) != 0)
+        return XMSL_OK;
+    for (poItem = poList; poItem != NULL; poItem = poItem->ifa_next)
+    {
+        if (poItem->ifa_addr == NULL || poItem->ifa_addr->sa_family != AF_INET || (poItem->ifa_flags & IFF_LOOPBACK))
+            continue;
+        InterfaceChangeValue oValue = { 0, "", "", g_iEventMark++ };
+        strncpy(oValue.szInterfaceName, poItem->ifa_name, sizeof(oValue.szInterfaceName) - 1);
+        inet_ntop(AF_INET, &((struct sockaddr_in *)poItem->ifa_addr)->sin_addr, oValue.szIPAddress, sizeof(oValue.szIPAddress));
+        pfnCallback(&oValue);
+    }
+    freeifaddrs(poList);
+    return XMSL_OK;
+}
+
 int StopMonitoringIPChanges(void) { g_pfnOnIPChange = NULL; return XMSL_OK; }
 
 /* Modules */
