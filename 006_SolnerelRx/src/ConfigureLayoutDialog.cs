@@ -75,10 +75,11 @@ namespace Solnerel.Rx
 		internal void Run(out PhysicalMonitorsLayout physicalLayout)
 		{
 			// Blocks until the dialog closes; the layout and order are read afterwards, and
-			// CleanUp must come last because GetOrderedOutputs still reads the grid.
+			// CleanUp must come last because GetOrderedOutputs still reads the grid. Run has
+			// destroyed the combo by then, so the layout is the one its Changed handler kept.
 			this.Run(null, OSD.HideNotificationWindow.None);
 
-			physicalLayout = new PhysicalMonitorsLayout(MonitorsLayoutExtensions.GetLayoutValue(ConfigureLayoutDialog_Combobox_Layouts.ActiveText), this.dragDropLayout.GetOrderedOutputs());
+			physicalLayout = new PhysicalMonitorsLayout(this.currentActiveLayout, this.dragDropLayout.GetOrderedOutputs());
 
 			this.dragDropLayout.CleanUp();
 		}
@@ -143,7 +144,8 @@ namespace Solnerel.Rx
 		private void PopulateCombobox()
 		{
 			var toRemove = this.outputsCount == 4 ? MonitorsLayout.Any : MonitorsLayout.Layout2x2;
-			foreach (MonitorsLayout layout in System.Enum.GetValues(typeof(MonitorsLayout)))
+			// Distinct: the enum's alias names (OneByTwo, OneByFour, ...) would list a layout twice.
+			foreach (MonitorsLayout layout in System.Enum.GetValues(typeof(MonitorsLayout)).Cast<MonitorsLayout>().Distinct())
 			{
 				if (layout != toRemove && (layout & toRemove) != 0 && ((int)(layout & toRemove) != 240) && (layout & toRemove) != MonitorsLayout.Layout2x2)
 				{

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using Solnerel.Rx;
+using Solnerel.Types;
 using Solnerel.WebServiceHost.Utils;
 using Xunit;
 
@@ -145,6 +147,34 @@ namespace Rx.Tests
 
             Assert.Equal(!enabled, Program.Receiver.GetRxSettings().Rs232.Enable);
             Assert.False(dialog.Visible);
+        }
+
+        [Fact]
+        public void LayoutDialogListsTheBoardLayoutsAndSavesTheChosenOne()
+        {
+            // The dialog blocks in its own loop, so it is driven from a GTK timeout: pick a layout
+            // other than the current one, place the monitors, press OK.
+            string[] listed = null;
+            var chosen = Program.Receiver.PhysicalMonitorsLayout.MonitorsLayout == MonitorsLayout.L2x2 ? MonitorsLayout.L3x1 : MonitorsLayout.L2x2;
+            GLib.Timeout.Add(200, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<ConfigureLayoutDialog>().Last(d => d.Visible);
+                var layouts = ReceiverFixture.Field<Gtk.ComboBoxText>(dialog, "ConfigureLayoutDialog_Combobox_Layouts");
+                listed = layouts.Model.GetEntries<string>().ToArray();
+                layouts.Active = Array.IndexOf(listed, chosen.GetLayoutText());
+                var grid = ReceiverFixture.Field<object>(dialog, "dragDropLayout");
+                var slots = (System.Collections.Generic.List<Gtk.EventBox>)grid.GetType().GetProperty("EventBoxesDestination", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
+                var drop = grid.GetType().GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < slots.Count; i++)
+                    drop.Invoke(grid, new object[] { null, slots[i], new DragDropLayout.MyInteger(i), true });
+                dialog.OkButton.Click();
+                return false;
+            });
+
+            typeof(OSD).GetMethod("StartPhysicalLayoutDialog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OSD, null);
+
+            Assert.Equal(new[] { "3x1", "2x2", "4x1" }, listed);
+            Assert.Equal(chosen, Program.Receiver.GetRxSettings().PhysicalMonitorsLayout.MonitorsLayout);
         }
 
         [Fact]
