@@ -32,13 +32,15 @@ namespace Sv2Updater.Tests
             start.EnvironmentVariables["USBHID_STANDIN"] = package.DeviceFolder;
             using (Process process = Process.Start(start))
             {
-                string output = process.StandardOutput.ReadToEndAsync().Result;
+                var output = process.StandardOutput.ReadToEndAsync();
                 if (!process.WaitForExit(60000))
                 {
                     process.Kill();
+                    process.WaitForExit();
+                    Assert.Fail("Sv2Updater.exe " + arguments + " did not exit within 60 s");
                 }
                 exitCode = process.ExitCode;
-                return output;
+                return output.Result;
             }
         }
 
