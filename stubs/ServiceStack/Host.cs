@@ -528,9 +528,6 @@ namespace ServiceStack
     public abstract class AppHostBase : ServiceStackHost
     {
         protected AppHostBase(string serviceName, params Assembly[] assembliesWithServices) : base(serviceName, assembliesWithServices) { }
-
-        public new AppHostBase Init() => (AppHostBase)base.Init();
-        public new AppHostBase Start(string urlBase) => (AppHostBase)base.Start(urlBase);
     }
 
     [DataContract]

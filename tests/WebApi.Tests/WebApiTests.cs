@@ -22,7 +22,7 @@ namespace WebApi.Tests
     public sealed class RxHost : IDisposable
     {
         public static readonly TestReceiver Receiver = new TestReceiver();
-        private readonly AppHostBase appHost;
+        private readonly ServiceStackHost appHost;
 
         public RxHost()
         {
@@ -147,7 +147,7 @@ namespace WebApi.Tests
     [Collection("hosts")]
     public class TxWebApiTests : IDisposable
     {
-        private readonly AppHostBase appHost;
+        private readonly ServiceStackHost appHost;
         private readonly string baseUrl = $"http://127.0.0.1:{RxHost.FreePort()}/";
 
         public TxWebApiTests()
