@@ -23,7 +23,8 @@ namespace Rx.Tests
 
         public ReceiverFixture()
         {
-            File.Delete("/rw/web/usersauth.db");
+            if (Directory.Exists("/rw/web"))
+                File.Delete("/rw/web/usersauth.db");
             Gtk.Application.Init();
             UIManager = new UIManager(Program.Receiver);
             var firstAdmin = Send(HttpMethod.Put, "api/users/firstadmin", UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword,
