@@ -7,9 +7,7 @@ using Solnerel.Types;
 using Utilities.Device;
 using static Solnerel.Device.NativeMethods;
 
-// The driver calls and event handlers the other pieces of UsbXmslController call, adapted from
-// UsbXmslController.4.cs (left out: written against another USB API) to the Xmsl_RxUsb_* functions and the
-// USBDeviceType/USBDeviceAttachRule values of this one.
+// The driver calls and event handlers of UsbXmslController, over the Xmsl_RxUsb_* functions.
 namespace Solnerel.Rx
 {
     internal partial class UsbXmslController

@@ -12,7 +12,7 @@ namespace Utilities.Device
     /// </summary>
     Sudo,
 
-    // Other names the callers use for the same two ways of starting a process.
+    // Other names for the same two ways of starting a process.
     Asynchronous = Launch,
     ReturnImmediately = Launch,
     FireAndForget = Launch,

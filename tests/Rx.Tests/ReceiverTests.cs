@@ -93,12 +93,12 @@ namespace Rx.Tests
         [Fact]
         public void ReceiverInitOnTheStandInAnswersTheWebApi()
         {
-            Assert.NotNull(Program.Receiver.GetCommonInformationClone());
+            Assert.Equal(DeviceType.Receiver, Program.Receiver.GetCommonInformationClone().DeviceType);
 
             var response = ReceiverFixture.Send(HttpMethod.Get, "api/context/info/rx");
 
             Assert.True(response.IsSuccessStatusCode);
-            Assert.Contains("\"RxInformation\"", response.Content.ReadAsStringAsync().Result);
+            Assert.Contains("\"RxInformation\":{", response.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

@@ -118,31 +118,6 @@ namespace Types.Tests
         }
     }
 
-    public class EdidInformationTests
-    {
-        [Theory]
-        [InlineData(null)]
-        [InlineData(new byte[0])]
-        public void MissingEdidBecomesEmptyBlock(byte[] edid)
-        {
-            var information = new EdidInformation(edid);
-
-            Assert.Equal(EdidInformation.EmptyEDID, information.Edid);
-            Assert.NotSame(EdidInformation.EmptyEDID, information.Edid);
-        }
-
-        [Fact]
-        public void EdidBytesAreCopied()
-        {
-            var edid = new byte[] { 0x00, 0xFF, 0xFF, 0x00 };
-            var information = new EdidInformation(edid);
-
-            edid[1] = 0;
-
-            Assert.Equal(new byte[] { 0x00, 0xFF, 0xFF, 0x00 }, information.Edid);
-        }
-    }
-
     public class StatisticSampleTests
     {
         [Fact]

@@ -413,7 +413,7 @@ namespace KVMClient
             return CreateFirstAdminWithCurrentUserAsync(uuid, new UnitUri(uri), cancelToken);
         }
 
-#if SV2_AUDIO_CONTROL // left out: their UnitUri overloads and requests exist nowhere, and nothing calls them
+#if SV2_AUDIO_CONTROL
         /// <summary>
         /// These Uri overloads forward to UnitUri overloads, which do any checking of port index
         /// and values.

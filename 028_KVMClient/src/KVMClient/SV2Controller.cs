@@ -485,7 +485,7 @@ namespace KVMClient
         #endregion
 
         #region Default Settings-Time-SyslogServer
-#if SV2_DEFAULT_SETTINGS // left out: its UnitUri overload and request exist nowhere, and nothing calls it
+#if SV2_DEFAULT_SETTINGS
         public Task<CommonSettings> GetDefaultSettingsAsync(string uuid, Uri uri, CancellationToken cancelToken)
         {
             return this.GetDefaultSettingsAsync(uuid, new UnitUri(uri), cancelToken);
