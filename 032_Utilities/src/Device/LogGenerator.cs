@@ -6,11 +6,17 @@ namespace Utilities.Device
 {
     public static class LogGenerator
     {
-        /// <summary>
-        /// Runs the compression script for the requested log type and reports the archive's size
-        /// and its web path. An unknown type returns an empty PackageDetails with no Result set.
-        /// </summary>
         public static PackageDetails GeneratePackageLogsFile(LogFileType logFileType)
+        {
+            return GeneratePackageFile(logFileType, null);
+        }
+
+        /// <summary>
+        /// Runs the compression script for the requested log type, with the package password when
+        /// one is given, and reports the archive's size and its web path. An unknown type returns
+        /// an empty PackageDetails with no Result set.
+        /// </summary>
+        public static PackageDetails GeneratePackageFile(LogFileType logFileType, string password)
         {
             string logFileTypeString = GetLogFileTypeString(logFileType);
             if (string.IsNullOrWhiteSpace(logFileTypeString))
@@ -20,7 +26,8 @@ namespace Utilities.Device
 
             var packageDetails = new PackageDetails { LogType = logFileTypeString };
 
-            var result = DeviceHelper.ExecuteProcess("/usr/local/bin/compress_logs.sh", logFileTypeString, ProcessStartType.Wait, out string output, false, out string error, null);
+            string arguments = password == null ? logFileTypeString : $"{logFileTypeString} \"{password.Replace("\"", "\\\"")}\"";
+            var result = DeviceHelper.ExecuteProcess("/usr/local/bin/compress_logs.sh", arguments, ProcessStartType.Wait, out string output, false, out string error, null);
             if (result == 0)
             {
                 packageDetails.Result = new Result(ResultValue.Ok, logFileTypeString + " package creation");

@@ -402,7 +402,7 @@ namespace QUALETRO.Device.Command.ServiceInterface
                 Log.InfoRaw("[Audit] " + auditMessage1);
                 Log.Info("[User] " + userMessage1);
 
-                reply.PackagesDetails.Add(LogGenerator.GeneratePackageLogsFile(request.PackageType));
+                reply.PackagesDetails.Add(LogGenerator.GeneratePackageFile(request.PackageType, null));
             }
 
             if (request.PackageType.HasFlag(LogFileType.Audit))
@@ -424,7 +424,7 @@ namespace QUALETRO.Device.Command.ServiceInterface
                 Log.Info("[User] " + userMessage1);
 
                 // request.PackagePassword cannot be null, see the test in the above block.
-                reply.PackagesDetails.Add(LogGenerator.GeneratePackageLogsFile(request.PackageType));
+                reply.PackagesDetails.Add(LogGenerator.GeneratePackageFile(request.PackageType, request.PackagePassword));
             }
 
             // The request is not a valid combination of Log | Sensitive | Audit
