@@ -713,6 +713,8 @@ namespace Solnerel.Device
 
             CommonSettings.EnableHdcp = LowLevelFrontEnd.IsHdcpEnabled;
 
+            CommonSettings.SyslogServerSettings = SyslogServerSettingsHelper.GetSyslogServerSettings();
+
             // Update device settings
             try
             {
@@ -1151,6 +1153,21 @@ namespace Solnerel.Device
                     else
                     {
                         messages.Add(new Types.Result(ResultValue.Error, "SetSettingsAsync.DisableAudio"));
+                    }
+                }
+
+                if (updatedCommonSettings.SyslogServerSettings != CommonSettings.SyslogServerSettings)
+                {
+                    var syslogResult = SyslogServerSettingsHelper.SetSyslogSettings(updatedCommonSettings.SyslogServerSettings);
+                    if (syslogResult.IsSuccess)
+                    {
+                        CommonSettings.SyslogServerSettings = updatedCommonSettings.SyslogServerSettings;
+                        messages.Add(new Types.Result(ResultValue.Success, "SetSettingsAsync.SyslogServerSettings"));
+                        result = true;
+                    }
+                    else
+                    {
+                        messages.Add(new Types.Result(syslogResult.Value, "SetSettingsAsync.SyslogServerSettings", syslogResult.Details));
                     }
                 }
 
