@@ -4,11 +4,12 @@
  * NativeMethods declares: success codes, the monotonic clock, one device with plain
  * information, sessions and modules as handles. It also answers the board and IP change calls
  * that Utilities.Device declares. Of events it sends only the IP addresses the machine holds
- * when IP change monitoring starts.
+ * when IP change monitoring starts, and on a receiver board a monitor plugged in each output.
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
  * "rx", a receiver board (no video input, two video outputs, microphone and line-in, headphone
  * and line-out), or "tx" (the default), a transmitter board (one video input and output). */
+#include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -145,6 +146,23 @@ int Xmsl_GetDeviceTemperature(uint32_t uiDeviceIndex, uint32_t uiThermometerId, 
 
 void Xmsl_SetMsgLogOptions(uint32_t uiLogLevel, int32_t bLogToFile) { (void)uiLogLevel; (void)bLogToFile; }
 
+/* A receiver board has a monitor plugged in each video output: it tells so once the session is
+ * made, from a thread of its own as the library tells its events (XmslEvent_MonitorHotPlugDetected),
+ * for each output port, the analog ones (no monitor) first: the receiver counts a board with more
+ * than two audio outputs as one with four video outputs, and waits for an event on each. */
+static void *ReportMonitorsPlugged(void *pvSession)
+{
+    Session *poSession = pvSession;
+    Xmsl_DeviceInfo oDeviceInfo;
+    Xmsl_GetDeviceInfo(poSession->uiDeviceIndex, &oDeviceInfo);
+    for (uint32_t uiVoutIndex = oDeviceInfo.m_uiAoutCount; uiVoutIndex-- > 0;)
+    {
+        struct { int32_t m_eVoutType; uint32_t m_uiVoutIndex; int32_t m_bPlugged; } oEvent = { 0, uiVoutIndex, uiVoutIndex < oDeviceInfo.m_uiVoutCount };
+        poSession->pfnEventNotify(poSession, 14, &oEvent, poSession->pvUserData);
+    }
+    return NULL;
+}
+
 int Xmsl_CreateSession(void **phSession, uint32_t uiDeviceIndex, Xmsl_EventNotifyCb pfnEventNotify, void *pvUserData)
 {
     if (uiDeviceIndex >= Xmsl_GetDeviceCount())
@@ -157,6 +175,9 @@ int Xmsl_CreateSession(void **phSession, uint32_t uiDeviceIndex, Xmsl_EventNotif
     poSession->pvUserData = pvUserData;
     poSession->uiDeviceIndex = uiDeviceIndex;
     *phSession = poSession;
+    pthread_t oThread;
+    if (IsReceiverBoard() && pfnEventNotify != NULL && pthread_create(&oThread, NULL, ReportMonitorsPlugged, poSession) == 0)
+        pthread_detach(oThread);
     return XMSL_OK;
 }
 
@@ -293,8 +314,10 @@ int Xmsl_GetModuleStatsEx(uint64_t hModule, void *poVideoStats, void *poAudioSta
 int Xmsl_GetVideoFrameInfo(uint64_t hModule, uint32_t *poFrameSize, uint32_t *poFrameRate, int32_t *pePixelFormat)
 {
     (void)hModule;
-    poFrameSize[0] = poFrameSize[1] = 0;
-    poFrameRate[0] = 0;
+    /* on a receiver board, the 1080p60 mode of the monitors it reports plugged in */
+    poFrameSize[0] = IsReceiverBoard() ? 1920 : 0;
+    poFrameSize[1] = IsReceiverBoard() ? 1080 : 0;
+    poFrameRate[0] = IsReceiverBoard() ? 60 : 0;
     poFrameRate[1] = 1;
     *pePixelFormat = 0;
     return XMSL_OK;
