@@ -404,8 +404,13 @@ namespace Solnerel.Rx
                 }
 
                 controller.DisconnectAllClients();
-                this.layoutRegionsByLayoutId.TryGetValue(layout?.LayoutId ?? -1, out var layoutRegions);
-                controller.SetLayoutDetails(layoutRegions);
+                controller.ClearStreamMessage();
+                if (layout != null)
+                {
+                    this.layoutRegionsByLayoutId.TryGetValue(layout.LayoutId, out var layoutRegions);
+                    controller.SetLayoutDetails(layoutRegions);
+                }
+
                 for (int regionIndex = 0; regionIndex < streamIds.Count; regionIndex++)
                 {
                     var requestedStreamId = layout.Streams[regionIndex];
