@@ -23,7 +23,7 @@ namespace Solnerel.WebServiceModel
     }
     #endregion
     
-#if SOLNEREL_WSM_LOCALCONSOLE_RESPONSE // LocalConsoleInputSelectionResponse.cs holds the copy the services fit
+#if SOLNEREL_WSM_LOCALCONSOLE_RESPONSE
     #region Local input source of the local console
     /// <summary>
     /// Response of the RetrieveLocalConsoleInputSelectionRequest or LocalConsoleInputSelectionRequest request.
