@@ -217,10 +217,9 @@ namespace Utilities.Device
                     //      https://rosettacode.org/wiki/Linux_CPU_utilization
                     //      http://linux.die.net/man/5/proc
                     string[] tokens = lines[0].Split(' ');
-                    // The second field is the command name in parentheses; only a process named
-                    // exactly "mono" is accepted, and any other name is logged as too few elements
-                    // and yields no process usage.
-                    if (tokens.Length >= 14 && tokens[1] == "(mono)")
+                    // The second field is the command name in parentheses; one with a space in it
+                    // would shift the fields, and is logged as too few elements.
+                    if (tokens.Length >= 15 && tokens[1].EndsWith(")"))
                     {
                         // utime - the amount of time the process has been scheduled in user mode, measured in clock ticks.  Will be 14th element if splitting line by a space
                         // stime - the amount of time the process has been scheduled in kernel mode, measured in clock ticks.  Will be 15th element if splitting line by a space
