@@ -591,6 +591,20 @@ namespace Solnerel.Rx
             return result;
         }
 
+        public Result SetMonitorsPowerSavingState(bool enter)
+        {
+            if (enter)
+            {
+                mediaController.EnterMonitorsPowerSaving();
+            }
+            else
+            {
+                mediaController.LeaveMonitorsPowerSaving();
+            }
+
+            return new Result(ResultValue.Success);
+        }
+
         public void HideOSD()
         {
             using (new IntervalWatch())

@@ -40,6 +40,11 @@ namespace Solnerel.ServiceInterface
 
         AggregateResult SwitchToPointToPoint();
 
+        /// <summary>
+        /// Enters (true) or leaves (false) the monitors' power saving.
+        /// </summary>
+        Result SetMonitorsPowerSavingState(bool enter);
+
         bool CheckIfCurrentUserWasDeleted(IEnumerable<string> deletedUser);
 
         Result LogoutCurrentUserAndShowWarning(string messageTitle, string messageDescription, string messageDetail = null);

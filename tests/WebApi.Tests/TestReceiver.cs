@@ -79,12 +79,22 @@ namespace WebApi.Tests
 
         public void CreateSecureLinkError() => throw new NotSupportedException();
         public void CreateSecureSessionError() => throw new NotSupportedException();
-        public AggregateResult RemoteConnectToTx(string transmitterSerialNumber) => throw new NotSupportedException();
-        public AggregateResult RemoteConnect(string connectionId) => throw new NotSupportedException();
-        public AggregateResult RemoteConnect(ConnectionMapping connectionMapping) => throw new NotSupportedException();
-        public AggregateResult RemoteDisconnect() => throw new NotSupportedException();
-        public AggregateResult RemoteSwitchToTx(string transmitterSerialNumber) => throw new NotSupportedException();
-        public AggregateResult RemoteSwitch(string connectionId) => throw new NotSupportedException();
+        /// <summary>The last remote control or power saving call, as "Member argument".</summary>
+        public string LastCall { get; private set; }
+
+        private AggregateResult Called(string call)
+        {
+            LastCall = call;
+            return new AggregateResult(ResultValue.Success);
+        }
+
+        public AggregateResult RemoteConnectToTx(string transmitterSerialNumber) => Called("RemoteConnectToTx " + transmitterSerialNumber);
+        public AggregateResult RemoteConnect(string connectionId) => Called("RemoteConnect " + connectionId);
+        public AggregateResult RemoteConnect(ConnectionMapping connectionMapping) => Called("RemoteConnect " + connectionMapping?.GetType().Name);
+        public AggregateResult RemoteDisconnect() => Called("RemoteDisconnect");
+        public AggregateResult RemoteSwitchToTx(string transmitterSerialNumber) => Called("RemoteSwitchToTx " + transmitterSerialNumber);
+        public AggregateResult RemoteSwitch(string connectionId) => Called("RemoteSwitch " + connectionId);
+        public Result SetMonitorsPowerSavingState(bool enter) => Called("SetMonitorsPowerSavingState " + enter);
         public AggregateResult SwitchToPointToPoint() => throw new NotSupportedException();
         public List<LocaleDetails> GetAvailableLanguages() => throw new NotSupportedException();
         public List<KeyboardLayoutDetails> GetAvailableKeyboards() => throw new NotSupportedException();

@@ -1,6 +1,9 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 using AppAndDevice;
@@ -397,17 +400,38 @@ namespace Solnerel.ServiceInterface
 
 		public Result MigrateAggregations() => receiver.MigrateAggregations();
 
+		public Result SetMonitorsPowerSavingState(bool enter) => receiver?.SetMonitorsPowerSavingState(enter) ?? NotSupported(nameof(SetMonitorsPowerSavingState));
+
 		#endregion Receiver
 
 		#region Transmitter
 
-		public KeepAliveAction HandleRxKeepAlive(string uuid) => transmitter.RxKeepAliveHandler(uuid);
+		/// <summary>
+		/// The receiver sends its serial number with the kind of its keep-alive ("_PreConnection" or
+		/// "_Connection", its KeepAliveInfo); the transmitter knows its receivers by serial number.
+		/// </summary>
+		public KeepAliveAction HandleRxKeepAlive(string uuid) =>
+			transmitter.RxKeepAliveHandler(Regex.Replace(uuid ?? string.Empty, "_(Pre)?Connection$", string.Empty));
 
 		/// <summary>
-		/// The transmitter of this generation keeps no thumbnails for the web API: none to hand out.
+		/// Each input's capture writes its preview to /tmp/previews/{serial number}_{port}.png; an input
+		/// with no preview has no thumbnail.
 		/// </summary>
-		public Dictionary<int, (ImageFileContent ThumbnailContent, ThumbnailType ThumbnailType)> GetTxThumbnails() =>
-			new Dictionary<int, (ImageFileContent ThumbnailContent, ThumbnailType ThumbnailType)>();
+		public Dictionary<int, (ImageFileContent ThumbnailContent, ThumbnailType ThumbnailType)> GetTxThumbnails()
+		{
+			string serialNumber = common?.GetCommonInformationClone().SerialNumber;
+			return (transmitter?.GetTxInformationClone().ThumbnailRevisionByInput.Keys ?? Enumerable.Empty<int>()).ToDictionary(port => port, port =>
+			{
+				string path = $"/tmp/previews/{serialNumber}_{port}.png";
+				if (!File.Exists(path))
+				{
+					return ((ImageFileContent)null, ThumbnailType.None);
+				}
+				byte[] png = File.ReadAllBytes(path);
+				return (new ImageFileContent(png, BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)),
+					PixelFormat.Unknown, ImageFileFormat.Png), ThumbnailType.Rgb);
+			});
+		}
 
 		public (ImageFileContent ThumbnailContent, ThumbnailType ThumbnailType) GetTxThumbnail(int portIndex) =>
 			GetTxThumbnails()[portIndex];
@@ -443,7 +467,6 @@ namespace Solnerel.ServiceInterface
 		public Result RemoteUserLogout(string domain, string userName, CredentialsDetails credentialsDetails) =>
 			NotSupported(nameof(RemoteUserLogout));
 
-		public Result SetMonitorsPowerSavingState(bool enter) => NotSupported(nameof(SetMonitorsPowerSavingState));
 
 		private static AggregateResult NotSupported(string source) =>
 			new AggregateResult(ResultValue.FunctionNotSupported, source, "Not supported by this device.");

@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using AppAndDevice;
 using Solnerel.WebServiceModel;
 using ServiceStack;
+using Solnerel.Types;
 using Log = AppAndDevice.LoggerExt;
 
 namespace Solnerel.ServiceInterface
@@ -37,5 +39,16 @@ namespace Solnerel.ServiceInterface
                 return null;
             }
         }
+
+        /// <summary>
+        /// Retrieves the parts of the device's latest statistics sample.
+        /// </summary>
+        public object Get(RetrieveCommonStatistics request) => new RetrieveCommonStatisticsResponse { CommonStatistics = LatestSample()?.CommonStatistics };
+
+        public object Get(RetrieveReceiverStatistics request) => new RetrieveReceiverStatisticsResponse { RxStatistics = LatestSample()?.RxStatistics };
+
+        public object Get(RetrieveTransmitterStatistics request) => new RetrieveTransmitterStatisticsResponse { TxStatistics = LatestSample()?.TxStatistics };
+
+        private static StatisticSample LatestSample() => ServicesHelper.Instance.GetStatistics(0, 0, out _).LastOrDefault();
     }
 }
