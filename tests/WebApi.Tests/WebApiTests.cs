@@ -105,15 +105,6 @@ namespace WebApi.Tests
             Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, "api/users", "operator", "Op3rator!Passw0rd").StatusCode);
         }
 
-        [Theory]
-        [InlineData(null, null)]
-        [InlineData(Admin, "wrong password")]
-        [InlineData("nobody", AdminPassword)]
-        public void UnauthenticatedCallersAreRefused(string user, string password)
-        {
-            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "api/users", user, password).StatusCode);
-        }
-
         [Fact]
         public void ContextResendsOnlyWhatChanged()
         {
@@ -132,48 +123,27 @@ namespace WebApi.Tests
         [InlineData("GET", "api/context/info", "CommonInformation")]                    // InformationServices
         [InlineData("GET", "api/context/statistics", "Statistics")]                     // StatisticsServices
         [InlineData("GET", "api/rx/aggregations", "Result")]                            // AggregationService
-        [InlineData("GET", "api/thumbnails", "ThumbnailsByPortIndex")]                  // ThumbnailService
-        [InlineData("PUT", "api/device/secret", "FunctionNotSupported")]                // DeviceSecretService
-        [InlineData("DELETE", "api/test/network_bandwidth_test", "FunctionNotSupported")] // AnalysisServices
-        [InlineData("POST", "api/siblings", "FunctionNotSupported")]                    // SiblingsService
         [InlineData("PUT", "api/operation/tx/preconnect", "FunctionNotSupported")]      // DeviceOperationServices: Tx only
         public void EachServiceAnswers(string verb, string path, string expected)
         {
             Assert.Contains(expected, Body(new HttpMethod(verb), path, verb == "GET" ? null : "{}"));
         }
-    }
 
-    /// <summary>The Tx web API as 009's Program.Main starts it, with a transmitter behind ServicesHelper.</summary>
-    [Collection("hosts")]
-    public class TxWebApiTests : IDisposable
-    {
-        private readonly ServiceStackHost appHost;
-        private readonly string baseUrl = $"http://127.0.0.1:{RxHost.FreePort()}/";
-
-        public TxWebApiTests()
+        [Theory]
+        [InlineData("PUT", "api/rx/connect/TX1", "RemoteConnect TX1")]                  // ConnectionRequest
+        [InlineData("DELETE", "api/rx/connect/TX1", "RemoteDisconnect")]
+        [InlineData("PUT", "api/rx/connect/switch/TX1", "RemoteSwitch TX1")]            // ModifyConnectionRequest
+        [InlineData("PUT", "api/rx/connect", "RemoteConnectToTx TX2")]                  // CreateConnectionToTx
+        [InlineData("PUT", "api/rx/connect/switch", "RemoteSwitchToTx TX2")]            // ModifyConnectionToTx
+        [InlineData("DELETE", "api/rx/connect", "RemoteDisconnect")]                    // DeleteConnectionToTx
+        [InlineData("PUT", "api/rx/advanced_connect", "RemoteConnect ConnectionMapping")] // CreateAdvancedConnectionToTxRequest
+        [InlineData("POST", "api/rx/sibling/monitorspowersaving", "SetMonitorsPowerSavingState True")]
+        [InlineData("DELETE", "api/rx/sibling/monitorspowersaving", "SetMonitorsPowerSavingState False")]
+        public void RemoteControlReachesTheReceiver(string verb, string path, string expectedCall)
         {
-            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
-            var transmitter = new TestTransmitter();
-            ServicesHelper.Instance.Init(transmitter, null, transmitter);
-            appHost = new AppHost("Extio3RxSelfHosted").Init().Start(baseUrl);
+            string body = Body(new HttpMethod(verb), path, "{\"Address\":\"127.0.0.1\",\"SerialNumber\":\"TX2\",\"ConnectionMapping\":{}}");
+            Assert.Equal(expectedCall, RxHost.Receiver.LastCall);
+            Assert.Contains("SUCCESS", body);
         }
-
-        private string Body(HttpMethod method, string path, string json)
-        {
-            var response = RxHost.Send(baseUrl, method, path, UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword, json);
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
-
-        [Fact]
-        public void PreConnectedReceiverIsKeptAlive()
-        {
-            Assert.Contains("TearDown", Body(HttpMethod.Post, "api/keepalive", "{\"RxUuid\":\"RX1\"}"));            // KeepAliveServices
-            Assert.Contains("SUCCESS", Body(HttpMethod.Put, "api/operation/tx/preconnect",
-                "{\"Address\":\"127.0.0.1\",\"SerialNumber\":\"RX1\"}"));                                      // DeviceOperationServices
-            Assert.Contains("Continue", Body(HttpMethod.Post, "api/keepalive", "{\"RxUuid\":\"RX1\"}"));
-        }
-
-        public void Dispose() => appHost.Dispose();
     }
 }

@@ -14,9 +14,9 @@ using Solnerel.WebServiceModel;
 namespace Solnerel.ServiceInterface.Services
 {
     /// <summary>
-    /// The operations a receiver asks of a transmitter (and of itself) whose work the device already
-    /// does behind IWebControllerTransmitter / IWebControllerReceiver: each method hands the request
-    /// on to it.
+    /// The operations a receiver asks of a transmitter (and of itself), and the remote control of a
+    /// receiver, whose work the device already does behind IWebControllerTransmitter /
+    /// IWebControllerReceiver: each method hands the request on to it.
     /// </summary>
     [Authenticate]
     public class DeviceOperationServices : Service
@@ -34,10 +34,12 @@ namespace Solnerel.ServiceInterface.Services
             Transmitter.AcceptPreConnectionTearDownFromRx(request.Address, request.SerialNumber));
 
         /// <summary>
-        /// What the transmitter answered to each receiver's connection begin (PUT), by receiver serial number:
-        /// the receiver's complete (GET) reads it back.
+        /// What the transmitter answered to each receiver's connection begin (PUT), and the decode budget the receiver
+        /// sent, by receiver serial number: the transmitter publishes neither the port it gave nor the budget, which the
+        /// complete (GET) and the EDID update read back.
         /// </summary>
-        private static readonly ConcurrentDictionary<string, ConnectionFromRxResponse> ConnectionsBySerialNumber = new ConcurrentDictionary<string, ConnectionFromRxResponse>();
+        private static readonly ConcurrentDictionary<string, (ConnectionFromRxResponse Response, int DecodeBudget)> ConnectionsBySerialNumber =
+            new ConcurrentDictionary<string, (ConnectionFromRxResponse Response, int DecodeBudget)>();
 
         public ConnectionFromRxResponse Put(ConnectionFromReceiverRequest request) => Connect(request, request.Address, request.SerialNumber, request.FriendlyName,
             request.BasePortLowerBound, request.EdidSettingsByOutputIndex, request.DecodeBudget, request.IsRs232Enabled, request.OperationalMode);
@@ -52,6 +54,11 @@ namespace Solnerel.ServiceInterface.Services
         public ConnectionFromRxResponse Get(ConnectionFromRxRequest request) => ReadBackConnection(request, request.SerialNumber);
 
         public ConnectionFromRxResponse Delete(ConnectionFromRxRequest request) => Disconnect(request, request.Address, request.SerialNumber);
+
+        public AggregateResultResponse Put(UpdateEdidFromRx request) => Handle(request, DeviceType.Transmitter, () =>
+            Transmitter.UpdateEdidOverrideFromRx(Request.RemoteIp, request.SerialNumber,
+                request.EdidSettingsByOutputIndex?.ToDictionary(edid => edid.Key, edid => ToVideoOutputInformation(edid.Value)),
+                ConnectionsBySerialNumber.TryGetValue(request.SerialNumber ?? string.Empty, out var begun) ? begun.DecodeBudget : 0));
 
         public ResultResponse Post(RS232SettingsUpdateFromRXRequest request) => HandleResult(request, DeviceType.Transmitter, () =>
             Transmitter.UpdateRS232SettingsFromRx(request.Address, request.SerialNumber, request.IsRS232Enabled));
@@ -70,6 +77,27 @@ namespace Solnerel.ServiceInterface.Services
             Transmitter.DisconnectFromRxAudioBackChannel();
             return new AggregateResult(ResultValue.Success);
         });
+
+        public ConnectionResponse Put(ConnectionRequest request) => Remote(request, () => Receiver.RemoteConnect(request.ConnectionId),
+            (result, context) => new ConnectionResponse { Result = result, Context = context });
+
+        public ConnectionResponse Delete(ConnectionRequest request) => Remote(request, () => Receiver.RemoteDisconnect(),
+            (result, context) => new ConnectionResponse { Result = result, Context = context });
+
+        public ConnectionResponse Put(ModifyConnectionRequest request) => Remote(request, () => Receiver.RemoteSwitch(request.ConnectionId),
+            (result, context) => new ConnectionResponse { Result = result, Context = context });
+
+        public CreateConnectionToTxResponse Put(CreateConnectionToTx request) => Remote(request, () => Receiver.RemoteConnectToTx(request.SerialNumber),
+            (result, context) => new CreateConnectionToTxResponse { Result = result, Context = context });
+
+        public CreateConnectionToTxResponse Put(CreateAdvancedConnectionToTxRequest request) => Remote(request, () => Receiver.RemoteConnect(request.ConnectionMapping),
+            (result, context) => new CreateConnectionToTxResponse { Result = result, Context = context });
+
+        public ModifyConnectionToTxResponse Put(ModifyConnectionToTx request) => Remote(request, () => Receiver.RemoteSwitchToTx(request.SerialNumber),
+            (result, context) => new ModifyConnectionToTxResponse { Result = result, Context = context });
+
+        public DeleteConnectionToTxResponse Delete(DeleteConnectionToTx request) => Remote(request, () => Receiver.RemoteDisconnect(),
+            (result, context) => new DeleteConnectionToTxResponse { Result = result, Context = context });
 
         [RequiredRole("Admin")]
         public AggregateResultResponse Put(PointToPointModeRequest request) => Handle(request, DeviceType.Transmitter, () => Transmitter.ActivatePointToPoint());
@@ -103,17 +131,30 @@ namespace Solnerel.ServiceInterface.Services
             {
                 return null;
             }
-            ConnectionsBySerialNumber[serialNumber ?? string.Empty] = response;
+            ConnectionsBySerialNumber[serialNumber ?? string.Empty] = (response, decodeBudget);
             return response;
         }
 
+        /// <summary>
+        /// The receiver stands connected while the transmitter names it its connected receiver or one of its guests.
+        /// </summary>
         private ConnectionFromRxResponse ReadBackConnection(object request, string serialNumber)
         {
-            ConnectionFromRxResponse begun = null;
-            AggregateResult result = Handle(request, DeviceType.Transmitter, () =>
-                ConnectionsBySerialNumber.TryGetValue(serialNumber ?? string.Empty, out begun) ? begun.Result
-                    : new AggregateResult(ResultValue.NotRunning, request.GetType().Name, "No connection begun by " + serialNumber))?.AggregateResult;
-            return begun ?? (result == null ? null : new ConnectionFromRxResponse { Result = result });
+            var response = new ConnectionFromRxResponse();
+            response.Result = Handle(request, DeviceType.Transmitter, () =>
+            {
+                TxInformation information = Transmitter.GetTxInformationClone();
+                response.IsConnectedAsGuest = information.ConnectedGuestReceiverUuids?.Contains(serialNumber) == true;
+                if (!response.IsConnectedAsGuest && (string.IsNullOrEmpty(serialNumber) || information.ConnectedReceiverUuid != serialNumber))
+                {
+                    return new AggregateResult(ResultValue.NotRunning, request.GetType().Name, serialNumber + " is not connected");
+                }
+                ConnectionsBySerialNumber.TryGetValue(serialNumber, out var begun);
+                response.CanConnectUsbDevices = begun.Response?.CanConnectUsbDevices ?? false;
+                response.NetChannelBasePort = begun.Response?.NetChannelBasePort ?? 0;
+                return begun.Response?.Result ?? new AggregateResult(ResultValue.Success);
+            })?.AggregateResult;
+            return response.Result == null ? null : response;
         }
 
         private ConnectionFromRxResponse Disconnect(object request, string address, string serialNumber)
@@ -139,6 +180,15 @@ namespace Solnerel.ServiceInterface.Services
                 MonitorSerialNumber = settings?.Information?.SerialNumber,
                 MonitorRecommendedMode = settings?.Information?.RecommendedMode
             };
+        }
+
+        /// <summary>
+        /// A remote control request to the receiver: its answer carries the receiver's context once the operation is done.
+        /// </summary>
+        private T Remote<T>(object request, Func<AggregateResult> operation, Func<AggregateResult, Context, T> response) where T : class
+        {
+            AggregateResult result = Handle(request, DeviceType.Receiver, operation)?.AggregateResult;
+            return result == null ? null : response(result, ServicesHelper.Instance.GenerateContext(0, 0, 0, 0, 0, 0, 0));
         }
 
         /// <summary>

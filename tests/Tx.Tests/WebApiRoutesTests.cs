@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ServiceStack;
+using Solnerel.ServiceInterface;
+using Solnerel.ServiceInterface.WebServiceModel;
+using Solnerel.Tx;
+using Solnerel.WebServiceHost.Utils;
+using Solnerel.WebServiceModel;
+using Solnerel.Types;
+using Xunit;
+
+namespace Tx.Tests
+{
+    /// <summary>
+    /// The routes a receiver or a controller sends to the transmitter, through the web API as Program starts it
+    /// after Init (on a free loopback port, over a fresh user store), down to the real Transmitter.
+    /// </summary>
+    [Collection("Transmitter")]
+    public sealed class WebApiRoutesTests : IDisposable
+    {
+        private const string Address = "127.0.0.2";
+        private readonly Transmitter tx;
+        private readonly ServiceStackHost appHost;
+        private readonly JsonServiceClient client;
+
+        public WebApiRoutesTests(TransmitterFixture fixture)
+        {
+            Assert.True(fixture.IsInitialized);
+            tx = fixture.Transmitter;
+            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            appHost = new AppHost("Extio3RxSelfHosted").Init().Start(url);
+            client = new JsonServiceClient(url) { UserName = UserDatabase.DefaultAdminUserName, Password = UserDatabase.DefaultAdminPassword };
+        }
+
+        public void Dispose() => appHost.Dispose();
+
+        /// <summary>As the receiver's BeginTxConnection sends it.</summary>
+        private ConnectionFromRxResponse Begin(string manufacturer) => client.Put(new ConnectionFromReceiverRequest
+        {
+            Address = Address, SerialNumber = TransmitterFixture.Owner, BasePortLowerBound = 6720, DecodeBudget = 100,
+            EdidSettingsByOutputIndex = Monitor(manufacturer)
+        });
+
+        private static Dictionary<int, EdidSettings> Monitor(string manufacturer) => new Dictionary<int, EdidSettings>
+        {
+            [0] = new EdidSettings { Information = new EdidInformation(new byte[] { 0, 255, 255, 255, 255, 255, 255, 0 }) { Manufacturer = manufacturer } }
+        };
+
+        private KeepAliveAction KeepAlive(string keepAliveUuid) => client.Post(new RxKeepAliveRequest { RxUuid = keepAliveUuid }).ActionRequested;
+
+        [Fact]
+        public void KeepAlive_TheIdAReceiverSendsIsKeptAliveWhileItsConnectionStands()
+        {
+            Assert.True(Begin("ACM").Result.IsSuccess);
+            Assert.Equal(KeepAliveAction.Continue, KeepAlive(TransmitterFixture.Owner + "_Connection"));
+            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
+            Assert.Equal(KeepAliveAction.TearDown, KeepAlive(TransmitterFixture.Owner + "_Connection"));
+        }
+
+        [Fact]
+        public void Complete_AnswersFromTheTransmitterOnceItDroppedTheReceiver()
+        {
+            var begun = Begin("ACM");
+            var completed = client.Get(new ConnectionFromReceiverRequest { Address = Address, SerialNumber = TransmitterFixture.Owner });
+            Assert.True(completed.Result.IsSuccess);
+            Assert.Equal(begun.NetChannelBasePort, completed.NetChannelBasePort);
+
+            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
+            Assert.Equal(ResultValue.NotRunning, client.Get(new ConnectionFromReceiverRequest { SerialNumber = TransmitterFixture.Owner }).Result.Value);
+        }
+
+        [Fact]
+        public void EdidUpdate_TheConnectedReceiversNewMonitorReachesTheInputs()
+        {
+            Assert.True(Begin("ACM").Result.IsSuccess);
+            var result = client.Put(new UpdateEdidFromRx { SerialNumber = TransmitterFixture.Owner, EdidSettingsByOutputIndex = Monitor("BCM") }).AggregateResult;
+            Assert.True(result.IsSuccess, result.ToString());
+            Assert.Equal("BCM", tx.GetFixedEDIDSettings()[0].Information.Manufacturer);
+            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
+        }
+
+        [Fact]
+        public void Thumbnail_IsTheCapturesPreviewFile()
+        {
+            byte[] png = { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 48 };
+            Directory.CreateDirectory("/tmp/previews");
+            File.WriteAllBytes($"/tmp/previews/{tx.GetCommonInformationClone().SerialNumber}_0.png", png);
+
+            var thumbnail = client.Get(new RetrieveThumbnailRequest { PortIndex = 0 }).Thumbnail;
+            Assert.Equal(png, thumbnail.Content);
+            Assert.Equal(64, thumbnail.Size.Width);
+        }
+
+        [Fact]
+        public void Statistics_TheLatestSampleHoldsThisProcesssCpuUsage()
+        {
+            // Keep a core busy for two samples, so the process's own usage shows.
+            var until = DateTime.UtcNow.AddSeconds(2.5);
+            while (DateTime.UtcNow < until)
+            {
+            }
+            Assert.True(client.Get(new RetrieveCommonStatistics()).CommonStatistics.ProcessUsage > 0);
+            Assert.NotNull(client.Get(new RetrieveTransmitterStatistics()).TxStatistics);
+        }
+    }
+}
