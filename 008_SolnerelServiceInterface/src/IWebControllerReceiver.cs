@@ -57,6 +57,11 @@ namespace Solnerel.ServiceInterface
 
         Result SetAutoLoginUserName(string userName);
 
+        /// <summary>
+        /// Logs the automatic login user in; false when there is none or its credentials are unknown.
+        /// </summary>
+        bool AutomaticLogin();
+
         string GetAutoLoginUserName();
 
         void UpdateLoginScreen();

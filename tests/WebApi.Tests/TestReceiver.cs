@@ -61,7 +61,8 @@ namespace WebApi.Tests
         }
 
         public bool CheckIfCurrentUserWasDeleted(IEnumerable<string> deletedUser) => false;
-        public Result LogoutCurrentUserAndShowWarning(string messageTitle, string messageDescription, string messageDetail = null) => new Result(ResultValue.Success);
+        public Result LogoutCurrentUserAndShowWarning(string messageTitle, string messageDescription, string messageDetail = null) => Called("LogoutCurrentUserAndShowWarning");
+        public bool AutomaticLogin() => Called("AutomaticLogin").IsSuccess;
         public void UpdateLoginScreen() { }
 
         public List<AggregationConfigDetails> GetAllAggregations(AggregationContentsRequestType requestType) => new List<AggregationConfigDetails>(aggregations.Values);

@@ -139,7 +139,9 @@ namespace WebApi.Tests
         [InlineData("PUT", "api/rx/advanced_connect", "RemoteConnect ConnectionMapping")] // CreateAdvancedConnectionToTxRequest
         [InlineData("POST", "api/rx/sibling/monitorspowersaving", "SetMonitorsPowerSavingState True")]
         [InlineData("DELETE", "api/rx/sibling/monitorspowersaving", "SetMonitorsPowerSavingState False")]
-        public void RemoteControlReachesTheReceiver(string verb, string path, string expectedCall)
+        [InlineData("POST", "api/rx/remotelogin", "AutomaticLogin")]                   // RemoteLoginRequest
+        [InlineData("DELETE", "api/rx/remotelogin", "LogoutCurrentUserAndShowWarning")]
+        public void RemoteControlPowerSavingAndLoginReachTheReceiver(string verb, string path, string expectedCall)
         {
             string body = Body(new HttpMethod(verb), path, "{\"Address\":\"127.0.0.1\",\"SerialNumber\":\"TX2\",\"ConnectionMapping\":{}}");
             Assert.Equal(expectedCall, RxHost.Receiver.LastCall);

@@ -333,6 +333,9 @@ namespace Solnerel.ServiceInterface
 				?? NotSupported(nameof(RemoteUserLogout));
 		}
 
+		public Result LoginAutomaticLoginUser() => receiver == null ? NotSupported(nameof(LoginAutomaticLoginUser))
+			: new Result(receiver.AutomaticLogin() ? ResultValue.Success : ResultValue.NOT_FOUND, nameof(LoginAutomaticLoginUser), "Automatic login user");
+
 		public Result SetAutoLoginUserName(string userName)
 		{
 			return receiver?.SetAutoLoginUserName(userName) ?? NotSupported(nameof(SetAutoLoginUserName));

@@ -460,6 +460,12 @@ namespace Solnerel.ServiceInterface
 		}
 
 		[Authenticate, RequiredRole("Admin")]
+		public object Post(RemoteLoginRequest request) => new RemoteLoginResponse { Result = ServicesHelper.Instance.LoginAutomaticLoginUser() };
+
+		[Authenticate, RequiredRole("Admin")]
+		public object Delete(RemoteLoginRequest request) => new RemoteLoginResponse { Result = ServicesHelper.Instance.RemoteUserLogout() };
+
+		[Authenticate, RequiredRole("Admin")]
 		public object Get(RetrieveAutomaticLoginUserRequest request)
 		{
 			try
