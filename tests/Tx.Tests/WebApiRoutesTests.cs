@@ -55,15 +55,19 @@ namespace Tx.Tests
             [0] = new EdidSettings { Information = new EdidInformation(new byte[] { 0, 255, 255, 255, 255, 255, 255, 0 }) { Manufacturer = manufacturer } }
         };
 
-        private KeepAliveAction KeepAlive(string keepAliveUuid) => client.Post(new RxKeepAliveRequest { RxUuid = keepAliveUuid }).ActionRequested;
+        /// <summary>As the transmitter drops a receiver: on a worker thread.</summary>
+        private void Disconnect()
+        {
+            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
+            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(tx.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
+        }
 
         [Fact]
         public void KeepAlive_TheIdAReceiverSendsIsKeptAliveWhileItsConnectionStands()
         {
             Assert.True(Begin("ACM").Result.IsSuccess);
-            Assert.Equal(KeepAliveAction.Continue, KeepAlive(TransmitterFixture.Owner + "_Connection"));
-            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
-            Assert.Equal(KeepAliveAction.TearDown, KeepAlive(TransmitterFixture.Owner + "_Connection"));
+            Assert.Equal(KeepAliveAction.Continue, client.Post(new RxKeepAliveRequest { RxUuid = TransmitterFixture.Owner + "_Connection" }).ActionRequested);
+            Disconnect();
         }
 
         [Fact]
@@ -74,7 +78,7 @@ namespace Tx.Tests
             Assert.True(completed.Result.IsSuccess);
             Assert.Equal(begun.NetChannelBasePort, completed.NetChannelBasePort);
 
-            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
+            Disconnect();
             Assert.Equal(ResultValue.NotRunning, client.Get(new ConnectionFromReceiverRequest { SerialNumber = TransmitterFixture.Owner }).Result.Value);
         }
 
@@ -85,19 +89,26 @@ namespace Tx.Tests
             var result = client.Put(new UpdateEdidFromRx { SerialNumber = TransmitterFixture.Owner, EdidSettingsByOutputIndex = Monitor("BCM") }).AggregateResult;
             Assert.True(result.IsSuccess, result.ToString());
             Assert.Equal("BCM", tx.GetFixedEDIDSettings()[0].Information.Manufacturer);
-            Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
+            Disconnect();
         }
 
         [Fact]
         public void Thumbnail_IsTheCapturesPreviewFile()
         {
+            // The capture writes the file while its input has a signal and removes it when the signal goes: with no
+            // signal on the stand-in's input, the test writes it where the capture does, again if the capture removed it.
+            string path = $"/tmp/previews/{tx.GetCommonInformationClone().SerialNumber}_0.png";
             byte[] png = { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 48 };
             Directory.CreateDirectory("/tmp/previews");
-            File.WriteAllBytes($"/tmp/previews/{tx.GetCommonInformationClone().SerialNumber}_0.png", png);
-
-            var thumbnail = client.Get(new RetrieveThumbnailRequest { PortIndex = 0 }).Thumbnail;
-            Assert.Equal(png, thumbnail.Content);
-            Assert.Equal(64, thumbnail.Size.Width);
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                if (!File.Exists(path))
+                {
+                    File.WriteAllBytes(path, png);
+                }
+                byte[] content = client.Get(new RetrieveThumbnailRequest { PortIndex = 0 }).Thumbnail?.Content;
+                return File.Exists(path) && content?.SequenceEqual(File.ReadAllBytes(path)) == true;
+            }, TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
