@@ -40,6 +40,11 @@ namespace Solnerel.ServiceInterface
 
         AggregateResult SwitchToPointToPoint();
 
+        /// <summary>
+        /// Enters (true) or leaves (false) the monitors' power saving.
+        /// </summary>
+        Result SetMonitorsPowerSavingState(bool enter);
+
         bool CheckIfCurrentUserWasDeleted(IEnumerable<string> deletedUser);
 
         Result LogoutCurrentUserAndShowWarning(string messageTitle, string messageDescription, string messageDetail = null);
@@ -51,6 +56,11 @@ namespace Solnerel.ServiceInterface
                 List<UserEdition> users, bool removeNotFoundUsers, out bool needToLogOutCurrentUser);
 
         Result SetAutoLoginUserName(string userName);
+
+        /// <summary>
+        /// Logs the automatic login user in; false when there is none or its credentials are unknown.
+        /// </summary>
+        bool AutomaticLogin();
 
         string GetAutoLoginUserName();
 
