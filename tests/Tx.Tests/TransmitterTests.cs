@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using ServiceStack;
 using Solnerel.ServiceInterface;
 using Solnerel.ServiceInterface.WebServiceModel;
@@ -93,6 +94,7 @@ namespace Tx.Tests
             Assert.Equal(ResultValue.RxRefused, Connect("RX-UNKNOWN", "127.0.0.9", out _).Value);
 
             Assert.True(tx.AcceptDisconnectionFromRx("127.0.0.2", TransmitterFixture.Owner, false).IsSuccess);
+            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(tx.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
@@ -123,6 +125,7 @@ namespace Tx.Tests
 
             Assert.Equal(ResultValue.NotRunning, client.Get(new ConnectionFromReceiverRequest { SerialNumber = TransmitterFixture.Guest }).Result.Value);
             Assert.True(client.Delete(new ConnectionFromReceiverRequest { Address = "127.0.0.2", SerialNumber = TransmitterFixture.Owner }).Result.IsSuccess);
+            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(tx.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
