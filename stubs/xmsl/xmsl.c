@@ -3,13 +3,17 @@
  * library with no hardware behind it. It answers every function that Solnerel.Device's
  * NativeMethods declares: success codes, the monotonic clock, one device with plain
  * information, sessions and modules as handles. It also answers the board and IP change calls
- * that Utilities.Device declares. Of events it sends only the IP addresses the machine holds
- * when IP change monitoring starts.
+ * that Utilities.Device declares. What the program sets and reads back (audio volumes, board
+ * custom call values) is kept; EDID and picture helpers compute from their input; a frame
+ * written to a file is a blank PNG of the module's frame size. Of events it sends the IP
+ * addresses the machine holds when IP change monitoring starts and, on a transmitter board, a
+ * video signal (1920x1080 at 60 Hz) on each video input when the session opens.
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
  * "rx", a receiver board (no video input, two video outputs, microphone and line-in, headphone
  * and line-out), or "tx" (the default), a transmitter board (one video input and output). */
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
@@ -18,6 +22,13 @@
 #include <net/if.h>
 
 #define XMSL_OK 0
+#define XMSL_FAIL_BAD_PARAMETER 2
+#define XMSL_FAIL_INVALID_FILE_PATH 20
+#define XMSL_FAIL_MODULE_INVALID 21
+#define XMSL_FAIL_INVALID_FILE_FORMAT 24
+#define XMSL_FAIL_UNSUPPORTED_FORMAT 34
+#define AUDIO_PORT_COUNT 8
+#define AUDIO_VOLUME_MAX 100
 
 typedef void (*Xmsl_EventNotifyCb)(void *hSession, int eEventID, void *poEventData, void *pvUserData);
 typedef void *Xmsl_UsbDeviceNotifyCb;
@@ -27,7 +38,22 @@ typedef struct
     Xmsl_EventNotifyCb pfnEventNotify;
     void *pvUserData;
     uint32_t uiDeviceIndex;
+    uint32_t aauiVolume[2][AUDIO_PORT_COUNT]; /* [bInput][port] */
+    int32_t aabMuted[2][AUDIO_PORT_COUNT];
 } Session;
+
+typedef struct { uint32_t uiWidth, uiHeight; } Xmsl_Size;
+typedef struct { uint32_t uiNumerator, uiDenominator; } Xmsl_FrameRate;
+typedef struct { Xmsl_Size oFrameSize; Xmsl_FrameRate oFrameRate; int32_t bInterlaced; } Xmsl_VideoMode;
+typedef struct
+{
+    Xmsl_VideoMode oMode;
+    uint32_t uiPixelClock, uiHorzFrontPorch, uiHorzBackPorch, uiHorzSync, uiVertFrontPorch, uiVertBackPorch, uiVertSync;
+    int32_t bHorzSyncPolarity, bVertSyncPolarity;
+} Xmsl_VideoParameters;
+
+/* the signal a transmitter board sees on its video inputs */
+static const Xmsl_VideoMode g_oInputMode = { { 1920, 1080 }, { 60, 1 }, 0 };
 
 #pragma pack(push, 1)
 typedef struct
@@ -156,7 +182,22 @@ int Xmsl_CreateSession(void **phSession, uint32_t uiDeviceIndex, Xmsl_EventNotif
     poSession->pfnEventNotify = pfnEventNotify;
     poSession->pvUserData = pvUserData;
     poSession->uiDeviceIndex = uiDeviceIndex;
+    for (int i = 0; i < AUDIO_PORT_COUNT; i++)
+    {
+        poSession->aauiVolume[0][i] = poSession->aauiVolume[1][i] = AUDIO_VOLUME_MAX / 2;
+    }
     *phSession = poSession;
+    Xmsl_DeviceInfo oDeviceInfo;
+    Xmsl_GetDeviceInfo(uiDeviceIndex, &oDeviceInfo);
+    for (uint32_t uiPort = 0; pfnEventNotify != NULL && uiPort < oDeviceInfo.m_uiVinCount; uiPort++)
+    {
+        struct { uint32_t uiPortIndex; int32_t bValidSignal; Xmsl_VideoParameters oVideoParams; uint32_t uiEventPairUid; } oEvent;
+        memset(&oEvent, 0, sizeof(oEvent));
+        oEvent.uiPortIndex = uiPort;
+        oEvent.bValidSignal = 1;
+        oEvent.oVideoParams.oMode = g_oInputMode;
+        pfnEventNotify(poSession, 4 /* video in mode changed */, &oEvent, pvUserData);
+    }
     return XMSL_OK;
 }
 
@@ -184,9 +225,39 @@ int Xmsl_GetIoInfo(void *hSession, uint32_t uiPortIndex, Xmsl_IoInfo *poIoInfo)
     poIoInfo->m_flSupportedFormats = 1 << 4; /* 16-bit stereo 48000 Hz */
     return XMSL_OK;
 }
-int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, void *poVolumeInfo) { (void)hSession; (void)bInput; (void)uiPortIndex; (void)poVolumeInfo; return XMSL_OK; }
-int Xmsl_SetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, uint32_t uiVolume) { (void)hSession; (void)bInput; (void)uiPortIndex; (void)uiVolume; return XMSL_OK; }
-int Xmsl_MuteAudio(void *hSession, int32_t bInput, uint32_t uiPortIndex, int32_t bMute) { (void)hSession; (void)bInput; (void)uiPortIndex; (void)bMute; return XMSL_OK; }
+typedef struct
+{
+    uint32_t uiMinVolume, uiMaxVolume, uiCurVolume;
+    int32_t bMuted;
+    int32_t iMinVolumeGainDb, iMaxVolumeGainDb, iCurVolumeGainDb;
+} Xmsl_AudioVolumeInfo;
+
+/* volumes and mutes are kept per session, input or output, and port */
+int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, Xmsl_AudioVolumeInfo *poVolumeInfo)
+{
+    if (hSession == NULL || uiPortIndex >= AUDIO_PORT_COUNT)
+        return XMSL_FAIL_BAD_PARAMETER;
+    Session *poSession = hSession;
+    memset(poVolumeInfo, 0, sizeof(*poVolumeInfo));
+    poVolumeInfo->uiMaxVolume = AUDIO_VOLUME_MAX;
+    poVolumeInfo->uiCurVolume = poSession->aauiVolume[bInput != 0][uiPortIndex];
+    poVolumeInfo->bMuted = poSession->aabMuted[bInput != 0][uiPortIndex];
+    return XMSL_OK;
+}
+int Xmsl_SetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, uint32_t uiVolume)
+{
+    if (hSession == NULL || uiPortIndex >= AUDIO_PORT_COUNT || uiVolume > AUDIO_VOLUME_MAX)
+        return XMSL_FAIL_BAD_PARAMETER;
+    ((Session *)hSession)->aauiVolume[bInput != 0][uiPortIndex] = uiVolume;
+    return XMSL_OK;
+}
+int Xmsl_MuteAudio(void *hSession, int32_t bInput, uint32_t uiPortIndex, int32_t bMute)
+{
+    if (hSession == NULL || uiPortIndex >= AUDIO_PORT_COUNT)
+        return XMSL_FAIL_BAD_PARAMETER;
+    ((Session *)hSession)->aabMuted[bInput != 0][uiPortIndex] = bMute != 0;
+    return XMSL_OK;
+}
 int Xmsl_GetMonitorInfo(void *hSession, void *poVoutId, void *poMonitorInfo) { (void)hSession; (void)poVoutId; (void)poMonitorInfo; return XMSL_OK; }
 int Xmsl_GetMonitorEdid(void *hSession, void *poVoutId, int32_t bOverride, uint32_t uiEdidSize, uint8_t *pauiEdid)
 {
@@ -194,7 +265,14 @@ int Xmsl_GetMonitorEdid(void *hSession, void *poVoutId, int32_t bOverride, uint3
     memset(pauiEdid, 0, uiEdidSize);
     return XMSL_OK;
 }
-int Xmsl_GetNearestVideoParam(void *hSession, void *poVoutId, void *poVideoMode, void *poVideoParameters) { (void)hSession; (void)poVoutId; (void)poVideoMode; (void)poVideoParameters; return XMSL_OK; }
+/* any mode is shown as asked: the nearest parameters are those of the mode itself */
+int Xmsl_GetNearestVideoParam(void *hSession, void *poVoutId, const Xmsl_VideoMode *poVideoMode, Xmsl_VideoParameters *poVideoParameters)
+{
+    (void)hSession; (void)poVoutId;
+    memset(poVideoParameters, 0, sizeof(*poVideoParameters));
+    poVideoParameters->oMode = *poVideoMode;
+    return XMSL_OK;
+}
 int Xmsl_SetKsvLink(void *hSession, uint32_t uiRxInputIndex, const char *szTxAddress, uint32_t uiTxOutputIndex, int32_t bLink) { (void)hSession; (void)uiRxInputIndex; (void)szTxAddress; (void)uiTxOutputIndex; (void)bLink; return XMSL_OK; }
 int Xmsl_SyncDeviceClockClient(void *hSession, uint32_t uiPortIndex, uint32_t uiFlags, const char *szServerHost, uint32_t uiServerPort) { (void)hSession; (void)uiPortIndex; (void)uiFlags; (void)szServerHost; (void)uiServerPort; return XMSL_OK; }
 int Xmsl_AddNetBondingArpTarget(void *hSession, const char *szIpAddress) { (void)hSession; (void)szIpAddress; return XMSL_OK; }
@@ -204,12 +282,23 @@ int Liberatus_Load(void) { return XMSL_OK; }
 int Liberatus_UnLoad(void) { return XMSL_OK; }
 uint32_t Liberatus_GetDeviceCount(void) { return 1; }
 void *Liberatus_GetDevice(uint32_t uiIndex) { return uiIndex < Liberatus_GetDeviceCount() ? (void *)&g_iBoard : NULL; }
+/* Custom calls come in Get/Set pairs (odd Get, even Set: 25/26, 27/28, 29/30): a Set keeps its
+ * value, the Get of its pair reads it back (zero until set). */
+#define CUSTOM_CALL_PAIR_COUNT 32
+#define CUSTOM_CALL_VALUE_SIZE 16
+static uint8_t g_aauiCustomCallValues[CUSTOM_CALL_PAIR_COUNT][CUSTOM_CALL_VALUE_SIZE];
+
 int LBoard_CustomCall(void *hDevice, int eCallId, void *pvIn, uint32_t uiInSize, void *pvOut, uint32_t uiOutSize)
 {
-    (void)hDevice; (void)eCallId; (void)pvIn; (void)uiInSize;
+    if (hDevice == NULL || eCallId < 1 || (eCallId - 1) / 2 >= CUSTOM_CALL_PAIR_COUNT)
+        return -2; /* invalid parameter */
+    uint8_t *puiValue = g_aauiCustomCallValues[(eCallId - 1) / 2];
+    if (pvIn != NULL)
+        memcpy(puiValue, pvIn, uiInSize < CUSTOM_CALL_VALUE_SIZE ? uiInSize : CUSTOM_CALL_VALUE_SIZE);
     if (pvOut != NULL)
     {
         memset(pvOut, 0, uiOutSize);
+        memcpy(pvOut, puiValue, uiOutSize < CUSTOM_CALL_VALUE_SIZE ? uiOutSize : CUSTOM_CALL_VALUE_SIZE);
     }
     return XMSL_OK;
 }
@@ -268,20 +357,59 @@ int StartMonitoringIPChanges(OnIPChange pfnCallback)
 
 int StopMonitoringIPChanges(void) { g_pfnOnIPChange = NULL; return XMSL_OK; }
 
-/* Modules */
+/* Modules: each handle keeps its session, type and frame size (the input signal's for a capture,
+ * the asked size for the modules whose parameters begin with one, none for the others). */
 
-int Xmsl_CreateModule(void *hSession, void *poParam, uint64_t *phModule)
+typedef struct
 {
-    (void)poParam;
-    if (hSession == NULL)
+    int32_t eType;
+    void *pvPrivateData;
+} Xmsl_ModuleParamHdr;
+
+typedef struct
+{
+    uint64_t hModule;
+    Xmsl_Size oFrameSize;
+} Module;
+
+#define MODULE_SLOT_COUNT 256
+static Module g_aoModules[MODULE_SLOT_COUNT];
+
+static Module *FindModule(uint64_t hModule)
+{
+    Module *poModule = &g_aoModules[hModule % MODULE_SLOT_COUNT];
+    return (hModule != 0 && poModule->hModule == hModule) ? poModule : NULL;
+}
+
+int Xmsl_CreateModule(void *hSession, Xmsl_ModuleParamHdr *poParam, uint64_t *phModule)
+{
+    if (hSession == NULL || poParam == NULL)
     {
         *phModule = 0;
         return 2;
     }
     *phModule = __atomic_add_fetch(&g_uiNextModuleHandle, 1, __ATOMIC_SEQ_CST);
+    Module *poModule = &g_aoModules[*phModule % MODULE_SLOT_COUNT];
+    memset(poModule, 0, sizeof(*poModule));
+    poModule->hModule = *phModule;
+    switch (poParam->eType)
+    {
+    case 0: /* capture */
+        poModule->oFrameSize = g_oInputMode.oFrameSize;
+        break;
+    case 3: case 5: case 6: case 7: case 8: /* drawing, net server, file writer, external, compositor */
+        poModule->oFrameSize = *(const Xmsl_Size *)(poParam + 1);
+        break;
+    }
     return XMSL_OK;
 }
-int Xmsl_DestroyModule(uint64_t hModule) { (void)hModule; return XMSL_OK; }
+int Xmsl_DestroyModule(uint64_t hModule)
+{
+    Module *poModule = FindModule(hModule);
+    if (poModule != NULL)
+        poModule->hModule = 0;
+    return XMSL_OK;
+}
 int Xmsl_ConnectModule(uint64_t hSource, uint64_t hDestination, uint32_t uiPortIndex, void *poLinkParam, void *pvReserved) { (void)hSource; (void)hDestination; (void)uiPortIndex; (void)poLinkParam; (void)pvReserved; return XMSL_OK; }
 int Xmsl_DisconnectModule(uint64_t hSource, uint64_t hDestination, uint32_t uiPortIndex) { (void)hSource; (void)hDestination; (void)uiPortIndex; return XMSL_OK; }
 int Xmsl_SetModuleParamEx(uint64_t hModule, void *poParamEx) { (void)hModule; (void)poParamEx; return XMSL_OK; }
@@ -290,12 +418,13 @@ int Xmsl_StopSource(uint64_t hModule) { (void)hModule; return XMSL_OK; }
 int Xmsl_PauseModule(uint64_t hModule, int32_t bPause) { (void)hModule; (void)bPause; return XMSL_OK; }
 int Xmsl_GetModuleStats(uint64_t hModule, void *poStats) { (void)hModule; (void)poStats; return XMSL_OK; }
 int Xmsl_GetModuleStatsEx(uint64_t hModule, void *poVideoStats, void *poAudioStats) { (void)hModule; (void)poVideoStats; (void)poAudioStats; return XMSL_OK; }
-int Xmsl_GetVideoFrameInfo(uint64_t hModule, uint32_t *poFrameSize, uint32_t *poFrameRate, int32_t *pePixelFormat)
+int Xmsl_GetVideoFrameInfo(uint64_t hModule, Xmsl_Size *poFrameSize, Xmsl_FrameRate *poFrameRate, int32_t *pePixelFormat)
 {
-    (void)hModule;
-    poFrameSize[0] = poFrameSize[1] = 0;
-    poFrameRate[0] = 0;
-    poFrameRate[1] = 1;
+    Module *poModule = FindModule(hModule);
+    if (poModule == NULL)
+        return XMSL_FAIL_MODULE_INVALID;
+    *poFrameSize = poModule->oFrameSize;
+    *poFrameRate = g_oInputMode.oFrameRate;
     *pePixelFormat = 0;
     return XMSL_OK;
 }
@@ -304,8 +433,91 @@ int Xmsl_GetDisplayVideoParameters(uint64_t hModule, void *poVideoParameters) { 
 int Xmsl_GetNetClientContentInfo(uint64_t hModule, void *poVideoContentInfo, void *poAudioContentInfo) { (void)hModule; (void)poVideoContentInfo; (void)poAudioContentInfo; return XMSL_OK; }
 int Xmsl_OverwriteInputParameter(uint64_t hModule, void *paoParam, uint32_t uiCount) { (void)hModule; (void)paoParam; (void)uiCount; return XMSL_OK; }
 int Xmsl_SetUserInitData(uint64_t hModule, void *pvUserData, uint32_t uiSize) { (void)hModule; (void)pvUserData; (void)uiSize; return XMSL_OK; }
-int Xmsl_WriteNextFrameToImageFile(uint64_t hModule, const char *szFilePath, int eFormat, int32_t bAppend) { (void)hModule; (void)szFilePath; (void)eFormat; (void)bAppend; return XMSL_OK; }
-int Xmsl_WriteNextFrameToPngFile(uint64_t hModule, const char *szFilePath) { (void)hModule; (void)szFilePath; return XMSL_OK; }
+
+/* A frame written to a file is a blank (black, 8-bit grey) PNG of the module's frame size: zlib
+ * stored blocks, no compression. */
+static uint32_t Crc32(uint32_t uiCrc, const uint8_t *puiData, size_t uiSize)
+{
+    uiCrc = ~uiCrc;
+    while (uiSize-- > 0)
+    {
+        uiCrc ^= *puiData++;
+        for (int i = 0; i < 8; i++)
+            uiCrc = (uiCrc >> 1) ^ (0xEDB88320u & -(uiCrc & 1));
+    }
+    return ~uiCrc;
+}
+
+static void PutBigEndian32(uint8_t *puiTo, uint32_t uiValue)
+{
+    puiTo[0] = uiValue >> 24; puiTo[1] = uiValue >> 16; puiTo[2] = uiValue >> 8; puiTo[3] = uiValue;
+}
+
+static void WritePngChunk(FILE *poFile, const char *szType, const uint8_t *puiData, uint32_t uiSize)
+{
+    uint8_t auiHeader[8], auiCrc[4];
+    PutBigEndian32(auiHeader, uiSize);
+    memcpy(auiHeader + 4, szType, 4);
+    fwrite(auiHeader, 1, 8, poFile);
+    fwrite(puiData, 1, uiSize, poFile);
+    PutBigEndian32(auiCrc, Crc32(Crc32(0, auiHeader + 4, 4), puiData, uiSize));
+    fwrite(auiCrc, 1, 4, poFile);
+}
+
+static int WriteBlankPng(const char *szFilePath, Xmsl_Size oSize)
+{
+    /* rows of a filter byte and the pixels, all zero, in stored deflate blocks of up to 65535 bytes */
+    size_t uiRawSize = (size_t)oSize.uiHeight * (oSize.uiWidth + 1);
+    size_t uiBlockCount = uiRawSize / 65535 + 1;
+    size_t uiDataSize = 2 + uiBlockCount * 5 + uiRawSize + 4;
+    uint8_t *puiData = calloc(1, uiDataSize), *puiAt = puiData;
+    FILE *poFile = (puiData != NULL) ? fopen(szFilePath, "wb") : NULL;
+    if (poFile == NULL)
+    {
+        free(puiData);
+        return XMSL_FAIL_INVALID_FILE_PATH;
+    }
+    *puiAt++ = 0x78; *puiAt++ = 0x01;
+    for (size_t uiLeft = uiRawSize; ; )
+    {
+        uint16_t uiBlockSize = uiLeft < 65535 ? (uint16_t)uiLeft : 65535;
+        uiLeft -= uiBlockSize;
+        *puiAt++ = (uiLeft == 0);
+        *puiAt++ = uiBlockSize & 0xFF; *puiAt++ = uiBlockSize >> 8;
+        *puiAt++ = ~uiBlockSize & 0xFF; *puiAt++ = (uint16_t)~uiBlockSize >> 8;
+        puiAt += uiBlockSize;
+        if (uiLeft == 0)
+            break;
+    }
+    /* Adler-32 of zeros: 1 + 0 = 1 and the sum of that running 1, once per byte */
+    PutBigEndian32(puiAt, (uint32_t)((uiRawSize % 65521) << 16 | 1));
+    puiAt += 4;
+    uint8_t auiHeader[13] = { 0 };
+    PutBigEndian32(auiHeader, oSize.uiWidth);
+    PutBigEndian32(auiHeader + 4, oSize.uiHeight);
+    auiHeader[8] = 8; /* bit depth, colour type 0: grey */
+    fwrite("\x89PNG\r\n\x1a\n", 1, 8, poFile);
+    WritePngChunk(poFile, "IHDR", auiHeader, sizeof(auiHeader));
+    WritePngChunk(poFile, "IDAT", puiData, (uint32_t)(puiAt - puiData));
+    WritePngChunk(poFile, "IEND", NULL, 0);
+    free(puiData);
+    return fclose(poFile) == 0 ? XMSL_OK : XMSL_FAIL_INVALID_FILE_PATH;
+}
+
+int Xmsl_WriteNextFrameToPngFile(uint64_t hModule, const char *szFilePath)
+{
+    Module *poModule = FindModule(hModule);
+    if (poModule == NULL)
+        return XMSL_FAIL_MODULE_INVALID;
+    if (szFilePath == NULL || poModule->oFrameSize.uiWidth == 0 || poModule->oFrameSize.uiHeight == 0)
+        return XMSL_FAIL_BAD_PARAMETER;
+    return WriteBlankPng(szFilePath, poModule->oFrameSize);
+}
+int Xmsl_WriteNextFrameToImageFile(uint64_t hModule, const char *szFilePath, int eFormat, int32_t bAppend)
+{
+    (void)bAppend;
+    return (eFormat == 0 /* PNG */) ? Xmsl_WriteNextFrameToPngFile(hModule, szFilePath) : XMSL_FAIL_UNSUPPORTED_FORMAT;
+}
 uint32_t Xmsl_GetWriteFrameWaitingCount(uint64_t hModule) { (void)hModule; return 0; }
 
 /* Drawing */
@@ -326,7 +538,29 @@ int Xmsl_GetTextSize(uint64_t hModule, const char *szText, uint32_t uiFontHeight
 int Xmsl_FlushDrawing(uint64_t hModule) { (void)hModule; return XMSL_OK; }
 int Xmsl_EnumerateFontFaces(uint64_t hModule, uint32_t uiIndex, void *poFontFace) { (void)hModule; (void)uiIndex; (void)poFontFace; return 1; /* no font face at this index */ }
 int Xmsl_SelectFontFace(uint64_t hModule, void *poFontFace) { (void)hModule; (void)poFontFace; return XMSL_OK; }
-int Xmsl_GetPictureFileSize(const char *szFilePath, uint32_t *poSize) { (void)szFilePath; poSize[0] = poSize[1] = 0; return XMSL_OK; }
+/* the size a PNG (IHDR, big-endian) or GIF (logical screen, little-endian) header gives */
+int Xmsl_GetPictureFileSize(const char *szFilePath, Xmsl_Size *poSize)
+{
+    uint8_t auiHeader[24];
+    FILE *poFile = fopen(szFilePath, "rb");
+    if (poFile == NULL)
+        return XMSL_FAIL_INVALID_FILE_PATH;
+    size_t uiRead = fread(auiHeader, 1, sizeof(auiHeader), poFile);
+    fclose(poFile);
+    if (uiRead >= 24 && memcmp(auiHeader, "\x89PNG\r\n\x1a\n", 8) == 0 && memcmp(auiHeader + 12, "IHDR", 4) == 0)
+    {
+        poSize->uiWidth = (uint32_t)auiHeader[16] << 24 | auiHeader[17] << 16 | auiHeader[18] << 8 | auiHeader[19];
+        poSize->uiHeight = (uint32_t)auiHeader[20] << 24 | auiHeader[21] << 16 | auiHeader[22] << 8 | auiHeader[23];
+        return XMSL_OK;
+    }
+    if (uiRead >= 10 && (memcmp(auiHeader, "GIF87a", 6) == 0 || memcmp(auiHeader, "GIF89a", 6) == 0))
+    {
+        poSize->uiWidth = auiHeader[6] | auiHeader[7] << 8;
+        poSize->uiHeight = auiHeader[8] | auiHeader[9] << 8;
+        return XMSL_OK;
+    }
+    return XMSL_FAIL_INVALID_FILE_FORMAT;
+}
 int Xmsl_DrawPictureFile(uint64_t hModule, const char *szFilePath, void *poInRect, void *poOutRect, void *poClipRect, int eScaling, int32_t bTransparency) { (void)hModule; (void)szFilePath; (void)poInRect; (void)poOutRect; (void)poClipRect; (void)eScaling; (void)bTransparency; return XMSL_OK; }
 
 /* EDID (XtoEdid) */
@@ -334,8 +568,27 @@ int Xmsl_DrawPictureFile(uint64_t hModule, const char *szFilePath, void *poInRec
 void XtoEdid_Load(void) { }
 void XtoEdid_Unload(void) { }
 int32_t XtoEdid_FilterAndApplyEdid(void *poEdidData, int32_t bApply) { (void)poEdidData; (void)bApply; return 1; }
-int32_t XtoEdid_IsAudioSupported(void *poEdidBuffer, int32_t *pbIsAudioPresent) { (void)poEdidBuffer; *pbIsAudioPresent = 0; return 1; }
-int32_t XtoEdid_ValidateVidParam(uint32_t uiOutputIndex, void *poVidParam, void *poValidVidParam) { (void)uiOutputIndex; (void)poVidParam; (void)poValidVidParam; return 1; }
+/* audio is present when the first extension is a CEA-861 block with its basic audio bit set */
+int32_t XtoEdid_IsAudioSupported(const uint8_t *puiEdid, int32_t *pbIsAudioPresent)
+{
+    *pbIsAudioPresent = puiEdid[126] >= 1 && puiEdid[128] == 0x02 && (puiEdid[131] & 0x40) != 0;
+    return 1;
+}
+
+typedef struct
+{
+    uint32_t uiHActive, uiVActive, uiVRate_Hz, uiHRate_kHz, uiPixelClock_kHz;
+    uint32_t uiHFPorch, uiHSync, uiHBPorch, uiVFPorch, uiVSync, uiVBPorch, uiCombinedVideoDetails;
+    uint32_t auiReserved2[2];
+} LVideo_VidParam;
+
+/* every mode is valid on every output: the recommended mode is the one given */
+int32_t XtoEdid_ValidateVidParam(uint32_t uiOutputIndex, const LVideo_VidParam *poVidParam, LVideo_VidParam *poValidVidParam)
+{
+    (void)uiOutputIndex;
+    *poValidVidParam = *poVidParam;
+    return 1;
+}
 void XtoEdid_SetFrameDecimationOption(int32_t bEnable) { (void)bEnable; }
 
 /* USB over IP, receiver and transmitter sides */
