@@ -286,11 +286,8 @@ namespace Solnerel.Device
             /// </summary>
             XmslScType_LetterBox,
 
-            // Names the Rx and Tx callers use for the members above.
             Fit = XmslScType_Fit,
-            eXmslScaleType_Merge = XmslScType_Fit,
             Stretch = XmslScType_Fill,
-            eXmslScaleType_Bilinear = XmslScType_Fill,
         };
 
         /// <summary>
@@ -344,7 +341,6 @@ namespace Solnerel.Device
             /// </summary>
             XmslPivot_270 = 270,
 
-            // Names the Rx and Tx callers use for the members above.
             RealLandscape = XmslPivot_None,
             e0Deg = XmslPivot_None,
             Portrait90 = XmslPivot_90,
@@ -406,40 +402,25 @@ namespace Solnerel.Device
             m_bNoTransitOutOnDisconnect = (1 << 15),
             m_bMaster               = (1 << 16),
             m_bTimeSource           = (1 << 17),
+            EnableDisabling         = (1 << 18),
+            EnableAudioResyncBuffer = (1 << 19),
+            active                  = (1 << 20),
+            RateMode                = (1 << 21),
 
-            // Names the Rx and Tx callers use for the members above.
-            None = 0,
-            SourceRect = m_bSrcRect,
             sourceRectangle = m_bSrcRect,
-            DestinationRect = m_bDstRect,
-            DstRect = m_bDstRect,
             EnableCropping = m_bDstRect,
-            MANUAL_SROI_DROI = m_bSrcRect | m_bDstRect,
-            Clip = m_bClipRect,
-            ScaleType = m_bScaleType,
             EnableResizing = m_bScaleType,
             EnableFpsDivision = m_bFpsDivisor,
             UseFpsDivisor = m_bFpsDivisor,
-            Transparency = m_bTransparency,
             transparency = m_bTransparency,
             EnableTransparency = m_bTransparency,
-            AUTO_TRANSPARENCY = m_bTransparency,
             pivot = m_bPivot,
             EnablePivoting = m_bPivot,
             H264 = m_bH264Encoding,
-            RateMode = m_bH264Encoding,
-            ZOrder = m_bZOrder,
             EnableZOrder = m_bZOrder,
             layerPosition = m_bZOrder,
-            Activate = m_bZOrder,
-            active = m_bZOrder,
             EnableSyncGroup = m_bSyncGroupId,
-            EnableAudioResyncBuffer = m_bSyncGroupId,
-            QualityLevel = m_bNoTransitOutOnDisconnect,
-            ForceStreaming = m_bNoTransitOutOnDisconnect,
-            EnableDisabling = m_bNoTransitOutOnDisconnect,
             EnableMasterMode = m_bMaster,
-            MaxUpFps = m_bMaster,
         };
 
         /// <summary>
@@ -455,12 +436,10 @@ namespace Solnerel.Device
             m_bBypassEncoding       = (1 << 3),
             m_bChannelMap           = (1 << 4),
             m_bDstActiveTracks      = (1 << 5),
+            DecoderIndex            = (1 << 6),
 
-            // Names the Rx and Tx callers use for the members above.
-            DecoderIndex = m_bEncodingParam,
-            DestPortIndex = m_bLowLatencyVout,
-            Xmsl_MLAAP_LowLatencyVout = m_bLowLatencyVout,
             Xmsl_MLAAP_SyncGroup = m_bSyncGroupId,
+            Xmsl_MLAAP_LowLatencyVout = m_bLowLatencyVout,
         };
 
         // MonitorInfoEx flags
@@ -573,12 +552,10 @@ namespace Solnerel.Device
             m_bEnableMaQoS      = (1 << 0),
             m_bGetLatencyStat   = (1 << 1),
             m_bNoStreaming      = (1 << 2),
+            XNCOPT_FAILSECURE   = (1 << 3),
             m_bSrtMode          = (1 << 16),
             m_bSourceFilter     = (1 << 17),
-            m_bLongUrl          = (1 << 18),
-
-            // Names the Rx and Tx callers use for the members above.
-            XNCOPT_FAILSECURE = m_bNoStreaming,
+            m_bLongUrl          = (1 << 18)
         };
 
         // Network create options
@@ -593,15 +570,14 @@ namespace Solnerel.Device
             m_bEnableSecureNetwork  = (1 << 1),
             m_bNoStreaming          = (1 << 2),
             m_bNoAvEncryption       = (1 << 3),
+            EnableAutoBandwidthSet  = (1 << 4),
+            CenterSyncOnMcastLayer  = (1 << 5),
+            NoSessionManagement     = (1 << 6),
+            NoContentAuthentication = (1 << 7),
             m_bSrtMode              = (1 << 16),
 
-            // Names the Rx and Tx callers use for the members above.
-            EnableAutoBandwidthSet = m_bEnableMaQoS,
             MaQosTransport = m_bEnableMaQoS,
             EncryptPayload = m_bEnableSecureNetwork,
-            CenterSyncOnMcastLayer = m_bEnableSecureNetwork,
-            NoSessionManagement = m_bNoStreaming,
-            NoContentAuthentication = m_bNoAvEncryption,
         };
 
         //// NetworkServer parameter update flags
@@ -667,14 +643,7 @@ namespace Solnerel.Device
             /// Equals 0x1F, all five bits above.
             /// </summary>
             m_bAll                  = (1 << 0) | (1 << 1)
-                                    | (1 << 2) | (1 << 3) | (1 << 4),
-
-            // Names the Rx and Tx callers use for the members above.
-            ExternalSdi = m_bVideoPresent,
-            PictureCoding = m_bMode,
-            IsSoft8bit = m_bPixelFormat,
-            IsSoft10bit = m_bPixelFormat,
-            Is16bitTransport = m_bLowLatency,
+                                    | (1 << 2) | (1 << 3) | (1 << 4)
         };
 
         // AudioContentInfo flags
@@ -692,13 +661,7 @@ namespace Solnerel.Device
             /// Equals 0x0F, all four bits above.
             /// </summary>
             m_bAll              = (1 << 0) | (1 << 1)
-                                | (1 << 2) | (1 << 3),
-
-            // Names the Rx and Tx callers use for the members above.
-            IsPresent = m_bAudioPresent,
-            ClockSource = m_bParameters,
-            ClockSync = m_bParameters,
-            IsLosslessPcm = m_bAacProfile,
+                                | (1 << 2) | (1 << 3)
         };
 
         // Display monitor parameter update flags
@@ -714,8 +677,6 @@ namespace Solnerel.Device
             m_bVideoSyncGroupId     = (1 << 3),
             m_bSyncGroupIpAddr      = (1 << 4),
 
-            // Names the Rx and Tx callers use for the members above.
-            ResyncDisplay = m_bResyncDisplay,
             ResynchronizeDisplay = m_bResyncDisplay,
         };
 
@@ -740,13 +701,9 @@ namespace Solnerel.Device
             m_bLowLatency           = (1 << 0),
             m_bSlaveMode            = (1 << 1),
             m_bFpsModeration        = (1 << 2),
+            EnableSyncGroups        = (1 << 3),
 
-            // Names the Rx and Tx callers use for the members above.
-            LowLatency = m_bLowLatency,
-            LowLatencyLevel = m_bLowLatency,
-            LowLatencyEnabled = m_bLowLatency,
             EnableLatencyMode = m_bLowLatency,
-            EnableSyncGroups = m_bSlaveMode,
         };
 
         
@@ -813,7 +770,6 @@ namespace Solnerel.Device
             /// </summary>
             XmslAudioGlitch_SamplesDropped,
 
-            // Names the Rx and Tx callers use for the members above.
             Xrun = XmslAudioGlitch_Xrun,
             eAgt_xrun = XmslAudioGlitch_Xrun,
             SamplesDropped = XmslAudioGlitch_SamplesDropped,
@@ -898,7 +854,6 @@ namespace Solnerel.Device
             /// </summary>
             XmslAudioFormat_16Bit16Ch48000Hz = (1 << 10),
 
-            // Names the Rx and Tx callers use for the members above.
             Xmsl_AF_8ChWave = XmslAudioFormat_16Bit8Ch48000Hz,
         };
 
@@ -963,7 +918,6 @@ namespace Solnerel.Device
             /// </summary>
             XmslProtocol_TsNetChannel,
 
-            // Names the Rx and Tx callers use for the members above.
             RTSP_TCP_Server = XmslProtocol_RtspNetChannel,
             eMLP_RTSP_RTP = XmslProtocol_RtspNetChannel,
             XNP_TCP = XmslProtocol_RtspNetChannel,
@@ -992,9 +946,7 @@ namespace Solnerel.Device
             XmslEncMode_RateCtlLowLatency,
             XmslEncMode_RateCtlDesktop,
             XmslEncMode_RateCtlHiQuality,
-
-            // Names the Rx and Tx callers use for the members above.
-            ABR = XmslEncMode_RateCtlDesktop,
+            ABR,
         };
 
         // encode profile
@@ -1223,15 +1175,10 @@ namespace Solnerel.Device
             /// Zooming from left and down
             /// </summary>
             XmslVte_ZoomLeftDown,
+            slideCurtain,
 
-            // Names the Rx and Tx callers use for the members above.
-            VTE_CUT = XmslVte_None,
             FadeIn = XmslVte_Fade,
-            eXmslVideoTransitEffect_FadeIn = XmslVte_Fade,
-            CrossFade = XmslVte_Fade,
-            BlurFade = XmslVte_Fade,
             SlideLeftToRight = XmslVte_SlideRight,
-            slideCurtain = XmslVte_SlideDown,
         }
 
         // Video transition effect extension
@@ -1290,8 +1237,6 @@ namespace Solnerel.Device
             BottomMiddle = 4,
             RightTop = 5,
             RightMiddle = 6,
-
-            // Names the Rx and Tx callers use for the members above.
             Xmls_CursorPosInvisible = 7,
         }
 
@@ -1313,7 +1258,6 @@ namespace Solnerel.Device
             /// </summary>
             XmslImgFmt_Unknown = -1,
 
-            // Names the Rx and Tx callers use for the members above.
             Png = XmslImgFmt_PNG,
             IMG_PNG = XmslImgFmt_PNG,
             Xmsl_ImageFileFormat_PNG = XmslImgFmt_PNG,
@@ -1345,7 +1289,6 @@ namespace Solnerel.Device
             BottomWithLeftEdgeAligned = 7,
             BottomWithRightEdgeAligned = 8,
 
-            // Names the Rx and Tx callers use for the members above.
             Xmsl_Positioning_NA = Origin,
             Xmsl_Positioning_SE = LeftWithTopEdgeAligned,
             Xmsl_Positioning_NE = LeftWithBottomEdgeAligned,
@@ -1454,20 +1397,16 @@ namespace Solnerel.Device
             /// 10-bit YUV422 in 16 bits - 1 Plane
             /// </summary>
             XmslPixFmt_YUV422_10_Full,
+            PXL_FMT_ORIGINAL,
 
             /// <summary>
             /// Unknown
             /// </summary>
             XmslPixFmt_Unknown = -1,
 
-            // Names the Rx and Tx callers use for the members above.
             NotSet = Unknown,
-            eXmslPixFmt_Invalid = Unknown,
-            PXL_FMT_ORIGINAL = Unknown,
             NV12_Unsigned = XmslPixFmt_YUV420_8,
             Yuv422_8u = XmslPixFmt_YUV422_8,
-            ProcAmp8 = XmslPixFmt_YUV422_8,
-            eXmslPixFmt_RGB24 = XmslPixFmt_RGB_8_3_Planes,
         };
 
         /// <summary>
@@ -1510,9 +1449,6 @@ namespace Solnerel.Device
             XmslFontStyle_Bold = 1,
             XmslFontStyle_Italic = 2,
             XmslFontStyle_BoldItalic = 3,
-
-            // Names the Rx and Tx callers use for the members above.
-            Normal = XmslFontStyle_Regular,
         };
 
         // Xmsl version information
