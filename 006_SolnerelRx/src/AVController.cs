@@ -246,7 +246,7 @@ namespace Solnerel.Rx
                 {
                     // The network flag only picks the reported state: secure-session failure when
                     // the network is present, network-session failure otherwise.
-                    this.AddAction(new SuspendConnectionAction(suspended, isNetworkPresent ? ConnectionState.SuspendedConnection : ConnectionState.SuspendedUnavailableNetwork));
+                    this.AddAction(new SuspendConnectionAction(suspended, isNetworkPresent ? ConnectionState.CanNotConnectDueToSecureSessionFailure : ConnectionState.CanNotConnectDueToNetworkSessionFailure));
                     // Waits up to 20 seconds, longer than the other waits, and returns on timeout
                     // without reporting it.
                     suspended.WaitOne(TimeSpan.FromSeconds(20D));

@@ -20,6 +20,14 @@ namespace Solnerel.Rx {
         /// This value indicates that the connection is suspended
         /// and cannot automatically be made again when the network becomes available again
         /// </summary>
-        SuspendedUnavailableNetwork
+        SuspendedUnavailableNetwork,
+        /// <summary>
+        /// This value indicates that the connection cannot be made because the secure session failed
+        /// </summary>
+        CanNotConnectDueToSecureSessionFailure,
+        /// <summary>
+        /// This value indicates that the connection cannot be made because the network session failed
+        /// </summary>
+        CanNotConnectDueToNetworkSessionFailure
     }
 }

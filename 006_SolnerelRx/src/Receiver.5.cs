@@ -62,7 +62,7 @@ namespace Solnerel.Rx
                      .Where(i => i.Value == DigitizerSettings.LinkedDisplayOutput.NotConfigured)
                      .Select(i => i.Key).ToList())
                   {
-                     linkedDisplayOutputUsbBoundaryToUpdate[digitizerKey] = DigitizerSettings.LinkedDisplayOutput.None;
+                     linkedDisplayOutputUsbBoundaryToUpdate[digitizerKey] = DigitizerSettings.LinkedDisplayOutput.AutoDetect;
                   }
 
                   UsbController.UpdateLinkedDisplayOutputByDigitizerId(linkedDisplayOutputUsbBoundaryToUpdate);

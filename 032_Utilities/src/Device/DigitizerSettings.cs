@@ -60,7 +60,12 @@ namespace Utilities.Device
             /// <summary>
             /// Display3
             /// </summary>
-            Display3 = 4
+            Display3 = 4,
+
+            /// <summary>
+            /// Auto detect
+            /// </summary>
+            AutoDetect = -2
         }
     }
 }
