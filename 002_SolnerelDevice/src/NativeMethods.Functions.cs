@@ -7,7 +7,7 @@ namespace Solnerel.Device
 {
     /// <summary>
     /// Entry points of the hardware library (libxmsl: XMSL sessions and modules, the Liberatus board
-    /// calls, the XtoEdid helpers and the USB over IP driver), with the signatures their callers use.
+    /// calls, the XtoEdid helpers and the USB over IP driver).
     /// Session and device handles are pointers; module handles are 64-bit values.
     /// </summary>
     public partial class NativeMethods

@@ -37,8 +37,6 @@ namespace Solnerel.Device
         RemovedByUUID,
         RemovedByAddress,
         SwitchedFromAddressToUUID,
-
-        // Events of 002's ContentKeyController, the copy built.
         NewContentKeyWithUUID,
         NewContentKeyWithoutUUID,
         UpdatedContentKeyWithUUID,

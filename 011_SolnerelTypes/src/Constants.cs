@@ -2,7 +2,7 @@ using Solnerel.Types;
 
 namespace Solnerel.Types
 {
-#if SOLNEREL_TYPES_011_RESULTVALUE // 019's ResultValue is the one built
+#if SOLNEREL_TYPES_011_RESULTVALUE
     /// <summary>
     /// Negative values are successes that carry a caveat, so any value at or below zero counts as
     /// success and positive values are failures.

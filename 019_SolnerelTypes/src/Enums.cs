@@ -2,10 +2,6 @@ using System;
 
 namespace Solnerel.Types
 {
-    // Enums that the types and their callers use and that no part of the first commit holds.
-    // Their values are the names the callers use; two names the code uses for the same thing
-    // share one value.
-
     public enum IPv4Mode
     {
         Undefined = 0,
