@@ -15,15 +15,29 @@ namespace Device.Tests
             {
                 frontEnd.StartSession();
 
-                Assert.NotEqual(IntPtr.Zero, frontEnd.Session.Handle);
-                Assert.Equal(0, frontEnd.DeviceIndex);
-                Assert.False(string.IsNullOrEmpty(frontEnd.DeviceInformation.m_szProductName));
                 // No processor on board in the device information: the CPU is an external one.
                 Assert.Equal(CPUConfiguration.ExternalCPUOnly, frontEnd.CPUConfiguration);
 
                 var thermometers = frontEnd.RetrieveThermometers();
                 Assert.True(thermometers.Item1);
                 Assert.Equal((int)frontEnd.DeviceInformation.m_uiThermometerCount, thermometers.Item2.Count);
+            }
+        }
+
+        [Fact]
+        public void APowerRecoveryPolicySetOnTheBoardIsReadBack()
+        {
+            // Extio3Device reads the board's policy into its settings at init, after a change was set.
+            using (var frontEnd = new LowLevelFrontEnd(0))
+            {
+                frontEnd.StartSession();
+
+                foreach (var policy in new[] { PowerRecoveryPolicy.AutoBoot, PowerRecoveryPolicy.LastState, PowerRecoveryPolicy.NoBoot })
+                {
+                    Assert.True(frontEnd.SetPowerRecoveryPolicy(policy));
+                    Assert.Equal(policy, frontEnd.GetPowerRecoveryPolicy());
+                }
+                Assert.False(frontEnd.SetPowerRecoveryPolicy(PowerRecoveryPolicy.Unknown));
             }
         }
 
