@@ -357,8 +357,8 @@ int StartMonitoringIPChanges(OnIPChange pfnCallback)
 
 int StopMonitoringIPChanges(void) { g_pfnOnIPChange = NULL; return XMSL_OK; }
 
-/* Modules: each handle keeps its session, type and frame size (the input signal's for a capture,
- * the asked size for the modules whose parameters begin with one, none for the others). */
+/* Modules: each handle keeps its frame size (the input signal's for a capture and an X display
+ * surface, the asked size for the modules whose parameters begin with one, none for the others). */
 
 typedef struct
 {
@@ -394,7 +394,8 @@ int Xmsl_CreateModule(void *hSession, Xmsl_ModuleParamHdr *poParam, uint64_t *ph
     poModule->hModule = *phModule;
     switch (poParam->eType)
     {
-    case 0: /* capture */
+    case 0: /* capture: the input's signal */
+    case 13: /* X display surface: a screen of the same mode */
         poModule->oFrameSize = g_oInputMode.oFrameSize;
         break;
     case 3: case 5: case 6: case 7: case 8: /* drawing, net server, file writer, external, compositor */
