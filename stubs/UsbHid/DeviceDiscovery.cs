@@ -32,7 +32,7 @@ namespace UsbHid.USB.Classes
             {
                 // No HID support on this host (no hidraw/udev): only stand-in devices are listed.
             }
-            paths.AddRange(StandInDevice.Paths());
+            paths.AddRange(StandInDevice.Paths(vendorId, productId));
             listOfDevicePathNames = paths;
             numberOfDevicesFound = paths.Count;
             return numberOfDevicesFound > 0;

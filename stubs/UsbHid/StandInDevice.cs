@@ -1,9 +1,10 @@
 // Stand-in for the USB device itself (not served by NuGet): a plain device kept in a folder named by
 // the USBHID_STANDIN setting (folders separated by the path separator). Its device.txt holds its
-// key=value state (serial, version, deviceid, remote.serial …); it answers one text command per
+// key=value state (vendorid, productid, serial, version, deviceid, remote.serial …); it answers one text command per
 // newline-ended message, in 64-byte reports, with response lines ended by an empty line.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -26,11 +27,12 @@ namespace UsbHid.USB
             this.folder = folder;
         }
 
-        public static IEnumerable<string> Paths()
+        /// <summary>The stand-in devices with this vendor and product id (vendorid, productid in hex).</summary>
+        public static IEnumerable<string> Paths(int vendorId, int productId)
         {
             string setting = Environment.GetEnvironmentVariable("USBHID_STANDIN") ?? string.Empty;
             return setting.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries)
-                .Where(f => File.Exists(Path.Combine(f, "device.txt")))
+                .Where(f => File.Exists(Path.Combine(f, "device.txt")) && new StandInDevice(f).HasIds(vendorId, productId))
                 .Select(f => Prefix + Path.GetFullPath(f));
         }
 
@@ -138,6 +140,14 @@ namespace UsbHid.USB
             }
             Save(state);
             return new[] { "ok" };
+        }
+
+        private bool HasIds(int vendorId, int productId)
+        {
+            var state = Load();
+            int vendor, product;
+            return int.TryParse(Get(state, "vendorid"), NumberStyles.HexNumber, null, out vendor) && vendor == vendorId
+                && int.TryParse(Get(state, "productid"), NumberStyles.HexNumber, null, out product) && product == productId;
         }
 
         private static string Get(Dictionary<string, string> state, string key)

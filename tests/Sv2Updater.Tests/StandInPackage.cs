@@ -16,17 +16,31 @@ namespace Sv2Updater.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "sv2test-" + Guid.NewGuid().ToString("N"));
         public string DeviceFolder { get { return Path.Combine(Folder, "device"); } }
         public string DevicePath { get { return "standin:" + DeviceFolder; } }
+        /// <summary>The USBHID_STANDIN setting: every device added.</summary>
+        public string StandIn { get; private set; }
 
         public StandInPackage(string txVersion = "4.5-3", string rxVersion = "4.6-12", string packageVersion = "4.6-12")
         {
-            Directory.CreateDirectory(DeviceFolder);
-            File.WriteAllText(Path.Combine(DeviceFolder, "device.txt"), string.Join("\n", "serial=A1", "version=" + txVersion, "deviceid=7514",
-                "usbservice=9", "remote.serial=R1", "remote.version=" + rxVersion, "remote.deviceid=7517", "storage=storage", "storage.standard=1"));
+            AddDevice("device", "A1", "001d", txVersion, rxVersion);
             AddFile("tx.bin", true);
             AddFile("rx.bin", true);
             File.WriteAllText(Path.Combine(Folder, "contents.json"), "[" +
                 "{\"FileName\":\"tx.bin\",\"DevicePath\":\"/fw/tx.bin\",\"Version\":\"" + packageVersion + "\",\"DeviceId\":\"7514\"}," +
                 "{\"FileName\":\"rx.bin\",\"DevicePath\":\"/fw/rx.bin\",\"Version\":\"" + packageVersion + "\",\"DeviceId\":\"7517\"}]");
+        }
+
+        /// <summary>
+        /// A stand-in TX paired with an RX (its serial with R first), with the vendor id the updater asks for.
+        /// </summary>
+        public void AddDevice(string name, string serial, string productId, string txVersion = "4.6-12", string rxVersion = "4.6-12")
+        {
+            string folder = Path.Combine(Folder, name), remote = "R" + serial.Substring(1);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "device.txt"), string.Join("\n", "vendorid=18ea", "productid=" + productId, "serial=" + serial,
+                "version=" + txVersion, "deviceid=7514", "usbservice=9", "pcb=PCB-" + serial, "subsysid=SUB-" + serial, "remote.serial=" + remote,
+                "remote.version=" + rxVersion, "remote.deviceid=7517", "remote.pcb=PCB-" + remote, "remote.subsysid=SUB-" + remote,
+                "storage=storage", "storage.standard=1"));
+            StandIn = StandIn == null ? folder : StandIn + Path.PathSeparator + folder;
         }
 
         public void AddFile(string name, bool signed)

@@ -16,7 +16,7 @@ namespace Sv2Updater.Tests
         /// <summary>
         /// Runs the updater from the package folder under Mono with the stand-in device attached.
         /// </summary>
-        private static string Run(StandInPackage package, string arguments, out int exitCode)
+        internal static string Run(StandInPackage package, string arguments, out int exitCode)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             foreach (string file in Directory.GetFiles(bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config")))
@@ -29,7 +29,7 @@ namespace Sv2Updater.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            start.EnvironmentVariables["USBHID_STANDIN"] = package.DeviceFolder;
+            start.EnvironmentVariables["USBHID_STANDIN"] = package.StandIn;
             using (Process process = Process.Start(start))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
@@ -139,7 +139,7 @@ namespace Sv2Updater.Tests
             }
         }
 
-        private static object Field(object target, string name)
+        internal static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
