@@ -34,5 +34,43 @@ namespace Sv2Updater.Tests
                 Assert.DoesNotContain(Environment.MachineName, File.ReadAllText(deviceFile));
             }
         }
+
+        [Fact]
+        public void CopyLogsCopiesTheLogsOfEachDeviceAgainAndExits()
+        {
+            using (var package = new StandInPackage("4.6-12"))
+            {
+                package.AddDevice("device2", "A2", "001d");
+                package.AddDevice("other", "B1", "0042");
+                for (int run = 0; run < 2; run++)
+                {
+                    int exitCode;
+                    var watch = Stopwatch.StartNew();
+                    UpdaterTests.Run(package, "/copylogs", out exitCode);
+                    Assert.Equal(0, exitCode);
+                    Assert.InRange(watch.Elapsed.TotalSeconds, 0, 20);
+                    Assert.True(File.Exists(Path.Combine(package.Folder, "A1_logs.zip")));
+                    Assert.True(File.Exists(Path.Combine(package.Folder, "A2_logs.zip")));
+                    Assert.False(File.Exists(Path.Combine(package.Folder, "B1_logs.zip")));
+                }
+            }
+        }
+
+        [Fact]
+        public void EulaNotAcceptedExitsAtOnce()
+        {
+            using (var package = new StandInPackage())
+            {
+                string contentsFile = Path.Combine(package.Folder, "contents.json");
+                File.WriteAllText(contentsFile, File.ReadAllText(contentsFile).Replace("\"DeviceId\":\"7514\"", "\"DeviceId\":\"7514\",\"RequiresEula\":true"));
+                int exitCode;
+                var watch = Stopwatch.StartNew();
+                UpdaterTests.Run(package, "/g", out exitCode);
+                Assert.Equal(0, exitCode);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 15);
+                Assert.False(File.Exists(Path.Combine(package.Folder, "EULA_ACCEPTED.txt")));
+                Assert.Equal(string.Empty, package.Events);
+            }
+        }
     }
 }

@@ -775,7 +775,7 @@ namespace Sv2Updater {
                      foreach (string file in fileList) {
                         string fileName = file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                         string destinationFile = Path.Combine(folderPath, fileName);
-                        File.Copy(file, destinationFile);
+                        File.Copy(file, destinationFile, true);
                         control.Device.DismountStorageDevice(); // Still manual for now
                         // We need to retain the full zip file name for later, only once.
                         if (fileName.EndsWith(".zip")) { // This is the usual file ending it should sorted first
@@ -857,6 +857,7 @@ namespace Sv2Updater {
                if (!copyLogsThenExit) {
                   Invoke(new MethodInvoker(() => formLogsCompleted.ShowDialog(this)));
                }
+               formLogsCompleted.Dispose();
             } else if (!copyLogsThenExit) {
                Invoke(new MethodInvoker(() => MessageBox.Show(MatroxCommon.GetResourceString("MessageGetLogsFailed"),
                   string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Error)));
