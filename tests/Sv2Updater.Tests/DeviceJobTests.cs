@@ -72,5 +72,27 @@ namespace Sv2Updater.Tests
                 Assert.Equal(string.Empty, package.Events);
             }
         }
+
+        [Fact]
+        public void AdvancedButtonFollowsItsResourceAndTheRemoteRowShowsTheRemoteUnit()
+        {
+            using (var package = new StandInPackage())
+            using (var form = new Form())
+            {
+                var row = new DeviceProgressIndicatorControl("R1");
+                form.Controls.Add(row);
+                Assert.NotEqual(IntPtr.Zero, row.Handle);
+                var contents = new MatroxSv2FirmwareComponents().ReadContentsFile(package.Folder);
+                row.Device = new UsbUpdaterClient(package.DevicePath, package.Folder, contents, null, MatroxCommon.GetLocalizedResourcesOld(), false, false);
+                row.DeviceType = "RX";
+                Application.DoEvents();
+                Assert.Equal(bool.Parse(MatroxCommon.GetResourceString("AllowAdvancedForm")), ((Button)UpdaterTests.Field(row, "buttonEdit")).Enabled);
+                using (var advanced = new FormAdvanced(row))
+                {
+                    Assert.Equal("PCB-R1", ((Label)UpdaterTests.Field(advanced, "labelPcbValue")).Text);
+                    Assert.Equal("SUB-R1", ((Label)UpdaterTests.Field(advanced, "labelSubSysIdValue")).Text);
+                }
+            }
+        }
     }
 }

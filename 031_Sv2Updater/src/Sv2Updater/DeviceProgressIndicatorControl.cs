@@ -70,9 +70,10 @@ namespace Sv2Updater
 
         /// <summary>
         /// Device can be set only once. Any later assignment is ignored while the field is
-        /// non-null. Setting it shows the button that opens FormAdvanced for this row.
+        /// non-null. Setting it shows the button that opens FormAdvanced for this row when the
+        /// AllowAdvancedForm resource reads true.
         /// </summary>
-        public UsbUpdaterClient Device { get => device; set { if (device == null) { device = value; if (value != null) { BeginInvoke((MethodInvoker)(() => buttonEdit.Visible = buttonEdit.Enabled = true)); } } } }
+        public UsbUpdaterClient Device { get => device; set { if (device == null) { device = value; if (value != null && bool.TryParse(Matrox.MatroxCommon.GetResourceString("AllowAdvancedForm"), out bool allow) && allow) { BeginInvoke((MethodInvoker)(() => buttonEdit.Visible = buttonEdit.Enabled = true)); } } } }
 
         public UpdatePackageContents FileContents { get; set; }
 

@@ -23,8 +23,8 @@ namespace Sv2Updater
             buttonReboot.Text = Matrox.MatroxCommon.GetResourceString("RebootName");
             buttonFactoryReset.Text = Matrox.MatroxCommon.GetResourceString("FactoryResetName");
             // Device must already be assigned, or this line throws.
-            labelPcbValue.Text = deviceProgressIndicatorControl.Device.PcbNumber;
-            labelSubSysIdValue.Text = deviceProgressIndicatorControl.Device.SubsysID;
+            labelPcbValue.Text = isLocal ? deviceProgressIndicatorControl.Device.PcbNumber : deviceProgressIndicatorControl.Device.RemotePcbNumber;
+            labelSubSysIdValue.Text = isLocal ? deviceProgressIndicatorControl.Device.SubsysID : deviceProgressIndicatorControl.Device.RemoteSubsysID;
             labelXmlValue.Text = "null";
         }
 
