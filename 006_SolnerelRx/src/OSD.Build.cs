@@ -124,7 +124,7 @@ namespace Solnerel.Rx
 			this.OSD_Treeview_TxList = new global::Gtk.TreeView();
 			this.OSD_Treeview_TxList.Name = "OSD_Treeview_TxList";
 			this.OSD_GtkScrolledWindow_Treeview.Add(this.OSD_Treeview_TxList);
-			this.OSD_HBox_TreeviewAggregation.PackStart(this.OSD_GtkScrolledWindow_Treeview, false, false, 2);
+			this.OSD_HBox_TreeviewAggregation.PackStart(this.OSD_GtkScrolledWindow_Treeview, true, true, 2);
 			this.OSD_GtkScrolledWindow_Tiling = new global::Gtk.ScrolledWindow();
 			this.OSD_GtkScrolledWindow_Tiling.Name = "OSD_GtkScrolledWindow_Tiling";
 			this.OSD_Alignment_Tiling = new global::Gtk.Alignment(0.5F, 0.5F, 1F, 1F);
@@ -148,7 +148,7 @@ namespace Solnerel.Rx
 			this.OSD_Table_Tiling.Attach(this.OSD_Label_NoSeamlessMouseWarningTiling, 0, 1, 1, 2);
 			this.OSD_Alignment_Tiling.Add(this.OSD_Table_Tiling);
 			this.OSD_GtkScrolledWindow_Tiling.AddWithViewport(this.OSD_Alignment_Tiling);
-			this.OSD_HBox_TreeviewAggregation.PackStart(this.OSD_GtkScrolledWindow_Tiling, false, false, 2);
+			this.OSD_HBox_TreeviewAggregation.PackStart(this.OSD_GtkScrolledWindow_Tiling, true, true, 2);
 			this.OSD_GtkScrolledWindow_Aggregation = new global::Gtk.ScrolledWindow();
 			this.OSD_GtkScrolledWindow_Aggregation.Name = "OSD_GtkScrolledWindow_Aggregation";
 			this.OSD_Alignment_Aggregation = new global::Gtk.Alignment(0.5F, 0.5F, 1F, 1F);
@@ -226,8 +226,8 @@ namespace Solnerel.Rx
 			this.OSD_Table_Aggregation.Attach(this.OSD_Table_ConfigurationVideoAggregation, 1, 2, 1, 2);
 			this.OSD_Alignment_Aggregation.Add(this.OSD_Table_Aggregation);
 			this.OSD_GtkScrolledWindow_Aggregation.AddWithViewport(this.OSD_Alignment_Aggregation);
-			this.OSD_HBox_TreeviewAggregation.PackStart(this.OSD_GtkScrolledWindow_Aggregation, false, false, 2);
-			this.OSD_VBox_TxList.PackStart(this.OSD_HBox_TreeviewAggregation, false, false, 2);
+			this.OSD_HBox_TreeviewAggregation.PackStart(this.OSD_GtkScrolledWindow_Aggregation, true, true, 2);
+			this.OSD_VBox_TxList.PackStart(this.OSD_HBox_TreeviewAggregation, true, true, 2);
 			this.OSD_Alignment_NoSourceAvailable = new global::Gtk.Alignment(0.5F, 0.5F, 1F, 1F);
 			this.OSD_Alignment_NoSourceAvailable.Name = "OSD_Alignment_NoSourceAvailable";
 			this.OSD_Label_NoSourceAvailable = new global::Gtk.Label();
@@ -493,7 +493,7 @@ namespace Solnerel.Rx
 			this.OSD_Table_SelectedTx.Attach(this.OSD_Table_AggregationInfoAudio, 0, 1, 2, 3);
 			this.OSD_GtkScrolledWindow_TxInfo.AddWithViewport(this.OSD_Table_SelectedTx);
 			this.OSD_VPaned_MiddleWindow.Pack2(this.OSD_GtkScrolledWindow_TxInfo, true, true);
-			this.OSD_VBox_TxTab.PackStart(this.OSD_VPaned_MiddleWindow, false, false, 2);
+			this.OSD_VBox_TxTab.PackStart(this.OSD_VPaned_MiddleWindow, true, true, 2);
 			this.OSD_Notebook_Middle.AppendPage(this.OSD_VBox_TxTab, null);
 			this.OSD_Label_TxTitle_MU = new global::Gtk.Label();
 			this.OSD_Label_TxTitle_MU.Name = "OSD_Label_TxTitle_MU";
@@ -1131,7 +1131,7 @@ namespace Solnerel.Rx
 			this.OSD_Label_RxTitle_MU = new global::Gtk.Label();
 			this.OSD_Label_RxTitle_MU.Name = "OSD_Label_RxTitle_MU";
 			this.OSD_Notebook_Middle.SetTabLabel(this.OSD_GtkScrolledWindow_RxTab, this.OSD_Label_RxTitle_MU);
-			this.OSD_VBox_Main.PackStart(this.OSD_Notebook_Middle, false, false, 2);
+			this.OSD_VBox_Main.PackStart(this.OSD_Notebook_Middle, true, true, 2);
 			this.OSD_HSeparator_BottomWindow = new global::Gtk.HSeparator();
 			this.OSD_HSeparator_BottomWindow.Name = "OSD_HSeparator_BottomWindow";
 			this.OSD_VBox_Main.PackStart(this.OSD_HSeparator_BottomWindow, false, false, 2);
@@ -1259,6 +1259,13 @@ namespace Solnerel.Rx
 			if (this.Child != null) {
 				this.Child.ShowAll();
 			}
+			// Shown by the OSD code only while tiling or an aggregation is configured, or on their page.
+			this.OSD_GtkScrolledWindow_Tiling.Hide();
+			this.OSD_GtkScrolledWindow_Aggregation.Hide();
+			this.OSD_HBox_AggregationInProgress.Hide();
+			this.OSD_HBox_StreamsControlButtons.Hide();
+			this.OSD_Button_Logs.Hide();
+			this.OSD_VSeparator_LogsVsClose.Hide();
 			this.DefaultWidth = 1024;
 			this.DefaultHeight = 720;
 		}
