@@ -54,9 +54,18 @@ namespace Solnerel.Rx
             // Normal relief makes GTK paint the button background, so without it the ModifyBg
             // colours below would not show.
             button.Relief = ReliefStyle.Normal;
+            // GTK 3's theme paints a background image over the ModifyBg colour.
+            var noThemeImage = new CssProvider();
+            noThemeImage.LoadFromData("* { background-image: none; }");
+            button.StyleContext.AddProvider(noThemeImage, 600); // GTK_STYLE_PROVIDER_PRIORITY_APPLICATION
 
+            // ModifyBg and ModifyFg take the states up to Insensitive only.
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
+                if (state > StateType.Insensitive)
+                {
+                    continue;
+                }
                 if (buttonBackgroundColors != null && buttonBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     button.ModifyBg(state, bgColor);
