@@ -150,8 +150,9 @@ namespace Solnerel.Rx
             else
             {
                 // With no saved settings, the OSD keyboard starts from the helper's default
-                // layout.
+                // layout, and the transmitter monitor finds a list of known units, empty.
                 receiverSettings.DefaultOSDKeyboard = KeyboardLayoutHelper.DefaultLayout;
+                FileManager.Save(new List<string>());
             }
 
             SetSettings(restoredRxSettings?.CommonSettings ?? CommonSettings, restoredRxSettings?.RxSettings ?? receiverSettings);

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Utilities.Device;
+using Xunit;
+
+namespace Rx.Tests
+{
+    [Collection("Receiver")]
+    public class ScreensTests
+    {
+        public ScreensTests(ReceiverFixture fixture)
+        {
+        }
+
+        /// <summary>
+        /// Runs as the test assembly loads, before ReceiverFixture starts the receiver, so its start is a first start.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void StartWithoutSavedSettings()
+        {
+            File.Delete("/rw/config/Solnerel.Settings.json");
+            File.Delete("/rw/config/KnownTXUnits");
+        }
+
+        [Fact]
+        public void FirstStartSettingsHoldTheKnownUnitsTheTransmitterMonitorReads()
+        {
+            Assert.NotNull(SettingsFileManager.Instance.Load<List<string>>());
+        }
+    }
+}
