@@ -50,6 +50,8 @@ namespace Solnerel.Rx
                 if (entryTextColors != null && entryTextColors.TryGetValue(state, out Gdk.Color entryTextColor))
                 {
                     entry.ModifyText(state, entryTextColor);
+                    // GTK 3 draws the typed text in the foreground colour.
+                    entry.ModifyFg(state, entryTextColor);
                 }
                 else
                 {

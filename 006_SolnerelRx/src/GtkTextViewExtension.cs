@@ -72,6 +72,8 @@ namespace Solnerel.Rx
                 if (textViewBorderColors != null && textViewBufferTextColors.TryGetValue(state, out Gdk.Color bufferTextColor))
                 {
                     textView.ModifyText(state, bufferTextColor);
+                    // GTK 3 draws the buffer text in the foreground colour.
+                    textView.ModifyFg(state, bufferTextColor);
                 }
                 else
                 {
