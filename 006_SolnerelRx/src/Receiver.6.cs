@@ -46,8 +46,8 @@ namespace Solnerel.Rx
 
             DetailedDeviceType detailedDeviceType = 0;
             int numberOfVideoOutputPortWithAudio =
-                CommonInformation.OutputsInformation.Count(oi => oi.AVSupport.HasFlag(AVCombination.Audio));
-            // Example: four outputs with audio give RX_Version2, two give RX_Version1; the
+                CommonInformation.OutputsInformation.Count(oi => oi.AVSupport.HasFlag(AVCombination.AudioAndVideo));
+            // Example: four video outputs with audio give RX_Version2, two give RX_Version1; the
             // threshold is strictly more than two.
             detailedDeviceType |= numberOfVideoOutputPortWithAudio > 2
                 ? DetailedDeviceType.RX_Version2

@@ -87,7 +87,7 @@ namespace Solnerel.Types
         None = Unknown,
         Undefined = Unknown,
         SmpteUnknown = Unknown,
-        RX_TypeE = ReceiverRole,
+        RX_TypeE = ReceiverRole | ApplianceFormat,
         RX_TypeS = ReceiverRole,
         Unmanaged = TransmitterRole,
         RX_Version1 = DualCapacity,

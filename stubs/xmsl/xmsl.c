@@ -7,11 +7,11 @@
  * custom call values) is kept; EDID and picture helpers compute from their input; a frame
  * written to a file is a blank PNG of the module's frame size. Of events it sends the IP
  * addresses the machine holds when IP change monitoring starts, on a receiver board a monitor
- * plugged in each output and, on a transmitter board, a video signal (1920x1080 at 60 Hz) on
- * each video input when the session opens.
+ * plugged in each video output and, on a transmitter board, a video signal (1920x1080 at 60 Hz)
+ * on each video input when the session opens.
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
- * "rx", a receiver board (no video input, two video outputs, microphone and line-in, headphone
+ * "rx", a receiver board (no video input, four video outputs, microphone and line-in, headphone
  * and line-out), or "tx" (the default), a transmitter board (one video input and output). */
 #include <pthread.h>
 #include <stdint.h>
@@ -146,10 +146,10 @@ int Xmsl_GetDeviceInfo(uint32_t uiDeviceIndex, Xmsl_DeviceInfo *poDeviceInfo)
     {
         /* audio ports: the embedded ones of the video ports first, then the analog ones */
         poDeviceInfo->m_uiVinCount = 0;
-        poDeviceInfo->m_uiVoutCount = 2;
-        poDeviceInfo->m_uiOnBoardVoutCount = 2;
+        poDeviceInfo->m_uiVoutCount = 4;
+        poDeviceInfo->m_uiOnBoardVoutCount = 4;
         poDeviceInfo->m_uiAinCount = 2;
-        poDeviceInfo->m_uiAoutCount = 4;
+        poDeviceInfo->m_uiAoutCount = 6;
     }
     else
     {
@@ -175,16 +175,16 @@ void Xmsl_SetMsgLogOptions(uint32_t uiLogLevel, int32_t bLogToFile) { (void)uiLo
 
 /* A receiver board has a monitor plugged in each video output: it tells so once the session is
  * made, from a thread of its own as the library tells its events (XmslEvent_MonitorHotPlugDetected),
- * for each output port, the analog ones (no monitor) first: the receiver counts a board with more
- * than two audio outputs as one with four video outputs, and waits for an event on each. */
+ * for each video output (not the analog audio ones); the receiver waits for one on each video
+ * output before it sets them up. */
 static void *ReportMonitorsPlugged(void *pvSession)
 {
     Session *poSession = pvSession;
     Xmsl_DeviceInfo oDeviceInfo;
     Xmsl_GetDeviceInfo(poSession->uiDeviceIndex, &oDeviceInfo);
-    for (uint32_t uiVoutIndex = oDeviceInfo.m_uiAoutCount; uiVoutIndex-- > 0;)
+    for (uint32_t uiVoutIndex = 0; uiVoutIndex < oDeviceInfo.m_uiVoutCount; uiVoutIndex++)
     {
-        struct { int32_t m_eVoutType; uint32_t m_uiVoutIndex; int32_t m_bPlugged; } oEvent = { 0, uiVoutIndex, uiVoutIndex < oDeviceInfo.m_uiVoutCount };
+        struct { int32_t m_eVoutType; uint32_t m_uiVoutIndex; int32_t m_bPlugged; } oEvent = { 0, uiVoutIndex, 1 };
         poSession->pfnEventNotify(poSession, 14, &oEvent, poSession->pvUserData);
     }
     return NULL;
