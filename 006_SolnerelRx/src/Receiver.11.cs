@@ -219,6 +219,133 @@ namespace Solnerel.Rx
             public string IPAddress { get; private set; }
         }
 
+        /// <summary>
+        /// Activates point-to-point on the first authorized transmitter, then on this receiver.
+        /// With cancelOnError false, the transmitter step is retried until it succeeds or
+        /// cancellation is requested.
+        /// </summary>
+        public async Task<AggregateResult> ActivateTxRxPointToPointAsync(
+            IProgress<PointToPointProgressInfo> progress,
+            bool cancelOnError,
+            CancellationToken cancellationToken)
+        {
+            Log.Debug("ActivateTxRxPointToPointAsync begins...");
+
+            LoginUser("defaultAdmin", "PASSWORD_PLACEHOLDER");
+
+            PreparePointToPoint(progress);
+
+            ITXObject txObj = null;
+
+            bool retry = true;
+            // The loop ends only when the transmitter call succeeds, when cancelOnError returns
+            // early, or when the token is cancelled. No attempt limit applies.
+            while (retry && !cancellationToken.IsCancellationRequested)
+            {
+                // Only the first authorized transmitter is used; a null monitor or an empty list
+                // counts as "none yet".
+                txObj = TransmitterMonitor?.AuthorizedTransmitters?.ElementAtOrDefault(0);
+                if (txObj == null)
+                {
+                    // Polls every 250 ms until a transmitter is authorized. ConfigureAwait(false)
+                    // means the rest of the method may run off the UI thread. The delay itself
+                    // ignores the token, so cancellation is noticed at the next loop check.
+                    await Task.Delay(TimeSpan.FromMilliseconds(250)).ConfigureAwait(false);
+                    retry = true;
+                    continue;
+                }
+
+                try
+                {
+                    var result = await ActivatePointToPointOnTransmitterAsync(txObj.CurrentSnapshot).ConfigureAwait(false);
+
+                    // With cancelOnError, the first failed result goes straight to the caller, and
+                    // the receiver is not switched.
+                    if (cancelOnError && !result.IsSuccess)
+                        return result;
+
+                    retry = !result.IsSuccess;
+                    Log.Debug(string.Format("{0} returned {1}", "ActivatePointToPointOnTransmitterAsync", result));
+                }
+                catch (Exception ex)
+                {
+                    // With cancelOnError, an exception becomes a FAILED_AMD79C875 result carrying
+                    // the exception text.
+                    if (cancelOnError)
+                        return new AggregateResult(ResultValue.FAILED_AMD79C875, "ActivateTxRxPointToPointAsync", ex.ToString());
+                    retry = true;
+                    Log.Warn("Exception occurred while contacting the transmitter " + txObj.CurrentSnapshot?.Uuid + " to activate point-to-point", ex);
+                }
+            }
+
+            // Cancellation is checked only here and in the loop condition, so a cancel that
+            // arrives during the transmitter call still stops the method before the receiver is
+            // switched.
+            if (cancellationToken.IsCancellationRequested)
+                return new AggregateResult(ResultValue.UserCancelled, "ActivateTxRxPointToPointAsync");
+
+            progress.Report(new PointToPointProgressInfo(1, txObj?.CurrentSnapshot.Uuid, "10.0.0.102 and 10.0.0.100"));
+            // The "== true" comparison turns a null snapshot into false for both flags.
+            bool isAppliance = txObj?.CurrentSnapshot?.DetailedDeviceType.IsAppliance() == true;
+            bool isQuad = txObj?.CurrentSnapshot?.DetailedDeviceType.IsQuad() == true;
+
+            // The receiver is switched only after the transmitter step has succeeded, or after
+            // cancelOnError was false and a later attempt succeeded.
+            var ipToIPResult2 = await SetRxPointToPointAsync(isAppliance, isQuad, progress, cancellationToken).ConfigureAwait(false);
+
+            // AggregateResult is tested as a boolean here; on failure, the receiver result is
+            // returned unchanged.
+            if (ipToIPResult2)
+            {
+                // USB point-to-point and the finished flag are set only after the receiver switch
+                // succeeds.
+                UsbController?.EnablePointToPoint();
+                ActivatePointToPointModeFinished = true;
+                // Only the Tx and Rx path resets the out-of-subnet info; the receiver-only path
+                // does not.
+                TransmitterMonitor.ResetOutOfSubnetTransmitterInfo();
+                Log.Debug("Completed ActivateTxRxPointToPointAsync");
+
+                return new AggregateResult(ResultValue.Success, "ActivatePointToPointAsync", "Point-to-point activated");
+            }
+
+            return ipToIPResult2;
+        }
+
+
+        /// <summary>
+        /// Switches only the receiver, using the transmitter snapshot already seen at the fixed
+        /// point-to-point address. It does not log in or contact the transmitter.
+        /// </summary>
+        public async Task<AggregateResult> ActivateRxPointToPointAsync(
+            IProgress<PointToPointProgressInfo> progress,
+            CancellationToken cancellationToken)
+        {
+            Log.Debug("ActivateRxPointToPointAsync begins...");
+            PreparePointToPoint(progress);
+
+            // This may be null; the progress UUID is then null and both device flags are false.
+            TxUnitSnapshot txSnapshot = TransmitterMonitor.P2PSnapshotOfTXAtFixedAddress;
+
+            progress.Report(new PointToPointProgressInfo(1, txSnapshot?.Uuid, "10.0.0.102 and 10.0.0.100"));
+            bool isAppliance = txSnapshot?.DetailedDeviceType.IsAppliance() == true;
+            bool isQuad = txSnapshot?.DetailedDeviceType.IsQuad() == true;
+
+            // The result of SetRxPointToPointAsync is returned as-is unless it converts to true.
+            var ipToIPResult = await SetRxPointToPointAsync(isAppliance, isQuad, progress, cancellationToken).ConfigureAwait(false);
+            {
+                if (ipToIPResult)
+                {
+                    UsbController?.EnablePointToPoint();
+                    ActivatePointToPointModeFinished = true;
+                    Log.Debug("Completed ActivateRxPointToPointAsync");
+                    return new AggregateResult(ResultValue.Success, "ActivatePointToPointAsync", "Point-to-point activated");
+                }
+            }
+
+            return ipToIPResult;
+        }
+
         #endregion
     }
 }

@@ -45,9 +45,6 @@ namespace Solnerel.Rx
                 var rxSetting = GetRxSettings();
 
 #if RX_AUDIO_SOURCE_PICKER
-                // Left out of the build (the symbol is defined nowhere): this picker is written against
-                // RxAudioSource, AudioInput, PortType, AudioOptional, RegionKey and the other audio types of
-                // a receiver model that exists in no part of the tree.
                 // Picks at most one audio input per region and returns them in key order. A null
                 // selector or input list gives an empty source.
                 RxAudioSource ConfigureSourceAudioSelector(RxAudioSource inputAudioSelector)

@@ -253,16 +253,14 @@ namespace Solnerel.Rx
         {
             Log.Debug($"{nameof(ActivateTxRxPointToPointAsync)} begins");
 
-            // cancelOnError is accepted for the caller's sake but is not forwarded; cancellation
-            // comes only from the token.
-            return await SetRxPointToPointAsync(true, false, progress, cancellationToken).ConfigureAwait(false);
+            return await ActivateTxRxPointToPointAsync(progress, cancelOnError, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<AggregateResult> ActivateRxPointToPointAsync(CancellationToken cancellationToken, IProgress<PointToPointProgressInfo> progress)
         {
             Log.Debug($"{nameof(ActivateRxPointToPointAsync)} begins");
 
-            return await SetRxPointToPointAsync(false, false, progress, cancellationToken).ConfigureAwait(false);
+            return await ActivateRxPointToPointAsync(progress, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task ActivateTxPointToPointAsync()
