@@ -511,7 +511,7 @@ namespace Solnerel.Rx
                 var renderer = cell as CellRendererText;
 
                 // The name is escaped because the cell uses Pango markup.
-                string markup = GLib.Markup.EscapeText(itemInfo.Name);
+                string markup = System.Security.SecurityElement.Escape(itemInfo.Name);
 
                 if (itemInfo is ListStoreItemInfoTransmitter transmitterInfo)
                 {
@@ -519,14 +519,14 @@ namespace Solnerel.Rx
                     // the same text twice.
                     if (transmitterInfo.Name != transmitterInfo.Uuid)
                     {
-                        markup += $"{Environment.NewLine} <small>{GLib.Markup.EscapeText(transmitterInfo.Uuid)}</small>";
+                        markup += $"{Environment.NewLine} <small>{System.Security.SecurityElement.Escape(transmitterInfo.Uuid)}</small>";
                     }
 
                     // The exclusive tag is hidden during aggregation configuration and shown only
                     // when a receiver already holds an exclusive connection.
                     if (!aggregationConfigInProgress && transmitterInfo.IsConnectable && transmitterInfo.IsAReceiverConnected && transmitterInfo.GuestConstraint == GuestConnectionConstraint.Exclusive)
                     {
-                        markup += $"{Environment.NewLine}<small>({GLib.Markup.EscapeText(StringHelper.LoadString("TxExclusive"))})</small>";
+                        markup += $"{Environment.NewLine}<small>({System.Security.SecurityElement.Escape(StringHelper.LoadString("TxExclusive"))})</small>";
                     }
                 }
 

@@ -206,7 +206,10 @@ namespace Solnerel.Rx
             var keepAliveUuid = keepAliveInfo.CreateKeepAliveUuid(CommonInformation.SerialNumber);
             var client = new JsonServiceClient("http://" + keepAliveInfo.IpAddress)
             {
-                Timeout = TimeSpan.FromSeconds(3)
+                Timeout = TimeSpan.FromSeconds(3),
+                UserName = loggedInUserCredentials.UserName,
+                Password = loggedInUserCredentials.Password,
+                AlwaysSendBasicAuthHeader = true
             };
 
             return new KeepAliveClient<KeepAliveInfo>(connectionTimeout, tSetup, keepAlive, keepAliveUuid, client);
