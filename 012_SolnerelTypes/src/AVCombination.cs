@@ -27,7 +27,7 @@ namespace Solnerel.Types
         /// Indicates both audio and video are used.
         /// </summary>
         AudioAndVideo = Audio | Video,
-        NonInteractiveAV = 1 << 2,
+        NonInteractiveAV = Video,
         NetClientAudioOutputVideoOutputAnalog = 1 << 3,
         AUDIO = Audio,
         AudioOnly = Audio,

@@ -1,0 +1,112 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Solnerel.Types;
+using Solnerel.WebServiceHost.Utils;
+using Xunit;
+
+namespace EndToEnd.Tests
+{
+    /// <summary>
+    /// A Tx and a Rx as rx-tx/run-rx-tx.sh starts them (as root), each in namespaces of its own. The test talks to
+    /// each program's web API from inside its network namespace, as a management tool on the device's network does.
+    /// </summary>
+    public sealed class RxTxTests : IDisposable
+    {
+        private const string Admin = "admin1:Secret-123";
+        private readonly Process run;
+        private readonly string tx, rx;
+
+        public RxTxTests()
+        {
+            string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+            run = Process.Start(new ProcessStartInfo("sh", Path.Combine(root, "rx-tx/run-rx-tx.sh"))
+            {
+                RedirectStandardOutput = true, RedirectStandardError = true
+            });
+            run.ErrorDataReceived += (_, _) => { };
+            run.BeginErrorReadLine();
+            string[] pids = run.StandardOutput.ReadLine().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            (tx, rx) = (pids[2], pids[5]);
+            new Thread(() => run.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            Process.Start("kill", $"{run.Id}").WaitForExit();
+            run.WaitForExit(10000);
+        }
+
+        /// <summary>curl inside a side's network namespace; returns the JSON answer.</summary>
+        private JsonNode Call(string side, string method, string url, string user = Admin, JsonNode body = null)
+        {
+            var curl = new ProcessStartInfo("nsenter", $"-t {side} -n curl -sk -m 30 -u {user} -X {method} " +
+                "-H Content-Type:application/json --data-binary @- " + url) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            using var process = Process.Start(curl);
+            process.StandardInput.Write(body?.ToJsonString() ?? "");
+            process.StandardInput.Close();
+            string answer = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return answer.Length > 0 && answer[0] == '{' ? JsonNode.Parse(answer) : null;
+        }
+
+        private static void WaitFor(Func<bool> condition, string what)
+        {
+            for (var deadline = DateTime.Now.AddMinutes(2); !condition(); Thread.Sleep(1000))
+            {
+                Assert.True(DateTime.Now < deadline, "Timed out waiting until " + what);
+            }
+        }
+
+        private string Serial(string side) =>
+            Call(side, "GET", "http://127.0.0.1:8080/api/context")?["Context"]?["CommonInformation"]?["SerialNumber"]?.GetValue<string>();
+
+        private void Allow(string side, string serialNumber)
+        {
+            var settings = Call(side, "GET", "http://127.0.0.1:8080/api/context/settings/common");
+            settings["CommonSettings"]["AllowedUnits"] = new JsonArray(serialNumber);
+            Assert.Equal("SUCCESS", Call(side, "PUT", "http://127.0.0.1:8080/api/context/settings/common", body: settings)["Result"]["Results"]
+                .AsArray().First(r => r["Source"].GetValue<string>().EndsWith("SetAllowedUnits"))["Value"].GetValue<string>());
+        }
+
+        /// <summary>A keep-alive as the Rx's keep-alive client posts it: over http, through the Tx's web server.</summary>
+        private string KeepAlive(string rxSerial) =>
+            Call(rx, "POST", "http://198.51.100.1/api/keepalive", body: new JsonObject { ["RxUuid"] = rxSerial + "_Connection" })?["ActionRequested"]?.GetValue<string>();
+
+        [Fact]
+        public void TheReceiverFindsTheTransmitterByItsScanConnectsIsKeptAliveAndDisconnects()
+        {
+            string defaultAdmin = UserDatabase.DefaultAdminUserName + ":" + UserDatabase.DefaultAdminPassword;
+            foreach (string side in new[] { tx, rx })
+            {
+                var firstAdmin = new JsonObject { ["UserName"] = "admin1", ["Password"] = "Secret-123" };
+                WaitFor(() => Call(side, "PUT", "http://127.0.0.1:8080/api/users/firstadmin", defaultAdmin, firstAdmin)?["Value"]?.GetValue<string>() == "SUCCESS", "the first admin is made");
+            }
+            string txSerial = Serial(tx), rxSerial = Serial(rx);
+            Allow(tx, rxSerial);
+            Allow(rx, txSerial);
+            // The receiver's user, logged in as the login window does.
+            Call(rx, "PUT", "http://127.0.0.1:8080/api/rx/autologin", body: new JsonObject { ["UserName"] = "admin1", ["Password"] = "Secret-123" });
+            Call(rx, "POST", "http://127.0.0.1:8080/api/rx/remotelogin");
+
+            // The address to scan, as a management tool sets it: the scan finds the Tx (its web server and UPnP answer).
+            var rxSettings = Call(rx, "GET", "http://127.0.0.1:8080/api/context/settings/rx");
+            rxSettings["RxSettings"]["IPV4AddressesToScan"] = new JsonArray("198.51.100.1");
+            Call(rx, "PUT", "http://127.0.0.1:8080/api/context/settings/rx", body: rxSettings);
+            WaitFor(() => Call(rx, "GET", "http://127.0.0.1:8080/api/context")?["Context"]?["RxInformation"]?["TransmittersDetected"]?.AsArray()
+                .Any(t => t.GetValue<string>() == txSerial) == true, "the scan finds the Tx");
+
+            var connect = new JsonObject { ["Address"] = "198.51.100.1", ["SerialNumber"] = txSerial };
+            Assert.Equal("SUCCESS", Call(rx, "PUT", "http://127.0.0.1:8080/api/rx/connect", body: connect)?["Result"]?["Value"]?.GetValue<string>());
+            WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.Continue), "the Tx keeps the connection alive");
+            Thread.Sleep(TimeSpan.FromSeconds(5));
+            Assert.Equal(nameof(KeepAliveAction.Continue), KeepAlive(rxSerial));
+
+            Assert.Equal("SUCCESS", Call(rx, "DELETE", "http://127.0.0.1:8080/api/rx/connect?SerialNumber=" + txSerial)?["Result"]?["Value"]?.GetValue<string>());
+            WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.TearDown), "the Tx tears the connection down");
+        }
+    }
+}
