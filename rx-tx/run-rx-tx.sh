@@ -35,7 +35,7 @@ esac
 unshare -n -m -p -f --mount-proc sleep infinity & txholder=$!
 unshare -n -m -p -f --mount-proc sleep infinity & rxholder=$!
 sleep 0.5
-tx=$(pgrep -P $txholder) rx=$(pgrep -P $rxholder)
+tx=$(cat /proc/$txholder/task/$txholder/children) rx=$(cat /proc/$rxholder/task/$rxholder/children)
 trap 'kill -KILL $tx $rx; wait' EXIT
 trap 'exit 130' INT TERM
 echo "Tx namespaces: $tx  Rx namespaces: $rx"
