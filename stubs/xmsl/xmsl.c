@@ -8,7 +8,8 @@
  * written to a file is a blank PNG of the module's frame size. Of events it sends the IP
  * addresses the machine holds when IP change monitoring starts, on a receiver board a monitor
  * plugged in each video output and, on a transmitter board, a video signal (1920x1080 at 60 Hz)
- * on each video input when the session opens.
+ * on each video input when the session opens. The monitors' EDID is the file that the setting
+ * XMSL_STANDIN_MONITOR_EDID names; without it a transmitter board's output has no monitor.
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
  * "rx", a receiver board (no video input, four video outputs, microphone and line-in, headphone
@@ -31,6 +32,7 @@
 #define XMSL_FAIL_UNSUPPORTED_FORMAT 34
 #define AUDIO_PORT_COUNT 8
 #define AUDIO_VOLUME_MAX 100
+#define MONITOR_EDID_SIZE_MAX 256
 
 typedef void (*Xmsl_EventNotifyCb)(void *hSession, int eEventID, void *poEventData, void *pvUserData);
 typedef void *Xmsl_UsbDeviceNotifyCb;
@@ -173,10 +175,24 @@ int Xmsl_GetDeviceTemperature(uint32_t uiDeviceIndex, uint32_t uiThermometerId, 
 
 void Xmsl_SetMsgLogOptions(uint32_t uiLogLevel, int32_t bLogToFile) { (void)uiLogLevel; (void)bLogToFile; }
 
-/* A receiver board has a monitor plugged in each video output: it tells so once the session is
- * made, from a thread of its own as the library tells its events (XmslEvent_MonitorHotPlugDetected),
- * for each video output (not the analog audio ones); the receiver waits for one on each video
- * output before it sets them up. */
+/* The EDID of the monitor plugged in each video output is the file (128 or 256 bytes) that the
+ * setting XMSL_STANDIN_MONITOR_EDID names. Reads it into pauiEdid (MONITOR_EDID_SIZE_MAX bytes)
+ * and returns its size, 0 when there is none. */
+static uint32_t ReadMonitorEdid(uint8_t *pauiEdid)
+{
+    const char *szEdidPath = getenv("XMSL_STANDIN_MONITOR_EDID");
+    FILE *poFile = (szEdidPath != NULL && *szEdidPath != '\0') ? fopen(szEdidPath, "rb") : NULL;
+    if (poFile == NULL)
+        return 0;
+    size_t uiSize = fread(pauiEdid, 1, MONITOR_EDID_SIZE_MAX, poFile);
+    fclose(poFile);
+    return (uint32_t)(uiSize - uiSize % 128);
+}
+
+/* A receiver board has a monitor plugged in each video output, with the EDID given or none: it
+ * tells so once the session is made, from a thread of its own as the library tells its events
+ * (XmslEvent_MonitorHotPlugDetected), for each video output (not the analog audio ones); the
+ * receiver waits for one on each video output before it sets them up. */
 static void *ReportMonitorsPlugged(void *pvSession)
 {
     Session *poSession = pvSession;
@@ -280,11 +296,33 @@ int Xmsl_MuteAudio(void *hSession, int32_t bInput, uint32_t uiPortIndex, int32_t
     ((Session *)hSession)->aabMuted[bInput != 0][uiPortIndex] = bMute != 0;
     return XMSL_OK;
 }
-int Xmsl_GetMonitorInfo(void *hSession, void *poVoutId, void *poMonitorInfo) { (void)hSession; (void)poVoutId; (void)poMonitorInfo; return XMSL_OK; }
+typedef struct
+{
+    int32_t m_bIsConnected;
+    uint32_t m_uiEdidSize;
+    int32_t m_bEdidOverrideSupported;
+    uint32_t m_uiEdidOverrideSize;
+} Xmsl_MonitorInfo;
+
+/* the monitor of every video output: connected when its EDID is given and on a receiver board, no override */
+int Xmsl_GetMonitorInfo(void *hSession, void *poVoutId, Xmsl_MonitorInfo *poMonitorInfo)
+{
+    (void)hSession; (void)poVoutId;
+    uint8_t auiEdid[MONITOR_EDID_SIZE_MAX];
+    memset(poMonitorInfo, 0, sizeof(*poMonitorInfo));
+    poMonitorInfo->m_uiEdidSize = ReadMonitorEdid(auiEdid);
+    poMonitorInfo->m_bIsConnected = poMonitorInfo->m_uiEdidSize > 0 || IsReceiverBoard();
+    return XMSL_OK;
+}
 int Xmsl_GetMonitorEdid(void *hSession, void *poVoutId, int32_t bOverride, uint32_t uiEdidSize, uint8_t *pauiEdid)
 {
     (void)hSession; (void)poVoutId; (void)bOverride;
+    uint8_t auiEdid[MONITOR_EDID_SIZE_MAX];
+    uint32_t uiMonitorEdidSize = ReadMonitorEdid(auiEdid);
+    if (uiMonitorEdidSize == 0)
+        return XMSL_FAIL_BAD_PARAMETER; /* no EDID */
     memset(pauiEdid, 0, uiEdidSize);
+    memcpy(pauiEdid, auiEdid, uiEdidSize < uiMonitorEdidSize ? uiEdidSize : uiMonitorEdidSize);
     return XMSL_OK;
 }
 /* any mode is shown as asked: the nearest parameters are those of the mode itself */
