@@ -28,5 +28,14 @@ namespace Rx.Tests
         {
             Assert.NotNull(SettingsFileManager.Instance.Load<List<string>>());
         }
+
+        [Fact]
+        public void APluggedMonitorsEdidGivesItsOutputTheModelAndAudio()
+        {
+            var output = Solnerel.Rx.Program.Receiver.GetCommonInformationClone().OutputsInformation[0];
+
+            Assert.Equal("STANDIN MON", output.Video.MonitorModel);
+            Assert.NotNull(output.Audio);
+        }
     }
 }
