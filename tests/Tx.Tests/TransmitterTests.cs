@@ -34,6 +34,28 @@ namespace Tx.Tests
         public Transmitter Transmitter { get; } = new Transmitter();
 
         public bool IsInitialized { get; }
+
+        /// <summary>
+        /// The web API as Program starts it after Init, on a free loopback port, over a fresh user store.
+        /// </summary>
+        public static ServiceStackHost StartWebApi(out JsonServiceClient client)
+        {
+            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            client = new JsonServiceClient(url) { UserName = UserDatabase.DefaultAdminUserName, Password = UserDatabase.DefaultAdminPassword };
+            return new AppHost("Extio3RxSelfHosted").Init().Start(url);
+        }
+
+        /// <summary>
+        /// Waits for the transmitter to drop its receiver, which it does on a worker thread.
+        /// </summary>
+        public void WaitForDisconnection()
+        {
+            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(Transmitter.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
+        }
     }
 
     [CollectionDefinition("Transmitter")]
@@ -44,11 +66,13 @@ namespace Tx.Tests
     [Collection("Transmitter")]
     public class TransmitterTests
     {
+        private readonly TransmitterFixture fixture;
         private readonly Transmitter tx;
 
         public TransmitterTests(TransmitterFixture fixture)
         {
             Assert.True(fixture.IsInitialized);
+            this.fixture = fixture;
             tx = fixture.Transmitter;
         }
 
@@ -94,20 +118,13 @@ namespace Tx.Tests
             Assert.Equal(ResultValue.RxRefused, Connect("RX-UNKNOWN", "127.0.0.9", out _).Value);
 
             Assert.True(tx.AcceptDisconnectionFromRx("127.0.0.2", TransmitterFixture.Owner, false).IsSuccess);
-            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(tx.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
+            fixture.WaitForDisconnection();
         }
 
         [Fact]
         public void WebApi_AReceiversConnectionBeginReachesTheTransmitterAndItsCompleteReadsBackTheRole()
         {
-            // The web API as Program starts it after Init, on a free loopback port, over a fresh user store.
-            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
-            using var appHost = new AppHost("Extio3RxSelfHosted").Init().Start(url);
-            var client = new JsonServiceClient(url) { UserName = UserDatabase.DefaultAdminUserName, Password = UserDatabase.DefaultAdminPassword };
+            using var appHost = TransmitterFixture.StartWebApi(out var client);
             var monitor = new EdidInformation(new byte[] { 0, 255, 255, 255, 255, 255, 255, 0 }) { Manufacturer = "ACM" };
 
             // As the receiver's BeginTxConnection (PUT) then CompleteTxConnection (GET) send it.
@@ -125,7 +142,7 @@ namespace Tx.Tests
 
             Assert.Equal(ResultValue.NotRunning, client.Get(new ConnectionFromReceiverRequest { SerialNumber = TransmitterFixture.Guest }).Result.Value);
             Assert.True(client.Delete(new ConnectionFromReceiverRequest { Address = "127.0.0.2", SerialNumber = TransmitterFixture.Owner }).Result.IsSuccess);
-            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(tx.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
+            fixture.WaitForDisconnection();
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using ServiceStack;
 using Solnerel.ServiceInterface;
@@ -24,6 +22,7 @@ namespace Tx.Tests
     public sealed class WebApiRoutesTests : IDisposable
     {
         private const string Address = "127.0.0.2";
+        private readonly TransmitterFixture fixture;
         private readonly Transmitter tx;
         private readonly ServiceStackHost appHost;
         private readonly JsonServiceClient client;
@@ -32,13 +31,8 @@ namespace Tx.Tests
         {
             Assert.True(fixture.IsInitialized);
             tx = fixture.Transmitter;
-            UserDatabase.DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/usersauth.db");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
-            appHost = new AppHost("Extio3RxSelfHosted").Init().Start(url);
-            client = new JsonServiceClient(url) { UserName = UserDatabase.DefaultAdminUserName, Password = UserDatabase.DefaultAdminPassword };
+            this.fixture = fixture;
+            appHost = TransmitterFixture.StartWebApi(out client);
         }
 
         public void Dispose() => appHost.Dispose();
@@ -59,7 +53,7 @@ namespace Tx.Tests
         private void Disconnect()
         {
             Assert.True(tx.AcceptDisconnectionFromRx(Address, TransmitterFixture.Owner, false).IsSuccess);
-            Assert.True(SpinWait.SpinUntil(() => string.IsNullOrEmpty(tx.GetTxInformationClone().ConnectedReceiverUuid), TimeSpan.FromSeconds(5)));
+            fixture.WaitForDisconnection();
         }
 
         [Fact]
@@ -95,20 +89,11 @@ namespace Tx.Tests
         [Fact]
         public void Thumbnail_IsTheCapturesPreviewFile()
         {
-            // The capture writes the file while its input has a signal and removes it when the signal goes: with no
-            // signal on the stand-in's input, the test writes it where the capture does, again if the capture removed it.
+            // The capture of the stand-in's input (a signal from the session's start) writes its preview there.
             string path = $"/tmp/previews/{tx.GetCommonInformationClone().SerialNumber}_0.png";
-            byte[] png = { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 48 };
-            Directory.CreateDirectory("/tmp/previews");
-            Assert.True(SpinWait.SpinUntil(() =>
-            {
-                if (!File.Exists(path))
-                {
-                    File.WriteAllBytes(path, png);
-                }
-                byte[] content = client.Get(new RetrieveThumbnailRequest { PortIndex = 0 }).Thumbnail?.Content;
-                return File.Exists(path) && content?.SequenceEqual(File.ReadAllBytes(path)) == true;
-            }, TimeSpan.FromSeconds(5)));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(path)
+                && client.Get(new RetrieveThumbnailRequest { PortIndex = 0 }).Thumbnail?.Content?.SequenceEqual(File.ReadAllBytes(path)) == true,
+                TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
