@@ -13,11 +13,13 @@ here=$(cd "$(dirname "$0")" && pwd)
 root=$(dirname "$here")
 case ${1:-} in
 tx|rx)
-    # Inside one side's namespaces: its ports, its /rw and /tmp, the device's scripts (stubs/device-scripts), then its program.
+    # Inside one side's namespaces: its ports, its /rw and /tmp, the device's folders (device-folders.sh), then its program.
     ip link set lo up
     ip addr add "$2" dev eth0 && ip addr add "$3" dev eth1 && ip link set eth0 up && ip link set eth1 up
-    mount -t tmpfs none /rw && mkdir -p /rw/config /rw/firmware && mount -t tmpfs none /tmp
-    mkdir -p /usr/share/apache2 && mount --bind "$root/stubs/device-scripts" /usr/local/bin && mount -t tmpfs none /usr/share/apache2
+    # A checkout under /tmp stays in sight: it is moved aside while the side's own /tmp is mounted, then back.
+    mount -t tmpfs none /rw && mkdir -p /rw/config /rw/firmware /rw/checkout && mount --bind "$root" /rw/checkout
+    mount -t tmpfs none /tmp && mkdir -p "$root" && mount --move /rw/checkout "$root" && rmdir /rw/checkout
+    "$root/device-folders.sh"
     export PATH="$root/stubs/connman:$PATH"
     openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=$1 -days 365 -keyout /tmp/nginx.key -out /tmp/nginx.crt 2>/dev/null
     nginx -c "$here/nginx.conf"

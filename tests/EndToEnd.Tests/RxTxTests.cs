@@ -100,7 +100,8 @@ namespace EndToEnd.Tests
                 .Any(t => t.GetValue<string>() == txSerial) == true, "the scan finds the Tx");
 
             var connect = new JsonObject { ["Address"] = "198.51.100.1", ["SerialNumber"] = txSerial };
-            Assert.Equal("SUCCESS", Call(rx, "PUT", "http://127.0.0.1:8080/api/rx/connect", body: connect)?["Result"]?["Value"]?.GetValue<string>());
+            // Until the Rx has the Tx's first snapshot, it can't connect yet ("Connection is null"), as the OSD shows.
+            WaitFor(() => Call(rx, "PUT", "http://127.0.0.1:8080/api/rx/connect", body: connect)?["Result"]?["Value"]?.GetValue<string>() == "SUCCESS", "the Rx connects");
             WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.Continue), "the Tx keeps the connection alive");
             Thread.Sleep(TimeSpan.FromSeconds(5));
             Assert.Equal(nameof(KeepAliveAction.Continue), KeepAlive(rxSerial));
