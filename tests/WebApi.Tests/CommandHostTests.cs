@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -21,8 +22,8 @@ namespace WebApi.Tests
 {
     /// <summary>
     /// The command host (014) as its Program.Main builds it after the licence check. Its jobs run the device's
-    /// scripts in /usr/local/bin: the tests run with stubs/device-scripts bound there and a tmpfs on
-    /// /usr/share/apache2, in a mount namespace of their own (build-and-test.sh).
+    /// scripts in /usr/local/bin and write to the device's web folder: the tests run with the device's folders
+    /// (device-folders.sh) in a mount namespace of their own (build-and-test.sh).
     /// </summary>
     [Collection("hosts")]
     public class CommandHostTests : IDisposable
@@ -84,14 +85,19 @@ namespace WebApi.Tests
             File.WriteAllText("/rw/log/audit/audit.log", "audit line");
             var log = Body(HttpMethod.Post, "api/command/create_log_package", "{\"PackageType\":\"Log\"}").FromJson<CreateLogPackageResponse>();
             Assert.StartsWith("/files/logs/logs_", log.PackagesDetails[0].FilePath);
-            Assert.Equal(new FileInfo("/usr/share/apache2/htdocs" + log.PackagesDetails[0].FilePath).Length, log.PackagesDetails[0].Size);
+            // Made in the web folder, it is in the file list and at its web path.
+            Assert.Contains(Path.GetFileName(log.PackagesDetails[0].FilePath), Body(HttpMethod.Get, "api/command/files/logs"));
+            Assert.Equal(new FileInfo("/usr/share/nginx/htdocs" + log.PackagesDetails[0].FilePath).Length, log.PackagesDetails[0].Size);
 
-            // An audit package needs its password, which encrypts it.
+            // An audit package needs its password, which encrypts it as given.
             Assert.Contains("Empty custom password", Body(HttpMethod.Post, "api/command/create_log_package", "{\"PackageType\":\"Audit\"}"));
-            var audit = Body(HttpMethod.Post, "api/command/create_log_package", "{\"PackageType\":\"Audit\",\"PackagePassword\":\"Secret16\"}")
+            const string password = "a\\\" b\\";
+            var audit = Body(HttpMethod.Post, "api/command/create_log_package", "{\"PackageType\":\"Audit\",\"PackagePassword\":" + password.ToJson() + "}")
                 .FromJson<CreateLogPackageResponse>();
             Assert.Matches("^/files/audits/audits_.*\\.enc$", audit.PackagesDetails[0].FilePath);
-            Assert.Equal(new FileInfo("/usr/share/apache2/htdocs" + audit.PackagesDetails[0].FilePath).Length, audit.PackagesDetails[0].Size);
+            var decrypt = new ProcessStartInfo("sh", "-c \"openssl enc -d -aes-256-cbc -pbkdf2 -pass env:PASSWORD -in /usr/share/nginx/htdocs" +
+                audit.PackagesDetails[0].FilePath + " | tar -xzO\"") { RedirectStandardOutput = true, Environment = { ["PASSWORD"] = password } };
+            Assert.Equal("audit line", Process.Start(decrypt).StandardOutput.ReadToEnd());
         }
 
         [Fact]

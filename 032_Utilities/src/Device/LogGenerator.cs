@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Solnerel.Types;
 
 namespace Utilities.Device
@@ -26,7 +27,10 @@ namespace Utilities.Device
 
             var packageDetails = new PackageDetails { LogType = logFileTypeString };
 
-            string arguments = password == null ? logFileTypeString : $"{logFileTypeString} \"{password.Replace("\"", "\\\"")}\"";
+            // Quoted as a process's arguments are split, so that the script gets the password unchanged: each quote
+            // is escaped, and the backslashes before a quote or at the end are doubled.
+            string arguments = password == null ? logFileTypeString
+                : logFileTypeString + " \"" + Regex.Replace(Regex.Replace(password, "(\\\\*)\"", "$1$1\\\""), "(\\\\+)\\z", "$1$1") + "\"";
             var result = DeviceHelper.ExecuteProcess("/usr/local/bin/compress_logs.sh", arguments, ProcessStartType.Wait, out string output, false, out string error, null);
             if (result == 0)
             {
