@@ -8,7 +8,8 @@
  * written to a file is a blank PNG of the module's frame size. Of events it sends the IP
  * addresses the machine holds when IP change monitoring starts, on a receiver board a monitor
  * plugged in each video output and, on a transmitter board, a video signal (1920x1080 at 60 Hz)
- * on each video input when the session opens. The monitors' EDID is the file that the setting
+ * on each video input when the session opens; a started net client's first frame once it is
+ * linked to a compositor input. The monitors' EDID is the file that the setting
  * XMSL_STANDIN_MONITOR_EDID names; without it a transmitter board's output has no monitor.
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
@@ -56,7 +57,8 @@ typedef struct
     int32_t bHorzSyncPolarity, bVertSyncPolarity;
 } Xmsl_VideoParameters;
 
-/* the signal a transmitter board sees on its video inputs */
+/* the mode of the video signals: a transmitter board's inputs and every display (a receiver
+ * board's monitors run at it) */
 static const Xmsl_VideoMode g_oInputMode = { { 1920, 1080 }, { 60, 1 }, 0 };
 
 #pragma pack(push, 1)
@@ -417,8 +419,9 @@ int StartMonitoringIPChanges(OnIPChange pfnCallback)
 
 int StopMonitoringIPChanges(void) { g_pfnOnIPChange = NULL; return XMSL_OK; }
 
-/* Modules: each handle keeps its frame size (the input signal's for a capture and an X display
- * surface, the asked size for the modules whose parameters begin with one, none for the others). */
+/* Modules: each handle keeps its type, its session, whether it is started and its frame size (the
+ * input signal's for a capture, a display and an X display surface, the asked size for the modules
+ * whose parameters begin with one, none for the others). */
 
 typedef struct
 {
@@ -429,6 +432,9 @@ typedef struct
 typedef struct
 {
     uint64_t hModule;
+    int32_t eType;
+    Session *poSession;
+    int32_t bStarted;
     Xmsl_Size oFrameSize;
 } Module;
 
@@ -452,9 +458,12 @@ int Xmsl_CreateModule(void *hSession, Xmsl_ModuleParamHdr *poParam, uint64_t *ph
     Module *poModule = &g_aoModules[*phModule % MODULE_SLOT_COUNT];
     memset(poModule, 0, sizeof(*poModule));
     poModule->hModule = *phModule;
+    poModule->eType = poParam->eType;
+    poModule->poSession = hSession;
     switch (poParam->eType)
     {
     case 0: /* capture: the input's signal */
+    case 4: /* display: the monitor's mode */
     case 13: /* X display surface: a screen of the same mode */
         poModule->oFrameSize = g_oInputMode.oFrameSize;
         break;
@@ -471,11 +480,61 @@ int Xmsl_DestroyModule(uint64_t hModule)
         poModule->hModule = 0;
     return XMSL_OK;
 }
-int Xmsl_ConnectModule(uint64_t hSource, uint64_t hDestination, uint32_t uiPortIndex, void *poLinkParam, void *pvReserved) { (void)hSource; (void)hDestination; (void)uiPortIndex; (void)poLinkParam; (void)pvReserved; return XMSL_OK; }
+typedef struct
+{
+    Session *poSession;
+    struct { uint64_t m_hModule; uint32_t m_uiInputIndex; uint64_t m_uiTimestampUsec; } oEvent;
+} FirstFrame;
+
+/* tells, from a thread of its own as the library tells its events, the first frame that reached a
+ * compositor input (XmslEvent_FirstFrameReady) */
+static void *ReportFirstFrame(void *pvFirstFrame)
+{
+    FirstFrame *poFirstFrame = pvFirstFrame;
+    Session *poSession = poFirstFrame->poSession;
+    poSession->pfnEventNotify(poSession, 22, &poFirstFrame->oEvent, poSession->pvUserData);
+    free(poFirstFrame);
+    return NULL;
+}
+
+/* A started net client streams from the address it was made with: once it is linked to a
+ * compositor input, its first frame reaches that input. */
+int Xmsl_ConnectModule(uint64_t hSource, uint64_t hDestination, uint32_t uiPortIndex, void *poLinkParam, void *pvReserved)
+{
+    (void)poLinkParam; (void)pvReserved;
+    Module *poSource = FindModule(hSource), *poDestination = FindModule(hDestination);
+    if (poSource != NULL && poSource->eType == 1 /* net client */ && poSource->bStarted
+        && poDestination != NULL && poDestination->eType == 8 /* compositor */ && poDestination->poSession->pfnEventNotify != NULL)
+    {
+        FirstFrame *poFirstFrame = malloc(sizeof(FirstFrame));
+        poFirstFrame->poSession = poDestination->poSession;
+        poFirstFrame->oEvent.m_hModule = hDestination;
+        poFirstFrame->oEvent.m_uiInputIndex = uiPortIndex;
+        poFirstFrame->oEvent.m_uiTimestampUsec = Xmsl_GetMonotonicTimeUsec();
+        pthread_t oThread;
+        if (pthread_create(&oThread, NULL, ReportFirstFrame, poFirstFrame) == 0)
+            pthread_detach(oThread);
+        else
+            free(poFirstFrame);
+    }
+    return XMSL_OK;
+}
 int Xmsl_DisconnectModule(uint64_t hSource, uint64_t hDestination, uint32_t uiPortIndex) { (void)hSource; (void)hDestination; (void)uiPortIndex; return XMSL_OK; }
 int Xmsl_SetModuleParamEx(uint64_t hModule, void *poParamEx) { (void)hModule; (void)poParamEx; return XMSL_OK; }
-int Xmsl_StartSource(uint64_t hModule) { (void)hModule; return XMSL_OK; }
-int Xmsl_StopSource(uint64_t hModule) { (void)hModule; return XMSL_OK; }
+int Xmsl_StartSource(uint64_t hModule)
+{
+    Module *poModule = FindModule(hModule);
+    if (poModule != NULL)
+        poModule->bStarted = 1;
+    return XMSL_OK;
+}
+int Xmsl_StopSource(uint64_t hModule)
+{
+    Module *poModule = FindModule(hModule);
+    if (poModule != NULL)
+        poModule->bStarted = 0;
+    return XMSL_OK;
+}
 int Xmsl_PauseModule(uint64_t hModule, int32_t bPause) { (void)hModule; (void)bPause; return XMSL_OK; }
 int Xmsl_GetModuleStats(uint64_t hModule, void *poStats) { (void)hModule; (void)poStats; return XMSL_OK; }
 int Xmsl_GetModuleStatsEx(uint64_t hModule, void *poVideoStats, void *poAudioStats) { (void)hModule; (void)poVideoStats; (void)poAudioStats; return XMSL_OK; }
@@ -493,7 +552,17 @@ int Xmsl_GetVideoFrameInfo(uint64_t hModule, Xmsl_Size *poFrameSize, Xmsl_FrameR
     return XMSL_OK;
 }
 int Xmsl_GetAudioParameters(uint64_t hModule, void *poAudioParameters) { (void)hModule; (void)poAudioParameters; return XMSL_OK; }
-int Xmsl_GetDisplayVideoParameters(uint64_t hModule, void *poVideoParameters) { (void)hModule; (void)poVideoParameters; return XMSL_OK; }
+/* a display runs at its frame size, at the rate of the video signals */
+int Xmsl_GetDisplayVideoParameters(uint64_t hModule, Xmsl_VideoParameters *poVideoParameters)
+{
+    Module *poModule = FindModule(hModule);
+    if (poModule == NULL)
+        return XMSL_FAIL_MODULE_INVALID;
+    memset(poVideoParameters, 0, sizeof(*poVideoParameters));
+    poVideoParameters->oMode.oFrameSize = poModule->oFrameSize;
+    poVideoParameters->oMode.oFrameRate = g_oInputMode.oFrameRate;
+    return XMSL_OK;
+}
 int Xmsl_GetNetClientContentInfo(uint64_t hModule, void *poVideoContentInfo, void *poAudioContentInfo) { (void)hModule; (void)poVideoContentInfo; (void)poAudioContentInfo; return XMSL_OK; }
 int Xmsl_OverwriteInputParameter(uint64_t hModule, void *paoParam, uint32_t uiCount) { (void)hModule; (void)paoParam; (void)uiCount; return XMSL_OK; }
 int Xmsl_SetUserInitData(uint64_t hModule, void *pvUserData, uint32_t uiSize) { (void)hModule; (void)pvUserData; (void)uiSize; return XMSL_OK; }

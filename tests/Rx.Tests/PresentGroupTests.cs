@@ -25,13 +25,15 @@ namespace Rx.Tests
 
         private static AVController MediaController => ReceiverFixture.Field<AVController>(Program.Receiver, "mediaController");
 
-        /// <summary>The client data of the first output's regions (the output the stand-in reports first).</summary>
-        private static ConcurrentDictionary<int, ClientData> FirstOutputClients()
+        /// <summary>The first output's controller (the output the stand-in reports first).</summary>
+        private static DisplayOutputController FirstOutput()
         {
             var presentGroup = ReceiverFixture.Field<RxPresentGroup>(MediaController, "receiverPresentGroupPublic");
-            var controllers = ReceiverFixture.Field<Dictionary<int, DisplayOutputController>>(presentGroup, "displayOutputControllers");
-            return ReceiverFixture.Field<ConcurrentDictionary<int, ClientData>>(controllers[0], "clientDataByIndex");
+            return ReceiverFixture.Field<Dictionary<int, DisplayOutputController>>(presentGroup, "displayOutputControllers")[0];
         }
+
+        private static ConcurrentDictionary<int, ClientData> FirstOutputClients() =>
+            ReceiverFixture.Field<ConcurrentDictionary<int, ClientData>>(FirstOutput(), "clientDataByIndex");
 
         /// <summary>
         /// One transmitter whose connection completed (base port 12346, net channel base port 8809),
@@ -82,6 +84,28 @@ namespace Rx.Tests
                 Assert.Equal(8809, (int)netClient.Parameters.m_uiNetChannelPort);
                 Assert.Equal(TxUuid, MediaController.GetUuidOfNetClients()[netClient.Handle]);
                 Assert.True(MediaController.GetPresentGroupsStatistics()[new RegionKey(0, 0)].isVirtualScreenMapped);
+            }
+            finally
+            {
+                MediaController.DisconnectAndWait();
+            }
+        }
+
+        [Fact]
+        public void TheStreamsFirstFrameClearsItsConnectingMessage()
+        {
+            try
+            {
+                MediaController.Connect(OneStreamOnTheFirstOutput());
+                Assert.NotNull(WaitForTheConnectedNetClient());
+                var messages = ReceiverFixture.Field<MessageOnDisplayController>(FirstOutput(), "messagesOnDisplay");
+                var message = ReceiverFixture.Field<Dictionary<int, StreamStateMessage>>(messages, "stateMessageByQuadrantIndex")[0];
+
+                var end = DateTime.UtcNow.AddSeconds(10);
+                while (message.PeekVisibility() && DateTime.UtcNow < end)
+                    Thread.Sleep(50);
+
+                Assert.False(message.PeekVisibility());
             }
             finally
             {

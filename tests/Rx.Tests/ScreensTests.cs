@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using Solnerel.Types;
 using Utilities.Device;
 using Xunit;
 
@@ -36,6 +38,15 @@ namespace Rx.Tests
 
             Assert.Equal("STANDIN MON", output.Video.MonitorModel);
             Assert.NotNull(output.Audio);
+        }
+
+        [Fact]
+        public void EachMonitorsOutputGivesTheModeItsDisplayRunsAt()
+        {
+            var modes = Solnerel.Rx.Program.Receiver.GetCommonInformationClone().OutputsInformation
+                .Where(o => o.AVSupport.HasFlag(AVCombination.Video)).Select(o => o.Video.VideoParameters.Mode);
+
+            Assert.All(modes, m => Assert.Equal((1920, 1080, 60.0), (m.FrameSize.Width, m.FrameSize.Height, m.FrameRate.AsDouble())));
         }
     }
 }
