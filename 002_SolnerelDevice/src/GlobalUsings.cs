@@ -1,2 +1,2 @@
-// The device layer's log helper is AppAndDevice's LoggerExt (025); the files name it unqualified.
+// The device layer's log helper is AppAndDevice's LoggerExt; the files name it unqualified.
 global using LoggerExt = AppAndDevice.LoggerExt;

@@ -41,7 +41,7 @@ namespace Solnerel.Types
       }
 
       /// <summary>
-      /// Parameterized constructor of an interface without an IPv6 address (012's form, called by 002)
+      /// Parameterized constructor of an interface without an IPv6 address (the device's NetworkController calls it)
       /// </summary>
       public EthernetInterfaceInformation(string physicalAddress, string type, OperationalStatus status, string ipv4Address, bool inUse, EthernetPort ethernetPort)
          : this(physicalAddress, type, status, ipv4Address, null, inUse, ethernetPort)

@@ -13,7 +13,7 @@ namespace Utilities.Device
 		FirstThenSecond = 2,
 		SecondThenFirst = 3,
 
-		// The names 002's NetworkHelper and NetworkController use for the same values
+		// The names the device's NetworkHelper and NetworkController use for the same values
 		Interface1 = First,
 		Interface2 = Second,
 		Auto = FirstThenSecond,

@@ -21,7 +21,7 @@ namespace Utilities.Device
         /// </summary>
         BONDINGCHANGE = 2,
 
-        // The names 002's NetworkController reads: an address came up or went down.
+        // The names the device's NetworkController reads: an address came up or went down.
         Up = ADD,
         Down = DELETE
     }

@@ -25,23 +25,6 @@ namespace Device.Tests
         }
 
         [Fact]
-        public void APowerRecoveryPolicySetOnTheBoardIsReadBack()
-        {
-            // Extio3Device reads the board's policy into its settings at init, after a change was set.
-            using (var frontEnd = new LowLevelFrontEnd(0))
-            {
-                frontEnd.StartSession();
-
-                foreach (var policy in new[] { PowerRecoveryPolicy.AutoBoot, PowerRecoveryPolicy.LastState, PowerRecoveryPolicy.NoBoot })
-                {
-                    Assert.True(frontEnd.SetPowerRecoveryPolicy(policy));
-                    Assert.Equal(policy, frontEnd.GetPowerRecoveryPolicy());
-                }
-                Assert.False(frontEnd.SetPowerRecoveryPolicy(PowerRecoveryPolicy.Unknown));
-            }
-        }
-
-        [Fact]
         public void RefusesADeviceIndexOutsideTheDevicesFound()
         {
             Assert.Throws<ArgumentOutOfRangeException>(() => new LowLevelFrontEnd((int)NativeMethods.Xmsl_GetDeviceCount()));

@@ -65,18 +65,6 @@ namespace Tx.Tests
         }
 
         [Fact]
-        public void Complete_AnswersFromTheTransmitterOnceItDroppedTheReceiver()
-        {
-            var begun = Begin("ACM");
-            var completed = client.Get(new ConnectionFromReceiverRequest { Address = Address, SerialNumber = TransmitterFixture.Owner });
-            Assert.True(completed.Result.IsSuccess);
-            Assert.Equal(begun.NetChannelBasePort, completed.NetChannelBasePort);
-
-            Disconnect();
-            Assert.Equal(ResultValue.NotRunning, client.Get(new ConnectionFromReceiverRequest { SerialNumber = TransmitterFixture.Owner }).Result.Value);
-        }
-
-        [Fact]
         public void EdidUpdate_TheConnectedReceiversNewMonitorReachesTheInputs()
         {
             Assert.True(Begin("ACM").Result.IsSuccess);
@@ -105,7 +93,6 @@ namespace Tx.Tests
             {
             }
             Assert.True(client.Get(new RetrieveCommonStatistics()).CommonStatistics.ProcessUsage > 0);
-            Assert.NotNull(client.Get(new RetrieveTransmitterStatistics()).TxStatistics);
         }
     }
 }

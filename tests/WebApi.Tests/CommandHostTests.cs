@@ -20,7 +20,7 @@ using Xunit;
 namespace WebApi.Tests
 {
     /// <summary>
-    /// The command host (014) as its Program.Main builds it after the licence check. Its jobs run the device's
+    /// The command host as its Program.Main builds it after the licence check. Its jobs run the device's
     /// scripts in /usr/local/bin: the tests run with stubs/device-scripts bound there and a tmpfs on
     /// /usr/share/apache2, in a mount namespace of their own (build-and-test.sh).
     /// </summary>
@@ -36,7 +36,7 @@ namespace WebApi.Tests
             public void Configure(IApplicationBuilder app) => app.UseServiceStack(new QUALETRO.Device.Command.WebServiceHost.AppHost());
         }
 
-        // The programs' devices (009 Transmitter, 006 Receiver) derive from Extio3Device and call these from Init and SetSettings.
+        // The programs' devices (the Transmitter, the Receiver) derive from Extio3Device and call these from Init and SetSettings.
         private class Device : Extio3Device
         {
             public Device() : base(DeviceType.Tx) { }

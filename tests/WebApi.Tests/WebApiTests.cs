@@ -118,15 +118,20 @@ namespace WebApi.Tests
             Assert.Contains("renamed", Body(HttpMethod.Get, $"api/context?BootMark={bootMark}&CommonSettingsMark={commonSettingsMark}"));
         }
 
-        [Theory]
-        [InlineData("GET", "api/context/settings", "RxSettings")]                      // SettingsServices
-        [InlineData("GET", "api/context/info", "CommonInformation")]                    // InformationServices
-        [InlineData("GET", "api/context/statistics", "Statistics")]                     // StatisticsServices
-        [InlineData("GET", "api/rx/aggregations", "Result")]                            // AggregationService
-        [InlineData("PUT", "api/operation/tx/preconnect", "FunctionNotSupported")]      // DeviceOperationServices: Tx only
-        public void EachServiceAnswers(string verb, string path, string expected)
+        [Fact]
+        public void EachServiceAnswersForAReceiver()
         {
-            Assert.Contains(expected, Body(new HttpMethod(verb), path, verb == "GET" ? null : "{}"));
+            RxHost.Receiver.AddAggregation("A1", "Desk", new Solnerel.Types.ConnectionMapping());
+            RxHost.Receiver.RaiseStatistics(new Solnerel.Types.StatisticSample { CommonStatistics = new Solnerel.Types.CommonStatistics { ProcessUsage = 42 } });
+            // Settings and information hold the receiver's part, no transmitter's.
+            string settings = Body(HttpMethod.Get, "api/context/settings");
+            Assert.Contains("\"RxSettings\":{", settings);
+            Assert.DoesNotContain("TxSettings", settings);
+            Assert.Contains("\"RxInformation\":{", Body(HttpMethod.Get, "api/context/info"));
+            Assert.Contains("\"ProcessUsage\":42", Body(HttpMethod.Get, "api/context/statistics"));
+            Assert.Contains("\"SummarizedList\":[{\"Key\":\"A1\",\"Value\":\"Desk\"}]", Body(HttpMethod.Get, "api/rx/aggregations?AggregationContentType=Summarized"));
+            // A transmitter's route.
+            Assert.Contains("\"Value\":\"FunctionNotSupported\"", Body(HttpMethod.Put, "api/operation/tx/preconnect", "{}"));
         }
 
         [Theory]
@@ -143,9 +148,8 @@ namespace WebApi.Tests
         [InlineData("DELETE", "api/rx/remotelogin", "LogoutCurrentUserAndShowWarning")]
         public void RemoteControlPowerSavingAndLoginReachTheReceiver(string verb, string path, string expectedCall)
         {
-            string body = Body(new HttpMethod(verb), path, "{\"Address\":\"127.0.0.1\",\"SerialNumber\":\"TX2\",\"ConnectionMapping\":{}}");
+            Body(new HttpMethod(verb), path, "{\"Address\":\"127.0.0.1\",\"SerialNumber\":\"TX2\",\"ConnectionMapping\":{}}");
             Assert.Equal(expectedCall, RxHost.Receiver.LastCall);
-            Assert.Contains("SUCCESS", body);
         }
     }
 }

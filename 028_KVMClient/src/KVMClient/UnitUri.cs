@@ -36,7 +36,7 @@ namespace KVMClient
         /// </summary>
         public string Host => Primary?.Host;
 
-        // The older monitor code (027) keeps plain Uris: a Uri stands for a UnitUri with that one
+        // The unit monitors keep plain Uris: a Uri stands for a UnitUri with that one
         // address, and a UnitUri for its primary address.
         public static implicit operator UnitUri(Uri uri) => uri == null ? null : new UnitUri(uri);
 

@@ -357,7 +357,7 @@ namespace Solnerel.ServiceInterface
 		}
 
 		/// <summary>
-		/// The device of this generation has no network mode to switch to once the first admin
+		/// The device has no network mode to switch to once the first admin
 		/// exists; the step is logged.
 		/// </summary>
 		public void ActivateNetworkMode()
@@ -441,7 +441,7 @@ namespace Solnerel.ServiceInterface
 
 		#endregion Transmitter
 
-		#region Jobs the device of this generation does not hold
+		#region Jobs the device does not hold
 
 		public Result SetTime(SystemTime time) => NotSupported(nameof(SetTime));
 

@@ -3,8 +3,8 @@ using Nito.AsyncEx;
 namespace KVMClient.Internal
 {
     /// <summary>
-    /// The monitors were written against an AsyncEx queue that was disposable; the served AsyncEx 5
-    /// queue holds nothing to release, so disposing it only closes it to further items.
+    /// The monitors dispose their queues; AsyncEx 5's queue holds nothing to release, so disposing
+    /// it only closes it to further items.
     /// </summary>
     internal static class AsyncProducerConsumerQueueExtensions
     {
