@@ -21,7 +21,7 @@ using Xunit;
 namespace WebApi.Tests
 {
     /// <summary>
-    /// The command host (014) as its Program.Main builds it after the licence check. Its jobs run the device's
+    /// The command host as its Program.Main builds it after the licence check. Its jobs run the device's
     /// scripts in /usr/local/bin and write to the device's web folder: the tests run with the device's folders
     /// (device-folders.sh) in a mount namespace of their own (build-and-test.sh).
     /// </summary>
@@ -37,7 +37,7 @@ namespace WebApi.Tests
             public void Configure(IApplicationBuilder app) => app.UseServiceStack(new QUALETRO.Device.Command.WebServiceHost.AppHost());
         }
 
-        // The programs' devices (009 Transmitter, 006 Receiver) derive from Extio3Device and call these from Init and SetSettings.
+        // The programs' devices (the Transmitter, the Receiver) derive from Extio3Device and call these from Init and SetSettings.
         private class Device : Extio3Device
         {
             public Device() : base(DeviceType.Tx) { }
