@@ -1,8 +1,0 @@
-using System;
-
-namespace DBus
-{
-    public interface ITimeDateController : ITimeDateControllerClient, ITimeDateControllerEvents, IDisposable
-    {
-    }
-}
