@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using Solnerel.Types;
 using Xunit;
 
 namespace Tx.Tests
@@ -36,6 +40,37 @@ namespace Tx.Tests
             Assert.True(fixture.Transmitter.GetCommonInformationClone().InputsInformation[0].Video.IsVideoSignalPresent);
             Assert.Equal(86, (header[16] << 24) | (header[17] << 16) | (header[18] << 8) | header[19]);
             Assert.Equal(48, (header[20] << 24) | (header[21] << 16) | (header[22] << 8) | header[23]);
+        }
+
+        [Fact]
+        public void WhileAReceiverIsConnectedWithoutPreviewsThePreviewIsTheDevicesDefaultImage()
+        {
+            var tx = fixture.Transmitter;
+            var settings = tx.GetTxSettingsClone();
+            bool showPreviews = settings.ShowPreviewsWhenUserConnected;
+            settings.ShowPreviewsWhenUserConnected = false;
+            Assert.True(tx.SetSettings(null, settings).Item1.IsSuccess);
+            var path = $"/tmp/previews/{tx.GetCommonInformationClone().SerialNumber}_0.png";
+            var defaultImage = File.ReadAllBytes("/usr/local/QUALETRO/MonitorPreview.png");
+            try
+            {
+                Assert.True(tx.AcceptConnectionFromRx("127.0.0.2", TransmitterFixture.Owner, "user", TransmitterFixture.Owner, 6720,
+                    new Dictionary<int, VideoOutputInformation>(), 100, new List<USBDeviceInfo>(), false, OperationalMode.Unknown,
+                    out _, out _, out _).IsSuccess);
+                // The capture copies the image over its preview, which can't be read while it is being written.
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    try { return File.ReadAllBytes(path).SequenceEqual(defaultImage); }
+                    catch (IOException) { return false; }
+                }, TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                tx.AcceptDisconnectionFromRx("127.0.0.2", TransmitterFixture.Owner, false);
+                fixture.WaitForDisconnection();
+                settings.ShowPreviewsWhenUserConnected = showPreviews;
+                tx.SetSettings(null, settings);
+            }
         }
     }
 }
