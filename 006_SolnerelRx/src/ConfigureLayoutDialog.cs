@@ -17,6 +17,7 @@ namespace Solnerel.Rx
 		private readonly DragDropLayout dragDropLayout   = null;
 		private readonly int outputsCount                = 0;
 		private MonitorsLayout currentActiveLayout       = default(MonitorsLayout);
+		private readonly System.EventHandler monitorsListChanged = null;
 
 		public ConfigureLayoutDialog(Window windowParent, string title, int outputsCount, MonitorsLayout layout)
 			 : base(windowParent, title, string.Empty, string.Empty, MessageType.Other, ButtonsType.OkCancel)
@@ -38,7 +39,7 @@ namespace Solnerel.Rx
 			this.dragDropLayout = new DragDropLayout(ConfigureDialog_Frame_SourceEventbox, ConfigureDialog_Alignment, this.outputsCount);
 			// Rebuilds the whole combo list while keeping the selected index, with the Changed
 			// handler detached so the refill does not rebuild the drop table.
-			DragDropLayout.MonitorsListChanged += (o, e) =>
+			this.monitorsListChanged = (o, e) =>
 			{
 				var indexes = new List<int>();
 
@@ -64,6 +65,7 @@ namespace Solnerel.Rx
 				ConfigureLayoutDialog_Combobox_Layouts.Active = active;
 				ConfigureLayoutDialog_Combobox_Layouts.Changed += OnComboboxChanged;
 			};
+			DragDropLayout.MonitorsListChanged += this.monitorsListChanged;
 
 			ConfigureLayoutDialog_Combobox_Layouts.Changed += OnComboboxChanged;
 
@@ -111,6 +113,16 @@ namespace Solnerel.Rx
 			}
 
 			base.OnButtonClicked(sender, e);
+		}
+
+		/// <summary>
+		/// The monitors list event is static, so the dialog's handler leaves it with the dialog.
+		/// </summary>
+		protected override void CleanUp()
+		{
+			DragDropLayout.MonitorsListChanged -= this.monitorsListChanged;
+
+			base.CleanUp();
 		}
 
 		private void OnComboboxChanged(object sender, System.EventArgs e)

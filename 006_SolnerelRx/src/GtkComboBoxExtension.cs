@@ -78,8 +78,13 @@ namespace Solnerel.Rx
                 arrow.ShadowType = ShadowType.None;
             }
 
+            // The Modify calls take the states up to Insensitive only.
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
+                if (state > StateType.Insensitive)
+                {
+                    continue;
+                }
                 if (comboBoxBackgroundColors != null && comboBoxBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     toggleButton?.ModifyBg(state, bgColor);

@@ -47,8 +47,13 @@ namespace Solnerel.Rx
             // Base-coloured text area.
             textView.BorderWidth = 1;
 
+            // The Modify calls take the states up to Insensitive only.
             foreach (StateType state in Enum.GetValues(typeof(StateType)))
             {
+                if (state > StateType.Insensitive)
+                {
+                    continue;
+                }
                 if (textViewBackgroundColors != null && textViewBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     textView.ModifyBase(state, bgColor);
@@ -79,6 +84,15 @@ namespace Solnerel.Rx
                 {
                     textView.ModifyText(state);
                 }
+            }
+
+            // GTK 3 paints the text area in the Bg colour too: the text area takes the Base colour
+            // here, above the Bg colour, which stays the frame.
+            if (textViewBackgroundColors != null && textViewBackgroundColors.TryGetValue(StateType.Normal, out Gdk.Color textAreaColor))
+            {
+                var textArea = new CssProvider();
+                textArea.LoadFromData($"text {{ background-color: rgb({textAreaColor.Red >> 8}, {textAreaColor.Green >> 8}, {textAreaColor.Blue >> 8}); }}");
+                textView.StyleContext.AddProvider(textArea, 800); // GTK_STYLE_PROVIDER_PRIORITY_USER, above the Bg colour
             }
         }
     }

@@ -3,9 +3,8 @@ using Gtk;
 
 namespace Solnerel.Rx
 {
-	// Widget tree of the OSD window: the designer-generated Build() for the fields declared in
-	// OSD_UI.cs is not in the tree; this is its plainest working form (every declared widget,
-	// named as its field, in the containers its name tells, with the handlers the OSD code holds).
+	// Widget tree of the OSD window: every widget declared in OSD_UI.cs, named as its field, in the
+	// containers its name tells, with the handlers the OSD code holds.
 	public partial class OSD
 	{
 		protected virtual void Build()
@@ -237,7 +236,7 @@ namespace Solnerel.Rx
 			this.OSD_VPaned_MiddleWindow.Pack1(this.OSD_VBox_TxList, true, true);
 			this.OSD_GtkScrolledWindow_TxInfo = new global::Gtk.ScrolledWindow();
 			this.OSD_GtkScrolledWindow_TxInfo.Name = "OSD_GtkScrolledWindow_TxInfo";
-			this.OSD_Table_SelectedTx = new global::Gtk.Table(((uint)(3)), ((uint)(2)), false);
+			this.OSD_Table_SelectedTx = new global::Gtk.Table(((uint)(4)), ((uint)(2)), false);
 			this.OSD_Table_SelectedTx.Name = "OSD_Table_SelectedTx";
 			this.OSD_Alignment_P2PInfoState = new global::Gtk.Alignment(0.5F, 0.5F, 1F, 1F);
 			this.OSD_Alignment_P2PInfoState.Name = "OSD_Alignment_P2PInfoState";
@@ -460,7 +459,8 @@ namespace Solnerel.Rx
 			this.OSD_Label_AggregationDetails_MU.Name = "OSD_Label_AggregationDetails_MU";
 			this.OSD_Expander_AggregationDetails.LabelWidget = this.OSD_Label_AggregationDetails_MU;
 			this.OSD_HBox_AggregationDetails.PackStart(this.OSD_Expander_AggregationDetails, false, false, 2);
-			this.OSD_Table_SelectedTx.Attach(this.OSD_HBox_AggregationDetails, 1, 2, 1, 2);
+			// Last and across the table: opening the details scrolls the OSD to its end.
+			this.OSD_Table_SelectedTx.Attach(this.OSD_HBox_AggregationDetails, 0, 2, 3, 4);
 			this.OSD_Table_AggregationInfoAudio = new global::Gtk.Table(((uint)(5)), ((uint)(2)), false);
 			this.OSD_Table_AggregationInfoAudio.Name = "OSD_Table_AggregationInfoAudio";
 			this.OSD_Label_ConfigurationAudioTitle_MU = new global::Gtk.Label();
@@ -919,7 +919,7 @@ namespace Solnerel.Rx
 			this.OSD_Label_UsbHotkeyMonitor4 = new global::Gtk.Label();
 			this.OSD_Label_UsbHotkeyMonitor4.Name = "OSD_Label_UsbHotkeyMonitor4";
 			this.OSD_Table_UsbHotkeysComplete.Attach(this.OSD_Label_UsbHotkeyMonitor4, 1, 2, 1, 2);
-			this.OSD_Table_UsbHotkeys.Attach(this.OSD_Table_UsbHotkeysComplete, 0, 1, 2, 3);
+			this.OSD_Table_UsbHotkeys.Attach(this.OSD_Table_UsbHotkeysComplete, 0, 2, 2, 3);
 			this.OSD_VBox_UsbHotkeys.PackStart(this.OSD_Table_UsbHotkeys, false, false, 2);
 			this.OSD_HBox_Hotkeys.PackStart(this.OSD_VBox_UsbHotkeys, false, false, 2);
 			this.OSD_Notebook_Settings.AppendPage(this.OSD_HBox_Hotkeys, null);
@@ -1266,6 +1266,10 @@ namespace Solnerel.Rx
 			this.OSD_HBox_StreamsControlButtons.Hide();
 			this.OSD_Button_Logs.Hide();
 			this.OSD_VSeparator_LogsVsClose.Hide();
+			// Shown by the point-to-point code while the connected transmitter's settings differ from the mirror settings.
+			this.OSD_Image_TopRightIcon.Hide();
+			this.OSD_Button_UpdateAllMirrorSettings.Hide();
+			this.OSD_VSeparator_KeyboardLanguage.Hide();
 			this.DefaultWidth = 1024;
 			this.DefaultHeight = 720;
 		}

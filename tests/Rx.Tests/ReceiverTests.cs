@@ -179,6 +179,34 @@ namespace Rx.Tests
         }
 
         [Fact]
+        public void RotatingAMonitorAfterTheLayoutDialogClosedTurnsIt()
+        {
+            GLib.Timeout.Add(200, () =>
+            {
+                Gtk.Window.ListToplevels().OfType<ConfigureLayoutDialog>().Last(d => d.Visible).CancelButton.Click();
+                return false;
+            });
+            typeof(OSD).GetMethod("StartPhysicalLayoutDialog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OSD, null);
+            ReceiverFixture.Field<Gtk.IconView>(OSD, "OSD_IconView_PhysicalLayoutPreview").SelectPath(new Gtk.TreePath("0"));
+            var localSettings = Program.Receiver.OSDViewModel.LocalSettingsViewModel;
+            var before = localSettings.Monitor1Orientation;
+
+            ReceiverFixture.Field<Gtk.Button>(OSD, "OSD_Button_ClockwiseRotation").Click();
+
+            Assert.Equal(((int)before + 90) % 360, (int)localSettings.Monitor1Orientation);
+        }
+
+        [Fact]
+        public void PointToPointOsdShowsItSavesTheOsdHotkey()
+        {
+            // The OSD's controls as InitControls sets them up on a unit in point-to-point mode.
+            typeof(OSD).GetMethod("InitControlsForPointToPointMode", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OSD, null);
+            ReceiverFixture.PumpUi(300);
+
+            Assert.Equal(StringHelper.LoadString("KeyboardShortcuts_Saving"), ReceiverFixture.Field<Gtk.Label>(OSD, "OSD_Label_SetSettingsState").Text);
+        }
+
+        [Fact]
         public void IncompleteRxSettingsAreRefused()
         {
             var rxSettings = Program.Receiver.GetRxSettings();

@@ -26,7 +26,7 @@ namespace Rx.Tests
         [Fact]
         public void FirstStartSettingsHoldTheKnownUnitsTheTransmitterMonitorReads()
         {
-            Assert.NotNull(SettingsFileManager.Instance.Load<List<string>>());
+            Assert.Empty(SettingsFileManager.Instance.Load<List<string>>());
         }
 
         [Fact]
@@ -35,7 +35,7 @@ namespace Rx.Tests
             var output = Solnerel.Rx.Program.Receiver.GetCommonInformationClone().OutputsInformation[0];
 
             Assert.Equal("STANDIN MON", output.Video.MonitorModel);
-            Assert.NotNull(output.Audio);
+            Assert.Equal(Solnerel.Types.AudioSignalType.Embedded, output.Audio.AudioSignalType);
         }
     }
 }
