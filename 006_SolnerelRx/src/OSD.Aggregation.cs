@@ -385,7 +385,7 @@ namespace Solnerel.Rx
 			// Unknown is never offered. The index map below is built from the filtered list, so
 			// row N corresponds to the Nth remaining policy, not to the enum's underlying value.
 			var powerRecoveryPolicies = new List<PowerRecoveryPolicy>(Enum.GetValues(typeof(PowerRecoveryPolicy)) as PowerRecoveryPolicy[]);
-			powerRecoveryPolicies.Remove(PowerRecoveryPolicy.Unknown);
+			powerRecoveryPolicies.RemoveAll(policy => policy == PowerRecoveryPolicy.Unknown);
 
 			int index = 0;
 
