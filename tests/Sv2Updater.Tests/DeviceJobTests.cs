@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Windows.Forms;
 using Matrox;
 using Xunit;
@@ -32,6 +36,20 @@ namespace Sv2Updater.Tests
                 Assert.Equal(changedAfterStart, messages.Contains("A1: " + MatroxCommon.GetResourceString("MD5SumDoesNotMatch")));
                 Assert.Equal(!changedAfterStart, package.Events.Contains("updated firmware to 4.6-12"));
                 Assert.DoesNotContain(Environment.MachineName, File.ReadAllText(deviceFile));
+            }
+        }
+
+        [Fact]
+        public void UpdateReportsEachPercentOnce()
+        {
+            using (var package = new StandInPackage())
+            {
+                package.AddFile("tx.bin", true, 300 * 1536);
+                var percents = new List<int>();
+                var contents = new MatroxSv2FirmwareComponents().ReadContentsFile(package.Folder);
+                new UsbUpdaterClient(package.DevicePath, package.Folder, contents, (percent, message) => percents.Add(percent),
+                    MatroxCommon.GetLocalizedResourcesOld(), false, true).StartUpdateProcess();
+                Assert.Equal(Enumerable.Range(1, 100), percents.Where(p => p >= 0));
             }
         }
 
@@ -73,25 +91,53 @@ namespace Sv2Updater.Tests
             }
         }
 
-        [Fact]
-        public void AdvancedButtonFollowsItsResourceAndTheRemoteRowShowsTheRemoteUnit()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AdvancedButtonFollowsItsResourceAndTheRemoteRowShowsTheRemoteUnit(bool allow)
         {
-            using (var package = new StandInPackage())
-            using (var form = new Form())
+            FieldInfo manager = typeof(MatroxCommon).Assembly.GetType("Matrox.Properties.Resources").GetField("resourceMan", BindingFlags.Static | BindingFlags.NonPublic);
+            object resources = manager.GetValue(null);
+            manager.SetValue(null, new AdvancedFormResource(allow));
+            try
             {
-                var row = new DeviceProgressIndicatorControl("R1");
-                form.Controls.Add(row);
-                Assert.NotEqual(IntPtr.Zero, row.Handle);
-                var contents = new MatroxSv2FirmwareComponents().ReadContentsFile(package.Folder);
-                row.Device = new UsbUpdaterClient(package.DevicePath, package.Folder, contents, null, MatroxCommon.GetLocalizedResourcesOld(), false, false);
-                row.DeviceType = "RX";
-                Application.DoEvents();
-                Assert.Equal(bool.Parse(MatroxCommon.GetResourceString("AllowAdvancedForm")), ((Button)UpdaterTests.Field(row, "buttonEdit")).Enabled);
-                using (var advanced = new FormAdvanced(row))
+                using (var package = new StandInPackage())
+                using (var form = new Form())
                 {
-                    Assert.Equal("PCB-R1", ((Label)UpdaterTests.Field(advanced, "labelPcbValue")).Text);
-                    Assert.Equal("SUB-R1", ((Label)UpdaterTests.Field(advanced, "labelSubSysIdValue")).Text);
+                    var row = new DeviceProgressIndicatorControl("R1");
+                    form.Controls.Add(row);
+                    Assert.NotEqual(IntPtr.Zero, row.Handle);
+                    var contents = new MatroxSv2FirmwareComponents().ReadContentsFile(package.Folder);
+                    row.Device = new UsbUpdaterClient(package.DevicePath, package.Folder, contents, null, MatroxCommon.GetLocalizedResourcesOld(), false, false);
+                    row.DeviceType = "RX";
+                    Application.DoEvents();
+                    Assert.Equal(allow, ((Button)UpdaterTests.Field(row, "buttonEdit")).Enabled);
+                    using (var advanced = new FormAdvanced(row))
+                    {
+                        Assert.Equal("PCB-R1", ((Label)UpdaterTests.Field(advanced, "labelPcbValue")).Text);
+                        Assert.Equal("SUB-R1", ((Label)UpdaterTests.Field(advanced, "labelSubSysIdValue")).Text);
+                    }
                 }
+            }
+            finally
+            {
+                manager.SetValue(null, resources);
+            }
+        }
+
+        /// <summary>The program's resources with AllowAdvancedForm set.</summary>
+        private class AdvancedFormResource : ResourceManager
+        {
+            private readonly bool allow;
+
+            public AdvancedFormResource(bool allow) : base("Matrox.Properties.Resources", typeof(MatroxCommon).Assembly)
+            {
+                this.allow = allow;
+            }
+
+            public override string GetString(string name, CultureInfo culture)
+            {
+                return name == "AllowAdvancedForm" ? allow.ToString() : base.GetString(name, culture);
             }
         }
     }

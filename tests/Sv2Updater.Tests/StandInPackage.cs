@@ -43,9 +43,10 @@ namespace Sv2Updater.Tests
             StandIn = StandIn == null ? folder : StandIn + Path.PathSeparator + folder;
         }
 
-        public void AddFile(string name, bool signed)
+        public void AddFile(string name, bool signed, int size = 16)
         {
-            byte[] data = Guid.NewGuid().ToByteArray();
+            byte[] data = new byte[size];
+            Guid.NewGuid().ToByteArray().CopyTo(data, 0);
             File.WriteAllBytes(Path.Combine(Folder, name), data);
             using (MD5 md5 = MD5.Create())
             {

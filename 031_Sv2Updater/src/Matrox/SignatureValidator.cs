@@ -1,12 +1,11 @@
+// Stand-in for the maker's package signature check: the maker's signing key is not in the code, and none is made.
+// A package file passes when its MD5 sum is the one in "<file>.md5" beside it (its first word, as md5sum writes it).
 using System;
 using System.IO;
 using System.Security.Cryptography;
 
 namespace Matrox
 {
-  /// <summary>
-  /// A package file is signed by the file beside it with ".md5" added, holding the file's MD5 sum.
-  /// </summary>
   public class SignatureValidator
   {
     public bool VerifySignature(string fileName)

@@ -25,8 +25,8 @@ namespace Sv2Updater {
       private ProgressTracker progressTracker;
       private volatile int detectionThreadCount = 0;
       /// <summary>
-      /// Guards detectionThreadCount, which each DeviceLocated thread increments on entry and
-      /// decrements when done.
+      /// Guards detectionThreadCount, which counts every DeviceLocated thread before the first starts;
+      /// each decrements it when done.
       /// </summary>
       private ReaderWriterLockSlim detectionThreadCountLocker = new ReaderWriterLockSlim();
       private volatile bool updateInProgress = false;
@@ -283,6 +283,9 @@ namespace Sv2Updater {
          }
          Invoke(new MethodInvoker(() => SetControlVisible(labelUsbSearch, false)));
          if (DeviceDiscovery.numberOfDevicesFound > 0) {
+            detectionThreadCountLocker.EnterWriteLock();
+            detectionThreadCount += DeviceDiscovery.numberOfDevicesFound;
+            detectionThreadCountLocker.ExitWriteLock();
             for (int i = 0; i < DeviceDiscovery.numberOfDevicesFound; i++) {
                int indexCopy = i;
                // indexCopy gives each lambda its own index; capturing i would let a thread read a
@@ -293,8 +296,6 @@ namespace Sv2Updater {
             }
          }
 
-         // Gives the staggered DeviceLocated threads time to register in detectionThreadCount
-         // before it is polled.
          Thread.Sleep(2000);
          WaitForDetectionToComplete();
 
@@ -381,12 +382,6 @@ namespace Sv2Updater {
       }
 
       private void DeviceLocated(string devicePath) {
-         detectionThreadCountLocker.EnterWriteLock();
-         // The count rises only once this thread runs, not when it is created, so a thread that
-         // has not started yet is invisible to WaitForDetectionToComplete.
-         detectionThreadCount++;
-         detectionThreadCountLocker.ExitWriteLock();
-
          UsbUpdaterClient usbUpdater = new UsbUpdaterClient(devicePath, sourceFolder, fileContentsList, new UpdateDelegate(ProgressReport), Resources, updateAllSelectedComponents, !copyLogsThenExit);
          progressTracker.SetDevice(usbUpdater.SerialNumber, usbUpdater);
          progressTracker.SetVersion(usbUpdater.SerialNumber, usbUpdater.Version);
