@@ -92,7 +92,9 @@ namespace EndToEnd.Tests
             Call(rx, "PUT", "http://127.0.0.1:8080/api/rx/autologin", body: new JsonObject { ["UserName"] = "admin1", ["Password"] = "Secret-123" });
             Call(rx, "POST", "http://127.0.0.1:8080/api/rx/remotelogin");
 
-            // The address to scan, as a management tool sets it: the scan finds the Tx (its web server and UPnP answer).
+            // The address to scan, as a management tool sets it once the Tx is on the network (its UPnP service listens
+            // on 11900, hex 2E7C): the scan finds the Tx (its web server and UPnP answer).
+            WaitFor(() => File.ReadAllText($"/proc/{tx}/net/udp").Contains(":2E7C "), "the Tx's UPnP service listens");
             var rxSettings = Call(rx, "GET", "http://127.0.0.1:8080/api/context/settings/rx");
             rxSettings["RxSettings"]["IPV4AddressesToScan"] = new JsonArray("198.51.100.1");
             Call(rx, "PUT", "http://127.0.0.1:8080/api/context/settings/rx", body: rxSettings);
