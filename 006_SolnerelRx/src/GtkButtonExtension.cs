@@ -59,13 +59,8 @@ namespace Solnerel.Rx
             noThemeImage.LoadFromData("* { background-image: none; }");
             button.StyleContext.AddProvider(noThemeImage, 600); // GTK_STYLE_PROVIDER_PRIORITY_APPLICATION
 
-            // ModifyBg and ModifyFg take the states up to Insensitive only.
-            foreach (StateType state in Enum.GetValues(typeof(StateType)))
+            foreach (StateType state in GtkHelper.ModifiableStates)
             {
-                if (state > StateType.Insensitive)
-                {
-                    continue;
-                }
                 if (buttonBackgroundColors != null && buttonBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     button.ModifyBg(state, bgColor);

@@ -59,13 +59,9 @@ namespace Solnerel.Rx
             var label = GtkHelper.FindFirstChild<Label>(checkButton);
 
             // States missing from a map are reset, not left as they were, so a second call undoes
-            // overrides set elsewhere. The Modify calls take the states up to Insensitive only.
-            foreach (StateType state in Enum.GetValues(typeof(StateType)))
+            // overrides set elsewhere.
+            foreach (StateType state in GtkHelper.ModifiableStates)
             {
-                if (state > StateType.Insensitive)
-                {
-                    continue;
-                }
                 if (checkButtonBackgroundColors != null && checkButtonBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     checkButton.ModifyBase(state, bgColor);

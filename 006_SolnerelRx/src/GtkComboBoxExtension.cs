@@ -78,13 +78,8 @@ namespace Solnerel.Rx
                 arrow.ShadowType = ShadowType.None;
             }
 
-            // The Modify calls take the states up to Insensitive only.
-            foreach (StateType state in Enum.GetValues(typeof(StateType)))
+            foreach (StateType state in GtkHelper.ModifiableStates)
             {
-                if (state > StateType.Insensitive)
-                {
-                    continue;
-                }
                 if (comboBoxBackgroundColors != null && comboBoxBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     toggleButton?.ModifyBg(state, bgColor);

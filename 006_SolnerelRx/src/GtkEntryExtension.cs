@@ -45,13 +45,8 @@ namespace Solnerel.Rx
                 return;
             }
 
-            // The Modify calls take the states up to Insensitive only.
-            foreach (StateType state in Enum.GetValues(typeof(StateType)))
+            foreach (StateType state in GtkHelper.ModifiableStates)
             {
-                if (state > StateType.Insensitive)
-                {
-                    continue;
-                }
                 if (entryTextColors != null && entryTextColors.TryGetValue(state, out Gdk.Color entryTextColor))
                 {
                     entry.ModifyText(state, entryTextColor);

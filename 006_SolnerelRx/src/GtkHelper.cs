@@ -13,6 +13,12 @@ namespace Solnerel.Rx
         private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
 
         /// <summary>
+        /// The states the Modify calls (ModifyBg, ModifyFg, ModifyBase, ModifyText) take: those up to Insensitive.
+        /// </summary>
+        public static readonly StateType[] ModifiableStates =
+            ((StateType[])Enum.GetValues(typeof(StateType))).Where(state => state <= StateType.Insensitive).ToArray();
+
+        /// <summary>
         /// Returns -1 for null; an empty collection makes Max throw. Width is the pixel width of
         /// each label's laid-out text.
         /// </summary>

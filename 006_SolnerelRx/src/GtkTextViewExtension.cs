@@ -47,13 +47,8 @@ namespace Solnerel.Rx
             // Base-coloured text area.
             textView.BorderWidth = 1;
 
-            // The Modify calls take the states up to Insensitive only.
-            foreach (StateType state in Enum.GetValues(typeof(StateType)))
+            foreach (StateType state in GtkHelper.ModifiableStates)
             {
-                if (state > StateType.Insensitive)
-                {
-                    continue;
-                }
                 if (textViewBackgroundColors != null && textViewBackgroundColors.TryGetValue(state, out Gdk.Color bgColor))
                 {
                     textView.ModifyBase(state, bgColor);
