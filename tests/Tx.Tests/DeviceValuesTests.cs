@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Solnerel.Types;
 using Xunit;
 
 namespace Tx.Tests
@@ -54,9 +52,7 @@ namespace Tx.Tests
             var defaultImage = File.ReadAllBytes("/usr/local/QUALETRO/MonitorPreview.png");
             try
             {
-                Assert.True(tx.AcceptConnectionFromRx("127.0.0.2", TransmitterFixture.Owner, "user", TransmitterFixture.Owner, 6720,
-                    new Dictionary<int, VideoOutputInformation>(), 100, new List<USBDeviceInfo>(), false, OperationalMode.Unknown,
-                    out _, out _, out _).IsSuccess);
+                Assert.True(fixture.Connect(TransmitterFixture.Owner, "127.0.0.2", out _).IsSuccess);
                 // The capture copies the image over its preview, which can't be read while it is being written.
                 Assert.True(SpinWait.SpinUntil(() =>
                 {

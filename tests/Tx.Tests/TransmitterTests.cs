@@ -50,6 +50,16 @@ namespace Tx.Tests
         }
 
         /// <summary>
+        /// A connection from a receiver, as its connection request gives it.
+        /// </summary>
+        public AggregateResult Connect(string serialNumber, string address, out bool isGuest)
+        {
+            return Transmitter.AcceptConnectionFromRx(address, serialNumber, "user", serialNumber, 6720,
+                new Dictionary<int, VideoOutputInformation>(), 100, new List<USBDeviceInfo>(), false,
+                OperationalMode.Unknown, out isGuest, out _, out _);
+        }
+
+        /// <summary>
         /// Waits for the transmitter to drop its receiver, which it does on a worker thread.
         /// </summary>
         public void WaitForDisconnection()
@@ -74,13 +84,6 @@ namespace Tx.Tests
             Assert.True(fixture.IsInitialized);
             this.fixture = fixture;
             tx = fixture.Transmitter;
-        }
-
-        private AggregateResult Connect(string serialNumber, string address, out bool isGuest)
-        {
-            return tx.AcceptConnectionFromRx(address, serialNumber, "user", serialNumber, 6720,
-                new Dictionary<int, VideoOutputInformation>(), 100, new List<USBDeviceInfo>(), false,
-                OperationalMode.Unknown, out isGuest, out _, out _);
         }
 
         [Fact]
@@ -109,13 +112,13 @@ namespace Tx.Tests
             settings.GuestConstraint = GuestConnectionConstraint.Muted;
             Assert.True(tx.SetSettings(null, settings).Item1.IsSuccess);
 
-            var result = Connect(TransmitterFixture.Owner, "127.0.0.2", out bool isGuest);
+            var result = fixture.Connect(TransmitterFixture.Owner, "127.0.0.2", out bool isGuest);
             Assert.True(result.IsSuccess, result.ToString());
             Assert.False(isGuest);
             Assert.Equal(KeepAliveAction.Continue, tx.RxKeepAliveHandler(TransmitterFixture.Owner));
 
-            Assert.Equal(ResultValue.RejectedGuest, Connect(TransmitterFixture.Guest, "127.0.0.3", out _).Value);
-            Assert.Equal(ResultValue.RxRefused, Connect("RX-UNKNOWN", "127.0.0.9", out _).Value);
+            Assert.Equal(ResultValue.RejectedGuest, fixture.Connect(TransmitterFixture.Guest, "127.0.0.3", out _).Value);
+            Assert.Equal(ResultValue.RxRefused, fixture.Connect("RX-UNKNOWN", "127.0.0.9", out _).Value);
 
             Assert.True(tx.AcceptDisconnectionFromRx("127.0.0.2", TransmitterFixture.Owner, false).IsSuccess);
             fixture.WaitForDisconnection();
