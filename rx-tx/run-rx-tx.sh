@@ -21,6 +21,8 @@ tx|rx)
     mount -t tmpfs none /tmp && mkdir -p "$root" && mount --move /rw/checkout "$root" && rmdir /rw/checkout
     "$root/device-folders.sh"
     export PATH="$root/stubs/connman:$PATH"
+    # The unit's physical events (stubs/xmsl): each side follows its own file, the one named with .tx or .rx added.
+    [ -z "${XMSL_STANDIN_EVENTS:-}" ] || export XMSL_STANDIN_EVENTS="$XMSL_STANDIN_EVENTS.$1"
     openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=$1 -days 365 -keyout /tmp/nginx.key -out /tmp/nginx.crt 2>/dev/null
     nginx -c "$here/nginx.conf"
     if [ "$1" = rx ]; then

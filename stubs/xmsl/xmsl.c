@@ -14,7 +14,13 @@
  * The board answered is the one of the program that loads it, named by the setting
  * XMSL_STANDIN_BOARD (the library is told nothing else before it is asked for the board):
  * "rx", a receiver board (no video input, four video outputs, microphone and line-in, headphone
- * and line-out), or "tx" (the default), a transmitter board (one video input and output). */
+ * and line-out), or "tx" (the default), a transmitter board (one video input and output).
+ * The unit's physical events are the lines of the file that the setting XMSL_STANDIN_EVENTS
+ * names, read from its start once the session is made and followed as lines are appended: USB
+ * devices plugged and unplugged, keys pressed, touches, cables and monitors plugged and unplugged
+ * (see HandleEventLine). Nothing else is sent of them. A plugged USB device is attached where the
+ * rules, focus and transmitters that the program sets send it. */
+#define _GNU_SOURCE /* the recursive mutex initializer */
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -36,7 +42,6 @@
 #define MONITOR_EDID_SIZE_MAX 256
 
 typedef void (*Xmsl_EventNotifyCb)(void *hSession, int eEventID, void *poEventData, void *pvUserData);
-typedef void *Xmsl_UsbDeviceNotifyCb;
 
 typedef struct
 {
@@ -109,6 +114,14 @@ typedef struct
 
 static uint64_t g_uiNextModuleHandle = 0;
 static int g_iBoard = 1;
+
+/* the session the unit's events go to, and what they change; the lock is held while they are told */
+#define VIDEO_PORT_COUNT 8
+static pthread_mutex_t g_oEventLock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
+static Session *g_poEventSession = NULL;
+static int32_t g_abMonitorUnplugged[VIDEO_PORT_COUNT];
+static int32_t g_abVinUnplugged[VIDEO_PORT_COUNT];
+static void *FollowEvents(void *pvPath);
 
 /* Library, board and session */
 
@@ -202,10 +215,22 @@ static void *ReportMonitorsPlugged(void *pvSession)
     Xmsl_GetDeviceInfo(poSession->uiDeviceIndex, &oDeviceInfo);
     for (uint32_t uiVoutIndex = 0; uiVoutIndex < oDeviceInfo.m_uiVoutCount; uiVoutIndex++)
     {
-        struct { int32_t m_eVoutType; uint32_t m_uiVoutIndex; int32_t m_bPlugged; } oEvent = { 0, uiVoutIndex, 1 };
+        struct { int32_t m_eVoutType; uint32_t m_uiVoutIndex; int32_t m_bPlugged; } oEvent = { 0, uiVoutIndex, !g_abMonitorUnplugged[uiVoutIndex] };
         poSession->pfnEventNotify(poSession, 14, &oEvent, poSession->pvUserData);
     }
     return NULL;
+}
+
+/* a transmitter board's video input carries a signal (XmslEvent_VideoInModeChanged) while its cable is in */
+static void ReportVideoInSignal(Session *poSession, uint32_t uiPort)
+{
+    struct { uint32_t uiPortIndex; int32_t bValidSignal; Xmsl_VideoParameters oVideoParams; uint32_t uiEventPairUid; } oEvent;
+    memset(&oEvent, 0, sizeof(oEvent));
+    oEvent.uiPortIndex = uiPort;
+    oEvent.bValidSignal = !g_abVinUnplugged[uiPort];
+    if (oEvent.bValidSignal)
+        oEvent.oVideoParams.oMode = g_oInputMode;
+    poSession->pfnEventNotify(poSession, 4, &oEvent, poSession->pvUserData);
 }
 
 int Xmsl_CreateSession(void **phSession, uint32_t uiDeviceIndex, Xmsl_EventNotifyCb pfnEventNotify, void *pvUserData)
@@ -230,18 +255,32 @@ int Xmsl_CreateSession(void **phSession, uint32_t uiDeviceIndex, Xmsl_EventNotif
     Xmsl_DeviceInfo oDeviceInfo;
     Xmsl_GetDeviceInfo(uiDeviceIndex, &oDeviceInfo);
     for (uint32_t uiPort = 0; pfnEventNotify != NULL && uiPort < oDeviceInfo.m_uiVinCount; uiPort++)
+        ReportVideoInSignal(poSession, uiPort);
+    if (pfnEventNotify != NULL)
     {
-        struct { uint32_t uiPortIndex; int32_t bValidSignal; Xmsl_VideoParameters oVideoParams; uint32_t uiEventPairUid; } oEvent;
-        memset(&oEvent, 0, sizeof(oEvent));
-        oEvent.uiPortIndex = uiPort;
-        oEvent.bValidSignal = 1;
-        oEvent.oVideoParams.oMode = g_oInputMode;
-        pfnEventNotify(poSession, 4 /* video in mode changed */, &oEvent, pvUserData);
+        pthread_mutex_lock(&g_oEventLock);
+        static int bFollowing = 0;
+        const char *szEventsPath = getenv("XMSL_STANDIN_EVENTS");
+        g_poEventSession = poSession;
+        if (!bFollowing && szEventsPath != NULL && *szEventsPath != '\0' && pthread_create(&oThread, NULL, FollowEvents, (void *)szEventsPath) == 0)
+        {
+            pthread_detach(oThread);
+            bFollowing = 1;
+        }
+        pthread_mutex_unlock(&g_oEventLock);
     }
     return XMSL_OK;
 }
 
-int Xmsl_DestroySession(void *hSession) { free(hSession); return XMSL_OK; }
+int Xmsl_DestroySession(void *hSession)
+{
+    pthread_mutex_lock(&g_oEventLock);
+    if (g_poEventSession == hSession)
+        g_poEventSession = NULL;
+    pthread_mutex_unlock(&g_oEventLock);
+    free(hSession);
+    return XMSL_OK;
+}
 int32_t Xmsl_IsHdcpCapable(void *hSession) { (void)hSession; return 0; }
 int32_t Xmsl_IsHdcpEnabled(void *hSession) { (void)hSession; return 0; }
 typedef struct
@@ -306,12 +345,14 @@ typedef struct
     uint32_t m_uiEdidOverrideSize;
 } Xmsl_MonitorInfo;
 
-/* the monitor of every video output: connected when its EDID is given and on a receiver board, no override */
-int Xmsl_GetMonitorInfo(void *hSession, void *poVoutId, Xmsl_MonitorInfo *poMonitorInfo)
+/* the monitor of every video output not unplugged: connected when its EDID is given and on a receiver board, no override */
+int Xmsl_GetMonitorInfo(void *hSession, const uint32_t *poVoutId, Xmsl_MonitorInfo *poMonitorInfo)
 {
-    (void)hSession; (void)poVoutId;
+    (void)hSession;
     uint8_t auiEdid[MONITOR_EDID_SIZE_MAX];
     memset(poMonitorInfo, 0, sizeof(*poMonitorInfo));
+    if (poVoutId[1] < VIDEO_PORT_COUNT && g_abMonitorUnplugged[poVoutId[1]])
+        return XMSL_OK;
     poMonitorInfo->m_uiEdidSize = ReadMonitorEdid(auiEdid);
     poMonitorInfo->m_bIsConnected = poMonitorInfo->m_uiEdidSize > 0 || IsReceiverBoard();
     return XMSL_OK;
@@ -726,21 +767,325 @@ void XtoEdid_SetFrameDecimationOption(int32_t bEnable) { (void)bEnable; }
 
 /* USB over IP, receiver and transmitter sides */
 
+/* The receiver's USB devices: each plugged one is attached where its rule sends it (Follow: the
+ * focused transmitter; AttachToSpecificTx: the address given; Detach: nowhere; the others:
+ * locally) when that transmitter is registered and the device is not excluded from it, else
+ * locally ("0.0.0.0"). The callback given at Enable is told each device, and again when its state
+ * or address changes. */
+#define USB_DEVICE_COUNT_MAX 32
+#define USB_ADDRESS_COUNT_MAX 16
+#define USB_ADDRESS_SIZE 64
+#define LOCAL_ADDRESS "0.0.0.0"
+typedef void (*Xmsl_UsbDeviceNotifyCb)(const char *szBusId, uint32_t eState, const char *szAttachedAddr, uint32_t eType, uint32_t uiClass,
+                                       uint32_t uiDeviceId, const char *szVendorName, const char *szProductName, const char *szSerialNumber, void *pvUserData);
+typedef struct
+{
+    char szBusId[32], szVendorName[64], szProductName[64], szSerialNumber[64];
+    uint32_t eType, uiClass, uiDeviceId, eRule, uiExcludedCount, eReportedState;
+    char szRuleAddr[USB_ADDRESS_SIZE], szReportedAddr[USB_ADDRESS_SIZE];
+    char aszExcludedAddr[USB_ADDRESS_COUNT_MAX][USB_ADDRESS_SIZE];
+} UsbDevice;
+enum { USB_STATE_DETACHED = 0, USB_STATE_ATTACHED = 1, USB_STATE_VIRTUALIZED = 2, USB_STATE_REMOVED = 3 };
+enum { USB_RULE_VIRTUALIZE = 1, USB_RULE_ATTACH = 2, USB_RULE_FOLLOW = 3, USB_RULE_DETACH = 4 };
+static UsbDevice g_aoUsbDevices[USB_DEVICE_COUNT_MAX];
+static uint32_t g_uiUsbDeviceCount = 0;
+static Xmsl_UsbDeviceNotifyCb g_pfnUsbNotify = NULL;
+static void *g_pvUsbUserData = NULL;
+static char g_aszRegisteredTx[USB_ADDRESS_COUNT_MAX][USB_ADDRESS_SIZE];
+static uint32_t g_uiRegisteredTxCount = 0;
+static char g_szUsbFocus[USB_ADDRESS_SIZE] = LOCAL_ADDRESS;
+static int32_t g_bLocalFocus = 0;
+static uint32_t g_auiHotkeys[64];
+static uint32_t g_uiHotkeyCount = 0;
+
+static int FindAddress(char (*paszAddresses)[USB_ADDRESS_SIZE], uint32_t uiCount, const char *szAddress)
+{
+    for (uint32_t i = 0; i < uiCount; i++)
+        if (strcmp(paszAddresses[i], szAddress) == 0)
+            return (int)i;
+    return -1;
+}
+
+/* adds (bAdd) or removes an address of a list, keeping the others in order */
+static void SetAddress(char (*paszAddresses)[USB_ADDRESS_SIZE], uint32_t *puiCount, const char *szAddress, int32_t bAdd)
+{
+    int iIndex = FindAddress(paszAddresses, *puiCount, szAddress);
+    if (bAdd && iIndex < 0 && *puiCount < USB_ADDRESS_COUNT_MAX)
+        snprintf(paszAddresses[(*puiCount)++], USB_ADDRESS_SIZE, "%s", szAddress);
+    else if (!bAdd && iIndex >= 0)
+        memmove(paszAddresses[iIndex], paszAddresses[iIndex + 1], (--*puiCount - iIndex) * (size_t)USB_ADDRESS_SIZE);
+}
+
+static UsbDevice *FindUsbDevice(const char *szBusId)
+{
+    for (uint32_t i = 0; szBusId != NULL && i < g_uiUsbDeviceCount; i++)
+        if (strcmp(g_aoUsbDevices[i].szBusId, szBusId) == 0)
+            return &g_aoUsbDevices[i];
+    return NULL;
+}
+
+static void ReportUsbDevice(UsbDevice *poDevice, uint32_t eState, const char *szAddress)
+{
+    poDevice->eReportedState = eState;
+    if (szAddress != poDevice->szReportedAddr)
+        snprintf(poDevice->szReportedAddr, USB_ADDRESS_SIZE, "%s", szAddress);
+    if (g_pfnUsbNotify != NULL)
+        g_pfnUsbNotify(poDevice->szBusId, eState, szAddress, poDevice->eType, poDevice->uiClass, poDevice->uiDeviceId,
+                       poDevice->szVendorName, poDevice->szProductName, poDevice->szSerialNumber, g_pvUsbUserData);
+}
+
+/* tells each device whose state or address is not the one last told (all of them with bAll) */
+static void UpdateUsbDevices(int32_t bAll)
+{
+    pthread_mutex_lock(&g_oEventLock);
+    for (uint32_t i = 0; i < g_uiUsbDeviceCount; i++)
+    {
+        UsbDevice *poDevice = &g_aoUsbDevices[i];
+        const char *szAddress = LOCAL_ADDRESS;
+        if (poDevice->eRule == USB_RULE_FOLLOW)
+            szAddress = g_bLocalFocus ? LOCAL_ADDRESS : g_szUsbFocus;
+        else if (poDevice->eRule == USB_RULE_ATTACH)
+            szAddress = poDevice->szRuleAddr;
+        if (FindAddress(g_aszRegisteredTx, g_uiRegisteredTxCount, szAddress) < 0 ||
+            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, szAddress) >= 0)
+            szAddress = LOCAL_ADDRESS;
+        uint32_t eState = poDevice->eRule == USB_RULE_DETACH ? USB_STATE_DETACHED :
+                          poDevice->eRule == USB_RULE_VIRTUALIZE ? USB_STATE_VIRTUALIZED : USB_STATE_ATTACHED;
+        if (bAll || eState != poDevice->eReportedState || strcmp(szAddress, poDevice->szReportedAddr) != 0)
+            ReportUsbDevice(poDevice, eState, eState == USB_STATE_DETACHED ? "" : szAddress);
+    }
+    pthread_mutex_unlock(&g_oEventLock);
+}
+
 int32_t Xmsl_RxUsb_IsAvailable(void) { return 1; }
-int Xmsl_RxUsb_Enable(void *hSession, Xmsl_UsbDeviceNotifyCb pfnNotify, void *pvUserData) { (void)hSession; (void)pfnNotify; (void)pvUserData; return XMSL_OK; }
-int Xmsl_RxUsb_Disable(void *hSession) { (void)hSession; return XMSL_OK; }
-int Xmsl_RxUsb_RegisterTx(void *hSession, const char *szTxIpAddr, int32_t bRegister) { (void)hSession; (void)szTxIpAddr; (void)bRegister; return XMSL_OK; }
-int Xmsl_RxUsb_SetHotkeys(void *hSession, const uint32_t *pauiHotkeys, uint32_t uiCount) { (void)hSession; (void)pauiHotkeys; (void)uiCount; return XMSL_OK; }
-int Xmsl_RxUsb_SetTxFocus(void *hSession, const char *szTxIpAddr) { (void)hSession; (void)szTxIpAddr; return XMSL_OK; }
-int Xmsl_RxUsb_EnableLocalFocus(void *hSession, int32_t bEnable) { (void)hSession; (void)bEnable; return XMSL_OK; }
+int Xmsl_RxUsb_Enable(void *hSession, Xmsl_UsbDeviceNotifyCb pfnNotify, void *pvUserData)
+{
+    (void)hSession;
+    pthread_mutex_lock(&g_oEventLock);
+    g_pfnUsbNotify = pfnNotify;
+    g_pvUsbUserData = pvUserData;
+    UpdateUsbDevices(1);
+    pthread_mutex_unlock(&g_oEventLock);
+    return XMSL_OK;
+}
+int Xmsl_RxUsb_Disable(void *hSession)
+{
+    (void)hSession;
+    pthread_mutex_lock(&g_oEventLock);
+    g_pfnUsbNotify = NULL;
+    pthread_mutex_unlock(&g_oEventLock);
+    return XMSL_OK;
+}
+int Xmsl_RxUsb_RegisterTx(void *hSession, const char *szTxIpAddr, int32_t bRegister)
+{
+    (void)hSession;
+    if (szTxIpAddr == NULL)
+        return XMSL_FAIL_BAD_PARAMETER;
+    pthread_mutex_lock(&g_oEventLock);
+    SetAddress(g_aszRegisteredTx, &g_uiRegisteredTxCount, szTxIpAddr, bRegister);
+    UpdateUsbDevices(0);
+    pthread_mutex_unlock(&g_oEventLock);
+    return XMSL_OK;
+}
+int Xmsl_RxUsb_SetHotkeys(void *hSession, const uint32_t *pauiHotkeys, uint32_t uiCount)
+{
+    (void)hSession;
+    if (uiCount > sizeof(g_auiHotkeys) / sizeof(g_auiHotkeys[0]) || (pauiHotkeys == NULL && uiCount > 0))
+        return XMSL_FAIL_BAD_PARAMETER;
+    pthread_mutex_lock(&g_oEventLock);
+    memcpy(g_auiHotkeys, pauiHotkeys, uiCount * sizeof(uint32_t));
+    g_uiHotkeyCount = uiCount;
+    pthread_mutex_unlock(&g_oEventLock);
+    return XMSL_OK;
+}
+/* a new focus is told as the library tells it (XmslEvent_SelectUsbFocus), and the devices follow it */
+int Xmsl_RxUsb_SetTxFocus(void *hSession, const char *szTxIpAddr)
+{
+    (void)hSession;
+    if (szTxIpAddr == NULL)
+        return XMSL_FAIL_BAD_PARAMETER;
+    pthread_mutex_lock(&g_oEventLock);
+    if (strcmp(g_szUsbFocus, szTxIpAddr) != 0)
+    {
+        struct { char szServerIpAddr[64]; } oEvent;
+        snprintf(g_szUsbFocus, USB_ADDRESS_SIZE, "%s", szTxIpAddr);
+        snprintf(oEvent.szServerIpAddr, sizeof(oEvent.szServerIpAddr), "%s", szTxIpAddr);
+        if (g_poEventSession != NULL)
+            g_poEventSession->pfnEventNotify(g_poEventSession, 23, &oEvent, g_poEventSession->pvUserData);
+        UpdateUsbDevices(0);
+    }
+    pthread_mutex_unlock(&g_oEventLock);
+    return XMSL_OK;
+}
+int Xmsl_RxUsb_EnableLocalFocus(void *hSession, int32_t bEnable)
+{
+    (void)hSession;
+    pthread_mutex_lock(&g_oEventLock);
+    g_bLocalFocus = bEnable != 0;
+    UpdateUsbDevices(0);
+    pthread_mutex_unlock(&g_oEventLock);
+    return XMSL_OK;
+}
 int Xmsl_RxUsb_SetFocusLostCursorPos(void *hSession, uint32_t eCursorPos) { (void)hSession; (void)eCursorPos; return XMSL_OK; }
 int Xmsl_RxUsb_SetAutoFocus(void *hSession, uint32_t uiMouseLayoutId) { (void)hSession; (void)uiMouseLayoutId; return XMSL_OK; }
 int Xmsl_RxUsb_SetMouseRegion(void *hSession, uint32_t uiMouseLayoutId, const char *szTxIpAddr, void *poRegion) { (void)hSession; (void)uiMouseLayoutId; (void)szTxIpAddr; (void)poRegion; return XMSL_OK; }
 int Xmsl_RxUsb_ClearMouseLayout(void *hSession, uint32_t uiMouseLayoutId) { (void)hSession; (void)uiMouseLayoutId; return XMSL_OK; }
 int Xmsl_RxUsb_PositionateSource(void *hSession, const char *szTxIpAddr, uint32_t uiPort, uint32_t ePosition, uint32_t uiRelativePort, void *poSize) { (void)hSession; (void)szTxIpAddr; (void)uiPort; (void)ePosition; (void)uiRelativePort; (void)poSize; return XMSL_OK; }
-int Xmsl_RxUsb_ExcludeUsbDeviceFromTx(void *hSession, const char *szBusId, const char *szAttachAddr, int32_t bExclude) { (void)hSession; (void)szBusId; (void)szAttachAddr; (void)bExclude; return XMSL_OK; }
-int Xmsl_RxUsb_SetUsbDeviceAttachRule(void *hSession, uint32_t eRule, const char *szBusId, const char *szAttachAddr) { (void)hSession; (void)eRule; (void)szBusId; (void)szAttachAddr; return XMSL_OK; }
+int Xmsl_RxUsb_ExcludeUsbDeviceFromTx(void *hSession, const char *szBusId, const char *szAttachAddr, int32_t bExclude)
+{
+    (void)hSession;
+    pthread_mutex_lock(&g_oEventLock);
+    UsbDevice *poDevice = FindUsbDevice(szBusId);
+    if (poDevice != NULL && szAttachAddr != NULL)
+    {
+        SetAddress(poDevice->aszExcludedAddr, &poDevice->uiExcludedCount, szAttachAddr, bExclude);
+        UpdateUsbDevices(0);
+    }
+    pthread_mutex_unlock(&g_oEventLock);
+    return poDevice != NULL && szAttachAddr != NULL ? XMSL_OK : XMSL_FAIL_BAD_PARAMETER;
+}
+int Xmsl_RxUsb_SetUsbDeviceAttachRule(void *hSession, uint32_t eRule, const char *szBusId, const char *szAttachAddr)
+{
+    (void)hSession;
+    pthread_mutex_lock(&g_oEventLock);
+    UsbDevice *poDevice = FindUsbDevice(szBusId);
+    if (poDevice != NULL)
+    {
+        poDevice->eRule = eRule;
+        snprintf(poDevice->szRuleAddr, USB_ADDRESS_SIZE, "%s", szAttachAddr != NULL ? szAttachAddr : LOCAL_ADDRESS);
+        UpdateUsbDevices(0);
+    }
+    pthread_mutex_unlock(&g_oEventLock);
+    return poDevice != NULL ? XMSL_OK : XMSL_FAIL_BAD_PARAMETER;
+}
 int32_t Xmsl_TxUsb_IsAvailable(void) { return 1; }
 int Xmsl_TxUsb_Enable(void *hSession) { (void)hSession; return XMSL_OK; }
 int Xmsl_TxUsb_Disable(void *hSession) { (void)hSession; return XMSL_OK; }
 int Xmsl_TxUsb_RegisterRx(void *hSession, const char *szRxIpAddr, const char *szNetInterface, int32_t bRegister) { (void)hSession; (void)szRxIpAddr; (void)szNetInterface; (void)bRegister; return XMSL_OK; }
+
+/* The unit's physical events, a line each (fields apart by blanks, a field in double quotes may
+ * hold blanks; numbers decimal or 0x-hex):
+ *   usb plug <bus id> <type> <class> <device id> "<vendor>" "<product>" "<serial>"
+ *   usb unplug <bus id>
+ *   key <combination>       pressed on the receiver's keyboard: told when the program set it as a hotkey
+ *   touch <bus id>          on the plugged digitizer
+ *   aout <port> plug|unplug an analog audio output's cable
+ *   monitor <video output> plug|unplug
+ *   vin <video input> plug|unplug */
+static int SplitFields(char *szLine, char **apszFields, int iMaxCount)
+{
+    int iCount = 0;
+    while (iCount < iMaxCount)
+    {
+        szLine += strspn(szLine, " \t\r\n");
+        if (*szLine == '\0')
+            break;
+        const char *szEnd = (*szLine == '"') ? "\"" : " \t\r\n";
+        szLine += (*szLine == '"');
+        apszFields[iCount++] = szLine;
+        szLine += strcspn(szLine, szEnd);
+        if (*szLine != '\0')
+            *szLine++ = '\0';
+    }
+    return iCount;
+}
+
+static void NotifyEvent(int eEventID, void *poEventData)
+{
+    if (g_poEventSession != NULL)
+        g_poEventSession->pfnEventNotify(g_poEventSession, eEventID, poEventData, g_poEventSession->pvUserData);
+}
+
+static void HandleEventLine(char *szLine)
+{
+    char *apszField[9] = { NULL };
+    int iCount = SplitFields(szLine, apszField, 9);
+    if (iCount < 2)
+        return;
+    uint32_t uiValue = (uint32_t)strtoul(apszField[1], NULL, 0);
+    int32_t bPlugged = iCount > 2 && strcmp(apszField[2], "plug") == 0;
+    pthread_mutex_lock(&g_oEventLock);
+    UsbDevice *poDevice = iCount > 2 ? FindUsbDevice(apszField[2]) : NULL;
+    if (strcmp(apszField[0], "usb") == 0 && strcmp(apszField[1], "plug") == 0 && iCount == 9 && poDevice == NULL && g_uiUsbDeviceCount < USB_DEVICE_COUNT_MAX)
+    {
+        poDevice = &g_aoUsbDevices[g_uiUsbDeviceCount++];
+        memset(poDevice, 0, sizeof(*poDevice));
+        snprintf(poDevice->szBusId, sizeof(poDevice->szBusId), "%s", apszField[2]);
+        poDevice->eType = (uint32_t)strtoul(apszField[3], NULL, 0);
+        poDevice->uiClass = (uint32_t)strtoul(apszField[4], NULL, 0);
+        poDevice->uiDeviceId = (uint32_t)strtoul(apszField[5], NULL, 0);
+        snprintf(poDevice->szVendorName, sizeof(poDevice->szVendorName), "%s", apszField[6]);
+        snprintf(poDevice->szProductName, sizeof(poDevice->szProductName), "%s", apszField[7]);
+        snprintf(poDevice->szSerialNumber, sizeof(poDevice->szSerialNumber), "%s", apszField[8]);
+        poDevice->eReportedState = USB_STATE_REMOVED;
+        UpdateUsbDevices(0);
+    }
+    else if (strcmp(apszField[0], "usb") == 0 && strcmp(apszField[1], "unplug") == 0 && poDevice != NULL)
+    {
+        ReportUsbDevice(poDevice, USB_STATE_REMOVED, poDevice->szReportedAddr);
+        *poDevice = g_aoUsbDevices[--g_uiUsbDeviceCount];
+    }
+    else if (strcmp(apszField[0], "key") == 0)
+    {
+        for (uint32_t i = 0; i < g_uiHotkeyCount; i++)
+            if (g_auiHotkeys[i] == uiValue)
+            {
+                NotifyEvent(24, &uiValue);
+                break;
+            }
+    }
+    else if (strcmp(apszField[0], "touch") == 0 && (poDevice = FindUsbDevice(apszField[1])) != NULL)
+    {
+        struct { char szBusId[32]; } oEvent;
+        snprintf(oEvent.szBusId, sizeof(oEvent.szBusId), "%s", poDevice->szBusId);
+        NotifyEvent(34, &oEvent);
+    }
+    else if (iCount == 3 && uiValue < VIDEO_PORT_COUNT && (bPlugged || strcmp(apszField[2], "unplug") == 0))
+    {
+        struct { uint32_t uiPortIndex; int32_t bPlugged; } oCableEvent = { uiValue, bPlugged };
+        struct { int32_t eVoutType; uint32_t uiVoutIndex; int32_t bPlugged; } oMonitorEvent = { 0, uiValue, bPlugged };
+        if (strcmp(apszField[0], "aout") == 0)
+            NotifyEvent(27, &oCableEvent);
+        else if (strcmp(apszField[0], "monitor") == 0)
+        {
+            g_abMonitorUnplugged[uiValue] = !bPlugged;
+            NotifyEvent(14, &oMonitorEvent);
+        }
+        else if (strcmp(apszField[0], "vin") == 0)
+        {
+            g_abVinUnplugged[uiValue] = !bPlugged;
+            NotifyEvent(26, &oCableEvent);
+            if (g_poEventSession != NULL)
+                ReportVideoInSignal(g_poEventSession, uiValue);
+        }
+    }
+    pthread_mutex_unlock(&g_oEventLock);
+}
+
+/* reads the events' file from its start, then the lines written to it later, as they come */
+static void *FollowEvents(void *pvPath)
+{
+    char szLine[1024];
+    size_t uiLength = 0;
+    FILE *poFile = NULL;
+    struct timespec oWait = { 0, 100 * 1000 * 1000 };
+    for (;;)
+    {
+        if (poFile == NULL)
+            poFile = fopen(pvPath, "r");
+        if (poFile == NULL || fgets(szLine + uiLength, sizeof(szLine) - uiLength, poFile) == NULL)
+        {
+            if (poFile != NULL)
+                clearerr(poFile);
+            nanosleep(&oWait, NULL);
+            continue;
+        }
+        uiLength += strlen(szLine + uiLength);
+        if (szLine[uiLength - 1] == '\n' || uiLength == sizeof(szLine) - 1)
+        {
+            HandleEventLine(szLine);
+            uiLength = 0;
+        }
+    }
+    return NULL;
+}
