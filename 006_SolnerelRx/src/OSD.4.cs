@@ -544,12 +544,13 @@ namespace Solnerel.Rx
 
             messageType = MessageType.Info;
             string messageDescription = StringHelper.LoadString("GetLogs_Copying");
+            // Marked shown here, before the copy can end and mark it hidden; the message takes its text anew, as
+            // messageDescription may hold the result's by the time it shows.
+            hideNotificationValueByHideNotificationWindow[HideNotificationWindow.LogsCopy] = false;
 
             UIManager.ScheduleOnMainThread(() =>
             {
-                hideNotificationValueByHideNotificationWindow[HideNotificationWindow.LogsCopy] = false;
-
-                ShowMessage((messageType, ButtonsType.None, messageTitle, messageDescription, (AggregateResult)null, HideNotificationWindow.LogsCopy));
+                ShowMessage((messageType, ButtonsType.None, messageTitle, StringHelper.LoadString("GetLogs_Copying"), (AggregateResult)null, HideNotificationWindow.LogsCopy));
             });
 
             AggregateResult txZipDetails = null;

@@ -301,7 +301,7 @@ namespace Solnerel.Types
         Mass_Storage = 0x00000100,
 
         Physical = 0x00000020,
-        Out = 0x00000001,
+        Out = Mass_Storage,
     }
 
     public enum USBDeviceState : uint
@@ -330,7 +330,7 @@ namespace Solnerel.Types
 
         DeviceType_Digitizer = 0x00000004,
         Touchscreen = 0x00000005,
-        AudioClass = 0x00000006,
+        AudioClass = DeviceType_Other,
         KVMULCTRL = 0x00000007,
         Unknown = DeviceType_Other,
         Keyboard = DeviceType_Keyboard,

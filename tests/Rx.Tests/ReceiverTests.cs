@@ -21,8 +21,12 @@ namespace Rx.Tests
     {
         public const string Admin = "rxAdmin", AdminPassword = "Rx1!Passw0rd#";
 
+        /// <summary>The file of the unit's physical events the hardware stand-in follows (Rx.runsettings).</summary>
+        public const string StandInEvents = "standin-events";
+
         public ReceiverFixture()
         {
+            File.Delete(StandInEvents);
             if (Directory.Exists("/rw/web"))
                 File.Delete("/rw/web/usersauth.db");
             Gtk.Application.Init();
@@ -59,6 +63,9 @@ namespace Rx.Tests
                 Thread.Sleep(20);
             }
         }
+
+        /// <summary>A physical event on the unit, as the hardware stand-in reads it (e.g. "usb unplug 1-1").</summary>
+        public static void StandInEvent(string line) => File.AppendAllText(StandInEvents, line + "\n");
 
         public static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
@@ -204,6 +211,89 @@ namespace Rx.Tests
             ReceiverFixture.PumpUi(300);
 
             Assert.Equal(StringHelper.LoadString("KeyboardShortcuts_Saving"), ReceiverFixture.Field<Gtk.Label>(OSD, "OSD_Label_SetSettingsState").Text);
+        }
+
+        [Fact]
+        public void LogsDialogCopiesTheReceiversLogsToThePluggedUsbDrive()
+        {
+            // The USB drive: a disk image that the get-usb-drive-device.sh stand-in finds by its serial number.
+            var drives = Directory.CreateTempSubdirectory("usb-drives").FullName;
+            Environment.SetEnvironmentVariable("USB_DRIVES_STANDIN", drives);
+            var image = Path.Combine(drives, "DRIVE42.img");
+            File.WriteAllBytes(image, new byte[8 << 20]);
+            Assert.Equal(0, Run("mkfs.ext4", $"-q -F {image}"));
+            string noDrive = null, withDrive = null, result = null;
+            LogIn(ReceiverFixture.Admin, ReceiverFixture.AdminPassword);
+            ReceiverFixture.PumpUi(10000, () => OSD.Visible);
+
+            // The dialog blocks in its own loop: the drive is plugged while it is open, then chosen (or, unlisted, cancelled).
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            GLib.Timeout.Add(200, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<MessageAndWidgetDialog>().Last(d => d.Visible);
+                var message = ReceiverFixture.Field<Gtk.Label>(dialog, "MessageAndWidgetDialog_Label_Message").Text;
+                var drivesList = (Gtk.TreeView)dialog.Widget;
+                if (noDrive == null)
+                {
+                    noDrive = message;
+                    ReceiverFixture.StandInEvent("usb plug 1-4 0 0x100 0x07815567 \"SanDisk\" \"Cruzer\" \"DRIVE42\"");
+                }
+                else if (drivesList.Model.GetIterFirst(out var row))
+                {
+                    withDrive = message;
+                    drivesList.Selection.SelectIter(row);
+                    dialog.OkButton.Click();
+                    return false;
+                }
+                else if (DateTime.UtcNow > deadline)
+                {
+                    dialog.CancelButton.Click();
+                    return false;
+                }
+                return true;
+            });
+            ReceiverFixture.Field<Gtk.Notebook>(OSD, "OSD_Notebook_Middle").CurrentPage = 2;
+            ReceiverFixture.Field<Gtk.Button>(OSD, "OSD_Button_Logs").Click();
+
+            // The copying message (no button) closes when the copy ends; the result is closed by the user.
+            GLib.Timeout.Add(100, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<MessageDialog>().LastOrDefault(d => d.Visible && d.CloseButton != null);
+                result = dialog == null ? null : ReceiverFixture.Field<Gtk.Label>(dialog, "MessageDialog_Label_Description").Text;
+                dialog?.CloseButton.Click();
+                return dialog == null;
+            });
+            ReceiverFixture.PumpUi(60000, () => result != null);
+            ReceiverFixture.StandInEvent("usb unplug 1-4");
+            Program.Receiver.LogoutUser(true);
+            ReceiverFixture.PumpUi();
+
+            Assert.Equal(string.Format(StringHelper.LoadString("GetLogs_NoUsbFoundFormat"), Environment.NewLine), noDrive);
+            Assert.Equal(string.Format(StringHelper.LoadString("GetLogs_UsbSelectionFormat"), Environment.NewLine), withDrive);
+            // No transmitter here: the receiver's part alone succeeds.
+            Assert.Equal(StringHelper.LoadString("GetLogs_TxCopyFail") + Environment.NewLine + StringHelper.LoadString("GetLogs_RxCopySuccess"), result);
+            Assert.DoesNotContain("/media/usb-drive-getlogs", File.ReadAllText("/proc/self/mounts"));
+            var mountPoint = Directory.CreateTempSubdirectory("usb-drive").FullName;
+            Assert.Equal(0, Run("mount", $"{image} {mountPoint}"));
+            try
+            {
+                // The package this job made (its name in the web folder), zipped.
+                var package = Path.GetFileName(Directory.GetFiles("/usr/share/apache2/htdocs/files/logs", "logs_*.tar.gz").Max());
+                Assert.Equal(package.Replace(".tar.gz", ".zip"), Path.GetFileName(Assert.Single(Directory.GetFiles(mountPoint, "*.zip"))));
+            }
+            finally
+            {
+                Run("umount", mountPoint);
+                Directory.Delete(mountPoint);
+                Directory.Delete(drives, true);
+            }
+
+            static int Run(string fileName, string arguments)
+            {
+                using var process = System.Diagnostics.Process.Start(fileName, arguments);
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         [Fact]
