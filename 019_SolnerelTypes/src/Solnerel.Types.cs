@@ -314,7 +314,7 @@ namespace Solnerel.Types
 
         Removed = 3,
         Disconnected = Detached,
-        USB_STATE_DISABLED = Detached,
+        USB_STATE_DISABLED = Removed,
         USB_STATE_ENABLED = Attached,
     }
     

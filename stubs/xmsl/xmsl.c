@@ -769,9 +769,9 @@ void XtoEdid_SetFrameDecimationOption(int32_t bEnable) { (void)bEnable; }
 
 /* The receiver's USB devices: each plugged one is attached where its rule sends it (Follow: the
  * focused transmitter; AttachToSpecificTx: the address given; Detach: nowhere; the others:
- * locally) when that transmitter is registered and the device is not excluded from it, else
- * locally ("0.0.0.0"). The callback given at Enable is told each device, and again when its state
- * or address changes. */
+ * locally) when that transmitter is registered and the device is not excluded from it (nor, by
+ * the local address, from all), else locally ("0.0.0.0"). The callback given at Enable is told
+ * each device, and again when its state or address changes. */
 #define USB_DEVICE_COUNT_MAX 32
 #define USB_ADDRESS_COUNT_MAX 16
 #define USB_ADDRESS_SIZE 64
@@ -847,7 +847,8 @@ static void UpdateUsbDevices(int32_t bAll)
         else if (poDevice->eRule == USB_RULE_ATTACH)
             szAddress = poDevice->szRuleAddr;
         if (FindAddress(g_aszRegisteredTx, g_uiRegisteredTxCount, szAddress) < 0 ||
-            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, szAddress) >= 0)
+            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, szAddress) >= 0 ||
+            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, LOCAL_ADDRESS) >= 0)
             szAddress = LOCAL_ADDRESS;
         uint32_t eState = poDevice->eRule == USB_RULE_DETACH ? USB_STATE_DETACHED :
                           poDevice->eRule == USB_RULE_VIRTUALIZE ? USB_STATE_VIRTUALIZED : USB_STATE_ATTACHED;

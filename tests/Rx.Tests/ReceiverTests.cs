@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Solnerel.Rx;
 using Solnerel.Types;
@@ -204,6 +205,25 @@ namespace Rx.Tests
             ReceiverFixture.PumpUi(300);
 
             Assert.Equal(StringHelper.LoadString("KeyboardShortcuts_Saving"), ReceiverFixture.Field<Gtk.Label>(OSD, "OSD_Label_SetSettingsState").Text);
+        }
+
+        [Fact]
+        public void UsbDevicesPluggedInAreInTheReceiversInformationUntilUnplugged()
+        {
+            // The devices as the stand-in's events file (Rx.runsettings) tells them: bus id, type, class, device id, names.
+            string events = Environment.GetEnvironmentVariable("XMSL_STANDIN_EVENTS");
+            string[] Listed() => JsonNode.Parse(ReceiverFixture.Send(HttpMethod.Get, "api/context/info/rx").Content.ReadAsStringAsync().Result)["RxInformation"]["USBDevices"]
+                .AsArray().Select(d => $"{d["BusID"]} {d["Type"]} {d["VendorName"]} {d["ProductName"]}").ToArray();
+            File.AppendAllText(events, "usb plug 1-1 1 0x8 0x046dc31c \"Logitech\" \"USB Keyboard\" \"KB001\"\n" +
+                "usb plug 1-2 2 0x8 0x046dc077 \"Logitech\" \"USB Optical Mouse\" \"MS002\"\n");
+            ReceiverFixture.PumpUi(10000, () => Listed().Length == 2);
+
+            Assert.Equal(new[] { "1-1 DeviceType_Keyboard Logitech USB Keyboard", "1-2 DeviceType_Mouse Logitech USB Optical Mouse" }, Listed());
+
+            File.AppendAllText(events, "usb unplug 1-1\nusb unplug 1-2\n");
+            ReceiverFixture.PumpUi(10000, () => Listed().Length == 0);
+
+            Assert.Empty(Listed());
         }
 
         [Fact]
