@@ -550,8 +550,9 @@ namespace Solnerel.Rx
 			this.OSD_Label_HeadphoneVolume = new global::Gtk.Label();
 			this.OSD_Label_HeadphoneVolume.Name = "OSD_Label_HeadphoneVolume";
 			this.OSD_HBox_Headphone.PackStart(this.OSD_Label_HeadphoneVolume, false, false, 2);
-			this.OSD_HScale_HeadphoneVolume = new global::Gtk.HScale(null);
+			this.OSD_HScale_HeadphoneVolume = new global::Gtk.HScale(0D, 100D, 1D);
 			this.OSD_HScale_HeadphoneVolume.Name = "OSD_HScale_HeadphoneVolume";
+			this.OSD_HScale_HeadphoneVolume.WidthRequest = 200;
 			this.OSD_HBox_Headphone.PackStart(this.OSD_HScale_HeadphoneVolume, false, false, 2);
 			this.OSD_Label_HeadPhoneDB = new global::Gtk.Label();
 			this.OSD_Label_HeadPhoneDB.Name = "OSD_Label_HeadPhoneDB";
@@ -586,8 +587,9 @@ namespace Solnerel.Rx
 			this.OSD_Label_LineOutVolume = new global::Gtk.Label();
 			this.OSD_Label_LineOutVolume.Name = "OSD_Label_LineOutVolume";
 			this.OSD_HBox_LineOut.PackStart(this.OSD_Label_LineOutVolume, false, false, 2);
-			this.OSD_HScale_LineOutVolume = new global::Gtk.HScale(null);
+			this.OSD_HScale_LineOutVolume = new global::Gtk.HScale(0D, 100D, 1D);
 			this.OSD_HScale_LineOutVolume.Name = "OSD_HScale_LineOutVolume";
+			this.OSD_HScale_LineOutVolume.WidthRequest = 200;
 			this.OSD_HBox_LineOut.PackStart(this.OSD_HScale_LineOutVolume, false, false, 2);
 			this.OSD_Label_LineOutDB = new global::Gtk.Label();
 			this.OSD_Label_LineOutDB.Name = "OSD_Label_LineOutDB";

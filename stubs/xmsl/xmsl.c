@@ -311,7 +311,8 @@ typedef struct
     int32_t iMinVolumeGainDb, iMaxVolumeGainDb, iCurVolumeGainDb;
 } Xmsl_AudioVolumeInfo;
 
-/* volumes and mutes are kept per session, input or output, and port */
+/* volumes and mutes are kept per session, input or output, and port; a volume step is one dB
+ * (gains in hundredths of a dB), as the receiver's sliders count them */
 int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, Xmsl_AudioVolumeInfo *poVolumeInfo)
 {
     if (hSession == NULL || uiPortIndex >= AUDIO_PORT_COUNT)
@@ -320,6 +321,8 @@ int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, Xm
     memset(poVolumeInfo, 0, sizeof(*poVolumeInfo));
     poVolumeInfo->uiMaxVolume = AUDIO_VOLUME_MAX;
     poVolumeInfo->uiCurVolume = poSession->aauiVolume[bInput != 0][uiPortIndex];
+    poVolumeInfo->iMaxVolumeGainDb = AUDIO_VOLUME_MAX * 100;
+    poVolumeInfo->iCurVolumeGainDb = (int32_t)poVolumeInfo->uiCurVolume * 100;
     poVolumeInfo->bMuted = poSession->aabMuted[bInput != 0][uiPortIndex];
     return XMSL_OK;
 }

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Solnerel.Rx;
+using Xunit;
+
+namespace Rx.Tests
+{
+    /// <summary>
+    /// Cables plugged in and out of the receiver, written to the stand-in's events file (ReceiverFixture.Event).
+    /// </summary>
+    [Collection("Receiver")]
+    public class CablesTests
+    {
+        private static readonly OSD OSD = (OSD)typeof(UIManager).GetField("OSD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        public CablesTests(ReceiverFixture fixture)
+        {
+        }
+
+        private static JsonNode OutputInformation(int portIndex) =>
+            JsonNode.Parse(ReceiverFixture.Send(HttpMethod.Get, "api/context/info/common").Content.ReadAsStringAsync().Result)["CommonInformation"]["OutputsInformation"][portIndex];
+
+        [Fact]
+        public void AHeadphoneCablePluggedInMakesItsVolumeRowUsableAndTheVolumeSetThereIsKept()
+        {
+            var row = ReceiverFixture.Field<Gtk.HBox>(OSD, "OSD_HBox_Headphone");
+            Program.Receiver.LoginUser(ReceiverFixture.Admin, ReceiverFixture.AdminPassword);
+            try
+            {
+                ReceiverFixture.PumpUi(10000, () => OSD.Visible && !row.Sensitive);
+                Assert.False(row.Sensitive);
+
+                // The headphone is the first analog audio output, after the four video outputs' embedded ones.
+                ReceiverFixture.Event("aout 4 plug");
+                ReceiverFixture.PumpUi(10000, () => row.Sensitive);
+                Assert.True(row.Sensitive);
+
+                ReceiverFixture.Field<Gtk.HScale>(OSD, "OSD_HScale_HeadphoneVolume").Value = 70;
+                ReceiverFixture.PumpUi();
+
+                Assert.Equal(70, Program.Receiver.GetLocalSettings().AnalogAudioOutSettings.HeadphoneVolume);
+            }
+            finally
+            {
+                ReceiverFixture.Event("aout 4 unplug");
+                Program.Receiver.LogoutUser(true);
+                ReceiverFixture.PumpUi(10000, () => !row.Sensitive && !OSD.Visible);
+            }
+        }
+
+        [Fact]
+        public void AMonitorUnpluggedAndPluggedBackShowsInTheReceiversInformation()
+        {
+            ReceiverFixture.Event("monitor 1 unplug");
+            Assert.True(SpinWait.SpinUntil(() => !(bool)OutputInformation(1)["IsConnected"], 10000));
+            Assert.Equal(string.Empty, (string)OutputInformation(1)["Video"]["MonitorModel"]);
+
+            ReceiverFixture.Event("monitor 1 plug");
+            Assert.True(SpinWait.SpinUntil(() => (bool)OutputInformation(1)["IsConnected"], 10000));
+            Assert.Equal("STANDIN MON", (string)OutputInformation(1)["Video"]["MonitorModel"]);
+        }
+    }
+}
