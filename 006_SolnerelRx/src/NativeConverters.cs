@@ -97,7 +97,8 @@ namespace Solnerel.Rx
 
 			native [keyCombinationLength - 1] = other.OSDInvoke.ToNative ();
 
-			return native;
+			// The quick-view and per-output USB focus hotkeys follow: the receiver acts on them too.
+			return native.Concat (new[] { other.OSDQuickInvoke }.Concat (other.UsbFocusHotkeyPerDisplayOutput.Values).Where (i => i != null).Select (i => i.ToNative ())).ToArray ();
 		}
 	}
 }

@@ -25,6 +25,7 @@ namespace Rx.Tests
         {
             if (Directory.Exists("/rw/web"))
                 File.Delete("/rw/web/usersauth.db");
+            File.WriteAllText("events", "");
             Gtk.Application.Init();
             UIManager = new UIManager(Program.Receiver);
             var firstAdmin = Send(HttpMethod.Put, "api/users/firstadmin", UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword,
@@ -33,6 +34,9 @@ namespace Rx.Tests
         }
 
         public UIManager UIManager { get; }
+
+        /// <summary>A physical event on the unit: a line the stand-in follows in the file XMSL_STANDIN_EVENTS names.</summary>
+        public static void Event(string line) => File.AppendAllText("events", line + "\n");
 
         public static HttpResponseMessage Send(HttpMethod method, string path, string user = null, string password = null, string json = null)
         {
@@ -204,6 +208,64 @@ namespace Rx.Tests
             ReceiverFixture.PumpUi(300);
 
             Assert.Equal(StringHelper.LoadString("KeyboardShortcuts_Saving"), ReceiverFixture.Field<Gtk.Label>(OSD, "OSD_Label_SetSettingsState").Text);
+        }
+
+        [Fact]
+        public void TheOsdHotkeyShowsTheOsdOnceClosedAndTheQuickViewItsStreams()
+        {
+            // Close hides the OSD through the receiver's media controller (while connected).
+            var mediaController = ReceiverFixture.Field<AVController>(Program.Receiver, "mediaController");
+            mediaController.HideOSD();
+            ReceiverFixture.PumpUi(5000, () => !Program.Receiver.IsOsdVisible);
+
+            ReceiverFixture.Event("key 0x47"); // Scroll Lock, the default OSD hotkey
+            ReceiverFixture.PumpUi(5000, () => Program.Receiver.IsOsdVisible);
+
+            bool quickView = false;
+            Program.Receiver.QuickViewRequested += (_, _) => quickView = true; // the OSD turns to its streams page
+            ReceiverFixture.Event("key 0x2047"); // Right Shift + Scroll Lock, the default quick view
+            ReceiverFixture.PumpUi(5000, () => quickView);
+
+            Assert.True(Program.Receiver.IsOsdVisible);
+            Assert.True(quickView);
+        }
+
+        [Fact]
+        public void ATouchAfterYesOnTheNewTouchscreenPromptLinksItToTheMonitorShown()
+        {
+            // Yes on the prompt; a touch while the identification dialog shows monitor 1; OK once it shows monitor 2.
+            string monitor2 = string.Format(StringHelper.LoadString("DigitizerIdentificationDialog_Label_TouchDigitizerMonitorFormat"), 2);
+            bool touched = false;
+            var end = DateTime.UtcNow.AddSeconds(20);
+            GLib.Timeout.Add(200, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<MessageAndWidgetDialog>().LastOrDefault(d => d.Visible);
+                if (DateTime.UtcNow > end)
+                    dialog?.Hide();
+                else if (dialog?.YesButton != null)
+                    dialog.YesButton.Click();
+                else if (dialog?.OkButton != null && !touched)
+                    ReceiverFixture.Event("touch 3-1");
+                else if (dialog?.OkButton != null && ((Gtk.Container)dialog.Widget).FindFirstChild<Gtk.Label>().Text.Contains(monitor2))
+                    dialog.OkButton.Click();
+                touched |= dialog?.OkButton != null;
+                return (!touched && DateTime.UtcNow < end) || dialog != null;
+            });
+
+            LogIn(ReceiverFixture.Admin, ReceiverFixture.AdminPassword); // the OSD, which brings up the prompt
+            try
+            {
+                ReceiverFixture.PumpUi(10000, () => OSD.Visible);
+                ReceiverFixture.Event("usb plug 3-1 4 8 0x0eef0001 \"eGalax\" \"Touch Screen\" \"TS001\"");
+                ReceiverFixture.PumpUi(25000, () => touched);
+            }
+            finally
+            {
+                Program.Receiver.LogoutUser(true);
+                ReceiverFixture.PumpUi();
+            }
+
+            Assert.Equal(Utilities.Device.DigitizerSettings.LinkedDisplayOutput.Display0, Program.Receiver.UsbController.LinkedDisplayOutputByDigitizerId["TS001_0EEF_0001"].linkedDisplayOutput);
         }
 
         [Fact]
