@@ -268,6 +268,9 @@ namespace Rx.Tests
             }
 
             Assert.Equal(Utilities.Device.DigitizerSettings.LinkedDisplayOutput.Display0, Program.Receiver.UsbController.LinkedDisplayOutputByDigitizerId["TS001_0EEF_0001"].linkedDisplayOutput);
+        }
+
+        [Fact]
         public void UsbDevicesPluggedInAreInTheReceiversInformationUntilUnplugged()
         {
             // The devices as the stand-in's events file tells them: bus id, type, class, device id, names.
