@@ -311,7 +311,8 @@ typedef struct
     int32_t iMinVolumeGainDb, iMaxVolumeGainDb, iCurVolumeGainDb;
 } Xmsl_AudioVolumeInfo;
 
-/* volumes and mutes are kept per session, input or output, and port */
+/* volumes and mutes are kept per session, input or output, and port; a volume step is one dB
+ * (gains in hundredths of a dB), as the receiver's sliders count them */
 int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, Xmsl_AudioVolumeInfo *poVolumeInfo)
 {
     if (hSession == NULL || uiPortIndex >= AUDIO_PORT_COUNT)
@@ -320,6 +321,8 @@ int Xmsl_GetAudioVolume(void *hSession, int32_t bInput, uint32_t uiPortIndex, Xm
     memset(poVolumeInfo, 0, sizeof(*poVolumeInfo));
     poVolumeInfo->uiMaxVolume = AUDIO_VOLUME_MAX;
     poVolumeInfo->uiCurVolume = poSession->aauiVolume[bInput != 0][uiPortIndex];
+    poVolumeInfo->iMaxVolumeGainDb = AUDIO_VOLUME_MAX * 100;
+    poVolumeInfo->iCurVolumeGainDb = (int32_t)poVolumeInfo->uiCurVolume * 100;
     poVolumeInfo->bMuted = poSession->aabMuted[bInput != 0][uiPortIndex];
     return XMSL_OK;
 }
@@ -769,9 +772,9 @@ void XtoEdid_SetFrameDecimationOption(int32_t bEnable) { (void)bEnable; }
 
 /* The receiver's USB devices: each plugged one is attached where its rule sends it (Follow: the
  * focused transmitter; AttachToSpecificTx: the address given; Detach: nowhere; the others:
- * locally) when that transmitter is registered and the device is not excluded from it, else
- * locally ("0.0.0.0"). The callback given at Enable is told each device, and again when its state
- * or address changes. */
+ * locally) when that transmitter is registered and the device is not excluded from it (nor, by
+ * the local address, from all), else locally ("0.0.0.0"). The callback given at Enable is told
+ * each device, and again when its state or address changes. */
 #define USB_DEVICE_COUNT_MAX 32
 #define USB_ADDRESS_COUNT_MAX 16
 #define USB_ADDRESS_SIZE 64
@@ -847,7 +850,8 @@ static void UpdateUsbDevices(int32_t bAll)
         else if (poDevice->eRule == USB_RULE_ATTACH)
             szAddress = poDevice->szRuleAddr;
         if (FindAddress(g_aszRegisteredTx, g_uiRegisteredTxCount, szAddress) < 0 ||
-            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, szAddress) >= 0)
+            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, szAddress) >= 0 ||
+            FindAddress(poDevice->aszExcludedAddr, poDevice->uiExcludedCount, LOCAL_ADDRESS) >= 0)
             szAddress = LOCAL_ADDRESS;
         uint32_t eState = poDevice->eRule == USB_RULE_DETACH ? USB_STATE_DETACHED :
                           poDevice->eRule == USB_RULE_VIRTUALIZE ? USB_STATE_VIRTUALIZED : USB_STATE_ATTACHED;

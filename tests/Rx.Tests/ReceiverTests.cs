@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Solnerel.Rx;
 using Solnerel.Types;
@@ -21,14 +22,11 @@ namespace Rx.Tests
     {
         public const string Admin = "rxAdmin", AdminPassword = "Rx1!Passw0rd#";
 
-        /// <summary>The file of the unit's physical events the hardware stand-in follows (Rx.runsettings).</summary>
-        public const string StandInEvents = "standin-events";
-
         public ReceiverFixture()
         {
-            File.Delete(StandInEvents);
             if (Directory.Exists("/rw/web"))
                 File.Delete("/rw/web/usersauth.db");
+            File.WriteAllText("events", "");
             Gtk.Application.Init();
             UIManager = new UIManager(Program.Receiver);
             var firstAdmin = Send(HttpMethod.Put, "api/users/firstadmin", UserDatabase.DefaultAdminUserName, UserDatabase.DefaultAdminPassword,
@@ -37,6 +35,9 @@ namespace Rx.Tests
         }
 
         public UIManager UIManager { get; }
+
+        /// <summary>A physical event on the unit: a line the stand-in follows in the file XMSL_STANDIN_EVENTS names.</summary>
+        public static void Event(string line) => File.AppendAllText("events", line + "\n");
 
         public static HttpResponseMessage Send(HttpMethod method, string path, string user = null, string password = null, string json = null)
         {
@@ -63,9 +64,6 @@ namespace Rx.Tests
                 Thread.Sleep(20);
             }
         }
-
-        /// <summary>A physical event on the unit, as the hardware stand-in reads it (e.g. "usb unplug 1-1").</summary>
-        public static void StandInEvent(string line) => File.AppendAllText(StandInEvents, line + "\n");
 
         public static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
@@ -236,7 +234,7 @@ namespace Rx.Tests
                 if (noDrive == null)
                 {
                     noDrive = message;
-                    ReceiverFixture.StandInEvent("usb plug 1-4 0 0x100 0x07815567 \"SanDisk\" \"Cruzer\" \"DRIVE42\"");
+                    ReceiverFixture.Event("usb plug 1-4 0 0x100 0x07815567 \"SanDisk\" \"Cruzer\" \"DRIVE42\"");
                 }
                 else if (drivesList.Model.GetIterFirst(out var row))
                 {
@@ -264,7 +262,7 @@ namespace Rx.Tests
                 return dialog == null;
             });
             ReceiverFixture.PumpUi(60000, () => result != null);
-            ReceiverFixture.StandInEvent("usb unplug 1-4");
+            ReceiverFixture.Event("usb unplug 1-4");
             Program.Receiver.LogoutUser(true);
             ReceiverFixture.PumpUi();
 
@@ -294,6 +292,83 @@ namespace Rx.Tests
                 process.WaitForExit();
                 return process.ExitCode;
             }
+        }
+
+        [Fact]
+        public void TheOsdHotkeyShowsTheOsdOnceClosedAndTheQuickViewItsStreams()
+        {
+            // Close hides the OSD through the receiver's media controller (while connected).
+            var mediaController = ReceiverFixture.Field<AVController>(Program.Receiver, "mediaController");
+            mediaController.HideOSD();
+            ReceiverFixture.PumpUi(5000, () => !Program.Receiver.IsOsdVisible);
+
+            ReceiverFixture.Event("key 0x47"); // Scroll Lock, the default OSD hotkey
+            ReceiverFixture.PumpUi(5000, () => Program.Receiver.IsOsdVisible);
+
+            bool quickView = false;
+            Program.Receiver.QuickViewRequested += (_, _) => quickView = true; // the OSD turns to its streams page
+            ReceiverFixture.Event("key 0x2047"); // Right Shift + Scroll Lock, the default quick view
+            ReceiverFixture.PumpUi(5000, () => quickView);
+
+            Assert.True(Program.Receiver.IsOsdVisible);
+            Assert.True(quickView);
+        }
+
+        [Fact]
+        public void ATouchAfterYesOnTheNewTouchscreenPromptLinksItToTheMonitorShown()
+        {
+            // Yes on the prompt; a touch while the identification dialog shows monitor 1; OK once it shows monitor 2.
+            string monitor2 = string.Format(StringHelper.LoadString("DigitizerIdentificationDialog_Label_TouchDigitizerMonitorFormat"), 2);
+            bool touched = false;
+            var end = DateTime.UtcNow.AddSeconds(20);
+            GLib.Timeout.Add(200, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<MessageAndWidgetDialog>().LastOrDefault(d => d.Visible);
+                if (DateTime.UtcNow > end)
+                    dialog?.Hide();
+                else if (dialog?.YesButton != null)
+                    dialog.YesButton.Click();
+                else if (dialog?.OkButton != null && !touched)
+                    ReceiverFixture.Event("touch 3-1");
+                else if (dialog?.OkButton != null && ((Gtk.Container)dialog.Widget).FindFirstChild<Gtk.Label>().Text.Contains(monitor2))
+                    dialog.OkButton.Click();
+                touched |= dialog?.OkButton != null;
+                return (!touched && DateTime.UtcNow < end) || dialog != null;
+            });
+
+            LogIn(ReceiverFixture.Admin, ReceiverFixture.AdminPassword); // the OSD, which brings up the prompt
+            try
+            {
+                ReceiverFixture.PumpUi(10000, () => OSD.Visible);
+                ReceiverFixture.Event("usb plug 3-1 4 8 0x0eef0001 \"eGalax\" \"Touch Screen\" \"TS001\"");
+                ReceiverFixture.PumpUi(25000, () => touched);
+            }
+            finally
+            {
+                ReceiverFixture.Event("usb unplug 3-1");
+                Program.Receiver.LogoutUser(true);
+                ReceiverFixture.PumpUi();
+            }
+
+            Assert.Equal(Utilities.Device.DigitizerSettings.LinkedDisplayOutput.Display0, Program.Receiver.UsbController.LinkedDisplayOutputByDigitizerId["TS001_0EEF_0001"].linkedDisplayOutput);
+        }
+
+        [Fact]
+        public void UsbDevicesPluggedInAreInTheReceiversInformationUntilUnplugged()
+        {
+            // The devices as the stand-in's events file tells them: bus id, type, class, device id, names.
+            string[] Listed() => JsonNode.Parse(ReceiverFixture.Send(HttpMethod.Get, "api/context/info/rx").Content.ReadAsStringAsync().Result)["RxInformation"]["USBDevices"]
+                .AsArray().Select(d => $"{d["BusID"]} {d["Type"]} {d["VendorName"]} {d["ProductName"]}").ToArray();
+            ReceiverFixture.Event("usb plug 1-1 1 0x8 0x046dc31c \"Logitech\" \"USB Keyboard\" \"KB001\"\n" +
+                "usb plug 1-2 2 0x8 0x046dc077 \"Logitech\" \"USB Optical Mouse\" \"MS002\"");
+            ReceiverFixture.PumpUi(10000, () => Listed().Length == 2);
+
+            Assert.Equal(new[] { "1-1 DeviceType_Keyboard Logitech USB Keyboard", "1-2 DeviceType_Mouse Logitech USB Optical Mouse" }, Listed());
+
+            ReceiverFixture.Event("usb unplug 1-1\nusb unplug 1-2");
+            ReceiverFixture.PumpUi(10000, () => Listed().Length == 0);
+
+            Assert.Empty(Listed());
         }
 
         [Fact]
