@@ -770,11 +770,11 @@ void XtoEdid_SetFrameDecimationOption(int32_t bEnable) { (void)bEnable; }
 
 /* USB over IP, receiver and transmitter sides */
 
-/* The receiver's USB devices: each plugged one is attached where its rule sends it (Follow: the
- * focused transmitter; AttachToSpecificTx: the address given; Detach: nowhere; the others:
- * locally) when that transmitter is registered and the device is not excluded from it (nor, by
- * the local address, from all), else locally ("0.0.0.0"). The callback given at Enable is told
- * each device, and again when its state or address changes. */
+/* The receiver's USB devices: each plugged one is attached where its rule sends it (Follow, and
+ * Default before the program gives one: the focused transmitter; AttachToSpecificTx: the address
+ * given; Detach: nowhere; Virtualize: locally) when that transmitter is registered and the device
+ * is not excluded from it (nor, by the local address, from all), else locally ("0.0.0.0"). The
+ * callback given at Enable is told each device, and again when its state or address changes. */
 #define USB_DEVICE_COUNT_MAX 32
 #define USB_ADDRESS_COUNT_MAX 16
 #define USB_ADDRESS_SIZE 64
@@ -789,7 +789,7 @@ typedef struct
     char aszExcludedAddr[USB_ADDRESS_COUNT_MAX][USB_ADDRESS_SIZE];
 } UsbDevice;
 enum { USB_STATE_DETACHED = 0, USB_STATE_ATTACHED = 1, USB_STATE_VIRTUALIZED = 2, USB_STATE_REMOVED = 3 };
-enum { USB_RULE_VIRTUALIZE = 1, USB_RULE_ATTACH = 2, USB_RULE_FOLLOW = 3, USB_RULE_DETACH = 4 };
+enum { USB_RULE_DEFAULT = 0, USB_RULE_VIRTUALIZE = 1, USB_RULE_ATTACH = 2, USB_RULE_FOLLOW = 3, USB_RULE_DETACH = 4 };
 static UsbDevice g_aoUsbDevices[USB_DEVICE_COUNT_MAX];
 static uint32_t g_uiUsbDeviceCount = 0;
 static Xmsl_UsbDeviceNotifyCb g_pfnUsbNotify = NULL;
@@ -845,7 +845,7 @@ static void UpdateUsbDevices(int32_t bAll)
     {
         UsbDevice *poDevice = &g_aoUsbDevices[i];
         const char *szAddress = LOCAL_ADDRESS;
-        if (poDevice->eRule == USB_RULE_FOLLOW)
+        if (poDevice->eRule == USB_RULE_FOLLOW || poDevice->eRule == USB_RULE_DEFAULT)
             szAddress = g_bLocalFocus ? LOCAL_ADDRESS : g_szUsbFocus;
         else if (poDevice->eRule == USB_RULE_ATTACH)
             szAddress = poDevice->szRuleAddr;
