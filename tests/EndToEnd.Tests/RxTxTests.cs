@@ -19,13 +19,17 @@ namespace EndToEnd.Tests
         private const string Admin = "admin1:Secret-123";
         private readonly Process run;
         private readonly string tx, rx;
+        /// <summary>The Rx's physical events, which its hardware stand-in follows (XMSL_STANDIN_EVENTS, .rx added).</summary>
+        private readonly string rxEvents = Path.Combine(AppContext.BaseDirectory, "events.rx");
 
         public RxTxTests()
         {
             string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+            File.WriteAllText(rxEvents, "");
             run = Process.Start(new ProcessStartInfo("sh", Path.Combine(root, "rx-tx/run-rx-tx.sh"))
             {
-                RedirectStandardOutput = true, RedirectStandardError = true
+                RedirectStandardOutput = true, RedirectStandardError = true,
+                Environment = { ["XMSL_STANDIN_EVENTS"] = Path.Combine(AppContext.BaseDirectory, "events") }
             });
             run.ErrorDataReceived += (_, _) => { };
             run.BeginErrorReadLine();
@@ -77,7 +81,7 @@ namespace EndToEnd.Tests
             Call(rx, "POST", "http://198.51.100.1/api/keepalive", body: new JsonObject { ["RxUuid"] = rxSerial + "_Connection" })?["ActionRequested"]?.GetValue<string>();
 
         [Fact]
-        public void TheReceiverFindsTheTransmitterByItsScanConnectsIsKeptAliveAndDisconnects()
+        public void TheReceiverFindsTheTransmitterByItsScanConnectsIsKeptAliveDisconnectsAndConnectsByItsHotkey()
         {
             string defaultAdmin = UserDatabase.DefaultAdminUserName + ":" + UserDatabase.DefaultAdminPassword;
             foreach (string side in new[] { tx, rx })
@@ -110,6 +114,13 @@ namespace EndToEnd.Tests
 
             Assert.Equal("SUCCESS", Call(rx, "DELETE", "http://127.0.0.1:8080/api/rx/connect?SerialNumber=" + txSerial)?["Result"]?["Value"]?.GetValue<string>());
             WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.TearDown), "the Tx tears the connection down");
+
+            // The Tx's connect hotkey, Left Ctrl + F5, pressed on the Rx's keyboard.
+            rxSettings = Call(rx, "GET", "http://127.0.0.1:8080/api/context/settings/rx");
+            rxSettings["RxSettings"]["HotKeys"]["TransmitterInvokesByUuid"] = new JsonObject { [txSerial] = new JsonObject { ["ActiveKey"] = "F5", ["DeadKeys"] = new JsonArray("LeftControl") } };
+            Call(rx, "PUT", "http://127.0.0.1:8080/api/context/settings/rx", body: rxSettings);
+            File.AppendAllText(rxEvents, "key 0x13E\n");
+            WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.Continue), "the hotkey connects the Rx again");
         }
     }
 }
