@@ -123,6 +123,13 @@ static int32_t g_abMonitorUnplugged[VIDEO_PORT_COUNT];
 static int32_t g_abVinUnplugged[VIDEO_PORT_COUNT];
 static void *FollowEvents(void *pvPath);
 
+/* tells the event session an event, as the library tells its events */
+static void NotifyEvent(int eEventID, void *poEventData)
+{
+    if (g_poEventSession != NULL)
+        g_poEventSession->pfnEventNotify(g_poEventSession, eEventID, poEventData, g_poEventSession->pvUserData);
+}
+
 /* Library, board and session */
 
 static int IsReceiverBoard(void)
@@ -837,10 +844,10 @@ static void ReportUsbDevice(UsbDevice *poDevice, uint32_t eState, const char *sz
                        poDevice->szVendorName, poDevice->szProductName, poDevice->szSerialNumber, g_pvUsbUserData);
 }
 
-/* tells each device whose state or address is not the one last told (all of them with bAll) */
+/* tells each device whose state or address is not the one last told (all of them with bAll); its
+ * callers hold the events' lock */
 static void UpdateUsbDevices(int32_t bAll)
 {
-    pthread_mutex_lock(&g_oEventLock);
     for (uint32_t i = 0; i < g_uiUsbDeviceCount; i++)
     {
         UsbDevice *poDevice = &g_aoUsbDevices[i];
@@ -858,7 +865,6 @@ static void UpdateUsbDevices(int32_t bAll)
         if (bAll || eState != poDevice->eReportedState || strcmp(szAddress, poDevice->szReportedAddr) != 0)
             ReportUsbDevice(poDevice, eState, eState == USB_STATE_DETACHED ? "" : szAddress);
     }
-    pthread_mutex_unlock(&g_oEventLock);
 }
 
 int32_t Xmsl_RxUsb_IsAvailable(void) { return 1; }
@@ -914,8 +920,7 @@ int Xmsl_RxUsb_SetTxFocus(void *hSession, const char *szTxIpAddr)
         struct { char szServerIpAddr[64]; } oEvent;
         snprintf(g_szUsbFocus, USB_ADDRESS_SIZE, "%s", szTxIpAddr);
         snprintf(oEvent.szServerIpAddr, sizeof(oEvent.szServerIpAddr), "%s", szTxIpAddr);
-        if (g_poEventSession != NULL)
-            g_poEventSession->pfnEventNotify(g_poEventSession, 23, &oEvent, g_poEventSession->pvUserData);
+        NotifyEvent(23, &oEvent);
         UpdateUsbDevices(0);
     }
     pthread_mutex_unlock(&g_oEventLock);
@@ -992,12 +997,6 @@ static int SplitFields(char *szLine, char **apszFields, int iMaxCount)
             *szLine++ = '\0';
     }
     return iCount;
-}
-
-static void NotifyEvent(int eEventID, void *poEventData)
-{
-    if (g_poEventSession != NULL)
-        g_poEventSession->pfnEventNotify(g_poEventSession, eEventID, poEventData, g_poEventSession->pvUserData);
 }
 
 static void HandleEventLine(char *szLine)
