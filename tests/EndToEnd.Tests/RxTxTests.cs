@@ -119,8 +119,18 @@ namespace EndToEnd.Tests
             rxSettings = Call(rx, "GET", "http://127.0.0.1:8080/api/context/settings/rx");
             rxSettings["RxSettings"]["HotKeys"]["TransmitterInvokesByUuid"] = new JsonObject { [txSerial] = new JsonObject { ["ActiveKey"] = "F5", ["DeadKeys"] = new JsonArray("LeftControl") } };
             Call(rx, "PUT", "http://127.0.0.1:8080/api/context/settings/rx", body: rxSettings);
-            File.AppendAllText(rxEvents, "key 0x13E\n");
-            WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.Continue), "the hotkey connects the Rx again");
+            // The settings' answer comes before the Rx has handed the new hotkey to its hardware, which takes a press
+            // before that as any key: as a user would, the test presses again when nothing comes of a press.
+            var pressed = DateTime.MinValue;
+            WaitFor(() =>
+            {
+                if (DateTime.Now - pressed > TimeSpan.FromSeconds(10))
+                {
+                    File.AppendAllText(rxEvents, "key 0x13E\n");
+                    pressed = DateTime.Now;
+                }
+                return KeepAlive(rxSerial) == nameof(KeepAliveAction.Continue);
+            }, "the hotkey connects the Rx again");
         }
     }
 }
