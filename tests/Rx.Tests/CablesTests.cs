@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Solnerel.Rx;
@@ -15,8 +14,6 @@ namespace Rx.Tests
     [Collection("Receiver")]
     public class CablesTests
     {
-        private static readonly OSD OSD = (OSD)typeof(UIManager).GetField("OSD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
         public CablesTests(ReceiverFixture fixture)
         {
         }
@@ -27,11 +24,11 @@ namespace Rx.Tests
         [Fact]
         public void AHeadphoneCablePluggedInMakesItsVolumeRowUsableAndTheVolumeSetThereIsKept()
         {
-            var row = ReceiverFixture.Field<Gtk.HBox>(OSD, "OSD_HBox_Headphone");
+            var row = ReceiverFixture.Field<Gtk.HBox>(ReceiverTests.OSD, "OSD_HBox_Headphone");
             Program.Receiver.LoginUser(ReceiverFixture.Admin, ReceiverFixture.AdminPassword);
             try
             {
-                ReceiverFixture.PumpUi(10000, () => OSD.Visible && !row.Sensitive);
+                ReceiverFixture.PumpUi(10000, () => ReceiverTests.OSD.Visible && !row.Sensitive);
                 Assert.False(row.Sensitive);
 
                 // The headphone is the first analog audio output, after the four video outputs' embedded ones.
@@ -39,7 +36,7 @@ namespace Rx.Tests
                 ReceiverFixture.PumpUi(10000, () => row.Sensitive);
                 Assert.True(row.Sensitive);
 
-                ReceiverFixture.Field<Gtk.HScale>(OSD, "OSD_HScale_HeadphoneVolume").Value = 70;
+                ReceiverFixture.Field<Gtk.HScale>(ReceiverTests.OSD, "OSD_HScale_HeadphoneVolume").Value = 70;
                 ReceiverFixture.PumpUi();
 
                 Assert.Equal(70, Program.Receiver.GetLocalSettings().AnalogAudioOutSettings.HeadphoneVolume);
@@ -48,7 +45,7 @@ namespace Rx.Tests
             {
                 ReceiverFixture.Event("aout 4 unplug");
                 Program.Receiver.LogoutUser(true);
-                ReceiverFixture.PumpUi(10000, () => !row.Sensitive && !OSD.Visible);
+                ReceiverFixture.PumpUi(10000, () => !row.Sensitive && !ReceiverTests.OSD.Visible);
             }
         }
 

@@ -78,7 +78,7 @@ namespace Rx.Tests
     public class ReceiverTests
     {
         private static readonly LoginWindow LoginWindow = (LoginWindow)typeof(UIManager).GetField("LoginWindow", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        private static readonly OSD OSD = (OSD)typeof(UIManager).GetField("OSD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        internal static readonly OSD OSD = (OSD)typeof(UIManager).GetField("OSD", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         public ReceiverTests(ReceiverFixture fixture)
         {
