@@ -8,7 +8,7 @@ dotnet build Solnerel.slnx -nologo -v q
 # And in a mount namespace of their own: a fresh /rw, and the device's folders (device-folders.sh).
 mkdir -p /rw
 unshare -n -m sh -c 'ip link set lo up && mount -t tmpfs none /rw && mkdir -p /rw/config /rw/firmware && ./device-folders.sh &&
-    xvfb-run -a dotnet test Solnerel.slnx --no-build -nologo -v q -m:1'
+    xvfb-run -a dotnet test Solnerel.slnx --no-build -nologo -v q -m:1 --logger "console;verbosity=minimal"'
 # Sv2Updater is net48 Windows Forms: its tests run under Mono with a display.
 xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/Sv2Updater.Tests/bin/Debug/net48/Sv2Updater.Tests.dll

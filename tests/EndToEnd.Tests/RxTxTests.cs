@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,8 @@ namespace EndToEnd.Tests
         private readonly string tx, rx;
         /// <summary>The Rx's physical events, which its hardware stand-in follows (XMSL_STANDIN_EVENTS, .rx added).</summary>
         private readonly string rxEvents = Path.Combine(AppContext.BaseDirectory, "events.rx");
+        /// <summary>The pair's last lines but the statistics' (what a timed out step tells), and its errors.</summary>
+        private readonly ConcurrentQueue<string> output = new ConcurrentQueue<string>();
 
         public RxTxTests()
         {
@@ -31,11 +34,18 @@ namespace EndToEnd.Tests
                 RedirectStandardOutput = true, RedirectStandardError = true,
                 Environment = { ["XMSL_STANDIN_EVENTS"] = Path.Combine(AppContext.BaseDirectory, "events") }
             });
-            run.ErrorDataReceived += (_, _) => { };
+            run.ErrorDataReceived += (_, e) => Keep(e.Data);
             run.BeginErrorReadLine();
             string[] pids = run.StandardOutput.ReadLine().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             (tx, rx) = (pids[2], pids[5]);
-            new Thread(() => run.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            new Thread(() => { for (string line; (line = run.StandardOutput.ReadLine()) != null;) Keep(line); }) { IsBackground = true }.Start();
+        }
+
+        private void Keep(string line)
+        {
+            if (line == null || line.Contains("Extio3Device - ")) return;
+            output.Enqueue(line.Length > 200 ? line[..200] : line);
+            while (output.Count > 20) output.TryDequeue(out _);
         }
 
         public void Dispose()
@@ -57,11 +67,11 @@ namespace EndToEnd.Tests
             return answer.Length > 0 && answer[0] == '{' ? JsonNode.Parse(answer) : null;
         }
 
-        private static void WaitFor(Func<bool> condition, string what)
+        private void WaitFor(Func<bool> condition, string what)
         {
             for (var deadline = DateTime.Now.AddMinutes(2); !condition(); Thread.Sleep(1000))
             {
-                Assert.True(DateTime.Now < deadline, "Timed out waiting until " + what);
+                Assert.True(DateTime.Now < deadline, $"Timed out waiting until {what}; the pair's last lines:\n{string.Join("\n", output)}");
             }
         }
 
