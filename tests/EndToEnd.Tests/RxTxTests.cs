@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Solnerel.Types;
 using Solnerel.WebServiceHost.Utils;
@@ -44,8 +45,9 @@ namespace EndToEnd.Tests
         private void Keep(string line)
         {
             if (line == null || line.Contains("Extio3Device - ")) return;
+            line = Regex.Replace(line, @" - /\S+\(\d+\) \| ", " | ");
             output.Enqueue(line.Length > 200 ? line[..200] : line);
-            while (output.Count > 20) output.TryDequeue(out _);
+            while (output.Count > 30) output.TryDequeue(out _);
         }
 
         public void Dispose()
@@ -97,7 +99,9 @@ namespace EndToEnd.Tests
             foreach (string side in new[] { tx, rx })
             {
                 var firstAdmin = new JsonObject { ["UserName"] = "admin1", ["Password"] = "Secret-123" };
-                WaitFor(() => Call(side, "PUT", "http://127.0.0.1:8080/api/users/firstadmin", defaultAdmin, firstAdmin)?["Value"]?.GetValue<string>() == "SUCCESS", "the first admin is made");
+                // Made once: when an answer is lost (curl gives up after 30 s on a slow start), a retry finds the admin made.
+                WaitFor(() => Call(side, "PUT", "http://127.0.0.1:8080/api/users/firstadmin", defaultAdmin, firstAdmin)?["Value"]?.GetValue<string>() == "SUCCESS" ||
+                    Call(side, "GET", "http://127.0.0.1:8080/api/users")?["Users"] != null, "the first admin is made");
             }
             string txSerial = Serial(tx), rxSerial = Serial(rx);
             Allow(tx, rxSerial);
