@@ -101,7 +101,7 @@ namespace EndToEnd.Tests
                 var firstAdmin = new JsonObject { ["UserName"] = "admin1", ["Password"] = "Secret-123" };
                 // Made once: when an answer is lost (curl gives up after 30 s on a slow start), a retry finds the admin made.
                 WaitFor(() => Call(side, "PUT", "http://127.0.0.1:8080/api/users/firstadmin", defaultAdmin, firstAdmin)?["Value"]?.GetValue<string>() == "SUCCESS" ||
-                    Call(side, "GET", "http://127.0.0.1:8080/api/users")?["Users"] != null, "the first admin is made");
+                    Call(side, "GET", "http://127.0.0.1:8080/api/users")?["Users"] != null, $"the {(side == tx ? "Tx" : "Rx")}'s first admin is made");
             }
             string txSerial = Serial(tx), rxSerial = Serial(rx);
             Allow(tx, rxSerial);
