@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -52,11 +50,17 @@ namespace Rx.Tests
         [Fact]
         public void AMonitorUnpluggedAndPluggedBackShowsInTheReceiversInformation()
         {
-            ReceiverFixture.Event("monitor 1 unplug");
-            Assert.True(SpinWait.SpinUntil(() => !(bool)OutputInformation(1)["IsConnected"], 10000));
-            Assert.Equal(string.Empty, (string)OutputInformation(1)["Video"]["MonitorModel"]);
+            try
+            {
+                ReceiverFixture.Event("monitor 1 unplug");
+                Assert.True(SpinWait.SpinUntil(() => !(bool)OutputInformation(1)["IsConnected"], 10000));
+                Assert.Equal(string.Empty, (string)OutputInformation(1)["Video"]["MonitorModel"]);
+            }
+            finally
+            {
+                ReceiverFixture.Event("monitor 1 plug");
+            }
 
-            ReceiverFixture.Event("monitor 1 plug");
             Assert.True(SpinWait.SpinUntil(() => (bool)OutputInformation(1)["IsConnected"], 10000));
             Assert.Equal("STANDIN MON", (string)OutputInformation(1)["Video"]["MonitorModel"]);
         }

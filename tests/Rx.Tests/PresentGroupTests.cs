@@ -60,7 +60,9 @@ namespace Rx.Tests
             var end = DateTime.UtcNow.AddSeconds(10);
             while (DateTime.UtcNow < end)
             {
-                if (FirstOutputClients().TryGetValue(0, out var client) && (client.NetClientToCompositorLink?.IsConnected ?? false))
+                // The net clients' list is published once every output was handed its streams.
+                if (FirstOutputClients().TryGetValue(0, out var client) && (client.NetClientToCompositorLink?.IsConnected ?? false) &&
+                    MediaController.GetUuidOfNetClients().ContainsKey(((XNetClient)client.NetClientToCompositorLink.Source).Handle))
                     return (XNetClient)client.NetClientToCompositorLink.Source;
                 Thread.Sleep(50);
             }

@@ -27,10 +27,16 @@ namespace Tx.Tests
             using var appHost = TransmitterFixture.StartWebApi(out var client);
             Func<bool> isConnected = () => client.Get(new RetrieveCommonInfo()).CommonInformation.InputsInformation[0].IsConnected;
 
-            File.AppendAllText(Events, "vin 0 unplug\n");
-            Assert.True(SpinWait.SpinUntil(() => !isConnected(), TimeSpan.FromSeconds(5)));
+            try
+            {
+                File.AppendAllText(Events, "vin 0 unplug\n");
+                Assert.True(SpinWait.SpinUntil(() => !isConnected(), TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                File.AppendAllText(Events, "vin 0 plug\n");
+            }
 
-            File.AppendAllText(Events, "vin 0 plug\n");
             Assert.True(SpinWait.SpinUntil(isConnected, TimeSpan.FromSeconds(5)));
         }
     }
