@@ -25,6 +25,8 @@ namespace EndToEnd.Tests
         private readonly string rxEvents = Path.Combine(AppContext.BaseDirectory, "events.rx");
         /// <summary>The pair's last lines but the statistics' (what a timed out step tells), and its errors.</summary>
         private readonly ConcurrentQueue<string> output = new ConcurrentQueue<string>();
+        /// <summary>Where the Rx's log last told a USB device attached ("... is now Attached(local)" or the Tx's serial).</summary>
+        private volatile string usbAttached;
 
         public RxTxTests()
         {
@@ -46,6 +48,8 @@ namespace EndToEnd.Tests
         {
             if (line == null || line.Contains("Extio3Device - ")) return;
             line = Regex.Replace(line, @" - /\S+\(\d+\) \| ", " | ");
+            var attached = Regex.Match(line, @"^rx: .* is now Attached\(([^)]*)\)");
+            if (attached.Success) usbAttached = attached.Groups[1].Value;
             output.Enqueue(line.Length > 200 ? line[..200] : line);
             while (output.Count > 30) output.TryDequeue(out _);
         }
@@ -123,6 +127,9 @@ namespace EndToEnd.Tests
             // Until the Rx has the Tx's first snapshot, it can't connect yet ("Connection is null"), as the OSD shows.
             WaitFor(() => Call(rx, "PUT", "http://127.0.0.1:8080/api/rx/connect", body: connect)?["Result"]?["Value"]?.GetValue<string>() == "SUCCESS", "the Rx connects");
             WaitFor(() => KeepAlive(rxSerial) == nameof(KeepAliveAction.Continue), "the Tx keeps the connection alive");
+            // A keyboard plugged on the Rx follows the connection (the OSD closed): it is attached to the Tx.
+            File.AppendAllText(rxEvents, "usb plug 1-1 1 0x8 0x046dc31c \"Logitech\" \"USB Keyboard\" \"KB001\"\n");
+            WaitFor(() => usbAttached == txSerial, "the keyboard plugged on the Rx is attached to the Tx");
             Thread.Sleep(TimeSpan.FromSeconds(5));
             Assert.Equal(nameof(KeepAliveAction.Continue), KeepAlive(rxSerial));
 
