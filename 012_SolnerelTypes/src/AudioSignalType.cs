@@ -14,7 +14,7 @@ namespace Solnerel.Types
         /// Indicates the audio stream is digital.
         /// </summary>
         Digital = 0x02,
-        HeadPhone = 0x04,
+        HeadPhone = Analog,
         Analogue = Analog,
         Embedded = Digital,
     }

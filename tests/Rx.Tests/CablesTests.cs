@@ -22,7 +22,7 @@ namespace Rx.Tests
             JsonNode.Parse(ReceiverFixture.Send(HttpMethod.Get, "api/context/info/common").Content.ReadAsStringAsync().Result)["CommonInformation"]["OutputsInformation"][portIndex];
 
         [Fact]
-        public void AHeadphoneCablePluggedInMakesItsVolumeRowUsableAndTheVolumeSetThereIsKept()
+        public void AHeadphoneCablePluggedInMakesItsVolumeRowUsableAndTheVolumeAndMuteSetThereAreKeptAndShown()
         {
             var row = ReceiverFixture.Field<Gtk.HBox>(ReceiverTests.OSD, "OSD_HBox_Headphone");
             Program.Receiver.LoginUser(ReceiverFixture.Admin, ReceiverFixture.AdminPassword);
@@ -40,6 +40,15 @@ namespace Rx.Tests
                 ReceiverFixture.PumpUi();
 
                 Assert.Equal(70, Program.Receiver.GetLocalSettings().AnalogAudioOutSettings.HeadphoneVolume);
+                Assert.True(SpinWait.SpinUntil(() => (int)OutputInformation(4)["Audio"]["CurrentGainInDb"] == 70, 10000));
+                Assert.Equal(70, (int)OutputInformation(4)["Audio"]["CurrentGain"]);
+
+                // The mute set there shows in the receiver's information too, and so does the unmute.
+                var mute = ReceiverFixture.Field<Gtk.Button>(ReceiverTests.OSD, "OSD_Button_MuteHeadphone");
+                mute.Click();
+                Assert.True(SpinWait.SpinUntil(() => (bool)OutputInformation(4)["Audio"]["Mute"], 10000));
+                mute.Click();
+                Assert.True(SpinWait.SpinUntil(() => !(bool)OutputInformation(4)["Audio"]["Mute"], 10000));
             }
             finally
             {
