@@ -220,7 +220,9 @@ namespace Rx.Tests
             var image = Path.Combine(drives, "DRIVE42.img");
             File.WriteAllBytes(image, new byte[8 << 20]);
             Assert.Equal(0, Run("mkfs.ext4", $"-q -F {image}"));
-            string noDrive = null, withDrive = null, result = null;
+            string noDrive = null, withDrive = null, result = null, log = $"receiver log {Guid.NewGuid()}";
+            Directory.CreateDirectory("/rw/log"); // the device's log folder
+            File.WriteAllText("/rw/log/receiver.log", log);
             LogIn(ReceiverFixture.Admin, ReceiverFixture.AdminPassword);
             ReceiverFixture.PumpUi(10000, () => OSD.Visible);
 
@@ -253,15 +255,22 @@ namespace Rx.Tests
             ReceiverFixture.Field<Gtk.Notebook>(OSD, "OSD_Notebook_Middle").CurrentPage = 2;
             ReceiverFixture.Field<Gtk.Button>(OSD, "OSD_Button_Logs").Click();
 
-            // The copying message (no button) closes when the copy ends; the result is closed by the user.
+            // The copying message (no button) closes when the copy ends; the result is closed by the user. Each blocks
+            // the UI thread in its own loop: past the limit, those still open are hidden, and the test fails.
+            bool late = false, done = false;
+            var end = DateTime.UtcNow.AddSeconds(30);
             GLib.Timeout.Add(100, () =>
             {
-                var dialog = Gtk.Window.ListToplevels().OfType<MessageDialog>().LastOrDefault(d => d.Visible && d.CloseButton != null);
-                result = dialog == null ? null : ReceiverFixture.Field<Gtk.Label>(dialog, "MessageDialog_Label_Description").Text;
+                var open = Gtk.Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible).ToList();
+                var dialog = open.LastOrDefault(d => d.CloseButton != null);
+                result = dialog == null ? result : ReceiverFixture.Field<Gtk.Label>(dialog, "MessageDialog_Label_Description").Text;
                 dialog?.CloseButton.Click();
-                return dialog == null;
+                if (DateTime.UtcNow > end)
+                    open.ForEach(d => { late = true; d.Hide(); });
+                done = (result != null && open.Count == 0) || DateTime.UtcNow > end.AddSeconds(10);
+                return !done;
             });
-            ReceiverFixture.PumpUi(60000, () => result != null);
+            ReceiverFixture.PumpUi(45000, () => done);
             ReceiverFixture.Event("usb unplug 1-4");
             Program.Receiver.LogoutUser(true);
             ReceiverFixture.PumpUi();
@@ -270,18 +279,21 @@ namespace Rx.Tests
             Assert.Equal(string.Format(StringHelper.LoadString("GetLogs_UsbSelectionFormat"), Environment.NewLine), withDrive);
             // No transmitter here: the receiver's part alone succeeds.
             Assert.Equal(StringHelper.LoadString("GetLogs_TxCopyFail") + Environment.NewLine + StringHelper.LoadString("GetLogs_RxCopySuccess"), result);
+            Assert.False(late, "a message stayed open past the limit");
             Assert.DoesNotContain("/media/usb-drive-getlogs", File.ReadAllText("/proc/self/mounts"));
             var mountPoint = Directory.CreateTempSubdirectory("usb-drive").FullName;
             Assert.Equal(0, Run("mount", $"{image} {mountPoint}"));
             try
             {
-                // The package this job made (its name in the web folder), zipped.
-                var package = Path.GetFileName(Directory.GetFiles("/usr/share/apache2/htdocs/files/logs", "logs_*.tar.gz").Max());
-                Assert.Equal(package.Replace(".tar.gz", ".zip"), Path.GetFileName(Assert.Single(Directory.GetFiles(mountPoint, "*.zip"))));
+                // The logs this job packed, zipped.
+                using var zip = System.IO.Compression.ZipFile.OpenRead(Assert.Single(Directory.GetFiles(mountPoint, "*.zip")));
+                using var entry = new StreamReader(Assert.Single(zip.Entries, e => e.FullName == "log/receiver.log").Open());
+                Assert.Equal(log, entry.ReadToEnd());
             }
             finally
             {
                 Run("umount", mountPoint);
+                File.Delete("/rw/log/receiver.log");
                 Directory.Delete(mountPoint);
                 Directory.Delete(drives, true);
             }
@@ -304,13 +316,13 @@ namespace Rx.Tests
 
             ReceiverFixture.Event("key 0x47"); // Scroll Lock, the default OSD hotkey
             ReceiverFixture.PumpUi(5000, () => Program.Receiver.IsOsdVisible);
+            Assert.True(Program.Receiver.IsOsdVisible); // before the quick view, which shows it too
 
             bool quickView = false;
             Program.Receiver.QuickViewRequested += (_, _) => quickView = true; // the OSD turns to its streams page
             ReceiverFixture.Event("key 0x2047"); // Right Shift + Scroll Lock, the default quick view
             ReceiverFixture.PumpUi(5000, () => quickView);
 
-            Assert.True(Program.Receiver.IsOsdVisible);
             Assert.True(quickView);
         }
 
