@@ -651,9 +651,9 @@ public partial class MainWindow : Gtk.Window
 
         TreeIter iter;
         TreeModel model;
-        Key key = Key.NONE;
+        Key key = Key.None;
         bool selected = treeviewActiveKey.Selection.GetSelected(out model, out iter);
-        // If no row is selected, the active key stays Key.NONE, and the modifiers are still
+        // If no row is selected, the active key stays Key.None, and the modifiers are still
         // returned.
         if (selected && model.GetValue(iter, 0) is string) {
             key = KeyTranslator.ToSettings(model.GetValue(iter, 0) as string);

@@ -18,14 +18,14 @@ namespace Solnerel.Rx
 			var key = (Key)keyValue;
 			var desiredDeadKeys = new System.Collections.Generic.HashSet<Key>();
 
-			if (deadKeys.HasFlag (DeadKey.LeftControl)) desiredDeadKeys.Add(Key.KeyboardLeftControl);
-			if (deadKeys.HasFlag (DeadKey.LeftShift)) desiredDeadKeys.Add (Key.KeyboardLeftShift);
-			if (deadKeys.HasFlag (DeadKey.LeftAlt)) desiredDeadKeys.Add (Key.KeyboardLeftAlt);
-			if (deadKeys.HasFlag (DeadKey.LeftMeta)) desiredDeadKeys.Add (Key.KeyboardLeftMeta);
-			if (deadKeys.HasFlag (DeadKey.RightControl)) desiredDeadKeys.Add (Key.KeyboardRightControl);
-			if (deadKeys.HasFlag (DeadKey.RightShift)) desiredDeadKeys.Add (Key.KeyboardRightShift);
-			if (deadKeys.HasFlag (DeadKey.RightAlt)) desiredDeadKeys.Add (Key.KeyboardRightAlt);
-			if (deadKeys.HasFlag (DeadKey.RightMeta)) desiredDeadKeys.Add (Key.KeyboardRightMeta);
+			if (deadKeys.HasFlag (DeadKey.LeftControl)) desiredDeadKeys.Add(Key.LeftControl);
+			if (deadKeys.HasFlag (DeadKey.LeftShift)) desiredDeadKeys.Add (Key.LeftShift);
+			if (deadKeys.HasFlag (DeadKey.LeftAlt)) desiredDeadKeys.Add (Key.LeftAlt);
+			if (deadKeys.HasFlag (DeadKey.LeftMeta)) desiredDeadKeys.Add (Key.LeftMeta);
+			if (deadKeys.HasFlag (DeadKey.RightControl)) desiredDeadKeys.Add (Key.RightControl);
+			if (deadKeys.HasFlag (DeadKey.RightShift)) desiredDeadKeys.Add (Key.RightShift);
+			if (deadKeys.HasFlag (DeadKey.RightAlt)) desiredDeadKeys.Add (Key.RightAlt);
+			if (deadKeys.HasFlag (DeadKey.RightMeta)) desiredDeadKeys.Add (Key.RightMeta);
 
 			return new KeyCombination (key, desiredDeadKeys);
 		}
@@ -40,28 +40,28 @@ namespace Solnerel.Rx
 
 			foreach (var deadkey in other.DeadKeys) {
 				switch (deadkey) {
-				case Key.KeyboardLeftControl:
+				case Key.LeftControl:
 					native |= (uint)DeadKey.LeftControl;
 					break;
-				case Key.KeyboardLeftShift:
+				case Key.LeftShift:
 					native |= (uint)DeadKey.LeftShift;
 					break;
-				case Key.KeyboardLeftAlt:
+				case Key.LeftAlt:
 					native |= (uint)DeadKey.LeftAlt;
 					break;
-				case Key.KeyboardLeftMeta:
+				case Key.LeftMeta:
 					native |= (uint)DeadKey.LeftMeta;
 					break;
-				case Key.KeyboardRightControl:
+				case Key.RightControl:
 					native |= (uint)DeadKey.RightControl;
 					break;
-				case Key.KeyboardRightShift:
+				case Key.RightShift:
 					native |= (uint)DeadKey.RightShift;
 					break;
-				case Key.KeyboardRightAlt:
+				case Key.RightAlt:
 					native |= (uint)DeadKey.RightAlt;
 					break;
-				case Key.KeyboardRightMeta:
+				case Key.RightMeta:
 					native |= (uint)DeadKey.RightMeta;
 					break;
 				}

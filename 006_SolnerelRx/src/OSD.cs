@@ -417,8 +417,8 @@ namespace Solnerel.Rx
           case Key.RightAlt: rightAlt = true; break;
           case Key.LeftShift: leftShift = true; break;
           case Key.RightShift: rightShift = true; break;
-          case Key.LeftWin: leftWin = true; break;
-          case Key.RightWin: rightWin = true; break;
+          case Key.LeftMeta: leftWin = true; break;
+          case Key.RightMeta: rightWin = true; break;
           default: break;
         }
       }
@@ -444,11 +444,11 @@ namespace Solnerel.Rx
       if (OSD_Checkbutton_OSDKeyLeftCtrl.Active) { _ = deadKeys.Add(Key.LeftControl); }
       if (OSD_Checkbutton_OSDKeyLeftAlt.Active) { _ = deadKeys.Add(Key.LeftAlt); }
       if (OSD_Checkbutton_OSDKeyLeftShift.Active) { _ = deadKeys.Add(Key.LeftShift); }
-      if (OSD_Checkbutton_OSDKeyLeftWin.Active) { _ = deadKeys.Add(Key.LeftWin); }
+      if (OSD_Checkbutton_OSDKeyLeftWin.Active) { _ = deadKeys.Add(Key.LeftMeta); }
       if (OSD_Checkbutton_OSDKeyRightCtrl.Active) { _ = deadKeys.Add(Key.RightControl); }
       if (OSD_Checkbutton_OSDKeyRightAlt.Active) { _ = deadKeys.Add(Key.RightAlt); }
       if (OSD_Checkbutton_OSDKeyRightShift.Active) { _ = deadKeys.Add(Key.RightShift); }
-      if (OSD_Checkbutton_OSDKeyRightWin.Active) { _ = deadKeys.Add(Key.RightWin); }
+      if (OSD_Checkbutton_OSDKeyRightWin.Active) { _ = deadKeys.Add(Key.RightMeta); }
 
       // active key
       Key activeKey = default;

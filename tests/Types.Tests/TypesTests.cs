@@ -116,6 +116,14 @@ namespace Types.Tests
             Assert.False(new KeyCombination().IsAssigned());
             Assert.True(new KeyCombination(Key.ScrollLock).IsAssigned());
         }
+
+        [Fact]
+        public void TextNamesEachKeyAsTheRxDoes()
+        {
+            var deadKeys = new[] { Key.F1, Key.F2, Key.LeftControl, Key.LeftShift, Key.LeftAlt, Key.LeftMeta, Key.RightControl, Key.RightShift, Key.RightAlt, Key.RightMeta };
+            Assert.Equal("F1 + F2 + Left control + Left shift + Left alt + Left meta + Right control + Right shift + Right alt + Right meta + ScrollLock",
+                new KeyCombination(Key.ScrollLock, deadKeys).ToFriendlyString());
+        }
     }
 
     public class StatisticSampleTests

@@ -121,12 +121,12 @@ namespace KVMClient
         /// </summary>
         private static readonly Key[] AllowedDeadKeys =
         {
-            Key.LEFTSHIFT,
-            Key.RIGHTSHIFT,
-            Key.LEFTCTRL,
-            Key.LEFTMETA,
-            Key.FUNCTION1,
-            Key.FUNCTION2
+            Key.LeftShift,
+            Key.RightShift,
+            Key.LeftControl,
+            Key.LeftMeta,
+            Key.F1,
+            Key.F2
         };
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace KVMClient
             }
                 
             // Active keys in the reserved and error range cannot be used
-            if(keyCombination.ActiveKey >= Key.NONE && keyCombination.ActiveKey <= Key.ERRORUNDEFINED)
+            if(keyCombination.ActiveKey >= Key.None && keyCombination.ActiveKey <= Key.ErrorUndefined)
             {
                 description = "Invalid active key used";
                 return new Tuple<bool, string>(false, description);
@@ -253,13 +253,13 @@ namespace KVMClient
 
             int countDeadKeys = keyCombination.DeadKeys.Count();
             // Despite its name this flag is true for either shift key.
-            bool hasLSHIFT = keyCombination.DeadKeys.Contains(Key.LEFTSHIFT) || keyCombination.DeadKeys.Contains(Key.RIGHTSHIFT);
-            bool hasBothShiftKeys = keyCombination.DeadKeys.Contains(Key.LEFTSHIFT) && keyCombination.DeadKeys.Contains(Key.RIGHTSHIFT);
-            bool hasCtrlKeys = keyCombination.DeadKeys.Contains(Key.LEFTCTRL) || keyCombination.DeadKeys.Contains(Key.RIGHTCTRL);
-            bool hasMetaKeys = keyCombination.DeadKeys.Contains(Key.LEFTMETA) || keyCombination.DeadKeys.Contains(Key.RIGHTMETA);
+            bool hasLSHIFT = keyCombination.DeadKeys.Contains(Key.LeftShift) || keyCombination.DeadKeys.Contains(Key.RightShift);
+            bool hasBothShiftKeys = keyCombination.DeadKeys.Contains(Key.LeftShift) && keyCombination.DeadKeys.Contains(Key.RightShift);
+            bool hasCtrlKeys = keyCombination.DeadKeys.Contains(Key.LeftControl) || keyCombination.DeadKeys.Contains(Key.RightControl);
+            bool hasMetaKeys = keyCombination.DeadKeys.Contains(Key.LeftMeta) || keyCombination.DeadKeys.Contains(Key.RightMeta);
 
             // ScrollLock is the only active key allowed with no dead keys.
-            if (countDeadKeys == 0 && keyCombination.ActiveKey != Key.SCROLLLOCK)
+            if (countDeadKeys == 0 && keyCombination.ActiveKey != Key.ScrollLock)
             {
                 description = "No dead keys used";
                 return new Tuple<bool, string>(false, description);
@@ -272,7 +272,7 @@ namespace KVMClient
             }
 
             //added support for scroll lock as Active key combination for Keyboard HotKeys
-            if ((keyCombination.ActiveKey == Key.SCROLLLOCK) && hasCtrlKeys && !hasLSHIFT && !hasMetaKeys)
+            if ((keyCombination.ActiveKey == Key.ScrollLock) && hasCtrlKeys && !hasLSHIFT && !hasMetaKeys)
             {
                 description = "Can't use Ctrl+ScrollLock or Ctrl+Meta+ScrollLock key combination";
                 return new Tuple<bool, string>(false, description);
@@ -285,7 +285,7 @@ namespace KVMClient
             }
 
             // Only including full key combinations for now since we have to have atleast one Dead Key
-            if (countDeadKeys == 1 && hasLSHIFT && keyCombination.ActiveKey != Key.SCROLLLOCK)
+            if (countDeadKeys == 1 && hasLSHIFT && keyCombination.ActiveKey != Key.ScrollLock)
             {
                 description = "Cannot use only 'shift' dead key in a key combination except with ScrollLock as the active key";
                 return new Tuple<bool, string>(false, description);
