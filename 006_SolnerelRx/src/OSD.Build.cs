@@ -1238,6 +1238,10 @@ namespace Solnerel.Rx
 			this.OSD_Button_MuteLineIn.Clicked += this.OnMuteButtonClicked;
 			this.OSD_Button_MuteLineOut.Clicked += this.OnMuteButtonClicked;
 			this.OSD_Button_MuteMicrophone.Clicked += this.OnMuteButtonClicked;
+			this.OSD_Button_ResetHeadphone.Clicked += this.ResetHeadphoneHandler;
+			this.OSD_Button_ResetLineIn.Clicked += this.ResetLineInHandler;
+			this.OSD_Button_ResetLineOut.Clicked += this.ResetLineOutHandler;
+			this.OSD_Button_ResetMicrophone.Clicked += this.ResetMicrophoneHandler;
 			this.OSD_Button_ClockwiseRotation.Clicked += this.OnRotationButtonClicked;
 			this.OSD_Button_CounterclockwiseRotation.Clicked += this.OnRotationButtonClicked;
 			this.OSD_Checkbutton_EnableAdvancedDisplayModes.Clicked += this.OnCheckButtonEnableAdvancedDisplayModesClicked;

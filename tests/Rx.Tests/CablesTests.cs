@@ -47,6 +47,15 @@ namespace Rx.Tests
                 Assert.True(SpinWait.SpinUntil(() => (bool)OutputInformation(4)["Audio"]["Mute"], 10000));
                 mute.Click();
                 Assert.True(SpinWait.SpinUntil(() => !(bool)OutputInformation(4)["Audio"]["Mute"], 10000));
+
+                // Its Default value button puts back the hardware's default volume (50 on the stand-in), unmuted.
+                mute.Click();
+                Assert.True(SpinWait.SpinUntil(() => (bool)OutputInformation(4)["Audio"]["Mute"], 10000));
+                ReceiverFixture.Field<Gtk.Button>(ReceiverTests.OSD, "OSD_Button_ResetHeadphone").Click();
+                ReceiverFixture.PumpUi();
+                Assert.Equal(50, ReceiverFixture.Field<Gtk.HScale>(ReceiverTests.OSD, "OSD_HScale_HeadphoneVolume").Value);
+                Assert.Equal(50, Program.Receiver.GetLocalSettings().AnalogAudioOutSettings.HeadphoneVolume);
+                Assert.True(SpinWait.SpinUntil(() => (int)OutputInformation(4)["Audio"]["CurrentGain"] == 50 && !(bool)OutputInformation(4)["Audio"]["Mute"], 10000));
             }
             finally
             {

@@ -313,6 +313,7 @@ namespace Rx.Tests
             var mediaController = ReceiverFixture.Field<AVController>(Program.Receiver, "mediaController");
             mediaController.HideOSD();
             ReceiverFixture.PumpUi(5000, () => !Program.Receiver.IsOsdVisible);
+            Assert.False(Program.Receiver.IsOsdVisible);
 
             ReceiverFixture.Event("key 0x47"); // Scroll Lock, the default OSD hotkey
             ReceiverFixture.PumpUi(5000, () => Program.Receiver.IsOsdVisible);
