@@ -104,11 +104,11 @@ namespace Solnerel.Rx
                 { Key.LeftAlt,      (StringHelper.LoadString("KeyboardShortcut_LeftAlt"),       StringHelper.LoadString("KeyboardShortcut_LeftAlt_Short")) },
                 { Key.RightAlt,     (StringHelper.LoadString("KeyboardShortcut_RightAlt"),      StringHelper.LoadString("KeyboardShortcut_RightAlt_Short")) },
                 { Key.LeftControl,  (StringHelper.LoadString("KeyboardShortcut_LeftControl"),   StringHelper.LoadString("KeyboardShortcut_LeftControl_Short")) },
-                { Key.LeftMeta,      (StringHelper.LoadString("KeyboardShortcut_LeftWin"),       StringHelper.LoadString("KeyboardShortcut_LeftWin_Short")) },
+                { Key.LeftMeta,     (StringHelper.LoadString("KeyboardShortcut_LeftWin"),       StringHelper.LoadString("KeyboardShortcut_LeftWin_Short")) },
                 { Key.RightControl, (StringHelper.LoadString("KeyboardShortcut_RightControl"),  StringHelper.LoadString("KeyboardShortcut_RightControl_Short")) },
                 { Key.LeftShift,    (StringHelper.LoadString("KeyboardShortcut_LeftShift"),     StringHelper.LoadString("KeyboardShortcut_LeftShift_Short")) },
                 { Key.RightShift,   (StringHelper.LoadString("KeyboardShortcut_RightShift"),    StringHelper.LoadString("KeyboardShortcut_RightShift_Short")) },
-                { Key.RightMeta,     (StringHelper.LoadString("KeyboardShortcut_RightWin"),      StringHelper.LoadString("KeyboardShortcut_RightWin_Short")) },
+                { Key.RightMeta,    (StringHelper.LoadString("KeyboardShortcut_RightWin"),      StringHelper.LoadString("KeyboardShortcut_RightWin_Short")) },
             };
 
             // Keys are localized strings for None and ScrollLock, so text read back must use the

@@ -55,7 +55,7 @@ namespace Rx.Tests
                 ReceiverFixture.PumpUi();
                 Assert.Equal(50, ReceiverFixture.Field<Gtk.HScale>(ReceiverTests.OSD, "OSD_HScale_HeadphoneVolume").Value);
                 Assert.Equal(50, Program.Receiver.GetLocalSettings().AnalogAudioOutSettings.HeadphoneVolume);
-                Assert.True(SpinWait.SpinUntil(() => (int)OutputInformation(4)["Audio"]["CurrentGain"] == 50 && !(bool)OutputInformation(4)["Audio"]["Mute"], 10000));
+                Assert.True(SpinWait.SpinUntil(() => OutputInformation(4)["Audio"] is var audio && (int)audio["CurrentGain"] == 50 && !(bool)audio["Mute"], 10000));
             }
             finally
             {
