@@ -296,6 +296,17 @@ namespace Solnerel.Device
                     {
                         Log.Debug($"Group{PortIndex}: WaitForAudioData at {infoString} canceled");
 
+                        if (headphoneController?.Source == AudioOutputSource.Headphones)
+                        {
+                            headphoneController.DisconnectLink(true);
+                        }
+
+                        if ((lineoutController?.Source == AudioOutputSource.Headphones) ||
+                            (lineoutController?.Source == AudioOutputSource.Lineout))
+                        {
+                            lineoutController.DisconnectLink(true);
+                        }
+
                         // On cancellation the partly made client is destroyed, so the finally
                         // block records Disconnected.
                         NetClientStoreProducer.Destroy(NetClient);
