@@ -1306,16 +1306,13 @@ namespace Solnerel.Device
                         var information = completeNetworkSettings.EthernetInterfaceSettingsByInterfaceName[updatedCommonSettings.FirstEthernetInterface.InterfaceID];
                         if (updatedCommonSettings.FirstEthernetInterface.MTU != null)
                         {
-                            if (updatedCommonSettings.FirstEthernetInterface.InterfaceID == mainEthernetInformation?.InterfaceID)
+                            if (information.MTU != updatedCommonSettings.FirstEthernetInterface.MTU)
                             {
-                                if (information.MTU != updatedCommonSettings.FirstEthernetInterface.MTU)
-                                {
-                                    information.MTU = updatedCommonSettings.FirstEthernetInterface.MTU.Value;
-                                    requireMtuKernelUpdate = true;
-                                    // A reboot is needed only when the MTU change concerns the
-                                    // interface in use. Other MTU changes are just saved.
-                                    ServicesHelper.Instance.IsRebootPending |= mainEthernetInformation?.InterfaceID == updatedCommonSettings.FirstEthernetInterface.InterfaceID;
-                                }
+                                information.MTU = updatedCommonSettings.FirstEthernetInterface.MTU.Value;
+                                requireMtuKernelUpdate = true;
+                                // A reboot is needed only when the MTU change concerns the
+                                // interface in use. Other MTU changes are just saved.
+                                ServicesHelper.Instance.IsRebootPending |= mainEthernetInformation?.InterfaceID == updatedCommonSettings.FirstEthernetInterface.InterfaceID;
                             }
                         }
                     }
@@ -1557,7 +1554,7 @@ namespace Solnerel.Device
                             Log.Debug("[Device/SetSettingsAsync] Update Ethernet interface, static mode changes ...");
                             Log.Debug($"New settings:{updatedEthernetInterface}");
 
-                            if (SetStaticIpAddress(updatedEthernetInterface) && ethernetInterfaceToUpdate.InterfaceID == updatedEthernetInterface.InterfaceID)
+                            if (SetStaticIpAddress(updatedEthernetInterface) && CommonSettings.EthernetInterface.InterfaceID == updatedEthernetInterface.InterfaceID)
                             {
                                 EthernetInterfaceChangedFromAPI.Invoke(this, System.EventArgs.Empty);
                                 sendEvent = false;
