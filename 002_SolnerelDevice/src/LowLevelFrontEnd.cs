@@ -426,6 +426,10 @@ namespace Solnerel.Device
             else
             {
                 llrc = LowLevelReturnCode.Success;
+                gainRangesByInputPortIndex.Clear();
+                defaultGainByInputPortIndex.Clear();
+                volumeRangesByOutputPortIndex.Clear();
+                defaultVolumeByOutputPortIndex.Clear();
             }
 
             if (llrc == LowLevelReturnCode.Success)
@@ -1340,7 +1344,8 @@ namespace Solnerel.Device
                 {
                     while (true)
                     {
-                        if (this.lowLevelEventCollection == null || !this.lowLevelEventCollection.Consume(out ReactiveQueueEntry<EventArgs> llEvent))
+                        var eventCollection = this.lowLevelEventCollection;
+                        if (eventCollection == null || !eventCollection.Consume(out ReactiveQueueEntry<EventArgs> llEvent))
                         {
                             break;
                         }
