@@ -170,16 +170,9 @@ namespace Solnerel.Device
                     {
                         throw new ArgumentOutOfRangeException("value", string.Format("All value need to be smaller or equal to {0}", 32));
                     }
-                    // A default-constructed struct has no buffer yet, so one is allocated here
-                    // before the copy.
-                    if (m_aoDstTrackInfoValues == null)
-                    {
-                        m_aoDstTrackInfoValues = new byte[16];
-                    }
-                    // Bytes are copied into the existing buffer rather than replacing it. Copies
-                    // of this struct made earlier share that buffer reference and see the new
-                    // bytes.
-                    Array.Copy(value, m_aoDstTrackInfoValues, 16);
+                    // The buffer is replaced by a fresh copy, so copies of this struct made
+                    // earlier keep their own bytes.
+                    m_aoDstTrackInfoValues = (byte[])value.Clone();
                 }
             }
 
@@ -203,11 +196,7 @@ namespace Solnerel.Device
                     {
                         throw new ArgumentException("value needs to be an array of 16 elements.");
                     }
-                    if (m_aoSrcChannelMapsValues == null)
-                    {
-                        m_aoSrcChannelMapsValues = new byte[16];
-                    }
-                    Array.Copy(value, m_aoSrcChannelMapsValues, 16);
+                    m_aoSrcChannelMapsValues = (byte[])value.Clone();
                 }
             }
 
