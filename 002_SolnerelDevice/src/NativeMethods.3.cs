@@ -51,7 +51,8 @@ namespace Solnerel.Device
 				               && m_uiBasePort == param.m_uiBasePort
 				               && m_szNetInterface == param.m_szNetInterface
 				               && m_uiMaxBitRate == param.m_uiMaxBitRate
-				               && m_bUseIPv6 == param.m_bUseIPv6;
+				               && m_bUseIPv6 == param.m_bUseIPv6
+				               && m_uiNetChannelOptions.HasFlag(NetChannelClientOptions.m_bLongUrl) == param.m_uiNetChannelOptions.HasFlag(NetChannelClientOptions.m_bLongUrl);
 
 				if (bRetVal)
 				{
@@ -76,13 +77,17 @@ namespace Solnerel.Device
 					{
 						// The length check runs first, so arrays of different sizes are rejected
 						// before SequenceEqual walks them.
-						bRetVal = m_auiMcastAddrIPv6.Length == param.m_auiMcastAddrIPv6.Length
-						          && m_auiMcastAddrIPv6.SequenceEqual(param.m_auiMcastAddrIPv6);
+						bRetVal = m_auiMcastAddrIPv6 == param.m_auiMcastAddrIPv6
+						          || (m_auiMcastAddrIPv6 != null && param.m_auiMcastAddrIPv6 != null
+						          && m_auiMcastAddrIPv6.Length == param.m_auiMcastAddrIPv6.Length
+						          && m_auiMcastAddrIPv6.SequenceEqual(param.m_auiMcastAddrIPv6));
 					}
 					else
 					{
-						bRetVal = m_auiMcastAddr.Length == param.m_auiMcastAddr.Length
-						          && m_auiMcastAddr.SequenceEqual(param.m_auiMcastAddr);
+						bRetVal = m_auiMcastAddr == param.m_auiMcastAddr
+						          || (m_auiMcastAddr != null && param.m_auiMcastAddr != null
+						          && m_auiMcastAddr.Length == param.m_auiMcastAddr.Length
+						          && m_auiMcastAddr.SequenceEqual(param.m_auiMcastAddr));
 					}
 				}        
 
@@ -132,7 +137,7 @@ namespace Solnerel.Device
 				// the next field's hash. For example, a running value of 0x40000001 becomes 4 | 1
 				// = 5, and the next field's hash is added to that.
 				shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_eProtocol.GetHashCode();
-				shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_szNetInterface.GetHashCode();
+				shashResult = ((shashResult << 2) | (shashResult >> 30)) + (m_szNetInterface?.GetHashCode() ?? 0);
 				shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_uiBasePort.GetHashCode();
 				shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_uiMaxBitRate.GetHashCode();
 				shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_bUseIPv6.GetHashCode();
@@ -189,14 +194,14 @@ namespace Solnerel.Device
 				// As in Equals, only the array for the active address family feeds the hash.
 				if (m_bUseIPv6)
 				{
-					foreach (ushort value in m_auiMcastAddrIPv6)
+					foreach (ushort value in m_auiMcastAddrIPv6 ?? new ushort[0])
 					{
 						shashResult = ((shashResult << 2) | (shashResult >> 30)) + value.GetHashCode();
 					}
 				}
 				else
 				{
-					foreach (byte value in m_auiMcastAddr)
+					foreach (byte value in m_auiMcastAddr ?? new byte[0])
 					{
 						shashResult = ((shashResult << 2) | (shashResult >> 30)) + value.GetHashCode();
 					}
@@ -217,7 +222,7 @@ namespace Solnerel.Device
 				// example 239.1.2.3.
 				if (m_bUseIPv6)
 				{
-					foreach (ushort value in m_auiMcastAddrIPv6)
+					foreach (ushort value in m_auiMcastAddrIPv6 ?? new ushort[0])
 					{
 						if (strMcastAddr.Length > 0)
 						{
@@ -228,7 +233,7 @@ namespace Solnerel.Device
 				}
 				else
 				{
-					foreach (byte value in m_auiMcastAddr)
+					foreach (byte value in m_auiMcastAddr ?? new byte[0])
 					{
 						if (strMcastAddr.Length > 0)
 						{
@@ -333,7 +338,7 @@ namespace Solnerel.Device
 			{
 				int hashResult = m_oParamHdr.GetHashCode();
 				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_bLoop.GetHashCode();
-				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_szPath.GetHashCode();
+				hashResult = ((hashResult << 2) | (hashResult >> 30)) + (m_szPath?.GetHashCode() ?? 0);
 				return hashResult;
 			}
 
