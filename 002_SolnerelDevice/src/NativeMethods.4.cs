@@ -209,7 +209,7 @@ namespace Solnerel.Device
         string multicastIp = string.Empty;
         if (m_bUseIPv6)
         {
-          foreach (ushort currHextet in m_auiMcastAddrIPv6)
+          foreach (ushort currHextet in m_auiMcastAddrIPv6 ?? new ushort[0])
           {
             // The separator is added only once text exists, so there is no leading separator, and
             // an empty array yields an empty string.
@@ -222,7 +222,7 @@ namespace Solnerel.Device
         }
         else
         {
-          foreach (byte currOctet in m_auiMcastAddr)
+          foreach (byte currOctet in m_auiMcastAddr ?? new byte[0])
           {
             if (multicastIp.Length > 0)
             {
@@ -246,7 +246,7 @@ namespace Solnerel.Device
           multicastIp, m_uiMcastTTL, m_szNetInterface ?? "none", m_bEnableAudio,
           m_bEnableVideo, m_szRtmpPushLocation ?? "none",
           m_bEnableAuthentication, m_szUserName ?? "none",
-          m_szPassword ?? "none");
+          m_szPassword == null ? "none" : "****");
 
         // SRT details are appended only for TS. For other protocols the text ends at the password
         // field.
@@ -272,7 +272,7 @@ namespace Solnerel.Device
             {
               returnValue += string.Format(
                 ", key length = {0}, pass phrase = '{1}']",
-                m_uiSrtKeyLength, m_szSrtPassphrase);
+                m_uiSrtKeyLength, m_szSrtPassphrase == null ? "none" : "****");
             }
           }
         }
