@@ -728,7 +728,7 @@ namespace Solnerel.Device
             {
                if (value1.m_oFrameSize.m_uiWidth == value2.m_oFrameSize.m_uiWidth)
                     if (value1.m_oFrameSize.m_uiHeight == value2.m_oFrameSize.m_uiHeight)
-                       return value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator < value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator;
+                       return (value1.m_oFrameRate.m_uiDenominator == 0 || value2.m_oFrameRate.m_uiDenominator == 0) ? value1.m_oFrameRate < value2.m_oFrameRate : value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator < value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator;
                    else
                         return value1.m_oFrameSize.m_uiHeight < value2.m_oFrameSize.m_uiHeight;
                 else
@@ -743,7 +743,7 @@ namespace Solnerel.Device
             {
                 if (value1.m_oFrameSize.m_uiWidth == value2.m_oFrameSize.m_uiWidth)
                     if (value1.m_oFrameSize.m_uiHeight == value2.m_oFrameSize.m_uiHeight)
-                        return value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator > value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator;
+                        return (value1.m_oFrameRate.m_uiDenominator == 0 || value2.m_oFrameRate.m_uiDenominator == 0) ? value1.m_oFrameRate > value2.m_oFrameRate : value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator > value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator;
                     else
                         return value1.m_oFrameSize.m_uiHeight > value2.m_oFrameSize.m_uiHeight;
                 else
