@@ -732,7 +732,10 @@ namespace Solnerel.Device
                         switch (ethernetPortPriority)
                         {
                             case EthernetPortPriority.Interface1:
-                                interfaceID = networkInterfaces[1].Name;
+                                if (networkInterfaces[0].HasIPv4Address())
+                                    interfaceID = networkInterfaces[0].Name;
+                                else if (networkInterfaces[1].HasIPv4Address())
+                                    interfaceID = networkInterfaces[1].Name;
                                 break;
                             // Auto prefers the first port in the ordered list, then the second, as
                             // long as it has an IPv4 address.
