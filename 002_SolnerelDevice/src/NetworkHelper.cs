@@ -114,8 +114,13 @@ namespace Solnerel.Device
                 switch (ethernetPortPriority)
                 {
                     case EthernetPortPriority.First:
+                        if (isFirstInterfaceWithAnIpAddress || !isSecondInterfaceWithAnIpAddress)
+                        {
+                            interfaceToUse = NetInterfaceMonitor.IndexOfFirstInterface;
+                            return isFirstInterfaceWithAnIpAddress;
+                        }
                         interfaceToUse = NetInterfaceMonitor.IndexOfSecondInterface;
-                        return isSecondInterfaceWithAnIpAddress;
+                        return true;
                     case EthernetPortPriority.Linux:
                         if (isFirstInterfaceWithAnIpAddress)
                         {
@@ -268,7 +273,7 @@ namespace Solnerel.Device
                     // lines for empty values are kept.
                     if (indexIpv4NetMaskLine == -1 && indexIpv4AddressLine == -1 && indexIpv4GatewayLine == -1 && indexIpv4DnsServersLine == -1)
                     {
-                        int netMaskValue = GetPrefixFromNetmask(ethernetInterface.Ipv4NetMask);
+                        string netMaskValue = string.IsNullOrWhiteSpace(ethernetInterface.Ipv4NetMask) ? string.Empty : GetPrefixFromNetmask(ethernetInterface.Ipv4NetMask).ToString();
                         string servers = FormatDnsServers(ethernetInterface.DnsServers);
                         string[] newLines = FillTemplateManualIpv4NetworkSettings(netMaskValue.ToString(), ethernetInterface.Ipv4Address,
                             ethernetInterface.Ipv4Gateway, servers);
@@ -584,9 +589,9 @@ namespace Solnerel.Device
                 return;
             }
 
-            // An existing line is kept when it already contains the value as a substring. A
+            // An existing line is kept when it already equals the new line. A
             // missing key, index -1, is appended at the end.
-            if (!list[index].Contains(valueToCompare))
+            if (list[index] != text)
                 list[index] = text;
         }
 
