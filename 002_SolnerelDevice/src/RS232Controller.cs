@@ -271,7 +271,7 @@ namespace Solnerel.Device
 			var isStarted = IsStarted;
 
             // modify conf only if service is already running
-            if (IsEnabled && isStarted)
+            if (isStarted)
             {
 				Log.Debug("[RS232] RS232 service enabled and running. Will proceed to stop it.");
 				StopInternal();
@@ -285,7 +285,7 @@ namespace Solnerel.Device
                 // The config is rewritten even when the service was stopped; a restart happens
                 // only if it ran before and the destination is unchanged. Otherwise result stays
                 // Success.
-                if (WriteConfigFile(newSettings, ref isRealUnitParent, ref ipAddress) && isStarted && !destinationChanged)
+                if (WriteConfigFile(newSettings, ref isRealUnitParent, ref ipAddress) && isStarted && !destinationChanged && IsEnabled)
                 {
                     // start service again only if it was running before and destination is unchanged
                     result = StartInternal(isRealUnitParent, ipAddress);
@@ -340,8 +340,9 @@ namespace Solnerel.Device
                 // started again.
                 Thread.Sleep(TimeSpan.FromMilliseconds(300));
 			}
-			// Return value is not checked; the start is attempted anyway.
-			WriteConfigFile(settings, ref isRealUnit, ref transmitterIPAddress);
+			// The service is not started on a config that was not written.
+			if (!WriteConfigFile(settings, ref isRealUnit, ref transmitterIPAddress))
+				return new Result(ResultValue.RS232ConfigFileInvalid);
 
 			Log.Debug("[RS232] Attempting to start RS232 client connection with " + (transmitterIPAddress ?? "null"));
 			DeviceHelper.ExecuteProcess("systemctl", $"start {RS232ServiceName}", ProcessStartType.Synchronous);
