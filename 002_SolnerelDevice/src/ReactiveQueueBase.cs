@@ -206,6 +206,14 @@ namespace Solnerel.Device
                     // Clearing comes before blocking so Count drops by exactly the entries that
                     // were held.
                     this.RemoveRangeWithCountUpdate(priority, 0);
+                    DelayedEntries delayedEntries = null;
+                    if (this.delayedEntryByPriority?.TryGetValue(priority, out delayedEntries) ?? false)
+                    {
+                        lock (delayedEntries.SyncLock)
+                        {
+                            delayedEntries.Entries.Clear();
+                        }
+                    }
                     this.blockedPriorities.Add(priority);
                 }
             }
@@ -402,7 +410,7 @@ namespace Solnerel.Device
 
                     for (int i = 0; i < numberOfEntries; i++)
                     {
-                        if (this.reactiveQueueByPriority[priority][DefaultIndex + 1] is ICombinableEntry)
+                        if (this.reactiveQueueByPriority[priority][DefaultIndex + 1].Value is ICombinableEntry)
                         {
                             ReactiveQueueEntry<TEntry> currentEntry = this.DequeueItemInternal((priority, DefaultIndex + 1));
 
@@ -624,6 +632,11 @@ namespace Solnerel.Device
 
                 lock (this.QueueLock)
                 {
+                    if (this.blockedPriorities.Contains(priority))
+                    {
+                        return;
+                    }
+
                     foreach(ReactiveQueueEntry<TEntry> entry in newEntries)
                     {
                         this.AddOrUpdateEntryToNormalQueue(entry, priority);

@@ -61,6 +61,31 @@ namespace Device.Tests
             Assert.Equal("normal 3", Next(queue));
         }
 
+        private sealed class Debounced : IEnqueueOnTimer { }
+
+        /// <summary>A queue whose "Normal" entries of a timer type wait out a short quiet period first.</summary>
+        private sealed class DelayingQueue : ReactiveQueueBase<Priority, object>
+        {
+            protected override void InitializationOfValueTypes()
+            {
+                InitializePriorityLists(Priority.Urgent, 8);
+                InitializePriorityLists(Priority.Latest, 1);
+                InitializePriorityLists(Priority.Normal, 8, TimeSpan.FromMilliseconds(50));
+            }
+        }
+
+        [Fact]
+        public void ABlockedPriorityDropsItsDelayedEntriesToo()
+        {
+            var queue = new DelayingQueue();
+            queue.EnqueueItem(new Debounced(), Priority.Normal);
+
+            queue.ClearAndBlockPriority(Priority.Normal);
+            System.Threading.Thread.Sleep(300);
+
+            Assert.True(queue.IsEmpty);
+        }
+
         [Fact]
         public void ConsumingEndsOnceAddingIsCompleteAndTheQueueIsEmpty()
         {
