@@ -52,9 +52,8 @@ namespace Solnerel.Device
 					var key   = line.Substring(0, ind).Trim();
 					var value = line.Substring(ind + 1).Trim();
 
-					// Keys must be unique across lines, since Add throws on a repeated key such as
-					// "a=1" and "a=2".
-					SettingsEntries.Add(key, value);
+					// A repeated key such as "a=1" and "a=2" keeps a single value, the one seen last.
+					SettingsEntries[key] = value;
 				}
 				// single name setting
 				else
@@ -64,7 +63,7 @@ namespace Solnerel.Device
 					{
 						// A bare name is stored with an empty value, which the typed getters fail
 						// to parse and so replace with their default.
-						SettingsEntries.Add(key, string.Empty);
+						SettingsEntries[key] = string.Empty;
 					}
 				}
 			}
