@@ -343,10 +343,9 @@ namespace Solnerel.Device.XDirect
                     if (IsPaused)
                     {
                         // The pause is cleared on the native side after a successful stop, so a
-                        // later Start begins unpaused. The return code of this call overwrites
-                        // retCode, so Stop can return a non-OK code even though the stop itself
-                        // succeeded.
-                        retCode = NativeMethods.Xmsl_PauseModule(handle, false);
+                        // later Start begins unpaused. The return code of this call is not kept,
+                        // so Stop returns the result of the stop itself.
+                        NativeMethods.Xmsl_PauseModule(handle, false);
                         // Don't check result, it's OK to ignore error_not_active, error_busy, pause is cleared anyway
 
                         IsPaused = false;
