@@ -228,7 +228,7 @@ namespace Solnerel.Device
         ret = sourceModuleToAudioPlaybackLink.Connect();
       }
       // Ensure mute/unmute state.
-      Mute(muteState);
+      audioPlayback.Mute(muteState);
       return ret;
     }
 
