@@ -1,5 +1,6 @@
 using Solnerel.Types;
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace Solnerel.Device
@@ -9,7 +10,7 @@ namespace Solnerel.Device
     /// <summary>
     /// Uses the first line that contains both "Bandwidth" and "RTT" and parses out at least 5
     /// fields. Example: "Bandwidth 940.5 Mbps RTT 0.002" gives 940.5 and a 2 ms RTT. Fields split
-    /// on single spaces, so doubled spaces shift the indexes. Numbers parse with the current
+    /// on single spaces, so doubled spaces shift the indexes. Numbers parse with the invariant
     /// culture.
     /// </summary>
     public static bool TryParse(string toParse, out NetworkProfilerResults networkProfilerResults)
@@ -25,7 +26,7 @@ namespace Solnerel.Device
             string[] strArray = str.Split(' ');
             double result1;
             double result2;
-            if (strArray.Length >= 5 && double.TryParse(strArray[1], out result1) && double.TryParse(strArray[4], out result2))
+            if (strArray.Length >= 5 && double.TryParse(strArray[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result1) && double.TryParse(strArray[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result2))
             {
               networkProfilerResults = new NetworkProfilerResults()
               {
