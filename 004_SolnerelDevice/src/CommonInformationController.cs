@@ -874,9 +874,14 @@ namespace Solnerel.Device
             // Polls every 500 ms until the downgrade marker file appears.
             if (!Exists("/rw/config/downgrade_settings"))
             {
-                // If Free has run in the meantime, the null-conditional call skips re-arming and
-                // polling stops.
-                firmwareDowngradeSanitizerTimer?.Change(TimeSpan.FromMilliseconds(500), Timeout.InfiniteTimeSpan);
+                // If Free has run in the meantime, re-arming is skipped and polling stops.
+                try
+                {
+                    firmwareDowngradeSanitizerTimer?.Change(TimeSpan.FromMilliseconds(500), Timeout.InfiniteTimeSpan);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
                 return;
             }
 
