@@ -222,7 +222,7 @@ namespace Solnerel.Device
 
 				if (selectedInterfaceName != ConnManService.BondingInterfaceName)
 				{
-					var info = new EthernetInterfaceInformation(interfaceIP.Address, deviceConfigNetworkInterface.Type, carrier == "yes" ? OperationalStatus.On : OperationalStatus.Off, interfaceIPv4.Address, ipv6addr, false,
+					var info = new EthernetInterfaceInformation(interfaceIP.Address, deviceConfigNetworkInterface.Type, carrier == "yes" ? OperationalStatus.On : OperationalStatus.Off, interfaceIPv4?.Address, ipv6addr, false,
 						EthernetPort.Default)
 					{ InterfaceID = interfaceName };
 
@@ -268,7 +268,7 @@ namespace Solnerel.Device
 							CurrentEthernetInterface?.Ipv6Address, false, EthernetPort.First)
 						{ InterfaceID = firstPort.Name };
 					}
-					if (secondPort.Name == interfaceName)
+					if (secondPort?.Name == interfaceName)
 					{
 						EthernetInterface2 = new EthernetInterface(secondPort.Name)
 						{
@@ -287,8 +287,8 @@ namespace Solnerel.Device
 			// the selected one or the bond's slave.
 			if (CurrentEthernetInterface != null)
 			{
-				if (EthernetInterface1Information.InterfaceID == CurrentEthernetInterface.InterfaceID ||
-					EthernetInterface1Information.InterfaceID == ConnManController.Instance.GetNetworkInterface(ConnManService.BondingInterfaceName)?.SlaveNetworkInterfaceName)
+				if (EthernetInterface1Information != null && (EthernetInterface1Information.InterfaceID == CurrentEthernetInterface.InterfaceID ||
+					EthernetInterface1Information.InterfaceID == ConnManController.Instance.GetNetworkInterface(ConnManService.BondingInterfaceName)?.SlaveNetworkInterfaceName))
 				{
 					EthernetInterface1Information.InUse = true;
 				}
