@@ -214,13 +214,22 @@ namespace Solnerel.Device
                         }
 
                         // An address-keyed element for the new address is moved under the new
-                        // UUID. Setting UUID queues SwitchedFromAddressToUUID. The set-once check
+                        // UUID, or dropped when an element is already stored under that UUID.
+                        // Setting UUID queues SwitchedFromAddressToUUID. The set-once check
                         // passes because address-keyed elements are created with a null UUID.
                         if (this.contentKeyElementsByAddress.TryGetValue(statusEvent.Value.NewPair.Address, out ContentKeyElement foundByUuidAddress))
                         {
                             this.contentKeyElementsByAddress.Remove(statusEvent.Value.NewPair.Address);
-                            this.contentKeyElementsByUUID.Add(statusEvent.Value.NewPair.UUID, foundByUuidAddress);
-                            foundByUuidAddress.UUID = statusEvent.Value.NewPair.UUID;
+                            if (this.contentKeyElementsByUUID.ContainsKey(statusEvent.Value.NewPair.UUID))
+                            {
+                                foundByUuidAddress.Invalidate(AddressDiscarded);
+                                foundByUuidAddress.Dispose();
+                            }
+                            else
+                            {
+                                this.contentKeyElementsByUUID.Add(statusEvent.Value.NewPair.UUID, foundByUuidAddress);
+                                foundByUuidAddress.UUID = statusEvent.Value.NewPair.UUID;
+                            }
                         }
                     }
                 }
