@@ -129,11 +129,12 @@ namespace Solnerel.Device
         {
             // The thread is marked as background, so a pending queue never keeps the process alive
             // at shutdown.
+            var queue = this.Queue;
             new Thread(() =>
             {
                 // Entries are handled one at a time on this single thread, so ProcessConsumption
                 // overrides never run concurrently with each other.
-                while (this.Queue.Consume(out var entry))
+                while (queue.Consume(out var entry))
                 {
                     try
                     {
