@@ -304,11 +304,12 @@ namespace Solnerel.Device
                 // An address change always drops the client; a common-information change drops it
                 // only when the transmitter address differs from the host in the client's URL.
                 var netClient = !addressTypeChange && this.dedicatedNetModulesByUuid.TryGetValue(client, out var nm) ? nm as XNetClient : null;
-                if (addressTypeChange || (netClient != null && deviceUpdate.device?.IPAddressToUse != new Uri(netClient.Parameters.m_szUrl).Host))
+                if (addressTypeChange || (netClient != null && deviceUpdate.device?.IPAddressToUse != GetClientHost(netClient)))
                 {
-                    this.DestroyRemoveDedicatedNetChannel(client, false);
-                    // After dropping, no client is recreated in this same pass; it is created on a
-                    // later update for this transmitter.
+                    this.DestroyRemoveDedicatedNetChannel(client, true);
+                    // After dropping, the client is recreated in this same pass with the current
+                    // transmitter address.
+                    this.CreateAddDedicatedNetChannelClient(client, deviceUpdate.device?.IPAddressToUse);
                     return;
                 }
             }
@@ -392,7 +393,7 @@ namespace Solnerel.Device
                 var address = string.Empty;
                 if(netChannel is XNetClient netClient)
                 {
-                    address = new Uri(netClient.Parameters.m_szUrl).Host;
+                    address = GetClientHost(netClient);
                 }
                 else if(this.completeEthernetInterface?.CurrentEthernetInterface != default)
                 {
@@ -413,6 +414,17 @@ namespace Solnerel.Device
             }
 
             return removed;
+        }
+
+        private static string GetClientHost(XNetClient netClient)
+        {
+            const string prefix = "rtsp://";
+            const string suffix = ":3049/";
+            var url = netClient.Parameters.m_szUrl ?? string.Empty;
+            if (url.Length >= prefix.Length + suffix.Length && url.StartsWith(prefix, StringComparison.Ordinal) && url.EndsWith(suffix, StringComparison.Ordinal))
+                return url.Substring(prefix.Length, url.Length - prefix.Length - suffix.Length);
+
+            return new Uri(url).Host;
         }
 
         private EventArgs<(string uuid, string address, bool added)> CreateAddDedicatedNetChannelClient(string uuid, string address, bool signal = true)
