@@ -190,6 +190,7 @@ namespace Solnerel.Device
                     return settings;
                 });
 
+                Dictionary<int, EdidSettings> previousEdidSettings = new Dictionary<int, EdidSettings>(currentEdidSettingsByDisplayPortIndex);
                 foreach (KeyValuePair<int, EdidSettings> edidEntry in edidsToBeUpdated)
                 {
                     // The audio refresh is not operating atomically so update the audio first
@@ -213,13 +214,22 @@ namespace Solnerel.Device
                 if (edidChanged)
                 {
                     Log.Info($"Decoding budget used for EDID filtering: {decodeBudget} EDID comparison was {(skipEdidComparison ? "skipped" : "made")}");
-                    // Stored state has already changed even if the hardware rejects it. In that
-                    // case no event or save is queued, yet the method still returns success.
+                    // If the hardware rejects the settings, the previous stored state is restored
+                    // and a failure is returned.
                     if (lowLevelFrontEndAction.SetEdidSettings(currentEdidSettingsByDisplayPortIndex, this.decodeBudget))
                     {
                         Dictionary<int, EdidSettings> dict = GetEdidSettingsClone();
                         Queue.EnqueueItem((dict, ActionCode.SignalEdidChanged), EdidPriority.SignalEdidChanged);
                         Queue.EnqueueItem((dict, ActionCode.SaveEdid), EdidPriority.SaveEdid);
+                    }
+                    else
+                    {
+                        currentEdidSettingsByDisplayPortIndex.Clear();
+                        foreach (KeyValuePair<int, EdidSettings> p in previousEdidSettings)
+                        {
+                            currentEdidSettingsByDisplayPortIndex[p.Key] = p.Value;
+                        }
+                        return new AggregateResult(ResultValue.GenericFailure, nameof(Set), "EDID settings were rejected by the hardware.");
                     }
                 }
                 else
