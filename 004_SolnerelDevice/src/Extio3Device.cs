@@ -644,75 +644,81 @@ namespace Solnerel.Device
             if (disposing)
             {
                 // Handlers are detached before any controller is disposed; keep this step first.
-                this.DetachDeviceHandlers();
+                try
+                {
+                    this.DetachDeviceHandlers();
+                }
+                catch (Exception ex)
+                {
+                    log.Error($"Detaching device handlers failed: {ex}");
+                }
 
                 // Each controller is disposed and then cleared with null, which its setter always
-                // accepts. Every unconditional getter here throws if that controller was never
-                // set.
-                this.ContentKeyController.Dispose();
+                // accepts. A controller that was never set is skipped.
+                this.ContentKeyController?.Dispose();
                 this.ContentKeyController = null;
 
-                this.NetworkController.Dispose();
+                this.networkController?.Dispose();
                 this.NetworkController = null;
 
-                this.DeviceTimeController.Dispose();
+                this.deviceTimeController?.Dispose();
                 this.DeviceTimeController = null;
 
-                this.CriticalModuleController.Dispose();
+                this.criticalModuleController?.Dispose();
                 this.CriticalModuleController = null;
 
-                this.SettingsController.Dispose();
+                this.settingsController?.Dispose();
                 this.SettingsController = null;
 
-                this.StatsController.Dispose();
+                this.statsController?.Dispose();
                 this.StatsController = null;
 
                 // The EDID controller is disposed only on Tx devices.
-                if (this.CommonInformationSessionData.DeviceType == DeviceType.Tx)
+                if (this.CommonInformationSessionData?.DeviceType == DeviceType.Tx)
                 {
-                    this.EdidController.Dispose();
+                    this.edidController?.Dispose();
                     this.EdidController = null;
                 }
 
-                this.MediaController.Dispose();
+                this.mediaController?.Dispose();
                 this.MediaController = null;
 
-                this.CommonInformationController.Dispose();
+                this.commonInformationController?.Dispose();
                 this.CommonInformationController = null;
 
-                this.UsbController.Dispose();
+                this.usbController?.Dispose();
                 this.UsbController = null;
 
-                this.ConnectionController.Dispose();
+                this.connectionController?.Dispose();
                 this.ConnectionController = null;
 
-                this.PreConnectionController.Dispose();
+                this.preConnectionController?.Dispose();
                 this.PreConnectionController = null;
 
                 // Bonding is disposed only when enabled, matching the condition under which
                 // InitializeDevice creates it.
                 if (IsBondingEnabled)
                 {
-                    this.BondingController.Dispose();
+                    this.bondingController?.Dispose();
                     this.BondingController = null;
                 }
 
-                this.UuidAddressInterdependencyController.Dispose();
+                this.uuidAddressInterdependencyController?.Dispose();
                 this.UuidAddressInterdependencyController = null;
 
-                this.RS232Controller.Dispose();
+                this.rs232Controller?.Dispose();
                 this.RS232Controller = null;
 
-                this.LedController.Dispose();
+                this.ledController?.Dispose();
                 this.LedController = null;
 
-                this.DeviceInformationController.Dispose();
+                this.deviceInformationController?.Dispose();
                 this.DeviceInformationController = null;
 
                 // The authentication controller is disposed only on Rx devices.
-                if (this.CommonInformationSessionData.DeviceType == DeviceType.Rx)
+                if (this.CommonInformationSessionData?.DeviceType == DeviceType.Rx)
                 {
-                    this.AuthenticationController.Dispose();
+                    this.authenticationController?.Dispose();
                     this.AuthenticationController = null;
                 }
 
