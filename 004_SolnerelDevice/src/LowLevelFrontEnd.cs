@@ -824,8 +824,12 @@ namespace Solnerel.Device
 				}
 				Session = new XSession(sessionHandle);
 				// InitSessionData fills dictionaries with Add, which throws on a port index
-				// already present. Those dictionaries are never cleared, so it can populate them
-				// only once per instance.
+				// already present. Those dictionaries are cleared first, so a repeated start
+				// populates them afresh.
+				gainRangesByInputPortIndex.Clear();
+				defaultGainByInputPortIndex.Clear();
+				volumeRangesByOutputPortIndex.Clear();
+				defaultVolumeByOutputPortIndex.Clear();
 				InitSessionData();
 			}
 			else
@@ -1453,6 +1457,7 @@ namespace Solnerel.Device
 		/// </summary>
 		private void StartProcessLowLevelEventsThreads()
 		{
+			LowLevelFrontEndQueue<EventArgs> eventQueue = lowLevelEventQueue;
 			Thread processLowLevelEventsThread = new Thread(new ThreadStart(() =>
 			{
 				try
@@ -1460,7 +1465,7 @@ namespace Solnerel.Device
 					ReactiveQueueEntry<EventArgs> entry;
 					// This single thread raises every non-content-key event in queue order.
 					// Handlers run here one at a time, and a slow handler delays all the others.
-					while (lowLevelEventQueue.Consume(out entry))
+					while (eventQueue.Consume(out entry))
 					{
 						EventArgs xmslEventArgs = entry.Value;
 
@@ -1635,8 +1640,9 @@ namespace Solnerel.Device
 			processLowLevelContentKeyEventsThread.Name = "LowLev/ContKey";
 			processLowLevelContentKeyEventsThread.IsBackground = true;
 
-			// Each thread reads its queue field on its own, so both are started only once the
-			// queues have been built in the field initialisers.
+			// The event queue is captured above and the content-key thread reads its field on its
+			// own, so both are started only once the queues have been built in the field
+			// initialisers.
 			processLowLevelContentKeyEventsThread.Start();
 			processLowLevelEventsThread.Start();
 		}
