@@ -67,6 +67,7 @@ namespace Solnerel.Device
             // Remove all pairs. Two event calls are merged back to one event call since the BS events are
             // nonsense anyway.
             // We push through the up to date information in either audio or video.
+            lock (lastInputSignalEventEnqueuedByInputs)
             if (item is InputSignalChangedEventArgs inputSignalChangeMessage &&
                 inputSignalChangeMessage.CurrentPairStatus.Has(PairStatus.IsAPair))
             {
