@@ -125,13 +125,11 @@ namespace Solnerel.Device {
         hash = (hash << 2) | (hash >> (32-2));
         hash += m_uiActiveParams.HasFlag(NativeMethods.AudioContentInfoActiveParams.m_bNumberOfTracks) ?
           m_uiNumberOfTracks.GetHashCode() : 0;
-        // Only the first min(m_uiNumberOfTracks, array length) PIDs feed the hash, e.g. 2 tracks
-        // with a 4-element array hash 2 entries. Equals compares the whole array, so arrays that
-        // differ only past that count still compare unequal; that is allowed, because unequal
-        // values may share a hash.
+        // Every PID in the array feeds the hash, whatever m_uiNumberOfTracks says, because Equals
+        // compares the whole array.
         if (m_uiActiveParams.HasFlag(NativeMethods.AudioContentInfoActiveParams.m_bTrackPid)) {
           if ((m_auiTrackPid?.Length ?? 0) > 0) {
-            for (int i = 0; i < Math.Min((int) m_uiNumberOfTracks, m_auiTrackPid?.Length ?? 0); ++i) {
+            for (int i = 0; i < (m_auiTrackPid?.Length ?? 0); ++i) {
               hash = (hash << 2) | (hash >> (32-2));
               hash += m_auiTrackPid[i].GetHashCode();
             }
@@ -168,7 +166,7 @@ namespace Solnerel.Device {
         }
         if (m_uiActiveParams.HasFlag(NativeMethods.AudioContentInfoActiveParams.m_bTrackPid)) {
           if (strResult.Length > 0) strResult += ", ";
-          // Prints the same clamped prefix the hash uses. A null array prints as "[]", so a set
+          // Prints the prefix clamped to m_uiNumberOfTracks. A null array prints as "[]", so a set
           // flag with no array still formats.
           strResult += $"Track PID = [{string.Join(" ", (m_auiTrackPid ?? new UInt32[0]).Take(Math.Min((int) m_uiNumberOfTracks, m_auiTrackPid?.Length ?? 0)))}]";
         }
