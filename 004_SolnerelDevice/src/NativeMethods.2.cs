@@ -136,12 +136,9 @@ namespace Solnerel.Device
                             $"All value need to be smaller or equal to {32}");
                     }
 
-                    // A struct created with default() has null arrays, so storage is allocated on
-                    // the first set.
-                    if (m_aoDstTrackInfoValues == null)
-                    {
-                        m_aoDstTrackInfoValues = new byte[16];
-                    }
+                    // Fresh storage is allocated on every set, so copies of the struct never
+                    // share this array.
+                    m_aoDstTrackInfoValues = new byte[16];
 
                     Array.Copy(value, m_aoDstTrackInfoValues, 16);
                 }
@@ -165,10 +162,7 @@ namespace Solnerel.Device
                         throw new ArgumentException("value needs to be an array of " + 16 + " elements.");
                     }
 
-                    if (m_aoSrcChannelMapsValues == null)
-                    {
-                        m_aoSrcChannelMapsValues = new byte[16];
-                    }
+                    m_aoSrcChannelMapsValues = new byte[16];
 
                     Array.Copy(value, m_aoSrcChannelMapsValues, 16);
                 }
@@ -750,7 +744,8 @@ namespace Solnerel.Device
                 Xmsl_AncCaptureParam other = (Xmsl_AncCaptureParam)obj;
                 // Each capture bool is compared only when its bit is set in this instance's
                 // m_flFlags. A field whose bit is clear does not affect equality.
-                bool result = m_oParamHdr == other.m_oParamHdr && m_uiPortIndex == other.m_uiPortIndex;
+                bool result = m_oParamHdr == other.m_oParamHdr && m_uiPortIndex == other.m_uiPortIndex &&
+                              m_flFlags == other.m_flFlags;
                 if (result && m_flFlags.HasFlag(AncCaptureParamFlags.m_bEnableHancCapture))
                 {
                     result = m_bEnableHancCapture == other.m_bEnableHancCapture;
