@@ -351,7 +351,7 @@ namespace Solnerel.Device
 			/// <summary>
 			/// SDP
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst=512)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=512)]
 			public string m_acSdp;
 			
 			/// <summary>
@@ -408,7 +408,7 @@ namespace Solnerel.Device
 				// The fields are mixed in the same order Equals checks them. The order matters for
 				// the hash value but not for correctness.
 				retval = (retval << 2 | retval >> 30) + this.m_uiSdpLength.GetHashCode();
-				retval = (retval << 2 | retval >> 30) + this.m_acSdp.GetHashCode();
+				retval = (retval << 2 | retval >> 30) + (this.m_acSdp?.GetHashCode() ?? 0);
 				return retval;
 			}
 			
@@ -739,6 +739,7 @@ namespace Solnerel.Device
 				Boolean result =
 					this.m_oParamHdr == instance.m_oParamHdr &&
 					this.m_eProtocol == instance.m_eProtocol &&
+					this.m_uiNetChannelOptions == instance.m_uiNetChannelOptions &&
 					this.m_uiBasePort == instance.m_uiBasePort &&
 					this.m_szNetInterface == instance.m_szNetInterface &&
 					this.m_uiMaxBitRate == instance.m_uiMaxBitRate &&
@@ -765,11 +766,11 @@ namespace Solnerel.Device
 				{
 					if (this.m_bUseIPv6)
 					{
-						result = (this.m_auiMcastAddrIPv6.Length == instance.m_auiMcastAddrIPv6.Length && this.m_auiMcastAddrIPv6.SequenceEqual(instance.m_auiMcastAddrIPv6));
+						result = (this.m_auiMcastAddrIPv6 == instance.m_auiMcastAddrIPv6 || (this.m_auiMcastAddrIPv6 != null && instance.m_auiMcastAddrIPv6 != null && this.m_auiMcastAddrIPv6.Length == instance.m_auiMcastAddrIPv6.Length && this.m_auiMcastAddrIPv6.SequenceEqual(instance.m_auiMcastAddrIPv6)));
 					}
 					else
 					{
-						result = (this.m_auiMcastAddr.Length == instance.m_auiMcastAddr.Length && this.m_auiMcastAddr.SequenceEqual(instance.m_auiMcastAddr));
+						result = (this.m_auiMcastAddr == instance.m_auiMcastAddr || (this.m_auiMcastAddr != null && instance.m_auiMcastAddr != null && this.m_auiMcastAddr.Length == instance.m_auiMcastAddr.Length && this.m_auiMcastAddr.SequenceEqual(instance.m_auiMcastAddr)));
 					}
 				}
 				
@@ -823,7 +824,7 @@ namespace Solnerel.Device
 				// mixed in first, in a set order.
 				Int32 retVal = this.m_oParamHdr.GetHashCode();
 				retVal = (retVal << 2 | retVal >> 30) + this.m_eProtocol.GetHashCode();
-				retVal = (retVal << 2 | retVal >> 30) + this.m_szNetInterface.GetHashCode();
+				retVal = (retVal << 2 | retVal >> 30) + (this.m_szNetInterface?.GetHashCode() ?? 0);
 				retVal = (retVal << 2 | retVal >> 30) + this.m_uiBasePort.GetHashCode();
 				retVal = (retVal << 2 | retVal >> 30) + this.m_uiMaxBitRate.GetHashCode();
 				retVal = (retVal << 2 | retVal >> 30) + this.m_bUseIPv6.GetHashCode();
@@ -893,14 +894,14 @@ namespace Solnerel.Device
 				// step. That is 8 steps for IPv6 and 4 for IPv4.
 				if (this.m_bUseIPv6)
 				{
-					foreach (UInt16 entity in this.m_auiMcastAddrIPv6)
+					foreach (UInt16 entity in this.m_auiMcastAddrIPv6 ?? new UInt16[0])
 					{
 						retVal = (retVal << 2 | retVal >> 30) + entity.GetHashCode();
 					}
 				}
 				else
 				{
-					foreach (Byte entity in this.m_auiMcastAddr)
+					foreach (Byte entity in this.m_auiMcastAddr ?? new Byte[0])
 					{
 						retVal = (retVal << 2 | retVal >> 30) + entity.GetHashCode();
 					}
@@ -921,7 +922,7 @@ namespace Solnerel.Device
 				
 				if (this.m_bUseIPv6)
 				{
-					foreach (UInt16 ipv6Addr in this.m_auiMcastAddrIPv6)
+					foreach (UInt16 ipv6Addr in this.m_auiMcastAddrIPv6 ?? new UInt16[0])
 					{
 						// The separator goes in front of every element except the first, so the
 						// text has no leading or trailing separator.
@@ -937,7 +938,7 @@ namespace Solnerel.Device
 				}
 				else
 				{
-					foreach (Byte ipv4Addr in this.m_auiMcastAddr)
+					foreach (Byte ipv4Addr in this.m_auiMcastAddr ?? new Byte[0])
 					{
 						if (multicastAddress.Length > 0)
 						{
