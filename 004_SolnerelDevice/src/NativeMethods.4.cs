@@ -676,7 +676,7 @@ namespace Solnerel.Device
         string szMcastAddr = string.Empty;
         if (m_bUseIPv6)
         {
-          foreach (UInt16 uiAddrValue in m_auiMcastAddrIPv6)
+          foreach (UInt16 uiAddrValue in m_auiMcastAddrIPv6 ?? new ushort[0])
           {
             if (szMcastAddr.Length > 0)
               szMcastAddr += ":";
@@ -685,7 +685,7 @@ namespace Solnerel.Device
         }
         else
         {
-          foreach (byte uiAddrValue in m_auiMcastAddr)
+          foreach (byte uiAddrValue in m_auiMcastAddr ?? new byte[0])
           {
             if (szMcastAddr.Length > 0)
               szMcastAddr += ".";
@@ -701,7 +701,7 @@ namespace Solnerel.Device
                              string.Format("Net interface = {0}, Enable audio = {1}, ", m_szNetInterface ?? "none", m_bEnableAudio) +
                              string.Format("Enable video = {0}, RTMP push location = {1}, ", m_bEnableVideo, m_szRtmpPushLocation ?? "none") +
                              string.Format("Enable authentication = {0}, ", m_bEnableAuthentication) +
-                             "Username = " + (m_szUserName ?? "none") + ", Password = " + (m_szPassword ?? "none") + ", " + 
+                             "Username = " + (m_szUserName ?? "none") + ", Password = " + (m_szPassword == null ? "none" : "****") + ", " + 
                              string.Format("IP TOS = {0}, ", m_uiIpTos) +
                              string.Format("Enable metadata = {0}", m_bEnableMetadata);
         // SRT details are added only for TS, and the inner parts only when SRT is enabled,
@@ -717,7 +717,7 @@ namespace Solnerel.Device
             if (m_uiSrtKeyLength == 0)
               description += "encryption OFF]";
             else
-              description += string.Format("key length = {0}, pass phrase = '{1}']", m_uiSrtKeyLength, m_szSrtPassphrase);
+              description += string.Format("key length = {0}, pass phrase = '****']", m_uiSrtKeyLength);
             // The stream ID is shown under the same option flag that decides whether it counts in
             // Equals.
             if (((NetChannelClientOptions)m_uiNetChannelOptions).HasFlag(NetChannelClientOptions.m_bSrtStreamID))
