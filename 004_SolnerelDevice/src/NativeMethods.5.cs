@@ -193,10 +193,10 @@ public partial class NativeMethods
             result = result + this.m_oPixFmt.GetHashCode();
 
             result = (result << 2) | (result >> (32 - 2));
-            result = result + this.m_szDir.GetHashCode();
+            result = result + (this.m_szDir?.GetHashCode() ?? 0);
 
             result = (result << 2) | (result >> (32 - 2));
-            result = result + this.m_szBaseName.GetHashCode();
+            result = result + (this.m_szBaseName?.GetHashCode() ?? 0);
 
             result = (result << 2) | (result >> (32 - 2));
             result = result + this.m_eDateFormat.GetHashCode();
@@ -484,7 +484,7 @@ public partial class NativeMethods
             result = result + this.m_uiSamplesPerBuffer.GetHashCode();
 
             result = (result << 2) | (result >> (32 - 2));
-            result = result + this.m_pfnNextBufferCb.GetHashCode();
+            result = result + (this.m_pfnNextBufferCb?.GetHashCode() ?? 0);
 
             result = (result << 2) | (result >> (32 - 2));
             result = result + this.m_pvUserDataCb.GetHashCode();
