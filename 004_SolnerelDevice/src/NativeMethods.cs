@@ -742,8 +742,16 @@ namespace Solnerel.Device
                     {
                         // Integer division here truncates, so 30000/1001 (about 29.97) and 30/1
                         // (30) both give 29 and 30. But 60000/1001 and 59/1 both give 59, so
-                        // neither mode is less than the other. A zero denominator throws
-                        // DivideByZeroException, unlike Xmsl_FrameRate, which handles zero.
+                        // neither mode is less than the other. As in Xmsl_FrameRate, a zero
+                        // denominator counts as the largest rate.
+                        if (value1.m_oFrameRate.m_uiDenominator == 0)
+                        {
+                            return false;
+                        }
+                        if (value2.m_oFrameRate.m_uiDenominator == 0)
+                        {
+                            return true;
+                        }
                         return value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator <
                             value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator;
                     }
@@ -768,7 +776,15 @@ namespace Solnerel.Device
                     if (value1.m_oFrameSize.m_uiHeight == value2.m_oFrameSize.m_uiHeight)
                     {
                         // Uses the same truncated integer rate as the less-than operator, with the
-                        // same risk of DivideByZeroException when a denominator is zero.
+                        // same handling of a zero denominator as the largest rate.
+                        if (value2.m_oFrameRate.m_uiDenominator == 0)
+                        {
+                            return false;
+                        }
+                        if (value1.m_oFrameRate.m_uiDenominator == 0)
+                        {
+                            return true;
+                        }
                         return value1.m_oFrameRate.m_uiNumerator / value1.m_oFrameRate.m_uiDenominator >
                             value2.m_oFrameRate.m_uiNumerator / value2.m_oFrameRate.m_uiDenominator;
                     }
