@@ -262,9 +262,9 @@ namespace Solnerel.Device
                     Log.Warn($"File doesn't contains \"IPv4.method=\" line at {networkFilePath}");
                     continue;
                 }
-                // Connman expects the method in lower case, so the enum name is lowered before it
-                // is written.
-                fileContent[searchIndexIPv4] = "IPv4.method=" + ethernetInterface.IPv4Mode.ToString().ToLower();
+                // Connman expects the method in lower case and names the static mode "manual", so
+                // STATIC is written as manual and other enum names are lowered before they are written.
+                fileContent[searchIndexIPv4] = "IPv4.method=" + (ethernetInterface.IPv4Mode == IPv4Mode.STATIC ? "manual" : ethernetInterface.IPv4Mode.ToString().ToLower());
 
                 //Update other parameters in static mode.
                 if (ethernetInterface.IPv4Mode == IPv4Mode.STATIC)
@@ -661,7 +661,7 @@ namespace Solnerel.Device
                 list.Add(text);
                 return;
             }
-            if (!list[index].Contains(valueToCompare))
+            if (list[index].Split('=').ElementAtOrDefault(1) != valueToCompare)
             {
                 list[index] = text;
             }
