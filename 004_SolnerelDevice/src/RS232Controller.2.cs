@@ -158,9 +158,9 @@ namespace Solnerel.Device
             // decision needs the earlier state.
             bool wasEnabledAndStarted = IsStarted;
 
-            if (IsEnabled && wasEnabledAndStarted)
+            if (wasEnabledAndStarted)
             {
-                Log.Debug($"[RS232] RS232 service enabled and running. Will proceed to stop it.");
+                Log.Debug($"[RS232] RS232 service running. Will proceed to stop it.");
                 StopInternal();
             }
 
@@ -169,11 +169,11 @@ namespace Solnerel.Device
 
             try
             {
-                // The service is restarted only if it was running before and the config file was
-                // written. A disabled TCP mode or a missing host leaves it stopped.
+                // The service is restarted only if it was running before, is still enabled and the
+                // config file was written. A disabled TCP mode or a missing host leaves it stopped.
                 if (WriteConfigFile(newSettings, ref isRealUnit, ref ip))
                 {
-                    if (wasEnabledAndStarted)
+                    if (wasEnabledAndStarted && IsEnabled)
                     {
                         res = StartInternal(isRealUnit, ip);
                     }
@@ -223,7 +223,10 @@ namespace Solnerel.Device
                 Thread.Sleep(300);
             }
 
-            WriteConfigFile(settings, ref isRealUnit, ref transmitterIPAddress);
+            if (!WriteConfigFile(settings, ref isRealUnit, ref transmitterIPAddress))
+            {
+                return new Result(ResultValue.ConfigurationFailed);
+            }
 
             Log.Debug($"[RS232] Attempting to start RS232 client connection with {transmitterIPAddress ?? "null"}");
             DeviceHelper.ExecuteProcess("systemctl", $"start {RS232ServiceName}", ProcessStartType.WaitUntilExit);
