@@ -139,9 +139,9 @@ namespace Solnerel.Device
 			// This is captured before ProcessStopping, because stopping clears IsStarted and the
 			// restart decision needs the state from before the change.
 			var serviceStarted = IsStarted;
-			if (IsEnabled && serviceStarted)
+			if (serviceStarted)
 			{
-				Log.Debug($"[{ControllerTag}] RS232 service enabled and running. Will proceed to stop it.");
+				Log.Debug($"[{ControllerTag}] RS232 service running. Will proceed to stop it.");
 				ProcessStopping();
 			}
 
@@ -153,7 +153,7 @@ namespace Solnerel.Device
 				// running before, and the destination did not change. A destination change leaves
 				// the service stopped until a new start request arrives.
 				var written = WriteConfigFile(newSettings, ref isRealUnit, ref transmitterIPAddress);
-				if (written && serviceStarted && !rs232DestinationChange)
+				if (written && IsEnabled && serviceStarted && !rs232DestinationChange)
 				{
 					result = ProcessStarting(isRealUnit, transmitterIPAddress);
 				}
@@ -193,7 +193,11 @@ namespace Solnerel.Device
 			}
 
 			// Write RS232 config file in OE file system : /conduit/conduit.conf
-			WriteConfigFile(this.BaseObject, ref isRealUnit, ref transmitterIPAddress);
+			// Without a written config file the service is not started.
+			if (!WriteConfigFile(this.BaseObject, ref isRealUnit, ref transmitterIPAddress))
+			{
+				return new Result(ResultValue.ActionFailed);
+			}
 
 			Log.Debug($"[{ControllerTag}] Attempting to start RS232 client connection with {transmitterIPAddress ?? "null"}");
 			DeviceHelper.ExecuteProcess("systemctl", $"start {serviceName}", ProcessStartType.FireAndForget);
@@ -262,6 +266,7 @@ namespace Solnerel.Device
 					return false;
 				}
 				sb.AppendLine("tcphost=" + transmitterIPAddress);
+			}
 				// Enum values are written as their numeric value with invariant culture. This
 				// assumes the enum values equal the real baud, stop and data counts.
 				sb.AppendLine("baud=" + ((int)settings.BaudRate).ToString(CultureInfo.InvariantCulture));
@@ -283,7 +288,6 @@ namespace Solnerel.Device
 				// bool.ToString writes "True" or "False". TryExtractInfoFromFile compares against
 				// exactly "True", so both places must keep the same casing.
 				sb.AppendLine($"isrealunit={isRealUnit}");
-			}
 
 			FileManager.Save((FileCode.ConduitConf, (object)sb.ToString()));
 			WriterAccess.Instance.AddOrUpdate("Controller.RS232Controller.Config", sb);
