@@ -192,7 +192,8 @@ namespace Solnerel.Device
 
                    DefaultSettings == other.DefaultSettings &&
                    PhysicalAddress == other.PhysicalAddress &&
-                   PhysicalAddresses == other.PhysicalAddresses &&
+                   (PhysicalAddresses == other.PhysicalAddresses ||
+                    (PhysicalAddresses != null && other.PhysicalAddresses != null && PhysicalAddresses.SetEquals(other.PhysicalAddresses))) &&
                    LastKnownFriendlyName == other.LastKnownFriendlyName &&
                    DetailedDeviceType == other.DetailedDeviceType &&
                    ProductName == other.ProductName &&
@@ -215,7 +216,7 @@ namespace Solnerel.Device
             hashCode = (hashCode << 2 | hashCode >> 30) + (Context?.GetHashCode() ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + (DefaultSettings?.GetHashCode() ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + (PhysicalAddress?.GetHashCode() ?? 0);
-            hashCode = (hashCode << 2 | hashCode >> 30) + (PhysicalAddresses?.GetHashCode() ?? 0);
+            hashCode = (hashCode << 2 | hashCode >> 30) + (PhysicalAddresses?.Count ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + (LastKnownFriendlyName?.GetHashCode() ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + DeviceType.GetHashCode();
             hashCode = (hashCode << 2 | hashCode >> 30) + DetailedDeviceType.GetHashCode();
