@@ -645,7 +645,7 @@ namespace Solnerel.Device
                     if (DeviceTimeHelper.SubpathByTimeZone.TryGetValue(commonSettings.TimeSettings.TimeZone, out var timeZoneSubpath))
                     {
                         var setTimezoneAsyncTask = timeDateController.SetTimezoneAsync(timeZoneSubpath);
-                        setTimezoneAsyncTask.Wait();
+                        setTimezoneAsyncTask.GetAwaiter().GetResult();
                         // BaseObject takes the time zone only after the system call completed.
                         // This is mapped back from the subpath so the stored value matches what
                         // DeviceTimeChangedHandler would report.
@@ -682,15 +682,15 @@ namespace Solnerel.Device
                     try
                     {
                         // NTP is always switched off first and is switched back on only when it
-                        // was requested. The stored enabled flag is updated only in the enable
-                        // path.
-                        timeDateController.SetNTPAsync(false).Wait();
+                        // was requested. The stored enabled flag takes the requested value.
+                        timeDateController.SetNTPAsync(false).GetAwaiter().GetResult();
                         // Temporary workaround to change NTP server
                         if (commonSettings.TimeSettings.NTPServerEnabled)
                         {
                             timeDateController.SetNTPAsync(commonSettings.TimeSettings.NTPServerEnabled).SafeWait(Log);
-                            BaseObject.TimeSettings.NTPServerEnabled = commonSettings.TimeSettings.NTPServerEnabled;
                         }
+
+                        BaseObject.TimeSettings.NTPServerEnabled = commonSettings.TimeSettings.NTPServerEnabled;
 
                         BaseObject.TimeSettings.NTPServerAddress = commonSettings.TimeSettings.NTPServerAddress;
                         results.Add(new Result(ResultValue.Success,
@@ -1392,7 +1392,10 @@ namespace Solnerel.Device
                         var mainInterfaceIpConfiguration = commonSettings.EthernetInterface?.IpConfiguration ?? IpConfiguration.IPv4;
                         Log.Warn($"[Device/SetSettingsAsync] IpConfiguration for both interfaces do not match! Synchronizing both to the " +
                             $"main interface ({currentNetworkInterfaceID}) value of {mainInterfaceIpConfiguration}...");
-                        commonSettings.EthernetInterface.IpConfiguration = mainInterfaceIpConfiguration;
+                        if (commonSettings.EthernetInterface != null)
+                        {
+                            commonSettings.EthernetInterface.IpConfiguration = mainInterfaceIpConfiguration;
+                        }
                         commonSettings.FirstEthernetInterface.IpConfiguration = mainInterfaceIpConfiguration;
                         commonSettings.SecondEthernetInterface.IpConfiguration = mainInterfaceIpConfiguration;
                     }
