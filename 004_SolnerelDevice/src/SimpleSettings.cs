@@ -48,9 +48,8 @@ namespace Solnerel.Device
                 {
                     string key = line.Substring(0, delimiterPosition).Trim();
                     string value = line.Substring(delimiterPosition + 1, line.Length - delimiterPosition - 1).Trim();
-                    // Two different lines with the same trimmed key make Add throw, which fails
-                    // the whole type initializer.
-                    SettingsEntries.Add(key, value);
+                    // Two different lines with the same trimmed key: the one read last wins.
+                    SettingsEntries[key] = value;
                 }
                 else
                 {
@@ -59,7 +58,7 @@ namespace Solnerel.Device
                     string key = line.Trim();
                     if (key.Length > 0)
                     {
-                        SettingsEntries.Add(key, string.Empty);
+                        SettingsEntries[key] = string.Empty;
                     }
                 }
             }
