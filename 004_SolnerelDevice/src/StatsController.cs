@@ -56,6 +56,8 @@ namespace Solnerel.Device
 
         private int bandwidthTimeCounter;
 
+        private List<string> lastNetworkInterfaces = new List<string>();
+
         #endregion Private fields
 
         #region Construction & destruction
@@ -217,7 +219,7 @@ namespace Solnerel.Device
                 if (deviceStats.InputsStatisticsByPortIndex.TryGetValue(currentInputAudioGlitchStat.Key, out InputStatistics inputStat) && inputStat?.Audio != null)
                 {
                     // determine the number of seconds of Audio we have had
-                    var durationDelta = inputStat.Audio.Duration > currentInputAudioGlitchStat.Value.Item2.TimeRunningAudio ? inputStat.Audio.Duration - currentInputAudioGlitchStat.Value.Item2.TimeRunningAudio : inputStat.Audio.Duration;
+                    var durationDelta = inputStat.Audio.Duration >= currentInputAudioGlitchStat.Value.Item2.TimeRunningAudio ? inputStat.Audio.Duration - currentInputAudioGlitchStat.Value.Item2.TimeRunningAudio : inputStat.Audio.Duration;
 
                     // Item1 accumulates the total audio time since start, and Item2 keeps the raw
                     // duration last seen so the next delta can be computed.
@@ -256,10 +258,10 @@ namespace Solnerel.Device
                         // determine the number of seconds of Audio we have had
                         ulong durationDelta = 0;
 
-                        // The same restart rule as for inputs applies here: a duration that did
-                        // not grow means the stream began again, so the full duration counts as
-                        // new.
-                        if (x.Value.Statistics.Audio.Duration > currentOutputAudioGlitchStat.Value.Item2.TimeRunningAudio)
+                        // The same restart rule as for inputs applies here: a duration that
+                        // shrank means the stream began again, so the full duration counts as
+                        // new; an unchanged duration adds nothing.
+                        if (x.Value.Statistics.Audio.Duration >= currentOutputAudioGlitchStat.Value.Item2.TimeRunningAudio)
                         {
                             durationDelta = x.Value.Statistics.Audio.Duration - currentOutputAudioGlitchStat.Value.Item2.TimeRunningAudio;
                         }
@@ -273,7 +275,9 @@ namespace Solnerel.Device
 
                         x.Value.Statistics.Audio.AudioGlitches = currentOutputAudioGlitchStat.Value.Item2.DeepClone() as AudioGlitchesStatistics;
                     }
-                    else
+                    else if (!deviceStats.OutputsStatisticsByRegion.Any(r => r.Key.OutputIndex == currentOutputAudioGlitchStat.Key
+                        && (r.Value.IsMasterStream || deviceStats.OutputsStatisticsByRegion.Keys.Count(k => k.OutputIndex == currentOutputAudioGlitchStat.Key) == 1)
+                        && r.Value.Statistics?.Audio != null))
                     {
                         currentOutputAudioGlitchStat.Value.Item2.TimeRunningAudio = 0;
                         currentOutputAudioGlitchStat.Value.Item2.XrunGlitchCount = 0;
@@ -523,6 +527,17 @@ namespace Solnerel.Device
                 .Select(x => x.Name)
                 .ToList();
 
+            if (!networkInterfaces.SequenceEqual(lastNetworkInterfaces))
+            {
+                foreach (var bandwidthStats in networkBandwidthStats)
+                {
+                    bandwidthStats.Clear();
+                }
+
+                bandwidthTimeCounter = 0;
+                lastNetworkInterfaces = networkInterfaces;
+            }
+
             LogsBandwidthStats(networkInterfaces);
 
             // Bandwidth is sampled once per tick into one list per Ethernet interface. After 60
@@ -533,6 +548,11 @@ namespace Solnerel.Device
                 int interfaceIndex = 0;
                 foreach (string networkInterface in networkInterfaces)
                 {
+                    if (interfaceIndex >= networkBandwidthStats.Length)
+                    {
+                        break;
+                    }
+
                     // Each index of networkBandwidthStats matches the position of the interface in
                     // this tick's enumeration, the same order LogsBandwidthStats used when filling
                     // the lists.
@@ -579,6 +599,11 @@ namespace Solnerel.Device
             int networkInterfaceIndex = 0;
             foreach (string networkInterface in networkInterfaces)
             {
+                if (networkInterfaceIndex >= networkBandwidthStats.Length)
+                {
+                    break;
+                }
+
                 NativeMethods.Xmsl_GetNetworkStats(currentXMSLSession.Handle, networkInterface, out var bandwidthReceived, out var bandwidthTransmitted);
                 // Index order follows the interface enumeration, and only three lists exist, so
                 // each interface must keep its position between ticks.
@@ -831,6 +856,11 @@ namespace Solnerel.Device
             TemperatureState newTemperatureState;
 
             // Max and Min need at least one thermometer reading; on an empty sequence they throw.
+            if (statisticSample.CommonStatistics.Thermometers.Length == 0)
+            {
+                return;
+            }
+
             var maxTemperature = statisticSample.CommonStatistics.Thermometers.Max(t => t.Temperature);
             var minTemperature = statisticSample.CommonStatistics.Thermometers.Min(t => t.Temperature);
 
