@@ -145,7 +145,7 @@ namespace Solnerel.Device {
     }
 
     /// <summary>
-    /// statusChanged is always false for events raised here.
+    /// isStreaming is always false for events raised here.
     /// </summary>
     void SignalChanged() {
       StreamingInputChanged?.Invoke(this,
@@ -154,7 +154,7 @@ namespace Solnerel.Device {
                                                                        Capture.IsAudioSignalCompatible,
                                                                        Capture.DetectedAudioParameters,
                                                                        Capture.DetectedVideoParameters,
-                                                                       statusChanged: false));
+                                                                       isStreaming: false));
     }
   }
 }
