@@ -101,8 +101,7 @@ namespace Utilities.Internal.Shared
 
     /// <summary>
     /// Any existing file is deleted before writing. An InvalidOperationException during
-    /// serialization is swallowed, so the file can end up partial or absent without the caller
-    /// knowing.
+    /// serialization propagates to the caller, and the file can be left partial or absent.
     /// </summary>
     public static void Save(object valueToSave, string file)
     {
@@ -136,6 +135,7 @@ namespace Utilities.Internal.Shared
         }
         catch (InvalidOperationException)
         {
+          throw;
         }
         finally
         {
