@@ -27,11 +27,12 @@ namespace Solnerel.Device
                         break;
                     case UuidAddressInterdependancyPriority.Update:
                     case UuidAddressInterdependancyPriority.AddRemove:
-                        // Update and AddRemove each keep up to 32 waiting entries.
+                    case UuidAddressInterdependancyPriority.RemoveAll:
+                        // Update, AddRemove and RemoveAll each keep up to 32 waiting entries.
                         InitializePriorityLists(value, 32);
                         break;
                     default:
-                        // Any other member, including RemoveAll, is not initialized here and makes
+                        // Any other member is not initialized here and makes
                         // initialization throw.
                         throw new NotImplementedException($"{value} is not correctly initialized.");
                 }
