@@ -106,9 +106,10 @@ namespace Solnerel.Rx
                             netClientToAudioPlaybackLink = null;
                             recreateAudioLink = true;
                         }
-                        else if ((synchronizeAudioWithVideo && !netClientToAudioPlaybackLink.Parameters.m_uiActiveParams.HasFlag(ModLinkAudioActiveParams.Xmsl_MLAAP_SyncGroup)) // Audio needs synchronization.
+                        else if (outputCombination == AVCombination.NetClientAudioOutputVideoOutputAnalog
+                                    && ((synchronizeAudioWithVideo && !netClientToAudioPlaybackLink.Parameters.m_uiActiveParams.HasFlag(ModLinkAudioActiveParams.Xmsl_MLAAP_SyncGroup)) // Audio needs synchronization.
                                     || (!synchronizeAudioWithVideo && netClientToAudioPlaybackLink.Parameters.m_uiActiveParams.HasFlag(ModLinkAudioActiveParams.Xmsl_MLAAP_SyncGroup)) // Audio doesn't need synchronization.
-                                    || (synchronizeAudioWithVideo && netClientToAudioPlaybackLink.Parameters.m_uiSyncGroupId != syncGroupId)) // Sync group id has changed.
+                                    || (synchronizeAudioWithVideo && netClientToAudioPlaybackLink.Parameters.m_uiSyncGroupId != syncGroupId))) // Sync group id has changed.
                         {
                             _ = netClientToAudioPlaybackLink.Disconnect();
                             netClientToAudioPlaybackLink = null;
