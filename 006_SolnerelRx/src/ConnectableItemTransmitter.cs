@@ -82,13 +82,12 @@ namespace Solnerel.Rx
             this.isAppliance = transmitterSnapshot.DetailedDeviceType.IsAppliance();
             this.name = transmitterSnapshot.Context?.CommonSettings?.FriendlyName;
 
-            // Stream slots are created only once, on the first snapshot that is both present and
-            // connected; inputs reported later with new port indexes get no slot and are skipped
-            // below.
-            if (!this.isInitialized && isConnected)
+            // Stream slots are created only once, on the first snapshot that is present, connected
+            // and carries input information; inputs reported later with new port indexes get no
+            // slot and are skipped below.
+            if (!this.isInitialized && isConnected && computerInputsInformation != null)
             {
-                // A connected snapshot is assumed to carry input information here; a null array
-                // would throw.
+                // Input information is known to be present here.
                 foreach (var input in computerInputsInformation)
                 {
                     var streamId = new StreamId(transmitterSnapshot.Uuid, input.PortIndex);
@@ -249,9 +248,8 @@ namespace Solnerel.Rx
 
             if (isTransmitterConnectionChanged || updatedMapping || isBootMarkChanged || isEdidMarkChanged)
             {
-                // A boot mark change or a new mapping alone signals ConnectionChanged but keeps
-                // the existing parameters.
-                if (isTransmitterConnectionChanged || isEdidMarkChanged)
+                // A new mapping alone signals ConnectionChanged but keeps the existing parameters.
+                if (isTransmitterConnectionChanged || isEdidMarkChanged || isBootMarkChanged)
                 {
                     this.ConnectionParameters = new TransmitterConnectionParameters(this.Uuid, this.isAppliance, this.address, isWhiteListMismatched, transmitterSnapshot.IsPresent, transmitterSnapshot.Responsiveness, this.bootMark, this.fixedStreamInfoByStreamId, this.variableStreamInfoByStreamId, this.guestInformation, transmitterSnapshot?.Context?.TxSettings?.RoutingScheme ?? RoutingScheme.Multicast, this.edidMark);
                 }
