@@ -105,7 +105,11 @@ namespace Solnerel.Rx
             if (!string.IsNullOrWhiteSpace(this.uuidToReconnectPhysicalEthernetInterfaceChanged))
             {
                 // Get last selected reference in list
-                ConnectableItem connectableItem = this.connectableItemsById.Values.FirstOrDefault(i => i.Uuid == this.uuidToReconnectPhysicalEthernetInterfaceChanged);
+                ConnectableItem connectableItem;
+                lock (this.collectionSyncLock)
+                {
+                    connectableItem = this.connectableItemsById.Values.FirstOrDefault(i => i.Uuid == this.uuidToReconnectPhysicalEthernetInterfaceChanged);
+                }
                 // If the grabbed item is gone, the null-conditional call yields null rather than
                 // an empty list, so callers must handle null.
                 transmittersList = connectableItem?.GetTransmitterConnectionParametersByUuids().Values.ToList();
@@ -1364,8 +1368,13 @@ namespace Solnerel.Rx
 
         private void ClearUserConnectedItem()
         {
-            // Before any logon, userHomeDirectory is null and Path.Combine throws. Disconnect
-            // calls this path.
+            // Before any logon, userHomeDirectory is null and there is no file to clear.
+            // Disconnect calls this path.
+            if (this.currentUserState.userHomeDirectory == null)
+            {
+                return;
+            }
+
             var filepath = Path.Combine(this.currentUserState.userHomeDirectory, UserConnectedItemToRestoreFileName);
 
             if (!this.latestReceiverSettings.RemoteTransmitterSelectionOnly && File.Exists(filepath))
