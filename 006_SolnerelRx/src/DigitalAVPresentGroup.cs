@@ -904,6 +904,12 @@ namespace Solnerel.Rx {
                         }
                     }
 
+                    if (wasCanceled) {
+                        if (netClientToCompositorLink != null)
+                            netClientToCompositorLink.Dispose();
+                        netClientToCompositorLink = null;
+                        return;
+                    }
                 }
                 catch (OperationCanceledException) {
                     Log.DebugFormat("Group{0}: WaitForData at {1} canceled", PortIndex, connectionParameters.ServerAddress);
