@@ -338,16 +338,16 @@ namespace Solnerel.Rx
 					this.virtualScreenToCompositorLink.Connect();
 				}
 
+				// Every public operation checks this flag, so it is only set once the whole chain
+				// is built.
+				this.IsActivated = true;
+
 				// Called after the output link exists, because a state change disconnects and
 				// reconnects that link.
 				this.SetStabilizeLatencyState(stabilizeLatency);
 
 				// 7 - Rx display power management & signal detection
 				this.SetMonitorPowerSavingState(false);
-
-				// Every public operation checks this flag, so it is only set once the whole chain
-				// is built.
-				this.IsActivated = true;
 				Log.Info($"Display{this.PortIndex}: Activated");
 			}
 		}
@@ -370,8 +370,7 @@ namespace Solnerel.Rx
 				foreach (ClientData clientData in this.clientDataByIndex.Values)
 				{
 					// The group reference is released only for connected links. Disconnected
-					// entries keep their count in the map until ResetLayout and the later creation
-					// of new links.
+					// entries were released when DisconnectClient disconnected their link.
 					if (clientData.NetClientToCompositorLink?.IsConnected ?? false)
 					{
 						this.ReleaseGroupId(clientData.TransmitterUuid);
@@ -641,6 +640,8 @@ namespace Solnerel.Rx
 
 				// layout is full screen or empty so enable master mode by default
 				XVideoLink existingLinkForThisRegion = clientData.NetClientToCompositorLink; // avoid master extracting
+				string existingTransmitterUuid = clientData.TransmitterUuid;
+				bool isExistingLinkConnected = existingLinkForThisRegion?.IsConnected ?? false;
 				// Master mode is given when the layout has a single region, when no client exists
 				// yet, when no client is currently master, or when this region is being replaced
 				// while it is the only client. In every other case the new link joins as a
@@ -654,6 +655,7 @@ namespace Solnerel.Rx
 				if (result == LowLevelReturnCode.Ok)
 				{
 					clientData.NetClientToCompositorLink = netClientToCompositorLink;
+					clientData.TransmitterUuid = transmitterUuid;
 					this.clientDataByIndex[netClientRegionIndex] = clientData;
 					double fps = netClientVideoMode.m_oFrameRate.AsDouble();
 					if (isAdvancedDisplayModeWithFrameRateDecimation)
@@ -677,7 +679,11 @@ namespace Solnerel.Rx
 
 				if (existingLinkForThisRegion != null)
 				{
-					ReleaseGroupId(transmitterUuid);
+					if (isExistingLinkConnected)
+					{
+						ReleaseGroupId(existingTransmitterUuid);
+					}
+
 					existingLinkForThisRegion.Dispose();
 				}
 			}
@@ -758,9 +764,9 @@ namespace Solnerel.Rx
 					}
 
 					clientData.NetClientToCompositorLink.Disconnect();
+					this.ReleaseGroupId(clientData.TransmitterUuid);
 				}
 
-				this.ReleaseGroupId(clientData.TransmitterUuid);
 				clientData.Dispose();
 				return true;
 			}
@@ -844,11 +850,14 @@ namespace Solnerel.Rx
 			this.audioPlayback?.Disconnect();
 			this.messagesOnDisplay.ClearAllQuadrantsBottomRightNotifications();
 			this.messagesOnDisplay.ClearAllQuadrantsBottomLeftNotifications();
-			// Group references are released for every entry, connected or not, because the map is
-			// cleared just after.
+			// Group references are released for connected entries only; a disconnected entry was
+			// released when its link was disconnected.
 			this.clientDataByIndex.Values.ForEach(x =>
 			{
-				this.ReleaseGroupId(x.TransmitterUuid);
+				if (x.NetClientToCompositorLink?.IsConnected ?? false)
+				{
+					this.ReleaseGroupId(x.TransmitterUuid);
+				}
 				x.NetClientToCompositorLink?.Disconnect();
 				x.Dispose();
 			});
@@ -967,10 +976,11 @@ namespace Solnerel.Rx
 						}
 						else if (!clientData.IsNoSignalTimerStarted || displayPowerManagementDelay != this.displayPowerManagementDelay)
 						{
-							this.displayPowerManagementDelay = displayPowerManagementDelay;
 							clientData.StartTimer(displayPowerManagementDelay);
 						}
 					}
+
+					this.displayPowerManagementDelay = displayPowerManagementDelay;
 				}
 				else
 				{

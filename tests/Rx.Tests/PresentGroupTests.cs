@@ -71,6 +71,13 @@ namespace Rx.Tests
         }
 
         [Fact]
+        public void AnActivatedOutputSendsItsCompositorToTheDisplay()
+        {
+            Assert.True(FirstOutput().IsActivated);
+            Assert.True(ReceiverFixture.Field<XVideoLink>(FirstOutput(), "compositorToDisplayLink").IsConnected);
+        }
+
+        [Fact]
         public void ConnectLinksANetClientForTheTransmitterStreamToTheOutputCompositor()
         {
             try
