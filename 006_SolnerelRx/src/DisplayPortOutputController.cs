@@ -240,6 +240,9 @@ namespace Solnerel.Rx
                 if (!windowOSDToCompositorLink.IsConnected)
                     windowOSDToCompositorLink.Connect();
 
+                // UpdateStabilizeLatency returns early until the controller is activated.
+                this.IsActivated = true;
+
                 // Runs after the links exist, because it may briefly disconnect and reconnect the
                 // compositor-to-display link.
                 UpdateStabilizeLatency(stabilizeLatency);
@@ -250,8 +253,6 @@ namespace Solnerel.Rx
                 // connected.
                 if (backdropColor == BackdropColor.RxConnected)
                     SetAndShowStateMessage(DisplayPortOutputMessageType.ConnectingTo);
-
-                this.IsActivated = true;
 
                 Log.Info($"DisplayPort{this.PortIndex}: Activated");
             }
