@@ -95,7 +95,7 @@ namespace Solnerel.Rx
 
         public override int GetHashCode()
         {
-            var hashCode = Streams?.GetHashCode() ?? 0;
+            var hashCode = Streams?.Aggregate(0, (h, s) => unchecked(h + (s?.GetHashCode() ?? 0))) ?? 0;
 
             return hashCode;
         }
