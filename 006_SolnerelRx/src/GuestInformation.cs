@@ -102,10 +102,10 @@ namespace Solnerel.Rx
             {
                 foreach (var i in AllConnected)
                 {
-                    // Hash sets are iterated in no set order, so equal sets with different
-                    // insertion history can yield different hash values.
+                    // Hash sets are iterated in no set order, so element hashes are summed,
+                    // which gives the same value for equal sets in any order.
                     if (i != null)
-                        hash = (int)((((uint)hash << 2) | ((uint)hash >> 30)) + (i?.GetHashCode() ?? 0));
+                        hash = (int)((uint)hash + (uint)i.GetHashCode());
                 }
             }
 
@@ -114,7 +114,7 @@ namespace Solnerel.Rx
                 foreach (var i in NewlyConnected)
                 {
                     if (i != null)
-                        hash = (int)((((uint)hash << 2) | ((uint)hash >> 30)) + (i?.GetHashCode() ?? 0));
+                        hash = (int)((uint)hash + (uint)i.GetHashCode());
                 }
             }
 
@@ -123,7 +123,7 @@ namespace Solnerel.Rx
                 foreach (var i in NewlyDisconnected)
                 {
                     if (i != null)
-                        hash = (int)((((uint)hash << 2) | ((uint)hash >> 30)) + (i?.GetHashCode() ?? 0));
+                        hash = (int)((uint)hash + (uint)i.GetHashCode());
                 }
             }
 
