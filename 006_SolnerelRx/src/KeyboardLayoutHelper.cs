@@ -340,7 +340,7 @@ namespace Solnerel.Rx
                         string line;
                         while ((line = stream.ReadLine()) != null)
                         {
-                            if (line.Contains(EnvironmentKeyboardLayoutTag))
+                            if (line.Split('=')[0].Trim() == EnvironmentKeyboardLayoutTag)
                             {
                                 layoutFound = true;
                                 stringBuilder.AppendLine(content);
@@ -370,7 +370,8 @@ namespace Solnerel.Rx
                     File.AppendAllText(CustomSettingsFilePath, content);
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is System.Security.SecurityException)
+            catch (Exception ex) when (ex is IOException || ex is System.Security.SecurityException ||
+                                       ex is UnauthorizedAccessException)
             {
                 Log.Error("Failed writing file '" + CustomSettingsFilePath + "'.", ex);
             }
