@@ -181,6 +181,15 @@ namespace Solnerel.Rx
             }
 
             InitializeResources();
+
+            if (!saveSettings)
+            {
+                LocaleDetails requested = SupportedLocales.FirstOrDefault(l => l.Language == language);
+                if (requested != null)
+                {
+                    Resource.Culture = CultureInfo.GetCultureInfo(requested.LocaleName);
+                }
+            }
             
             // The event and the audit line occur only when the stored language differs from the
             // requested one. The sender is null.
@@ -231,7 +240,7 @@ namespace Solnerel.Rx
                         string line;
                         while ((line = stream.ReadLine()) != null)
                         {
-                            if (line.Contains(EnvironmentLanguageTag))
+                            if (line.Split('=')[0].Trim() == EnvironmentLanguageTag)
                             {
                                 hasLanguageKey = true;
                                 line = content;
@@ -257,7 +266,8 @@ namespace Solnerel.Rx
                     File.AppendAllText(CustomSettingsFilePath, content);
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is System.Security.SecurityException)
+            catch (Exception ex) when (ex is IOException || ex is System.Security.SecurityException ||
+                                       ex is UnauthorizedAccessException)
             {
                 Log.Error("Failed to write environment file '" +
                     CustomSettingsFilePath + "'.", ex);
