@@ -62,17 +62,15 @@ namespace Solnerel.Rx
 
         public override int GetHashCode()
         {
-            // Seeds with the object hash, so two equal but distinct instances usually hash
-            // differently.
-            int hash = base.GetHashCode();
+            // Seeds with a constant, so equal instances hash alike.
+            int hash = 0;
             unchecked
             {
                 foreach (var kv in TransmittersItemByUuid)
                 {
-                    // Each step rotates the hash left by 2 bits and adds the next hash. A null key
-                    // or value makes the sum null and resets the running hash to 0.
-                    hash = ((hash << 2 | hash >> 30) + kv.Key?.GetHashCode()) ?? 0;
-                    hash = ((hash << 2 | hash >> 30) + kv.Value?.GetHashCode()) ?? 0;
+                    // Each entry's hash is added, so the result does not depend on the
+                    // enumeration order. A null key or value counts as 0.
+                    hash += (kv.Key?.GetHashCode() ?? 0) * 31 + (kv.Value?.GetHashCode() ?? 0);
                 }
                 hash = (hash << 2 | hash >> 30) + (Mapping?.GetHashCode() ?? 0);
             }
