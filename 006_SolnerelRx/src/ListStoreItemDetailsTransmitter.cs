@@ -47,15 +47,14 @@ namespace Solnerel.Rx
 
         public override int GetHashCode()
         {
-            // Seeds with the object hash. The temperature is hashed exactly even though Equals
-            // allows a tolerance, so values equal under Equals may hash differently.
-            int hash = base.GetHashCode();
+            // Seeds with the type hash. The temperature is left out, since Equals allows a
+            // tolerance on it.
+            int hash = GetType().GetHashCode();
             unchecked
             {
                 hash = ((hash << 2 | hash >> 30) + SerialNumber?.GetHashCode()) ?? 0;
                 hash = ((hash << 2 | hash >> 30) + FirmwareVersion?.GetHashCode()) ?? 0;
                 hash = ((hash << 2 | hash >> 30) + ProductName?.GetHashCode()) ?? 0;
-                hash = (hash << 2 | hash >> 30) + HighestTemperature.GetHashCode();
             }
             return hash;
         }
