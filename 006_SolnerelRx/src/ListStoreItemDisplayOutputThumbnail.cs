@@ -146,10 +146,9 @@ namespace Solnerel.Rx
                 return false;
             }
 		    
-			// Thumbnail goes through object.Equals, which for byte arrays compares references. Two
-			// copies holding the same bytes are therefore unequal, and so are a record and its
-			// DeepClone when a thumbnail is present.
-			var areEqual = (IsStreamEncrypted == other.IsStreamEncrypted && ThumbnailRevision == other.ThumbnailRevision && object.Equals(Thumbnail, other.Thumbnail));
+			// Thumbnail bytes are compared by content, so two copies holding the same bytes are
+			// equal, as are a record and its DeepClone.
+			var areEqual = (IsStreamEncrypted == other.IsStreamEncrypted && ThumbnailRevision == other.ThumbnailRevision && (Thumbnail == null ? other.Thumbnail == null : other.Thumbnail != null && Thumbnail.SequenceEqual(other.Thumbnail)));
 
 			// Perform elementwise equality check of containers.
 			if (areEqual)
@@ -181,12 +180,12 @@ namespace Solnerel.Rx
 
 		public override int GetHashCode()
 		{
-			var hashValue = (Thumbnail?.GetHashCode() ?? 0);
+			var hashValue = (Thumbnail?.Length ?? 0);
 			// Each step rotates the running value left by 2 bits and then adds the next field.
 			// Thumbnail is mixed in twice and IsStreamEncrypted not at all, which is still
 			// consistent with Equals.
-			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (Thumbnail?.GetHashCode() ?? 0));
-			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (Ids?.GetHashCode() ?? 0));
+			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (Thumbnail?.Length ?? 0));
+			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (Ids?.Count ?? 0));
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + ThumbnailRevision.GetHashCode());
     		return hashValue;
 		}
