@@ -45,9 +45,9 @@ namespace Solnerel.Rx
         {
             if (layout == null) return false;
             bool hasChanged = false;
-            // Disabled and full-screen dynamic layouts both show only the full-screen stream's
+            // Full-screen and full-screen dynamic layouts both show only the full-screen stream's
             // thumbnail.
-            if (layout.Layout == DisplayOutputLayoutType.Disabled || layout.Layout == DisplayOutputLayoutType.FullScreenDynamic)
+            if (layout.Layout == DisplayOutputLayoutType.FullScreen || layout.Layout == DisplayOutputLayoutType.FullScreenDynamic)
             {
                 var stream = layout.GetFullScreenStream();
                 if (transmitterThumbnailsByStreamId.TryGetValue(stream, out var thumbnail))
@@ -87,6 +87,8 @@ namespace Solnerel.Rx
         {
             if (obj == null) return null;
 
+            obj.layout = layout;
+            obj.encryptedStreamsByTransmitterUuid = new Dictionary<string, bool>(encryptedStreamsByTransmitterUuid);
             return base.DeepClone(obj) as ListStoreItemDisplayOutputThumbnailAggregation;
         }
         #endregion
