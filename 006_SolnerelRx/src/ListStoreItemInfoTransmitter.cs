@@ -214,14 +214,16 @@ namespace Solnerel.Rx
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + DeviceType.GetHashCode());
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (ConnectedReceiverUuid?.GetHashCode() ?? 0));
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + HasOutputConnected.GetHashCode());
-			// HashSet order is not defined, so two equal sets can hash differently. Equals uses
-			// SetEquals, so this can break the rule that equal objects have equal hashes.
+			// The guest set's element hashes are summed, so its enumeration order does not
+			// change the hash.
 			if (ConnectedGuestReceiverUuids != null)
 			{
+				var guestHash = 0;
 				foreach (var connectedGuestReceiverUuid in ConnectedGuestReceiverUuids)
 				{
-					hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (connectedGuestReceiverUuid != null ? connectedGuestReceiverUuid.GetHashCode() : 0));
+					guestHash += (connectedGuestReceiverUuid != null ? connectedGuestReceiverUuid.GetHashCode() : 0);
 				}
+				hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + guestHash);
 			}
     		if (PhysicalAddresses != null)
     		{
@@ -343,7 +345,7 @@ namespace Solnerel.Rx
 				if (context != null)
 				{
 					// But we filter the special case of an appliance transmitter without audio ... this is a speacial requirement
-					if (DeviceType.IsAppliance() && context.CommonSettings.DisableAudio == false)
+					if (DeviceType.IsAppliance() && context.CommonSettings?.DisableAudio == false)
 					{
 						var commonInformation = context.CommonInformation;
 						if (commonInformation != null)
