@@ -63,12 +63,13 @@ namespace Solnerel.Rx
 
         public override int GetHashCode()
         {
-            // Throws if AnalogAudioOutSettings or AnalogAudioInSettings is null, although Equals
+            // A null AnalogAudioOutSettings or AnalogAudioInSettings hashes as zero, as Equals
             // accepts nulls there.
-            var hashCode = AnalogAudioOutSettings.GetHashCode();
+            var hashCode = (object)AnalogAudioOutSettings == null ? 0 : AnalogAudioOutSettings.GetHashCode();
             // Rotates the first hash left by two bits before adding the second, so swapping the
             // two values changes the result.
-            hashCode = (hashCode << 2 | hashCode >> (32 - 2)) + AnalogAudioInSettings.GetHashCode();
+            hashCode = (hashCode << 2 | hashCode >> (32 - 2)) +
+                ((object)AnalogAudioInSettings == null ? 0 : AnalogAudioInSettings.GetHashCode());
             return hashCode;
         }
 
