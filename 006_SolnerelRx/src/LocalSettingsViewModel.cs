@@ -446,7 +446,7 @@ namespace Solnerel.Rx
 				// if we are actually doing an update, we have to be clean
 				return;
 			}
-			this.IsDirty = false;
+			this.IsDirty = true;
 		}
 
 		private void SignalSettingsChanged()
