@@ -146,9 +146,9 @@ namespace Solnerel.Rx
 		protected void OnComboBoxDomainChanged(object sender, EventArgs e)
 		{
 			// 21 matches the WidthChars given to the cell renderer in UpdateDomainList; longer
-			// names are ellipsized in the combo, so the tooltip shows the full text. ActiveText is
-			// dereferenced without a null check, so this expects an item to be selected.
-			if (LoginWindow_Combobox_Domain.ActiveText.Length > 21)
+			// names are ellipsized in the combo, so the tooltip shows the full text. With no item
+			// selected, ActiveText is null and the tooltip is turned off.
+			if (LoginWindow_Combobox_Domain.ActiveText?.Length > 21)
 			{
 				LoginWindow_Combobox_Domain.HasTooltip = true;
 				LoginWindow_Combobox_Domain.TooltipText = LoginWindow_Combobox_Domain.ActiveText;
@@ -182,20 +182,30 @@ namespace Solnerel.Rx
 			{
 				ThreadPool.QueueUserWorkItem(_ =>
 					{
+						try
+						{
 						using (var db = UserDatabase.Container?.TryResolve<ServiceStack.Data.IDbConnectionFactory>()?.OpenDbConnection())
 						{
 							// Domain names come from stored accounts whose user names pass
 							// IsDomainUser, reduced by DomainNameFragment and de-duplicated. If no
-							// connection factory is registered, db is null and this line throws on
-							// the worker thread.
+							// connection factory is registered, db is null and this line throws;
+							// the catch below then leaves the list empty.
 							domainList = db.Select<ServiceStack.Auth.UserAuth>()
 										   .Where(p => ADUtils.IsDomainUser(p.UserName))
 										   ?.Select(x => ADUtils.DomainNameFragment(x.UserName))
 										   ?.Distinct()
 										   ?? new List<string>();
 						}
-
-						mre.Set();
+						}
+						catch (Exception ex)
+						{
+							Log.Warn("Exception occured while reading the domain list.", ex);
+							domainList = new List<string>();
+						}
+						finally
+						{
+							mre.Set();
+						}
 					});
 				mre.WaitOne();
 
@@ -404,8 +414,18 @@ namespace Solnerel.Rx
 					{
 						ThreadPool.QueueUserWorkItem(_ =>
 							{
-								authenticationResponse = ADHelper.Authenticate(userName, password, new LoginWindowRolesAndPermissionsVerifier());
-								mre.Set();
+								try
+								{
+									authenticationResponse = ADHelper.Authenticate(userName, password, new LoginWindowRolesAndPermissionsVerifier());
+								}
+								catch (Exception ex)
+								{
+									Log.Warn("Exception occured while authenticating user " + userName + ".", ex);
+								}
+								finally
+								{
+									mre.Set();
+								}
 							});
 						// Blocks the calling thread until the directory check finishes; the worker
 						// only moves the call off the thread, it does not keep the UI responsive.
