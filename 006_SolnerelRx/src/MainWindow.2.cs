@@ -87,6 +87,9 @@ public partial class MainWindow : Gtk.Window
         // and a host.
         ThreadPool.QueueUserWorkItem(async callback => {
             TransmitterInfo txInfo = GetSelectedTxInfo();
+            if (txInfo == null) {
+                return;
+            }
             if (string.IsNullOrEmpty(txInfo.PhysicalAddress)) {
                 Log.Error("Attempting to wake up TX " + txInfo.Uuid + " with an empty physical address.");
             }
@@ -230,9 +233,9 @@ public partial class MainWindow : Gtk.Window
     }
 
     private void TxSnapshotUpdatedHandlerRun(UnitSnapshot snapshot, UnitSnapshotProgressType progressType) {
-        // Only receiver snapshots reach the list; a null snapshot or any other device type is
+        // Receiver snapshots never reach the list; a null snapshot or a receiver snapshot is
         // dropped before the model is touched.
-        if (snapshot == null || snapshot.DeviceType != Solnerel.Types.DeviceType.KvmReceiver) {
+        if (snapshot == null || snapshot.DeviceType == Solnerel.Types.DeviceType.KvmReceiver) {
             return;
         }
 
