@@ -302,9 +302,8 @@ public partial class MainWindow : Gtk.Window
 					
 				bool isWhiteListMismatched = this.IsWhiteListMismatched;
 
-				// InputInfos is dereferenced without a null check, so a present unit is expected
-				// to report its inputs.
-				for (int ii = 0; ii < this.InputInfos.Length; ii++)
+				// A present unit that reports no inputs has no previews to update.
+				for (int ii = 0; ii < (this.InputInfos?.Length ?? 0); ii++)
 				{
 					if (InputInfos[ii].AVSupport.HasFlag(AVCombination.Video))
 					{
