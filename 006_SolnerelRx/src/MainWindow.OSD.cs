@@ -611,7 +611,7 @@ namespace Solnerel.Rx
                 try
                 {
                     // An empty byte array is the placeholder written for new stream rows. It
-                    // leaves the renderer's pixbuf unchanged.
+                    // clears the renderer's pixbuf.
                     if (bytes.Length != 0)
                     {
                         using (Pixbuf pixbuf = new Pixbuf(bytes))
@@ -622,6 +622,10 @@ namespace Solnerel.Rx
                             double scaleRatio = Math.Min(ThumbnailHeight / (double)pixbuf.Height, ThumbnailWidth / (double)pixbuf.Width);
                             cellRendererPixbuf.Pixbuf = pixbuf.ScaleSimple((int)(pixbuf.Width * scaleRatio), (int)(pixbuf.Height * scaleRatio), InterpType.Bilinear);
                         }
+                    }
+                    else
+                    {
+                        cellRendererPixbuf.Pixbuf = null;
                     }
                 }
                 catch (GException exception)
