@@ -60,7 +60,7 @@ namespace Solnerel.Rx
             // The target height is the button box's y offset within its window plus the dialog
             // border, plus the collapsed expander's row when details are shown; it relies on Build
             // having called Show so the button box already has a realized GdkWindow.
-            Resize(this.WidthRequest, MessageDialog_ButtonBox.GdkWindow.FrameExtents.Y + (int) this.BorderWidth + windowHeight);
+            Resize(this.WidthRequest, MessageDialog_ButtonBox.Allocation.Y + (int) this.BorderWidth + windowHeight);
 
             // Reloads translated strings after all texts are set, so it must come last.
             UpdateControls();
