@@ -268,8 +268,8 @@ namespace Solnerel.Rx
             {
                 if (stateMessage.SetMessage(messageType, text))
                 {
-                    // Is applied on its own even while a full-screen message covers the display.
-                    stateMessage.ConformToState();
+                    // Goes through the override, so it stays hidden while a full-screen message covers the display.
+                    ConformToMessageState();
                 }
             }
         }
