@@ -460,7 +460,9 @@ namespace Solnerel.Rx {
           }
         }
 
-        videoLink.Parameters.m_oDstRect = new Xmsl_Rect { m_oPos = new Xmsl_Pos { m_iX = x, m_iY = y }, m_oSize = messageBoxSize.m_oSize };
+        var isQuarterTurn = videoLink.Parameters.m_ePivot == Xmsl_Pivot.Xmsl_Pivot_ROT_90 || videoLink.Parameters.m_ePivot == Xmsl_Pivot.Xmsl_Pivot_ROT_270;
+        var dstSize = isQuarterTurn ? new Xmsl_Size(messageBoxSize.m_oSize.m_uiHeight, messageBoxSize.m_oSize.m_uiWidth) : messageBoxSize.m_oSize;
+        videoLink.Parameters.m_oDstRect = new Xmsl_Rect { m_oPos = new Xmsl_Pos { m_iX = x, m_iY = y }, m_oSize = dstSize };
         videoLink.Connect();
       }
     }
