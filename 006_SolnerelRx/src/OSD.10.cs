@@ -180,9 +180,8 @@ namespace Solnerel.Rx
         {
             HashSet<string> addressesToScan = latestReceiverSettings.IPV4AddressesToScan;
             HashSet<IPV4Network> networksToScan = latestReceiverSettings.IPV4NetworksToScan;
-            // networksToScan.Count is read here before the null check below, so a null set fails
-            // at this line.
-            List<KVMClient.IPV4AddressRange> ranges = new List<KVMClient.IPV4AddressRange>(networksToScan.Count);
+            // networksToScan may be null; the initial capacity is then zero.
+            List<KVMClient.IPV4AddressRange> ranges = new List<KVMClient.IPV4AddressRange>(networksToScan?.Count ?? 0);
             if ((networksToScan?.Count ?? 0) > 0)
             {
                 foreach (IPV4Network network in networksToScan)
