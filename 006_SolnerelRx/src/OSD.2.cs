@@ -613,7 +613,7 @@ namespace Solnerel.Rx
             // The aggregation is read a second time after unregistering; that copy is the one
             // handed to the aggregation view with the display to break.
             aggregation = dragDropMainWindowTiling.GetAggregation(out dispIdToBreak);
-            dragDropMainWindowAggregation.SetTiledMonitor(dispIdToBreak, aggregation.Select(c => c.StreamId));
+            dragDropMainWindowAggregation.SetTiledMonitor(dispIdToBreak, aggregation.Select(c => c?.StreamId ?? StreamId.Unused));
             ResetTilingTable();
             AttachEventsForDragDrop();
         }
