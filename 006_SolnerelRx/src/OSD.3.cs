@@ -19,6 +19,7 @@ namespace Solnerel.Rx
 		private void ApplyAggregation()
 		{
 			ConnectionMapping editingItemMapping = null;
+			string editingItemName = null;
 
 			// if edit mode also remove the aggregation of all involved transmitters
 			if (editingConnectableItem != null)
@@ -30,6 +31,7 @@ namespace Solnerel.Rx
 				{
 					var itemDetails = model.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) as ListStoreItemDetailsAggregation;
 					editingItemMapping = itemDetails?.Mapping;
+					editingItemName = (model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) as ListStoreItemInfo)?.Name;
 				}
 				// The connected reference is grabbed before the aggregation is removed, so
 				// removing the edited item does not drop the record of what is currently
@@ -40,8 +42,8 @@ namespace Solnerel.Rx
 
 			var configName = OSD_Entry_ConfigurationName.Text;
 			// Both problems are gathered into one message, so the user sees a missing name and an
-			// empty layout together in a single dialog. Nothing has been registered or saved yet
-			// when this returns.
+			// empty layout together in a single dialog. Nothing new has been registered or saved
+			// when this returns, and an edited aggregation is put back as it was.
 			if (string.IsNullOrWhiteSpace(configName) || dragDropMainWindowAggregation.IsAggregationEmpty)
 			{
 				var errorString = string.Empty;
@@ -62,6 +64,7 @@ namespace Solnerel.Rx
 													  Gtk.MessageType.Error,
 													  Gtk.ButtonsType.Ok);
 				messageDialog.Run();
+				RestoreEditedAggregation(editingItemName, editingItemMapping);
 				return;
 			}
 
@@ -76,6 +79,7 @@ namespace Solnerel.Rx
 														 Gtk.MessageType.Error,
 														 Gtk.ButtonsType.Ok);
 				newMessageDialog.Run();
+				RestoreEditedAggregation(editingItemName, editingItemMapping);
 				return;
 			}
 
@@ -173,6 +177,23 @@ namespace Solnerel.Rx
 			{
 				SelectConnectableItem(updatedConnectableItem);
 			}, null);
+		}
+
+		/// <summary>
+		/// Re-adds the aggregation being edited with its previous name and mapping.
+		/// </summary>
+		private void RestoreEditedAggregation(string name, ConnectionMapping mapping)
+		{
+			if (editingConnectableItem == null || mapping == null)
+			{
+				return;
+			}
+
+			var uuid = editingConnectableItem.Uuid;
+			Receiver.UpdateAggregationMarkInfo();
+			editingConnectableItem = Receiver.ConnectionsController.Add(name, mapping, uuid);
+			var mappingToSave = Receiver.IsPointToPointModeEnabled ? mapping.ConvertToAutoUuid() : mapping;
+			SettingsFileManager.Instance.Save(new AggregationConfigurationSaved(name, mappingToSave, uuid), OSD_Label_UserName.Text, false);
 		}
 
 		/// <summary>
