@@ -38,8 +38,8 @@ namespace Solnerel.Rx
                         boxName = latestCommonInformation.SerialNumber;
                     }
 
-                    // The name is inserted into Pango markup without escaping.
-                    this.OSD_Label_BoxName_MU.Markup = "<span size=\"x-large\">" + boxName + "</span>";
+                    // The name is escaped because it is inserted into Pango markup.
+                    this.OSD_Label_BoxName_MU.Markup = "<span size=\"x-large\">" + System.Security.SecurityElement.Escape(boxName ?? String.Empty) + "</span>";
                 }
 
                 // This reads the cached receiver settings, not the updated ones, so it reflects
