@@ -202,9 +202,9 @@ namespace Solnerel.Rx
                     // when the aggregation has no transmitters.
                     uuidTx = (details as ListStoreItemDetailsAggregation).TransmittersItemByUuid.Keys.First();
                     // An aggregation always sends the information of output OUT4, whatever monitor
-                    // is selected. ElementAtOrDefault can give null here when fewer outputs are
-                    // known, and the fallback above is not reused.
-                    output = latestCommonInformation?.OutputsInformation?.ElementAtOrDefault(RxDisplayOutputId.OUT4.ToIndex());
+                    // is selected. When fewer outputs are known, the same kind of empty fallback
+                    // as above is used.
+                    output = latestCommonInformation?.OutputsInformation?.ElementAtOrDefault(RxDisplayOutputId.OUT4.ToIndex()) ?? new OutputInformation() { AVSupport = AVCombination.VIDEO, Video = new VideoOutputInformation() { Edid = EdidInformation.EmptyEDID } };
                     // A port index of -1 is passed for an aggregation instead of a real port
                     // index.
                     portIndex = -1;
@@ -567,7 +567,7 @@ namespace Solnerel.Rx
             }
 
             // Workaround to ensure that streams iconview is initialized selection done in some case (e.g. clear search box and select all devices)
-            if (OSD_Iconview_Streams.SelectedItems.Any() == false && !OSD_Entry_SearchStreams.IsFocus)
+            if ((idToSelect == null || !foundIter) && OSD_Iconview_Streams.SelectedItems.Any() == false && !OSD_Entry_SearchStreams.IsFocus)
             {
                 OSD_Entry_SearchStreams.GrabFocus();
                 return;
