@@ -143,6 +143,8 @@ namespace Solnerel.Rx
         {
             if (currentIndex >= this.listOfPortIndexesOfMonitorPresent.Count)
                 this.dialog.OkButton.Click();
+            else if (this.currentMonitorToBeTouchedIndex >= this.listOfPortIndexesOfMonitorPresent.Count)
+                return; // The last monitor was passed meanwhile; the dialog is closing.
             else
             {
                 string instructionLabelText =
@@ -195,6 +197,10 @@ namespace Solnerel.Rx
 
             lock (this.syncLock)
             {
+                // Every monitor has been handled already and the dialog is closing.
+                if (this.currentMonitorToBeTouchedIndex >= this.listOfPortIndexesOfMonitorPresent.Count)
+                    return;
+
                 // A digitizer that is already linked is not reassigned, and the operator is warned
                 // instead. In that case the reported index stays 0.
                 if (!this.linkedDisplayOutputByDigitizerId.ContainsKey(eventArgs.Value))
