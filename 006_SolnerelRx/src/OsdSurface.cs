@@ -151,6 +151,11 @@ namespace Solnerel.Rx
 				LowLevelReturnCode funcResult = Solnerel.Device.NativeMethods.Xmsl_GetVideoFrameInfo (this.surface.Handle, out this.surfaceSize, out frameRate, out pixelForMat);
 				Log.Debug (String.Format ("{0} returned {1}, frame size = {2}", "Xmsl_GetVideoFrameInfo", funcResult, this.surfaceSize));
 			}
+			else
+			{
+				this.surface.Dispose ();
+				this.surface = null;
+			}
 
 
 			return result;
