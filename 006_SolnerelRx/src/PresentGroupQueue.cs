@@ -27,7 +27,7 @@ namespace Solnerel.Rx
                 {
                     case PresentGroupPriority.TemporaryNotification:
                     case PresentGroupPriority.Notification:
-                    case PresentGroupPriority.Control:
+                    case PresentGroupPriority.NoInterest:
                         InitializePriorityList(priority, 6);
                         break;
 
