@@ -49,6 +49,8 @@ namespace Solnerel.Rx
         private Int32 guestCount;
         private String newDisconnectedGuests;
         private String newConnectedGuests;
+        private String lastDisconnectedGuestsReport;
+        private String lastConnectedGuestsReport;
 
         public QuadrantBottomRightNotification(
             XSession session,
@@ -127,6 +129,8 @@ namespace Solnerel.Rx
 
                         newDisconnectedGuests = null;
                         newConnectedGuests = null;
+                        lastDisconnectedGuestsReport = null;
+                        lastConnectedGuestsReport = null;
 
                         flagChanged = true;
                     }
@@ -135,18 +139,20 @@ namespace Solnerel.Rx
                     // non-empty list counts as a change.
                     if (!String.IsNullOrEmpty(connectionInformations.MasterInformations.NewDisconnectedGuests))
                     {
-                        if (connectionInformations.MasterInformations.NewDisconnectedGuests != this.newDisconnectedGuests)
+                        if (connectionInformations.MasterInformations.NewDisconnectedGuests != this.lastDisconnectedGuestsReport)
                         {
                             this.newDisconnectedGuests = connectionInformations.MasterInformations.NewDisconnectedGuests;
+                            this.lastDisconnectedGuestsReport = this.newDisconnectedGuests;
                             flagChanged = true;
                         }
                     }
 
                     if (!String.IsNullOrEmpty(connectionInformations.MasterInformations.NewConnectedGuests))
                     {
-                        if (connectionInformations.MasterInformations.NewConnectedGuests != this.newConnectedGuests)
+                        if (connectionInformations.MasterInformations.NewConnectedGuests != this.lastConnectedGuestsReport)
                         {
                             this.newConnectedGuests = connectionInformations.MasterInformations.NewConnectedGuests;
+                            this.lastConnectedGuestsReport = this.newConnectedGuests;
                             flagChanged = true;
                         }
                     }
