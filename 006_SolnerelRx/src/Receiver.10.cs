@@ -49,7 +49,7 @@ namespace Solnerel.Rx
             {
               if (stream?.IsValid() == true)
               {
-                streamsId.UnionWith(dLayout.Streams);
+                streamsId.Add(stream);
                 count++;
               }
             }
@@ -641,7 +641,7 @@ namespace Solnerel.Rx
         // Iterates a copy so entries can be removed from the list being returned.
         foreach (AggregationConfigurationSaved aggregation in allAggregations.ToList())
         {
-          if (!aggregation.ConnectionMapping.DisplayOutputLayoutById.Any(p => uuids.Contains(p.Value.GetFirstStreamId().Uuid)))
+          if (!aggregation.ConnectionMapping.DisplayOutputLayoutById.Any(p => p.Value != null && uuids.Contains(p.Value.GetFirstStreamId().Uuid)))
           {
             Log.Debug("Aggregation " + aggregation.Name + " not concerned by the connection broker changes.");
             allAggregations.Remove(aggregation);
