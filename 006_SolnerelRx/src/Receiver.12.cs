@@ -36,8 +36,8 @@ namespace Solnerel.Rx
             var oldCommonSettings = GetCommonSettingsClone();
             var oldRxSettings = GetRxSettings();
 
-            // A failure here is only logged. The method still goes on to log in and wait for the
-            // transmitter, even when the settings were never applied.
+            // A failure here is logged and returned, so the method does not go on to log in and
+            // wait for the transmitter when the settings were never applied.
             try
             {
                 var commonSetting = ConfigureSettingsPointToPointMode();
@@ -159,23 +159,23 @@ namespace Solnerel.Rx
                 // Forced reboot is allowed while in point-to-point mode.
                 commonSetting.AllowForceReboot = true;
 
-                // The flag is set before SetSettings. If the settings fail, it stays true until
-                // cancellation resets it.
+                // The flag is set before SetSettings. If the settings fail, it is reset below.
                 IsPointToPointModeEnabled = true;
                 // Counts outputs whose AV support includes the Video flag. This sizes the
                 // connection settings stored under the point-to-point key.
                 var combinableDisplayOutputCount = this.CommonInformation.OutputsInformation
                                                        .Where(c => c.AVSupport.HasFlag(AVCombination.Video)).Count();
-                // Dictionary Add throws if the key is already present. That exception is caught
-                // and logged below, which skips SetSettings.
-                rxSetting.ConnectionSettingsByTransmitters.Add(PointToPointConnectionSettingsKey,
-                                                               new ConnectionSettings(combinableDisplayOutputCount));
+                // A key left from an earlier run is replaced.
+                rxSetting.ConnectionSettingsByTransmitters[PointToPointConnectionSettingsKey] =
+                                                               new ConnectionSettings(combinableDisplayOutputCount);
                                                                
                 SetSettings(commonSetting, rxSetting);
             }
             catch (Exception inError)
             {
                 Log.Error($"Failed to set static IP on receiver", inError);
+                IsPointToPointModeEnabled = false;
+                return new AggregateResult(ResultValue.Failure, nameof(SetRxPointToPointAsync), inError.Message);
             }
 
             progress.Report(new PointToPointProgressInfo(2, CommonInformation.SerialNumber,
