@@ -119,7 +119,7 @@ namespace Solnerel.Rx
                                                         || userList?.Keys.Any(x => x.ToUpperInvariant() == restoredRxSettings.AutomaticLoginUserName.ToUpperInvariant()) != true)
                     {
                         // User not found in the user database, so we clear the username from restored settings and update the saved settings
-                        restoredRxSettings = new RxSavedSettings(GetCommonSettingsClone(), GetRxSettings(), IsPointToPointModeEnabled, string.Empty);
+                        restoredRxSettings = new RxSavedSettings(restoredRxSettings.CommonSettings, restoredRxSettings.RxSettings, restoredRxSettings.IsPointToPointModeEnabled, string.Empty);
                         FileManager.Save(restoredRxSettings);
                         Log.Warn($@"Automatic login user could not be restored from the user database {UsersPasswordFile}.");
                     }
