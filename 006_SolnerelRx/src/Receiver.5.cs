@@ -473,7 +473,11 @@ namespace Solnerel.Rx
 
                      x.Value.Statistics.Audio.AudioGlitches = currentOutputAudioGlitchStat.Value.DeepClone() as AudioGlitchesStatistics;
                   }
-                  else
+                  else if (!(receiverStatistics?.OutputsStatisticsByRegion?.Any(r =>
+                              (r.Key.OutputIndex == currentOutputAudioGlitchStat.Key) &&
+                              (r.Value.IsMasterStream ||
+                              receiverStatistics.OutputsStatisticsByRegion.Keys.Count(k => k.OutputIndex == currentOutputAudioGlitchStat.Key) == 1) &&
+                              (r.Value.Statistics?.Audio != null)) ?? false))
                   {
                      currentOutputAudioGlitchStat.Value.TimeRunningAudio = 0;
                      currentOutputAudioGlitchStat.Value.XrunGlitchCount = 0;
