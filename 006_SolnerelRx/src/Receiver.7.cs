@@ -38,13 +38,14 @@ namespace Solnerel.Rx
 
             // An existing channel for the same UUID is disposed before the new client is built, so
             // two clients for one transmitter never sit side by side in the map. Setting
-            // netChannel to null only clears the local variable; the map entry is overwritten at
-            // the store step.
+            // netChannel to null only clears the local variable; the map entry is removed right
+            // after disposal.
             if (netChannelByUuid.TryGetValue(transmitterUuid, out var netChannel))
             {
                 // Implicitly destroys it if Open was not called
                 netChannel?.Dispose();
                 netChannel = null;
+                netChannelByUuid.Remove(transmitterUuid);
             }
 
             XNetClient netChannelClient = new XNetClient(LowLevelFrontEndSessionData.Session)
@@ -130,13 +131,15 @@ namespace Solnerel.Rx
         }
 
         /// <summary>
-        /// Return codes are split into two paths. Secure-session failures and watchdog expirations
-        /// are handled only while a network is detected. Every other code goes either to the owning
+        /// Return codes are split into two paths. Secure-session failures, transmitter identity
+        /// errors and watchdog expirations are handled only while a network is detected. Every
+        /// other code goes either to the owning
         /// dedicated net channel or to the media controller.
         /// </summary>
         private void LowLevelFrontEnd_StoppedOnFailureHandler(object sender, XMSLModuleReturnCodeEventArgs e)
         {
             if (e.ReturnCode != LowLevelReturnCode.XMSL_DHCP_SECURE_SESSION_FAILURE
+                && e.ReturnCode != LowLevelReturnCode.XMSL_TRANSMITTER_IDENTITY_ERROR
                 && e.ReturnCode != LowLevelReturnCode.XMSL_STREAM_FAILURE_WATCHDOG_EXPIRATION)
             {
                 bool isHandledByDedicatedNetChannel = false;
