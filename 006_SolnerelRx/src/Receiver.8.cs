@@ -74,9 +74,8 @@ namespace Solnerel.Rx
             // Two callers can both pass the check above and both send the request. The second lock
             // below keeps the set free of duplicates.
             var result = EstablishTxPreConnection(transmitterUuid, transmitterAddress, receiverAddress);
-            // This line reads result.IsSuccess before the null check further down, so a null
-            // result throws here.
-            Log.Debug($">>> Pre-connection completed with {(result.IsSuccess ? "success" : $"{result}")}");
+            // A null result is logged as-is and is handled by the null check further down.
+            Log.Debug($">>> Pre-connection completed with {(result?.IsSuccess == true ? "success" : $"{result}")}");
 
             if (result != null && result.IsSuccess)
             {
