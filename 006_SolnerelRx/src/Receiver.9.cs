@@ -704,12 +704,18 @@ namespace Solnerel.Rx
                 {
                     Log.Debug("[RS232] Stopping RS232. Either the service is active or activating, while setting is disabled or the current connection is null.");                    
                     RS232Controller.Stop();
-                    // The transmitter is told only when a state was found above. Otherwise only
-                    // the local service stops.
-                    if (connection != null && establishedState != null)
+                    // With a connection, every established transmitter whose RS232 server was
+                    // started is told to stop it. Without one, only the local service stops.
+                    if (connection != null)
                     {
-                        UpdateTxWithRS232Settings(uuid, establishedState.TxIpAddressUsed, connection.Rs232Settings.Enable);
-                        establishedState.UpdateRS232State(false);
+                        foreach (var tx in establishedConnectionServerStateByUuids)
+                        {
+                            if (tx.Value.IsRS232StartedOnTx)
+                            {
+                                UpdateTxWithRS232Settings(tx.Key, tx.Value.TxIpAddressUsed, false);
+                                tx.Value.UpdateRS232State(false);
+                            }
+                        }
                     }
                 }
             }
