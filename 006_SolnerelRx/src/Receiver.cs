@@ -197,8 +197,8 @@ namespace Solnerel.Rx
 
             AggregateResult result;
             // The same one-minute token both bounds the activation task and cancels the wait. When
-            // it fires, WaitAny throws OperationCanceledException rather than returning -1, so the
-            // timeout branch below is reached only if the wait ends some other way.
+            // it fires, the cancellation of the wait or of the task leads to the timeout branch
+            // below.
             using(CancellationTokenSource taskCancellationTokenSource = new CancellationTokenSource(TimeSpan.FromMinutes(1)))
             {
                 // Each progress report is raised as a PointToPointModeRequested event. Progress<T>
@@ -206,7 +206,16 @@ namespace Solnerel.Rx
                 // one.
                 Progress<PointToPointProgressInfo> progress = new Progress<PointToPointProgressInfo>(message => PointToPointModeRequested?.Invoke(this, new PointToPointModeRequestedEventArgs(message.Index, message.Uuid, message.IPAddress)));
                 Task<AggregateResult> activateTask = this.ActivatePointToPointAsync(taskCancellationTokenSource.Token, progress, cancelOnError: true);
-                if (Task.WaitAny(new Task[] { activateTask }, taskCancellationTokenSource.Token) == 0)
+                int completedIndex;
+                try
+                {
+                    completedIndex = Task.WaitAny(new Task[] { activateTask }, taskCancellationTokenSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    completedIndex = -1;
+                }
+                if (completedIndex == 0 && !activateTask.IsCanceled)
                 {
                     result = activateTask.Result;
                 }
