@@ -159,11 +159,12 @@ namespace Solnerel.Rx
 				{
 					rxSettings.Rs232.Enable = RS232Dialog_CheckBox_Enable.Active;
 					// Each lookup uses the selected row index as the key. An index that is not a
-					// key throws KeyNotFoundException.
-					rxSettings.Rs232.BaudRate = baudRatesByIndex[RS232Dialog_Combobox_EditBaudRate.Active];
-					rxSettings.Rs232.DataBits = dataBitCountsByIndex[RS232Dialog_Combobox_EditDataBits.Active];
+					// key keeps the current baud rate, data bits or stop bits, and throws
+					// KeyNotFoundException for the others.
+					rxSettings.Rs232.BaudRate = baudRatesByIndex.ContainsKey(RS232Dialog_Combobox_EditBaudRate.Active) ? baudRatesByIndex[RS232Dialog_Combobox_EditBaudRate.Active] : rxSettings.Rs232.BaudRate;
+					rxSettings.Rs232.DataBits = dataBitCountsByIndex.ContainsKey(RS232Dialog_Combobox_EditDataBits.Active) ? dataBitCountsByIndex[RS232Dialog_Combobox_EditDataBits.Active] : rxSettings.Rs232.DataBits;
 					rxSettings.Rs232.Parity = parityChecksByIndex[RS232Dialog_Combobox_EditParity.Active];
-					rxSettings.Rs232.StopBits = stopBitCountsByIndex[RS232Dialog_Combobox_EditStopBits.Active];
+					rxSettings.Rs232.StopBits = stopBitCountsByIndex.ContainsKey(RS232Dialog_Combobox_EditStopBits.Active) ? stopBitCountsByIndex[RS232Dialog_Combobox_EditStopBits.Active] : rxSettings.Rs232.StopBits;
 					rxSettings.Rs232.FlowControl = flowControlsByIndex[RS232Dialog_Combobox_EditFlowControl.Active];
 				}
 

@@ -156,6 +156,28 @@ namespace Rx.Tests
         }
 
         [Fact]
+        public void Rs232DialogSavesTheSettingsWhileTheUnitHasAStopBitCountItDoesNotList()
+        {
+            var original = Program.Receiver.GetRxSettings();
+            var settings = Program.Receiver.GetRxSettings();
+            settings.Rs232.StopBits = RS232StopBits.R1Point5;
+            Assert.True(Program.Receiver.SetSettings(null, settings).Item1.IsSuccess);
+            try
+            {
+                var dialog = new Rs232Dialog(OSD, "RS232");
+                ReceiverFixture.Field<Gtk.CheckButton>(dialog, "RS232Dialog_CheckBox_Enable").Active = !settings.Rs232.Enable;
+
+                dialog.OkButton.Click();
+
+                Assert.Equal(!settings.Rs232.Enable, Program.Receiver.GetRxSettings().Rs232.Enable);
+            }
+            finally
+            {
+                Program.Receiver.SetSettings(null, original);
+            }
+        }
+
+        [Fact]
         public void LayoutDialogListsTheBoardLayoutsAndSavesTheChosenOne()
         {
             // The dialog blocks in its own loop, so it is driven from a GTK timeout: pick a layout
