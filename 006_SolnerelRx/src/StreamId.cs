@@ -83,7 +83,7 @@ namespace Solnerel.Rx
 
 		public override int GetHashCode()
 		{
-			int hashCode = (Uuid == null) ? 0 : Uuid.GetHashCode();
+			int hashCode = (Uuid == null) ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Uuid);
 
 			// Rotates the uuid hash left by two bits before adding the port index, so 0x40000001
 			// becomes 0x00000005 before the add.
