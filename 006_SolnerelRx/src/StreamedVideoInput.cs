@@ -151,7 +151,7 @@ namespace Solnerel.Rx
             {
                 // EDID fields are looked up by port index. If the transmitter has no fixed EDID
                 // entry for this port, the EDID fields stay unchanged.
-                if (transmitterSnapshot.Context.TxInformation?.FixedEdidsByInput is not null &&
+                if (transmitterSnapshot?.Context?.TxInformation?.FixedEdidsByInput is not null &&
                     transmitterSnapshot.Context.TxInformation.FixedEdidsByInput.TryGetValue(inputInformation.PortIndex, out TxEdidInformation txEdidInformation))
                 {
                     if (this.IsEdidPresent != txEdidInformation.IsMonitorPresent)
