@@ -84,6 +84,7 @@ namespace Solnerel.Rx
                 textLines = lines;
 
                 PrepareText();
+                ConformToVisibilityState();
             }
         }
 
@@ -189,6 +190,10 @@ namespace Solnerel.Rx
             // The surface must exist before the link, because the link takes textDrawing as its
             // source.
             DefineDrawingSurface(widthConstraint, heightConstraint);
+            if (textDrawing == null)
+            {
+                return;
+            }
 
             CreateMessageToCompositorLink();
 
@@ -634,7 +639,10 @@ namespace Solnerel.Rx
                 linkToCompositor.Parameters.m_oDstRect = new Xmsl_Rect
                 {
                     m_oPos = new Xmsl_Pos { m_iX = targetX, m_iY = targetY },
-                    m_oSize = usedBoundsWithPadding.m_oSize
+                    // At 90 and 270 degrees the banner's width and height swap on screen.
+                    m_oSize = linkToCompositor.Parameters.m_ePivot == Xmsl_Pivot.e90Deg || linkToCompositor.Parameters.m_ePivot == Xmsl_Pivot.e270Deg
+                        ? new Xmsl_Size(usedBoundsWithPadding.m_oSize.m_uiHeight, usedBoundsWithPadding.m_oSize.m_uiWidth)
+                        : usedBoundsWithPadding.m_oSize
                 };
 
                 Log.Info($"Message source rectangle {linkToCompositor.Parameters.m_oSrcRect} destination {linkToCompositor.Parameters.m_oDstRect}");
