@@ -347,7 +347,7 @@ namespace Solnerel.Rx
     {
       // Example: OSD|NoNetwork (9) exceeds CursorNeeded (7) yet still shows the pointer via the
       // mask test; Initial (16) hides it.
-      if (windowState <= CursorNeeded || (windowState & ~WindowState.NoNetwork) == WindowState.OSD)
+      if (windowState <= CursorNeeded || (windowState.HasFlag(WindowState.OSD) && (windowState & ~WindowState.NoNetwork) <= CursorNeeded))
       {
         // Restore system cursor
         if ((CursorImage != null) && !this.plainCursorDisplayed)
