@@ -476,11 +476,11 @@ namespace Solnerel.Rx
                             // untouched.
                             return new Result(ResultValue.GenericError, sig, "Not connected to a transmitter");
                         }
-                        // Removing the transmitter state also moves devices between the bound and
-                        // unbound lists through the event queue.
-                        DestroyTransmitterState();
                         currentState = null;
                     }
+                    // Removing the transmitter state also moves devices between the bound and
+                    // unbound lists through the event queue.
+                    DestroyTransmitterState();
                     Log.Info($"{USBPrefix} {state.SelectedTransmitterIpAddress} cleared");
                     Log.Info($"{USBPrefix} Need to disconnect devices");
                 }
@@ -1491,9 +1491,10 @@ namespace Solnerel.Rx
             var sig = $"{nameof(USBController)}.{nameof(RxEventThreadProc)}";
             Log.Info($"{USBPrefix} {sig} started");
             ReactiveQueueEntry<EventArgs> entry;
+            var queue = receiverEventQueue;
             // Consume returns false once adding is complete and the queue is drained, which ends
             // the thread.
-            while (receiverEventQueue.Consume(out entry))
+            while (queue.Consume(out entry))
             {
                 lock (initialInactivityTimerSyncLock)
                 {
