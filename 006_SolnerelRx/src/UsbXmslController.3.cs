@@ -155,8 +155,13 @@ namespace Solnerel.Rx
                         // reconnect.
                         useHotkeysToSwitchUsbFocusForceByUsbController = !useHotkeysToSwitchUsbFocus;
 
+                        bool focusApplied = false;
                         foreach (var output in physicalLayout.OrderedOutputs)
                         {
+                            if (focusApplied)
+                            {
+                                break;
+                            }
                             if (outputLayoutByOutputId.TryGetValue(output, out var layout) && layout != null)
                             {
                                 foreach (var input in layout.Streams)
@@ -175,11 +180,13 @@ namespace Solnerel.Rx
                                             CurrentlyFocusedTransmitterUUID = newFocusUUID;
                                             AddAction(new ConformToStateAction(focusState: new UsbState.UsbFocusState(newFocusUUID)));
                                             newFocus = true;
+                                            focusApplied = true;
                                             break;
                                         }
                                         else
                                         {
                                             lowLevelResults.Add(EnableTxFocus(CurrentlyFocusedTransmitterUUID));
+                                            focusApplied = true;
                                             break;
                                         }
                                     }
@@ -445,7 +452,7 @@ namespace Solnerel.Rx
                         // The attached UUID is replaced only when it does not already contain the
                         // new one; an empty new UUID is contained in any string and so leaves the
                         // stored value unchanged.
-                        if (device.status.CurrentlyAttachedTransmitterUuid?.Contains(associatedUuid) != true)
+                        if (device.status.CurrentlyAttachedTransmitterUuid?.Contains(associatedUuid ?? string.Empty) != true)
                         {
                             device.status.CurrentlyAttachedTransmitterUuid = associatedUuid ?? string.Empty;
                         }
