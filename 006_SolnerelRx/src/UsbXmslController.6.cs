@@ -259,12 +259,13 @@ namespace Solnerel.Rx
                 {
                     return false;
                 }
-                // Every sub-state is compared with its own == operator, which compares by value.
+                // Every sub-state is compared with its own == operator, which compares by value,
+                // except connectivity, which also accepts content that is equivalent.
                 // This comparison is what lets the controller notice that the wanted state has
                 // changed.
                 return HotkeysState == other.HotkeysState &&
                        WhiteListState == other.WhiteListState &&
-                       ConnectivityState == other.ConnectivityState &&
+                       (connectivityState == other.connectivityState || connectivityState?.IsEquivalent(other.connectivityState) == true) &&
                        OsdState == other.OsdState &&
                        EnablePointToPointState == other.EnablePointToPointState &&
                        FocusState == other.FocusState &&
