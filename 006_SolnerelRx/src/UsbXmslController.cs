@@ -478,7 +478,7 @@ namespace Solnerel.Rx
 
 					// Each linked digitizer is reported with whether it is currently connected;
 					// this reads the map set in Start, which is null after Stop.
-					return linkedDisplayOutputByDigitizerId.ToDictionary(
+					return (linkedDisplayOutputByDigitizerId ?? new Dictionary<string, DigitizerSettings.LinkedDisplayOutput>()).ToDictionary(
 						pair => pair.Key,
 						pair => (pair.Value, digitizerIdsPresent.Contains(pair.Key))
 					);
@@ -497,7 +497,7 @@ namespace Solnerel.Rx
 							.Select(i => GetDigitizerGeneratedID(i.Item1)).ToList();
 
 					var visibleDigitizerLinks =
-						linkedDisplayOutputByDigitizerId.Where(i => i.Value != DigitizerSettings.LinkedDisplayOutput.None);
+						(linkedDisplayOutputByDigitizerId ?? new Dictionary<string, DigitizerSettings.LinkedDisplayOutput>()).Where(i => i.Value != DigitizerSettings.LinkedDisplayOutput.None);
 
 					return visibleDigitizerLinks.Where(i => digitizerIdsPresent.Contains(i.Key)).Select(i => ToRxDisplayOutputId(i.Value)).ToList();
 				}
