@@ -392,7 +392,7 @@ namespace Solnerel.Rx
 
             // When all tiles belong to one UUID, the configuration is reported invalid rather than
             // throwing.
-            if (relativeSubdivisionsByScreen.SelectMany(i => i.Item2).SelectMany(i => i.Item1.Uuid).Distinct().Count() == 1)
+            if (relativeSubdivisionsByScreen.SelectMany(i => i.Item2).Select(i => i.Item1.Uuid).Distinct().Count() == 1)
             {
                 return false;
             }
