@@ -196,6 +196,11 @@ namespace Solnerel.Rx
                 Log.Debug($"{nameof(NativeMethods.Xmsl_GetVideoFrameInfo)} returned {surfaceSizeReturnCode}, frame size = {this.surfaceSize}");
             }
 
+            if (result != LowLevelReturnCode.Success)
+            {
+                this.Destroy();
+            }
+
             return result;
         }
 
