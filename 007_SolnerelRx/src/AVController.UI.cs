@@ -92,7 +92,7 @@ namespace Solnerel.Rx
 				}
 
 				this.areMonitorsInPowerSaving = false;
-				this.receiverPresentGroupPublic.SetAllMonitorsPowerSavingState(false);
+				this.receiverPresentGroupPublic?.SetAllMonitorsPowerSavingState(false);
 
 				this.AddAction(NoOp);
 
