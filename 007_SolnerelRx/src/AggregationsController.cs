@@ -418,8 +418,6 @@ namespace Solnerel.Rx
 
             var result = new List<Result>();
 
-            DeleteAllLocalAggregations();
-
             foreach (var userAggregation in userAggregations)
             {
                 foreach (var aggregation in userAggregation.Value)
@@ -438,6 +436,11 @@ namespace Solnerel.Rx
                     // shared, and that failure is reported in the aggregate result.
                     result.Add(AddAggregation(aggregation.Id, aggregation.Name, aggregation.ConnectionMapping));
                 }
+            }
+
+            if (AggregateResult.AreAllSuccess(result))
+            {
+                DeleteAllLocalAggregations();
             }
 
             string className = $"Receiver.{nameof(ReplaceAllAggregations)}";
