@@ -182,9 +182,8 @@ namespace Solnerel.Rx
         ret = sourceModuleToAudioPlaybackLink.Connect();
       }
 
-      // Mute only calls the module when the state differs from the stored one, so this leaves the
-      // module unchanged.
-      Mute(muteState);
+      // The stored mute state is applied to the module directly, so a recreated module gets it too.
+      audioPlayback.Mute(muteState);
 
       return ret;
     }
