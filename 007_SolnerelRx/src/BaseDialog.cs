@@ -376,7 +376,14 @@ namespace Solnerel.Rx
         }
         else
         {
-          this.autoCloseTimer.Change(TimeSpan.FromMilliseconds(100), System.Threading.Timeout.InfiniteTimeSpan);
+          try
+          {
+            this.autoCloseTimer.Change(TimeSpan.FromMilliseconds(100), System.Threading.Timeout.InfiniteTimeSpan);
+          }
+          catch (ObjectDisposedException)
+          {
+            // The dialog was disposed while this callback ran; polling ends here.
+          }
         }
       }
       else
