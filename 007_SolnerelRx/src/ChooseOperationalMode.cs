@@ -215,9 +215,9 @@ public class ChooseOperationalMode : BaseWindow
 			b.Sensitive = false;
 		});
 		ChooseOperationalMode_Button_LanguageKeyboardSettings.Sensitive = true;
-		// The Item1 of the same snapshot is read again; if the snapshot is null while alsoBackups
-		// is true, this line dereferences null.
-		CommonInformation commonInformation = SpecialSnapshot.Item1.Context?.CommonInformation;
+		// The same snapshot is read; when it is null while alsoBackups is true, the information is
+		// treated as missing.
+		CommonInformation commonInformation = snapshot?.Context?.CommonInformation;
 		if (commonInformation != null)
 		{
 			OperationalMode operationalMode = commonInformation.OperationalMode;
@@ -327,14 +327,15 @@ public class ChooseOperationalMode : BaseWindow
 				var (snapshot2, alsoBackups2) = SpecialSnapshot;
 				using (Task<AggregateResult> p2pFirmwareTask = receiverController2.UpdateFirmwareWhenRequiredAsync((snapshot2, alsoBackups2), cancellationTokenSource2.Token, progress2))
 				{
-					AggregateResult result2 = await p2pFirmwareTask.ConfigureAwait(continueOnCapturedContext: false);
-					if (!result2)
+					await Task.WhenAny(p2pFirmwareTask).ConfigureAwait(continueOnCapturedContext: false);
+					AggregateResult result2 = p2pFirmwareTask.IsCanceled ? default(AggregateResult) : p2pFirmwareTask.Result;
+					if (p2pFirmwareTask.IsCanceled || !result2)
 					{
 						UIManager.ScheduleOnMainThread(delegate
 						{
 							// A cancelled task is reported as a timeout; any other failure is
 							// reported as a general failure.
-							new MessageDialog(this, StringHelper.LoadString("ChooseOperationalMode_P2P_Error_Title"), StringHelper.LoadString(p2pFirmwareTask.IsCanceled ? "ChooseOperationalMode_P2P_Timeout_Description" : "ChooseOperationalMode_P2P_Failure"), result2.Details, MessageType.Error, ButtonsType.Close, null).Run();
+							new MessageDialog(this, StringHelper.LoadString("ChooseOperationalMode_P2P_Error_Title"), StringHelper.LoadString(p2pFirmwareTask.IsCanceled ? "ChooseOperationalMode_P2P_Timeout_Description" : "ChooseOperationalMode_P2P_Failure"), p2pFirmwareTask.IsCanceled ? null : result2.Details, MessageType.Error, ButtonsType.Close, null).Run();
 						});
 					}
 				}
