@@ -325,7 +325,18 @@ namespace Solnerel.Rx
                 this.operationalMode = commonInformation.OperationalMode;
                 // A full re-evaluation is needed because IsWhitelistMistmatch depends on the
                 // operational mode.
-                this.UpdateAllTransmittersWithCachedSnapshot(ItemUpdateType.Full);
+                foreach (ConnectableItemTransmitter itemTransmitter in this.connectableItemsById.Values.OfType<ConnectableItemTransmitter>())
+                {
+                    if (this.Update(itemTransmitter, itemTransmitter.Snapshot, ItemUpdateType.Full))
+                    {
+                        this.SignalBaseChanges(new ConnectableItemTransmitterChangedEventArgs(
+                            itemTransmitter.Snapshot.Uuid,
+                            itemTransmitter.ShallowClone(),
+                            ItemChangeType.Updated,
+                            ItemUpdateType.Full,
+                            this.operationalMode));
+                    }
+                }
             }
         }
         private void ProcessAggregationListUpdate(List<AggregationConfigDetails> aggregationsDetails)
