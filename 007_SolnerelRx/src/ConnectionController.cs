@@ -2306,8 +2306,8 @@ public class ConnectionController : ControllerBase<ConnectionStateData, RxConnec
 
             // RS-232 is started only for an appliance transmitter that this receiver owns as
             // non-guest and that is not already running it. The branch dereferences
-            // establishedConnectionState, so that state must exist for an appliance here.
-            if (isRs232Enabled && isAppliance && !isInConnectionAsGuest && !isStartedOnTransmitter)
+            // establishedConnectionState, so it is only taken when that state exists.
+            if (isRs232Enabled && isAppliance && !isInConnectionAsGuest && !isStartedOnTransmitter && establishedConnectionState != null)
             {
                 Log.Debug($"[RS232] Establishing RS232 communication with TX at IP={establishedConnectionState?.TxIpAddressUsed}");
                 
@@ -2452,6 +2452,10 @@ public class ConnectionController : ControllerBase<ConnectionStateData, RxConnec
             // Only aggregations go through the decode-budget filtering. A single transmitter gets
             // the outputs' EDIDs unchanged.
             usedVideoOutputInformationByPortIndex = ApplyEdidFiltering(usedVideoOutputInformationByPortIndex);
+            if (usedVideoOutputInformationByPortIndex == null)
+            {
+                return null;
+            }
             
             if (edidMapping.VideoOutputPortIndexesWithMultiStreams.Any())
             {
