@@ -32,13 +32,13 @@ namespace Solnerel.Rx
         public override bool IsConnectable(out List<string> messages)
         {
             // A connection the base rules reject still counts as connectable when the mapping's
-            // dynamic check holds; the mapping must be non-null here.
-            return base.IsConnectable(out messages) || mapping.IsDynamicPresentAndNotAffected();
+            // dynamic check holds; a null mapping adds nothing.
+            return base.IsConnectable(out messages) || mapping?.IsDynamicPresentAndNotAffected() == true;
         }
 
         public override bool IsConnectableButStreamPresenceIgnored(out List<string> messages)
         {
-            return base.IsConnectableButStreamPresenceIgnored(out messages) || mapping.IsDynamicPresentAndNotAffected();
+            return base.IsConnectableButStreamPresenceIgnored(out messages) || mapping?.IsDynamicPresentAndNotAffected() == true;
         }
 
         public bool Update(string name, ConnectionMapping connectionMapping, IEnumerable<TransmitterConnectionParameters> transmitterConnectionParameters, OperationalMode operationalMode)
