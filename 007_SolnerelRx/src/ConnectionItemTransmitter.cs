@@ -123,7 +123,7 @@ namespace Solnerel.Rx
 
 			// Streams are created once, on the first update where the unit is present and
 			// responsive; later updates only change their variable info.
-			if (!isInitialized & isPresent)
+			if (!isInitialized & isPresent && avInputs != null)
 			{
 				if (detailedDeviceType == DetailedDeviceType.Unknown)
 				{
