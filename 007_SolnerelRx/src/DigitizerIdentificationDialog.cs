@@ -155,6 +155,11 @@ namespace Solnerel.Rx
             var linkedMonitorsCount = 0;
             lock (this.syncLock)
             {
+                if (this.currentMonitorToBeTouchedIndex >= this.listOfPortIndexesOfMonitorPresent.Count)
+                {
+                    return;
+                }
+
                 // The stored link value is the port index plus 2, while the displayed monitor
                 // number is the port index plus 1; for port 0 the link value is 2 and the user
                 // sees monitor 1. Both offsets must stay in step with
@@ -235,6 +240,11 @@ namespace Solnerel.Rx
             var linkedInfoIsDuplicated = false;
             lock (this.syncLock)
             {
+                if (this.currentMonitorToBeTouchedIndex >= this.listOfPortIndexesOfMonitorPresent.Count)
+                {
+                    return;
+                }
+
                 // A digitizer keeps its first link; touching it again on a later monitor only
                 // shows the double-tap warning and never moves it.
                 if (!this.linkedDisplayOutputByDigitizerId.ContainsKey(eventArgs.Value))
