@@ -103,6 +103,8 @@ namespace Solnerel.Rx
                 { FirmwareUpdateProgressMessageId.ProgressFirmware, StringHelper.LoadString("P2PFirmwareUpdateWindow_Messages_FirmwareProgress_Format") },
                 { FirmwareUpdateProgressMessageId.FirmwareTxUploadSucceeded, StringHelper.LoadString("P2PFirmwareUpdateWindow_Messages_FirmwareUploadSucceeded") },
                 { FirmwareUpdateProgressMessageId.FirmwareTxUploadFailed, StringHelper.LoadString("P2PFirmwareUpdateWindow_Messages_FirmwareUploadFailed") },
+                { FirmwareUpdateProgressMessageId.FirmwareRxUploadSucceeded, StringHelper.LoadString("P2PFirmwareUpdateWindow_Messages_FirmwareUploadSucceeded") },
+                { FirmwareUpdateProgressMessageId.FirmwareRxUploadFailed, StringHelper.LoadString("P2PFirmwareUpdateWindow_Messages_FirmwareUploadFailed") },
             };
         }
     }
