@@ -83,6 +83,11 @@ namespace Solnerel.Rx
             // thread.
             UIManager.ScheduleOnMainThread(() =>
             {
+                if (!isTimerStarted)
+                {
+                    return;
+                }
+
                 Display.Default.GetPointer(out int x, out int y);
 
                 // Allows one pixel of slack on each axis; for example (1025, 359) still counts as
