@@ -193,7 +193,7 @@ namespace Solnerel.Rx
 
         public void ApplyCurrentLanguage()
         {
-            ChangeLanguage(GetCurrentLocale().Language, false);
+            UIManager.ScheduleOnMainThread(() => { Initialize(); });
         }
     }
 }
