@@ -106,6 +106,7 @@ namespace Solnerel.Rx
                     // Runs with signalUpdate false inside, so only the single event below is
                     // raised for the whole rebuild.
                     AddKnownTransmitters(transmittersByIds);
+                    args.Info = (ListStoreItemInfo)ItemInfo.DeepClone();
 
                     args.HasMappingChanged = true;    
                     args.Details = (ListStoreItemDetailsAggregation)ItemDetails.DeepClone();
