@@ -81,13 +81,12 @@ namespace Solnerel.Rx
 
         public override int GetHashCode()
         {
-            // Mixes in the base hash, which comes from object, so equal instances can still hash
-            // differently.
-            int hash = base.GetHashCode();
+            // Built only from the members and the mapping; member entries are summed so the result
+            // does not depend on dictionary order.
+            int hash = 0;
             foreach (KeyValuePair<string, ListStoreAggregationTransmitterItem> kv in TransmittersItemByUuid)
             {
-                hash = (((hash << 2) | (hash >> 30)) + kv.Key?.GetHashCode()) ?? 0;
-                hash = (((hash << 2) | (hash >> 30)) + kv.Value?.GetHashCode()) ?? 0;
+                hash += ((kv.Key?.GetHashCode() ?? 0) * 31) + (kv.Value?.GetHashCode() ?? 0);
             }
             hash = ((hash << 2) | (hash >> 30)) + (Mapping?.GetHashCode() ?? 0);
 
