@@ -121,14 +121,14 @@ namespace Solnerel.Rx
 
         public override int GetHashCode()
         {
-            int hash = base.GetHashCode();
+            int hash = 0;
             hash = (((hash << 2) | (hash >> 30)) + SerialNumber?.GetHashCode()) ?? 0;
             hash = (((hash << 2) | (hash >> 30)) + FirmwareVersion?.GetHashCode()) ?? 0;
             hash = (((hash << 2) | (hash >> 30)) + DecoratedFirmwareVersion?.GetHashCode()) ?? 0;
             hash = (((hash << 2) | (hash >> 30)) + (ApiVersion?.GetHashCode() ?? 0));
             hash = (((hash << 2) | (hash >> 30)) + (DeviceToDeviceApiVersion?.GetHashCode() ?? 0));
             hash = (((hash << 2) | (hash >> 30)) + ProductName?.GetHashCode()) ?? 0;
-            hash = (((hash << 2) | (hash >> 30)) + MostExtremeTemperature.GetHashCode());
+            hash = (((hash << 2) | (hash >> 30)) + Double.IsNaN(MostExtremeTemperature).GetHashCode());
 
             return hash;
         }
