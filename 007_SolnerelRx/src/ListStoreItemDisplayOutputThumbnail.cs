@@ -452,11 +452,11 @@ namespace Solnerel.Rx
         private DisplayOutputLayout layout;
 
         /// <summary>
-        /// The revision alone decides the change; a new picture with the same revision is ignored.
+        /// A change of revision or a different picture instance counts as a change.
         /// </summary>
         private bool UpdateThumbnail(ulong revision, Pixbuf thumbnail)
         {
-            if (ThumbnailRevision != revision)
+            if (ThumbnailRevision != revision || !ReferenceEquals(Thumbnail, thumbnail))
             {
                 ThumbnailRevision = revision;
                 Thumbnail = thumbnail;
