@@ -228,14 +228,16 @@ namespace Solnerel.Rx
 			hash = hash << 2 | hash >> (32 - 2);
 			hash += HasOutputConnected.GetHashCode();
 
-			// This loop follows set enumeration order, so two sets that compare equal under
-			// SetEquals can still produce different hashes.
+			// The guest set's element hashes are summed, so its enumeration order does not
+			// change the hash.
 			if( ConnectedGuestReceiverUuids != null )
 			{
+				var guestHash = 0;
 				foreach( var guestReceiverUuid in ConnectedGuestReceiverUuids )
 				{
-					hash = (hash << 2 | hash >> (32 - 2)) + (guestReceiverUuid != null ? guestReceiverUuid.GetHashCode() : 0);
+					guestHash += (guestReceiverUuid != null ? guestReceiverUuid.GetHashCode() : 0);
 				}
+				hash = (hash << 2 | hash >> (32 - 2)) + guestHash;
 			}
 
 			if( PhysicalAddresses != null )
@@ -370,8 +372,8 @@ namespace Solnerel.Rx
 					if( snapshotUpdateType.HasFlag( ItemUpdateType.CommonInformation ) || snapshotUpdateType.HasFlag( ItemUpdateType.CommonSettings ) )
 					{
 						// The audio output is only checked on appliances with audio enabled.
-						// context.CommonSettings is dereferenced here without a null check.
-						if( DeviceType.IsAppliance() && ! context.CommonSettings.DisableAudio )
+						// Without common settings the audio output is not checked.
+						if( DeviceType.IsAppliance() && context.CommonSettings != null && ! context.CommonSettings.DisableAudio )
 						{
 							var commonInformation = context.CommonInformation;
 							
