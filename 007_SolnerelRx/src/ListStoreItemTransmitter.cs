@@ -344,7 +344,7 @@ namespace Solnerel.Rx
                                         // guest, and previews disabled while a user is connected.
                                         var isMultiUserMode = !string.IsNullOrEmpty(transmitterSnapshot.Context.TxInformation.ConnectedReceiverUuid) &&
                                                               transmitterSnapshot.Context.TxInformation.ConnectedGuestReceiverUuids.Any() &&
-                                                              !transmitterSnapshot.Context.TxSettings.ShowPreviewsWhenUserConnected;
+                                                              transmitterSnapshot.Context.TxSettings?.ShowPreviewsWhenUserConnected != true;
 
                                         // Update based on what rx display output it reference
                                         if (DisplayOutputThumbnailByOutputId.TryGetValue(rxDisplayOutputId, out var listStoreThumbnail)
