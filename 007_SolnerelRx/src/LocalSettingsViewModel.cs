@@ -15,7 +15,7 @@ namespace Solnerel.Rx
     /// raise PropertyChanged only when the value actually changes, so reassigning the same value is
     /// silent.
     /// </summary>
-    public class LocalSettingsViewModel
+    public class LocalSettingsViewModel : INotifyPropertyChanged
     {
         /// <summary>
         /// Gets or sets a value indicating whether the view model is currently in edition (dirty = changes not applied).
@@ -393,6 +393,7 @@ namespace Solnerel.Rx
                     else
                     {
                         MicrophoneGain = analogAudioInSettings.MicrophoneGain;
+                        MicrophoneMute = analogAudioInSettings.MicrophoneMute;
                     }
                     if (!isLineInGainValid)
                     {
@@ -402,6 +403,7 @@ namespace Solnerel.Rx
                     else
                     {
                         LineInGain = analogAudioInSettings.LineInGain;
+                        LineInMute = analogAudioInSettings.LineInMute;
                     }
                     if (!isHeadphoneVolumeValid)
                     {
@@ -411,6 +413,7 @@ namespace Solnerel.Rx
                     else
                     {
                         HeadphoneVolume = analogAudioOutSettings.HeadphoneVolume;
+                        HeadphoneMute = analogAudioOutSettings.HeadphoneMute;
                     }
                     if (!isLineOutVolumeValid)
                     {
@@ -420,6 +423,7 @@ namespace Solnerel.Rx
                     else
                     {
                         LineOutVolume = analogAudioOutSettings.LineOutVolume;
+                        LineOutMute = analogAudioOutSettings.LineOutMute;
                     }
 
                 }
@@ -481,9 +485,11 @@ namespace Solnerel.Rx
         {
             // The default is a double and is truncated toward zero by the int cast, for example
             // 2.9 becomes 2.
-            var defaultRange = defaultGainRangesByInputPortIndex[MicrophoneIndex];
-            MicrophoneGain = (int)defaultRange.DefaultValue;
-            MicrophoneMute = defaultRange.Mute;
+            if (defaultGainRangesByInputPortIndex.TryGetValue(MicrophoneIndex, out (int PortIndex, double DefaultValue, bool Mute) defaultRange))
+            {
+                MicrophoneGain = (int)defaultRange.DefaultValue;
+                MicrophoneMute = defaultRange.Mute;
+            }
         }
 
         public void ResetLineInGain()
@@ -612,7 +618,7 @@ namespace Solnerel.Rx
             // While an internal update is in progress, dirtiness is left as it is.
             if (internalUpdate)
                 return;
-            IsDirty = false;
+            IsDirty = true;
         }
 
         private void UpdateHasInvalidSettings()
