@@ -174,6 +174,11 @@ namespace Solnerel.Rx
 
             UIManager.ScheduleOnMainThread(() =>
             {
+                if (isStarted != FlagTrueValue)
+                {
+                    return;
+                }
+
                 Int32 newPointerState = IsPointerAtInactivePosition() ? FlagTrueValue : FlagFalseValue;
                 Int32 oldPointerState = Interlocked.Exchange(ref pointerAtInactiveLocation, newPointerState);
 
