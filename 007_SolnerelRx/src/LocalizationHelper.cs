@@ -168,9 +168,9 @@ namespace Solnerel.Rx
                         string value = parts[1].Trim();
                         if (key == EnvironmentLanguageTag || key == EnvironmentKeyboardLayoutTag)
                         {
-                            // Add throws on a repeated key, so a file listing LANG or KBLAYOUT
-                            // twice makes Load, and therefore the constructor, fail.
-                            environmentData.Add(key, value);
+                            // A repeated key replaces the earlier value, so when a file lists
+                            // LANG or KBLAYOUT twice the last line wins.
+                            environmentData[key] = value;
                         }
                     }
                 }
