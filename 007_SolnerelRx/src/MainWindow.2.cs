@@ -314,9 +314,9 @@ namespace Solnerel.Rx
                 valid = !treeModelContainsStream && model.IterNext(ref iter);
             }
 
-            // Focus goes to the stream search entry only when nothing is selected. An item that
-            // was found is still selected whenever something else was already selected.
-            if (!this.MainWindow_Iconview_Streams.SelectedItems.Any() && !this.MainWindow_Entry_SearchStreams.IsFocus)
+            // Focus goes to the stream search entry only when no stream was found and nothing is
+            // selected. An item that was found is always selected.
+            if (!treeModelContainsStream && !this.MainWindow_Iconview_Streams.SelectedItems.Any() && !this.MainWindow_Entry_SearchStreams.IsFocus)
             {
                 this.MainWindow_Entry_SearchStreams.GrabFocus();
             }
