@@ -189,7 +189,7 @@ namespace Solnerel.Rx
             // Reject parent item.
             if (!(model.GetValue(iter, 1) is ListStoreItemInfo aInfo)
                 // Hiding unrelated senders from mirroring OM
-                || (LatestCommonInformation.OperationalMode == OperationalMode.MirrorTx && model.GetValue(iter, 1) is ListStoreItemDetailsAggregation aDetails && aDetails.Mapping.ContainDefaultAutoUuid()))
+                || (LatestCommonInformation.OperationalMode == OperationalMode.MirrorTx && model.GetValue(iter, 6) is ListStoreItemDetailsAggregation aDetails && aDetails.Mapping.ContainDefaultAutoUuid()))
             {
                 return false;
             }
