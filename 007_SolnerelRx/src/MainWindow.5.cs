@@ -444,9 +444,10 @@ namespace Solnerel.Rx
                 if (!result)
                 {
                     // On failure the box is set back to its old state. This happens while
-                    // internalUpdate is false, so the handler runs again and retries with the old
-                    // value.
+                    // internalUpdate is true, so the handler does not run again.
+                    this.internalUpdate = true;
                     checkButton.Active = !checkButton.Active;
+                    this.internalUpdate = false;
                 }
             }
         }
