@@ -433,7 +433,7 @@ namespace Solnerel.Rx
             if (etherneIinterfaceInformation != null && etherneIinterfaceInformation.OperationalStatus == OperationalStatus.Up)
             {
                 networkStatus = CachedMainWindowStrings["NetworkInfo_Connected"];
-                EthernetPort port = ethernetInterfaceInformations?.FirstOrDefault(i => i.InUse)?.EthernetPort ?? EthernetPort.NotSupported;
+                EthernetPort port = ethernetInterfaceInformations?.FirstOrDefault(i => i?.InUse ?? false)?.EthernetPort ?? EthernetPort.NotSupported;
                 activeConnector = port == EthernetPort.NotSupported ? "-" : port.ToString();
                 ipAddress = etherneIinterfaceInformation.GetIPAddressToUse();
                 physicalAddress = GetReadablePhysicalAddress(etherneIinterfaceInformation.PhysicalAddress);
