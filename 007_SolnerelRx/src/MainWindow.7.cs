@@ -628,6 +628,7 @@ public partial class MainWindow : BaseWindow
             itemDetails = transmitter.Details;
             itemNetwork = transmitter.Network;
             infoTx = transmitter.Info;
+            deviceType = infoTx?.DeviceType ?? DetailedDeviceType.Pentium;
             settings = transmitter.Settings;
 
             // The transmitter stores audio and video streams in one map; they are split by type
