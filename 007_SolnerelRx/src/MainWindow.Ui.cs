@@ -327,7 +327,8 @@ namespace Solnerel.Rx
                             {
                                 // Ports not being changed are judged from their current stream
                                 // state.
-                                videoStreamsByPort.TryGetValue(pvoi.PortIndex, out var streamedVideoInput);
+                                StreamedVideoInput streamedVideoInput = null;
+                                videoStreamsByPort?.TryGetValue(pvoi.PortIndex, out streamedVideoInput);
 
                                 if (streamedVideoInput != null)
                                 {
