@@ -160,6 +160,11 @@ namespace Solnerel.Rx
 						}
 					}
 
+					if (needTreeFilterRefilter)
+					{
+						MainWindow_Treeview_ConnectionList.Model.Refilter();
+					}
+
 					// Dependent controls are only refreshed when the changed row is the selected
 					// one.
 					if (GetSelectedConnectableItemId() == e.Id)
