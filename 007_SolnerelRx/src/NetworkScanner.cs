@@ -144,19 +144,19 @@ namespace Solnerel.Rx
             {
                 // A change counts when either side is non-null and they differ in order-sensitive
                 // SequenceEqual. A new null replacing an old set also counts as a change.
-                if ((ipv4AddressesToScan != null || ipv4Adresses != null) && !(ipv4AddressesToScan?.SequenceEqual(ipv4Adresses) ?? false))
+                if ((ipv4AddressesToScan != null || ipv4Adresses != null) && !(ipv4Adresses != null && (ipv4AddressesToScan?.SequenceEqual(ipv4Adresses) ?? false)))
                 {
                     ipv4AddressesToScan = ipv4Adresses;
                     changed = true;
                 }
 
-                if ((ipv6AddressesToScan != null || ipv6Adresses != null) && !(ipv6AddressesToScan?.SequenceEqual(ipv6Adresses) ?? false))
+                if ((ipv6AddressesToScan != null || ipv6Adresses != null) && !(ipv6Adresses != null && (ipv6AddressesToScan?.SequenceEqual(ipv6Adresses) ?? false)))
                 {
                     ipv6AddressesToScan = ipv6Adresses;
                     changed = true;
                 }
 
-                if ((ipv4NetworksToScan != null || ipv4Networks != null) && !(ipv4NetworksToScan?.SequenceEqual(ipv4Networks) ?? false))
+                if ((ipv4NetworksToScan != null || ipv4Networks != null) && !(ipv4Networks != null && (ipv4NetworksToScan?.SequenceEqual(ipv4Networks) ?? false)))
                 {
                     ipv4NetworksToScan = ipv4Networks;
                     changed = true;
