@@ -130,12 +130,12 @@ namespace Solnerel.Rx
         {
           settings.Rs232.Enable = RS232Dialog_CheckBox_Enable.Active;
           // Active is -1 when no row is selected, for example when the stored value was removed
-          // from the list as Unknown; the indexer then throws KeyNotFoundException.
-          settings.Rs232.BaudRate = BaudRatesByIndex[RS232Dialog_Combobox_EditBaudRate.Active];
-          settings.Rs232.DataBits = DataBitCountsByIndex[RS232Dialog_Combobox_EditDataBits.Active];
-          settings.Rs232.Parity = ParityChecksByIndex[RS232Dialog_Combobox_EditParity.Active];
-          settings.Rs232.StopBits = StopBitCountsByIndex[RS232Dialog_Combobox_EditStopBits.Active];
-          settings.Rs232.FlowControl = FlowControlsByIndex[RS232Dialog_Combobox_EditFlowControl.Active];
+          // from the list as Unknown; the stored value is then kept.
+          settings.Rs232.BaudRate = ValueAtOrCurrent(BaudRatesByIndex, RS232Dialog_Combobox_EditBaudRate.Active, settings.Rs232.BaudRate);
+          settings.Rs232.DataBits = ValueAtOrCurrent(DataBitCountsByIndex, RS232Dialog_Combobox_EditDataBits.Active, settings.Rs232.DataBits);
+          settings.Rs232.Parity = ValueAtOrCurrent(ParityChecksByIndex, RS232Dialog_Combobox_EditParity.Active, settings.Rs232.Parity);
+          settings.Rs232.StopBits = ValueAtOrCurrent(StopBitCountsByIndex, RS232Dialog_Combobox_EditStopBits.Active, settings.Rs232.StopBits);
+          settings.Rs232.FlowControl = ValueAtOrCurrent(FlowControlsByIndex, RS232Dialog_Combobox_EditFlowControl.Active, settings.Rs232.FlowControl);
         }
 
         // The controller's returned settings (Item3) replace the cache whether or not the apply
@@ -270,6 +270,12 @@ namespace Solnerel.Rx
           RS232Dialog_Combobox_EditFlowControl.Active = flowControlByIndex.Key;
         }
       }
+    }
+
+    private static T ValueAtOrCurrent<T>(Dictionary<int, T> valuesByIndex, int index, T current)
+    {
+      T value;
+      return valuesByIndex.TryGetValue(index, out value) ? value : current;
     }
 
     private void CheckbuttonEditRs232Enabled_Clicked(object sender, EventArgs e)
