@@ -124,13 +124,13 @@ namespace Solnerel.Rx
 			{
 				num3 = ((num3 << 2) | (num3 >> 30)) + MonitorPowerManagementDelay.GetHashCode();
 			}
-			// The set is walked in its enumeration order. Two sets that are equal under SetEquals
-			// can enumerate in different orders, which changes this rotated sum.
+			// The ids are combined with XOR, so sets that are equal under SetEquals give the same
+			// value whatever their enumeration order.
 			if (RxDisplayOutputIdsWithOSD != null)
 			{
 				foreach (RxDisplayOutputId item in RxDisplayOutputIdsWithOSD)
 				{
-					num3 = ((num3 << 2) | (num3 >> 30)) + item.GetHashCode();
+					num3 ^= item.GetHashCode();
 				}
 			}
 			return num3;
