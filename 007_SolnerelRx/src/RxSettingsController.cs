@@ -284,10 +284,9 @@ namespace Solnerel.Rx
       }
       else
       {
-        // Except compares key/value pairs, so an entry is dropped here when its key is gone or its
-        // value differs; changed entries are then re-added by the loop below, and entries for
-        // units no longer allowed are not re-added.
-        var nonExistingKeyValuePairs = DeviceSettings.ConnectionSettingsByTransmitters.Except(settingsToSet.ConnectionSettingsByTransmitters).ToList();
+        // An entry is dropped here only when its key is gone; changed entries are then updated by
+        // the loop below, and entries for units no longer allowed are not re-added.
+        var nonExistingKeyValuePairs = DeviceSettings.ConnectionSettingsByTransmitters.Where(p => !settingsToSet.ConnectionSettingsByTransmitters.ContainsKey(p.Key)).ToList();
 
         nonExistingKeyValuePairs.ForEach(p => DeviceSettings.ConnectionSettingsByTransmitters.Remove(p.Key));
 
@@ -298,7 +297,7 @@ namespace Solnerel.Rx
             DeviceSettings.ConnectionSettingsByTransmitters.TryGetValue(kvp.Key, out var deviceConnectionSetting);
             if (kvp.Value != deviceConnectionSetting)
             {
-              if (deviceConnectionSetting != null)
+              if (deviceConnectionSetting != null && kvp.Value?.AllowedOutputIndexes != null)
               {
                 // An existing entry may not be replaced by one allowing no outputs; the warning is
                 // recorded and the old entry is kept. Skipping with continue also leaves
