@@ -77,7 +77,7 @@ internal sealed class SiblingsController
       {
         // An empty or null request against a list that is already empty reports no change. Nothing
         // is signalled or saved.
-        if (!BaseObject.Any())
+        if (!(BaseObject?.Any() ?? false))
           return new Result(ResultValue.NoChange);
       }
 
