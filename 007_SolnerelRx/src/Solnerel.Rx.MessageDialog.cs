@@ -35,8 +35,8 @@ namespace Solnerel.Rx
         private HButtonBox MessageDialog_ButtonBox;
 
         /// <summary>
-        /// Icon theme name for each message type. Other maps to an empty name, so it is found in
-        /// the lookup and the custom image branch is not reached for it.
+        /// Icon theme name for each message type. Other maps to an empty name, so the custom image
+        /// branch is used for it.
         /// </summary>
         private static readonly IReadOnlyDictionary<Gtk.MessageType, string> DescriptionPairForImage = new Dictionary<Gtk.MessageType, string>
         {
@@ -62,7 +62,7 @@ namespace Solnerel.Rx
             Configure(MessageDialog_ButtonBox, MessageDialog_Label_WindowTitle);
 
             // Reads the stored MessageType from the base class rather than the type argument.
-            if (DescriptionPairForImage.TryGetValue(MessageType, out string image) == true)
+            if ((DescriptionPairForImage.TryGetValue(MessageType, out string image) == true) && (string.IsNullOrEmpty(image) == false))
             {
                 MessageDialog_Image_IconDialog.SetFromIconName(image, Gtk.IconSize.Dialog);
             }
