@@ -154,10 +154,10 @@ namespace Solnerel.Rx
                 index++;
                 if (col == treeViewColumn)
                 {
-                    break;
+                    return index;
                 }
             }
-            return index; //return -1 if the column isn't found
+            return -1; //return -1 if the column isn't found
         }
 
         internal static bool TryGetIter(this Gtk.ITreeModel model, string uuid, out Gtk.TreeIter treeIter)
