@@ -300,7 +300,7 @@ public class TextOnDisplayElement
 
     private void ConformToVisibilityState()
     {
-        if (!IsActivated)
+        if (!IsActivated || textDrawing is null)
         {
             return;
         }
@@ -448,7 +448,7 @@ public class TextOnDisplayElement
 
         // Nothing is drawn before activation, with no text, or while forced hidden. The previous
         // content stays on the surface and ConformToVisibilityState decides whether it is shown.
-        if (!IsActivated || textLineList.IsNullOrEmpty() || forceHidden)
+        if (!IsActivated || textLineList.IsNullOrEmpty() || forceHidden || textDrawing is null)
         {
             return;
         }
@@ -488,11 +488,18 @@ public class TextOnDisplayElement
             for (var index = 0; index < textLineList!.Count; index++)
             {
                 int startX = 0;
-                if (Alignment == Types.Alignment.LeftAlignment)
+                if (Alignment != Types.Alignment.LeftAlignment
+                    && Alignment != Types.Alignment.RightAlignment
+                    && Alignment != Types.Alignment.AbsoluteRightAlignment)
                 {
                     // Centres each line within the padded block; the subtraction is unsigned, so
                     // it is cast to int before halving and clamped at 0.
                     startX = Math.Max((int)(usedBoundsWithPadding.m_oSize.m_uiWidth - lineSizes[index].m_uiWidth) / 2, 0);
+                }
+                else if (Alignment == Types.Alignment.LeftAlignment)
+                {
+                    // Each line starts at the left padding.
+                    startX = (int)textPadding.m_uiWidth;
                 }
                 else if (Alignment == Types.Alignment.RightAlignment)
                 {
