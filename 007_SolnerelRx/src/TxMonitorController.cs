@@ -802,7 +802,7 @@ namespace Solnerel.Rx
                             var physicalAdressesSplitted = infos[6].Split(',');
                             physicalAdresses = new HashSet<string>(physicalAdressesSplitted);
                         }
-                        if (infos != null && infos.Length >= 8 && infos[7] != null)
+                        if (infos != null && infos.Length >= 8 && !string.IsNullOrEmpty(infos[7]))
                         {
                             var serialNumberSplitted = infos[7].Split(',');
                             foreach (string sn in serialNumberSplitted)
