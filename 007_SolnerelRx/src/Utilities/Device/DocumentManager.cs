@@ -148,13 +148,14 @@ namespace Utilities.Device
 
             if (e is NotifyCollectionChangedEventArgs ncc)
             {
+                // Removed items are taken out by Uuid before new ones are added, so a replaced
+                // transmitter keeps only its new snapshot.
+                if (ncc.OldItems != null)
+                    foreach (var old in ncc.OldItems.OfType<SecureUnitSnapshot>())
+                        allTxs.RemoveAll(t => t.Uuid == old.Uuid);
+
                 if (ncc.NewItems != null)
                     allTxs.AddRange(ncc.NewItems.OfType<SecureUnitSnapshot>());
-
-                // Removed items are appended exactly as new ones are. A transmitter can therefore
-                // appear more than once, and the query above would then download from it twice.
-                if (ncc.OldItems != null)
-                    allTxs.AddRange(ncc.OldItems.OfType<SecureUnitSnapshot>());
             }
             else
             {
