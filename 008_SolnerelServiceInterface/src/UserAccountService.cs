@@ -117,12 +117,13 @@ namespace Solnerel.ServiceInterface
                 var results = new List<Result>();
                 var edited = false;
 
-                // AddUser refuses an existing name, so "edited" below is also true when the name
+                // AddUser refuses an existing name, so "edited" below stays false when the name
                 // already existed and nothing was added; the AggregateResult still reports that
                 // refusal.
-                results.Add(AddUser(user, request.Password));
-                // Success is judged by the account existing afterwards, not by the AddUser result.
-                edited = TryResolve<IUserAuthRepository>().GetUserAuthByUserName(request.UserName) != null;
+                var addResult = AddUser(user, request.Password);
+                results.Add(addResult);
+                // Success needs both the AddUser result and the account existing afterwards.
+                edited = addResult.IsSuccess && TryResolve<IUserAuthRepository>().GetUserAuthByUserName(request.UserName) != null;
 
                 // Update the users password cache.
                 var userEdition = new UserEdition
@@ -231,7 +232,9 @@ namespace Solnerel.ServiceInterface
                 }
 
                 IUserAuthRepository userAuthRepository = TryResolve<IUserAuthRepository>();
-                foreach (UserEdition userEdition in usersToSet)
+                // Entries that end as admins are processed first, so a demotion below is checked
+                // against the admins this list adds or keeps.
+                foreach (UserEdition userEdition in usersToSet.OrderBy(x => !x.User.IsAdmin))
                 {
                     User user = userEdition.User;
                     string userName = user.Name?.ToLowerInvariant();
@@ -661,6 +664,11 @@ namespace Solnerel.ServiceInterface
                         //task to see if all admins are ok to edit other admins.
                         if (session.Roles.Contains(RoleNames.Admin) || session.Roles.Contains(DefaultAdminRoleName))
                         {
+                            if (IsLastAdmin(tempAuth.UserName))
+                            {
+                                Log.ErrorRaw($"[Audit] EditUser of user '{tempAuth.UserName}' was refused to {userEditorIdentity} because removing the admin role of the last admin is forbidden.");
+                                return new Result(ResultValue.ERR_NotSupported, "EditUser", "Try to remove the admin role of the last admin.");
+                            }
                             // The CanUpdate permission is removed together with the role, keeping
                             // the two in step as AddUser set them.
                             tempAuth.Roles.Remove(RoleNames.Admin);
@@ -771,7 +779,7 @@ namespace Solnerel.ServiceInterface
         {
             Request.RemoveSession();
             // The "*" key removes cached sessions for all users, not only the current one.
-            Request.RemoveFromCache(Cache, SessionFeature.GetSessionKey("*"));
+            Cache.RemoveByPattern(SessionFeature.GetSessionKey("*"));
         }
     }
 }
