@@ -198,7 +198,17 @@ namespace Solnerel.Tx.Pipeline
 				{
 					// The timer is stopped first so that no periodic action is enqueued while the
 					// pipeline is being torn down.
-					this.periodicProcessingTimer?.Dispose();
+					if (this.periodicProcessingTimer != null)
+					{
+						using (var timerDisposed = new ManualResetEvent(false))
+						{
+							if (this.periodicProcessingTimer.Dispose(timerDisposed))
+							{
+								timerDisposed.WaitOne();
+							}
+						}
+					}
+
 					this.periodicProcessingTimer = null;
 
 					// Capture and streaming are stopped synchronously on the disposing thread
@@ -239,6 +249,7 @@ namespace Solnerel.Tx.Pipeline
 			// A single worker runs every action, so the capture and streaming state is only
 			// changed in order from this thread. Dispose is the exception, because it calls the
 			// stop methods directly on the caller's thread.
+			var queue = this.txPipelineQueue;
 			var processRequestsThread = new Thread(() =>
 			{
 				while (true)
@@ -246,7 +257,7 @@ namespace Solnerel.Tx.Pipeline
 					ReactiveQueueEntry<BaseAction<ActionCode, TxPipelinePriority>> actionWrapper;
 					// Consume returns false once the queue no longer accepts items and has nothing
 					// left, which ends the loop and lets the thread exit.
-					if (!this.txPipelineQueue.Consume(out actionWrapper))
+					if (!queue.Consume(out actionWrapper))
 					{
 						break;
 					}
@@ -448,9 +459,9 @@ namespace Solnerel.Tx.Pipeline
 		{
 			this.streamingServer.AddServer(forceUnicast, targetIpAddress, basePortLowerBound, netChannelBasePort);
 
-			// A new client is connected at once only when capture is open and already conforms.
-			// Otherwise the next conformity pass connects it.
-			if (this.capture.DoCapture && this.capture.IsConformToState())
+			// A new client is connected at once only when streaming is on and capture is open and
+			// already conforms. Otherwise the next conformity pass connects it.
+			if (this.streamingServer.DoStream && this.capture.DoCapture && this.capture.IsConformToState())
 			{
 				this.streamingServer.ConnectServersToCapture(this.capture, this.networkInterfaceId);
 			}
@@ -459,7 +470,7 @@ namespace Solnerel.Tx.Pipeline
 		private void UpdateStreamingInternal(StreamingParameters streamingParameters)
 		{
 			this.streamingServer.UpdateStreamingParameters(streamingParameters);
-			if (this.capture.DoCapture && this.capture.IsConformToState())
+			if (this.streamingServer.DoStream && this.capture.DoCapture && this.capture.IsConformToState())
 			{
 				this.streamingServer.ConnectServersToCapture(this.capture, this.networkInterfaceId);
 			}
