@@ -33,7 +33,7 @@ namespace Solnerel.Tx
                 {
                     Directory.CreateDirectory(PreviewFolderPath);
                 }
-                catch (Exception ex) when (ex is IOException || ex is SecurityException)
+                catch (Exception ex) when (ex is IOException || ex is SecurityException || ex is UnauthorizedAccessException)
                 {
                     Log.ErrorFormat("'{0}' doesn't exist and we failed to create the folder - preview storage will fail! Specific error: {1}", PreviewFolderPath, ex);
                 }
@@ -513,6 +513,7 @@ namespace Solnerel.Tx
         {
             lock (operationSyncLock)
             {
+                bool needToRestart = SuspendThread();
                 ClientData clientData = null;
                 if (clientDataByTargetIps.TryGetValue(clientIpAddress, out clientData))
                 {
@@ -521,6 +522,7 @@ namespace Solnerel.Tx
                     clientDataByTargetIps.Remove(clientIpAddress);
                     Log.InfoFormat("Client at {0} is removed of pipeline {1}", clientIpAddress, PortIndex);
                 }
+                ResetThread(needToRestart);
             }
         }
 
