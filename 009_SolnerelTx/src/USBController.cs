@@ -510,20 +510,19 @@ namespace Solnerel.Tx
 
 			using (var watch = new IntervalWatch())
 			{
-				// A second call, including one from Dispose after an explicit Stop, reaches the
-				// else branch and throws.
+				// A second call reaches the else branch and throws.
 				if (this.handle != IntPtr.Zero)
 				{
-					Log.Info(string.Format("{0} {1} starting...", USBPrefix, nameof(NativeMethods.tx_Destroy)));
-
-					NativeMethods.tx_Destroy(this.handle);
-					Log.Info(string.Format("{0} {1} completed", USBPrefix, nameof(NativeMethods.tx_Destroy)));
-					// The handle is cleared before the queue is closed, so any action still
-					// running sees a zero handle and returns Failed_InvalidArgument from its
-					// prechecks.
-					this.handle = IntPtr.Zero;
 					lock (this.connectionStatusByIPLock)
 					{
+						Log.Info(string.Format("{0} {1} starting...", USBPrefix, nameof(NativeMethods.tx_Destroy)));
+
+						NativeMethods.tx_Destroy(this.handle);
+						Log.Info(string.Format("{0} {1} completed", USBPrefix, nameof(NativeMethods.tx_Destroy)));
+						// The handle is cleared before the queue is closed, so any action still
+						// running sees a zero handle and returns Failed_InvalidArgument from its
+						// prechecks.
+						this.handle = IntPtr.Zero;
 						this.connectionStatusByIP.Clear();
 					}
 
@@ -691,9 +690,12 @@ namespace Solnerel.Tx
 			{
 				if (disposing)
 				{
-					// Stop throws when the driver was never started, so disposing an unstarted
-					// controller throws and leaves disposed false.
-					this.Stop();
+					// Stop throws when the driver is not running, so it is only called while a
+					// handle exists.
+					if (this.handle != IntPtr.Zero)
+					{
+						this.Stop();
+					}
 				}
 
 				this.disposed = true;
