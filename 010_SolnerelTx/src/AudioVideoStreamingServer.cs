@@ -81,7 +81,7 @@ namespace Solnerel.Tx
 
                         if (clientData.AudioCaptureToNetServerLink?.Source?.Exists == true)
                         {
-                            isAudioChanged = clientData.AudioCaptureToNetServerLink.Source.Handle != Capture.AudioCapture.Handle;
+                            isAudioChanged = clientData.AudioCaptureToNetServerLink.Source.Handle != Capture.AudioCapture?.Handle;
                         }
 
                         if (isVideoChanged || isAudioChanged)
