@@ -159,10 +159,12 @@ namespace Solnerel.Types
             // Only the layouts are hashed, not their output keys, and a null layout contributes 0.
             if (this.DisplayOutputLayoutById != null)
             {
+                int layoutsHash = 0;
                 foreach (DisplayOutputLayout dol in this.DisplayOutputLayoutById.Values)
                 {
-                    h = ((h << 2) | (h >> 30)) + ((dol != null) ? dol.GetHashCode() : 0);
+                    layoutsHash += ((dol != null) ? dol.GetHashCode() : 0);
                 }
+                h = ((h << 2) | (h >> 30)) + layoutsHash;
             }
 
             return h;
