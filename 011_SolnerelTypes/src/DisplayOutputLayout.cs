@@ -176,8 +176,8 @@ namespace Solnerel.Types
             {
                 foreach (StreamId si in this.Streams)
                 {
-                    // Streams are hashed in list order, and a null entry contributes 0.
-                    h = ((h << 2) | (h >> 30)) + ((si != null) ? si.GetHashCode() : 0);
+                    // Stream hashes are summed so list order does not matter, and a null entry contributes 0.
+                    h += ((si != null) ? si.GetHashCode() : 0);
                 }
             }
 
