@@ -205,23 +205,23 @@ namespace Solnerel.Types
             var rVal = ConnectedReceiverUuid?.GetHashCode() ?? 0;
             if (ConnectedGuestReceiverUuids != null)
             {
-                // This loop follows the set's enumeration order. Null entries add nothing.
+                // Entry hashes are summed, so the set's enumeration order does not matter. Null entries add nothing.
                 foreach (var kvp in ConnectedGuestReceiverUuids)
                 {
                     if (kvp != null)
                     {
-                        rVal = ((rVal << 2) | (rVal >> 32 - 2)) + (kvp != null ? kvp.GetHashCode() : 0);
+                        rVal += kvp.GetHashCode();
                     }
                 }
             }
 
             if (FixedEdidsByInput != null)
             {
-                // Only the values are mixed in. Keys affect the result only through enumeration
-                // order.
+                // Only the values are mixed in, summed so that enumeration order does not
+                // matter.
                 foreach (var kvp in FixedEdidsByInput)
                 {
-                    rVal = ((rVal << 2) | (rVal >> 32 - 2)) + (kvp.Value?.GetHashCode() ?? 0);
+                    rVal += kvp.Value?.GetHashCode() ?? 0;
                 }
             }
             if (ThumbnailRevisionByInput != null)
@@ -229,15 +229,12 @@ namespace Solnerel.Types
                 foreach (var kvp in ThumbnailRevisionByInput)
                 {
                     // Each key/value pair's own hash is mixed in.
-                    rVal = ((rVal << 2) | (rVal >> 32 - 2)) + kvp.GetHashCode();
+                    rVal += kvp.GetHashCode();
                 }
             }
             
-            // The obsolete properties are part of the hash even though Equals does not compare
+            // The obsolete properties are left out of the hash, as Equals does not compare
             // them.
-            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + PreviewsRevision.GetHashCode();
-            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + EncryptionMode.GetHashCode();
-            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + ConnectedReceiverGuestConstraint.GetHashCode();
             rVal = ((rVal << 2) | (rVal >> 32 - 2)) + InformationFlags.GetHashCode();
             rVal = ((rVal << 2) | (rVal >> 32 - 2)) + ConnectedUsername?.GetHashCode() ?? 0;
 
