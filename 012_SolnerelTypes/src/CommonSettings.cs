@@ -189,9 +189,9 @@ namespace Solnerel.Types
 				}
 				else if ( this.AllowedUnits != null )
 				{
-					// SequenceEqual walks both sets in enumeration order, so this is an ordered
-					// comparison of the sets' contents.
-					result = this.AllowedUnits.SequenceEqual( other.AllowedUnits );
+					// SetEquals ignores enumeration order, so this compares the sets' contents
+					// only.
+					result = this.AllowedUnits.SetEquals( other.AllowedUnits );
 				}
 			}
 
@@ -232,15 +232,17 @@ namespace Solnerel.Types
 				result = ( result << 2 ) | ( result >> 30 );
 				result += this.EnableHdcp.GetHashCode();
 
-				// Set members are folded in enumeration order. A null member adds 0 but still
-				// shifts the value; a null or empty set adds nothing.
+				// Set members are summed, so their enumeration order does not matter. A null
+				// member adds 0; a null set adds nothing.
 				if ( this.AllowedUnits != null )
 				{
+					int units = 0;
 					foreach ( var item in this.AllowedUnits )
 					{
-						result = ( result << 2 ) | ( result >> 30 );
-						result += ( item == null ? 0 : item.GetHashCode() );
+						units += ( item == null ? 0 : item.GetHashCode() );
 					}
+					result = ( result << 2 ) | ( result >> 30 );
+					result += units;
 				}
 
 				return result;
