@@ -217,10 +217,13 @@ namespace Solnerel.Types
 			{
 				// Only the layout values are mixed in, not the output keys; equal mappings still
 				// hash equally, and mappings that differ only by key collide.
+				// The layout hashes are summed first so the insertion order does not matter.
+				int layoutsHash = 0;
 				foreach (var layout in DisplayOutputLayoutById.Values)
 				{
-					hashCode = (hashCode << 2 | hashCode >> 30) + (layout?.GetHashCode() ?? 0);
+					layoutsHash = unchecked(layoutsHash + (layout?.GetHashCode() ?? 0));
 				}
+				hashCode = (hashCode << 2 | hashCode >> 30) + layoutsHash;
 			}
 
 			// Hashed under the same condition Equals uses, so an ignored region cannot change the
