@@ -144,14 +144,14 @@ namespace Solnerel.Types
         /// <returns>A hash code for the current object.</returns>
         public override int GetHashCode()
         {
-            // The indexes are mixed in the order the set enumerates them, and ConnectionMethod is
+            // The indexes are summed, so their order does not matter, and ConnectionMethod is
             // mixed in last.
             int hashCode = 0;
             if (this.AllowedOutputIndexes != null)
             {
                 foreach (var childIndex in this.AllowedOutputIndexes)
                 {
-                    hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + childIndex.GetHashCode());
+                    hashCode = unchecked(hashCode + childIndex.GetHashCode());
                 }
             }
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.ConnectionMethod.GetHashCode());
