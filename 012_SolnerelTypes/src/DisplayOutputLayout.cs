@@ -149,9 +149,9 @@ namespace Solnerel.Types
 		/// <returns>The identifier of the source of the fullscreen layout.</returns>
 		public StreamId GetFullScreenStream()
 		{
-			// An Unused layout still reports its first stream; any other layout type returns
+			// A full screen layout reports its first stream; any other layout type returns
 			// Unused.
-			if (Layout == DisplayOutputLayoutType.Unused || Layout == DisplayOutputLayoutType.DynamicFullScreen)
+			if (Layout == DisplayOutputLayoutType.FullScreen || Layout == DisplayOutputLayoutType.DynamicFullScreen)
 			{
 				// An empty or null list gives StreamId.Unused instead of null.
 				return Streams?.ElementAtOrDefault(0) ?? StreamId.Unused;
