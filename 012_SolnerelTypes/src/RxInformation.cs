@@ -222,10 +222,9 @@ namespace Solnerel.Types
             hash = (hash << 2 | hash >> 30) + (ConnectionName?.GetHashCode() ?? 0);
             hash = (hash << 2 | hash >> 30) + IsConnectedAsGuest.GetHashCode();
             hash = (hash << 2 | hash >> 30) + IsUserLoggedIn.GetHashCode();
-            // These two fields are not null-guarded, so a null keyboard or language throws here.
-            // Equals accepts null for them.
-            hash = (hash << 2 | hash >> 30) + CurrentKeyboard.GetHashCode();
-            hash = (hash << 2 | hash >> 30) + CurrentLanguage.GetHashCode();
+            // A null keyboard or language contributes zero, as Equals accepts null for them.
+            hash = (hash << 2 | hash >> 30) + (CurrentKeyboard?.GetHashCode() ?? 0);
+            hash = (hash << 2 | hash >> 30) + (CurrentLanguage?.GetHashCode() ?? 0);
             hash = (hash << 2 | hash >> 30) + (IPScanInfo?.GetHashCode() ?? 0);
             hash = (hash << 2 | hash >> 30) + AggregationsMark.GetHashCode();
 
@@ -239,12 +238,15 @@ namespace Solnerel.Types
 
             if (TransmittersAuthorizedForLoggedInUser != null)
             {
-                // HashSet enumeration order is not defined, and the rotating hash depends on
-                // order. Two equal sets could therefore hash differently.
+                // HashSet enumeration order is not defined, so the items are combined in an
+                // order-independent way before being mixed into the rotating hash.
+                int setHash = 0;
                 foreach (string item in TransmittersAuthorizedForLoggedInUser)
                 {
-                    hash = (hash << 2 | hash >> 30) + (item?.GetHashCode() ?? 0);
+                    setHash ^= (item?.GetHashCode() ?? 0);
                 }
+
+                hash = (hash << 2 | hash >> 30) + setHash;
             }
 
             if (USBDevices != null)
@@ -262,10 +264,13 @@ namespace Solnerel.Types
 
             if (TransmittersDetected != null)
             {
+                int detectedHash = 0;
                 foreach (string item in TransmittersDetected)
                 {
-                    hash = (hash << 2 | hash >> 30) + (item?.GetHashCode() ?? 0);
+                    detectedHash ^= (item?.GetHashCode() ?? 0);
                 }
+
+                hash = (hash << 2 | hash >> 30) + detectedHash;
             }
 
             if (PhysicalMonitorsLayout != null)
