@@ -409,7 +409,7 @@ namespace Solnerel.Types
                 }
                 else if (FastSwitchUnits != null)
                 {
-                    isEqual = FastSwitchUnits.SequenceEqual(other.FastSwitchUnits);
+                    isEqual = FastSwitchUnits.SetEquals(other.FastSwitchUnits);
                 }
             }
 
@@ -520,11 +520,13 @@ namespace Solnerel.Types
             // one, so the item count affects the result.
             if (FastSwitchUnits != null)
             {
+                int itemsHash = 0;
                 foreach (var fastSwitchUnitsItem in FastSwitchUnits)
                 {
                     hash = (hash << 2) | (hash >> 30);
-                    hash += (fastSwitchUnitsItem != null) ? (fastSwitchUnitsItem.GetHashCode()) : (0);
+                    itemsHash += (fastSwitchUnitsItem != null) ? (fastSwitchUnitsItem.GetHashCode()) : (0);
                 }
+                hash += itemsHash;
             }
 
             // Only the dictionary values are hashed; the transmitter keys are not mixed in.
@@ -556,20 +558,24 @@ namespace Solnerel.Types
 
             if (IPV4AddressesToScan != null)
             {
+                int itemsHash = 0;
                 foreach (var ipv4AddressesToScanItem in IPV4AddressesToScan)
                 {
                     hash = (hash << 2) | (hash >> 30);
-                    hash += (ipv4AddressesToScanItem != null) ? (ipv4AddressesToScanItem.GetHashCode()) : (0);
+                    itemsHash += (ipv4AddressesToScanItem != null) ? (ipv4AddressesToScanItem.GetHashCode()) : (0);
                 }
+                hash += itemsHash;
             }
 
             if (IPV4NetworksToScan != null)
             {
+                int itemsHash = 0;
                 foreach (var ipv4NetworksToScanItem in IPV4NetworksToScan)
                 {
                     hash = (hash << 2) | (hash >> 30);
-                    hash += (ipv4NetworksToScanItem != null) ? (ipv4NetworksToScanItem.GetHashCode()) : (0);
+                    itemsHash += (ipv4NetworksToScanItem != null) ? (ipv4NetworksToScanItem.GetHashCode()) : (0);
                 }
+                hash += itemsHash;
             }
             return hash;
         }
