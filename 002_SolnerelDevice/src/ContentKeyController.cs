@@ -244,13 +244,21 @@ namespace Solnerel.Device
 					if (this.contentKeyElementsByAddress.TryGetValue(e.NewPair.Address, out contentKeyElement))
 					{
 						// The element moves from the address dictionary to the UUID dictionary
-						// before its UUID is set; setting it posts SwitchedFromAddressToUUID. Add
-						// throws if the UUID is already a key.
+						// before its UUID is set; setting it posts SwitchedFromAddressToUUID. When a
+						// key is already filed under the UUID, this element is dropped instead.
 						this.contentKeyElementsByAddress.Remove(e.NewPair.Address);
-						this.contentKeyElementsByUUID.Add(e.NewPair.UUID, contentKeyElement);
-						// The setter throws InvalidOperationException if the element already has a
-						// UUID; address-filed elements are created with null, so this holds.
-						contentKeyElement.UUID = e.NewPair.UUID;
+						if (this.contentKeyElementsByUUID.ContainsKey(e.NewPair.UUID))
+						{
+							contentKeyElement.Invalidate(AddressDiscarded);
+							contentKeyElement.Dispose();
+						}
+						else
+						{
+							this.contentKeyElementsByUUID.Add(e.NewPair.UUID, contentKeyElement);
+							// The setter throws InvalidOperationException if the element already has a
+							// UUID; address-filed elements are created with null, so this holds.
+							contentKeyElement.UUID = e.NewPair.UUID;
+						}
 					}
 				}
 			}
