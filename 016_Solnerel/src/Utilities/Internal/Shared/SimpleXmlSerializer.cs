@@ -84,7 +84,7 @@ namespace Utilities.Internal.Shared {
                     xw = XmlWriter.Create (file, xws);
                     var xs = new XmlSerializer (valueToSave.GetType ());
                     xs.Serialize (xw, valueToSave);
-                } catch (InvalidOperationException) {} finally {
+                } finally {
                     if (xw != null) {
                         xw.Close ();
                     }
