@@ -114,7 +114,7 @@ namespace Solnerel.Rx
 
 			// Height is the button box's vertical position plus the border and any details row, so
 			// the window fits its content.
-			this.Resize(this.WidthRequest , this.ButtonBox.GdkWindow.FrameExtents.Y + (int)BorderWidth + detailsHeight);
+			this.Resize(this.WidthRequest , this.ButtonBox.Allocation.Y + (int)BorderWidth + detailsHeight);
 
 			// Build shows the window; it stays hidden until Run.
 			Hide ();
