@@ -148,8 +148,7 @@ namespace Solnerel.Rx
             // Asks for 60 frames per 1 second; only the frame rate is set here.
             surface.Parameters.m_oFrameRate = new Xmsl_FrameRate(60, 1);
 
-            // A failed Create leaves the object in the field, so Destroy is still needed to
-            // release it.
+            // A failed Create releases the object and clears the field, so a retry creates anew.
             var ret = surface.Create();
             if (ret == LowLevelReturnCode.SUCCESS)
             {
@@ -157,6 +156,10 @@ namespace Solnerel.Rx
                 // result is only logged, and Size may hold no usable value.
                 var infoRet = Xmsl_GetVideoFrameInfo(surface.Handle, out surfaceSize, out var frameRate, out var pixFormat);
                 Log.Debug($"{nameof(Xmsl_GetVideoFrameInfo)} returned {infoRet}, frame size = {surfaceSize}, frame rate {frameRate} and pixel format {pixFormat}");
+            }
+            else
+            {
+                Destroy();
             }
             return ret;
         }
