@@ -99,7 +99,7 @@ namespace Solnerel.Rx
                     if (snapshotUpdateType.HasFlag(ItemUpdateType.Streams))
                     {
                         TxEdidInformation fixedEdidInformation;
-                        var fixedEdidsByInput = transmitterSnapshot.Context.TxInformation?.FixedEdidsByInput;
+                        var fixedEdidsByInput = transmitterSnapshot?.Context?.TxInformation?.FixedEdidsByInput;
                         // If no fixed display entry exists for this port, the previous display
                         // values are kept rather than cleared.
                         if (fixedEdidsByInput != null && fixedEdidsByInput.TryGetValue(inputInformation.PortIndex, out fixedEdidInformation))
