@@ -17,8 +17,7 @@ namespace Solnerel.Rx
     private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
 
     /// <summary>
-    /// Returns the zero-based index, or the last index when the column is not in the view; -1 only
-    /// for a view with no columns.
+    /// Returns the zero-based index, or -1 when the column is not in the view.
     /// </summary>
     internal static int GetColumnIndex(this TreeView treeView, TreeViewColumn treeViewColumn)
     {
@@ -27,9 +26,9 @@ namespace Solnerel.Rx
       {
         nr++;
         if (tvc == treeViewColumn)
-          break;
+          return nr;
       }
-      return nr;
+      return -1;
     }
 
     /// <summary>
