@@ -106,6 +106,14 @@ namespace WebApi.Tests
         }
 
         [Fact]
+        public void LastAdminKeepsTheAdminRoleWhenTheNewAdminIsNotCreated()
+        {
+            // The new admin's name is reserved, so its creation is refused.
+            Body(HttpMethod.Put, "api/users", $"{{\"Users\":[{{\"User\":{{\"Name\":\"{Admin}\",\"IsAdmin\":false}}}},{{\"User\":{{\"Name\":\"mtxp2pAdmin\",\"IsAdmin\":true}},\"Password\":\"N3wAdmin!Passw0rd\",\"OverwritePassword\":true}}]}}");
+            Assert.Contains($"{{\"Name\":\"{Admin}\",\"IsAdmin\":true", Body(HttpMethod.Get, "api/users"));
+        }
+
+        [Fact]
         public void ContextResendsOnlyWhatChanged()
         {
             string first = Body(HttpMethod.Get, "api/context");

@@ -90,10 +90,10 @@ namespace Solnerel.ServiceInterface
 				};
 				List<Result> results = new();
 				results.Add(AddUser(newUser, request.Password));
-				// The add result is not trusted on its own; the repository lookup decides whether
-				// the default admin may be removed, so a failed add keeps the default admin in
-				// place.
-				bool firstAdminCreated = TryResolve<IUserAuthRepository>().GetUserAuthByUserName(request.UserName) != null;
+				// The add result is not trusted on its own: it and the repository lookup decide
+				// whether the default admin may be removed, so a failed add keeps the default admin
+				// in place.
+				bool firstAdminCreated = results[0].IsSuccess && TryResolve<IUserAuthRepository>().GetUserAuthByUserName(request.UserName) != null;
 				var users = new UserEdition
 				{
 					User = newUser,
@@ -179,7 +179,9 @@ namespace Solnerel.ServiceInterface
 
 				IUserAuthRepository authRepo = TryResolve<IUserAuthRepository>();
 
-				foreach (UserEdition u in userList)
+				// Entries that end as admins are processed first, so a demotion below is checked
+				// against the admins this list adds or keeps.
+				foreach (UserEdition u in userList.OrderBy(x => !x.User.IsAdmin))
 				{
 					User user = u.User;
 					var nameLowerInvariant = user?.Name?.ToLowerInvariant();
@@ -653,6 +655,14 @@ namespace Solnerel.ServiceInterface
 					{
 						if (session.Roles.Contains(RoleNames.Admin) || session.Roles.Contains("DefaultAdmin"))
 						{
+							if (IsLastAdmin(u.UserName))
+							{
+								(string lastAdminAuditLog, string lastAdminLog) = StringHelper.FormatTextWithUsername("Edition of user account '", u.UserName, "' was refused to '",
+																											requesterInfo, "' because removing the admin role of the last admin is forbidden.");
+								Log.ErrorRaw("[Audit] " + lastAdminAuditLog);
+								Log.Error("[User] " + lastAdminLog);
+								return new Result(ResultValue.INVALID_VALUE, "EditUser", "Try to remove the admin role of the last admin.");
+							}
 							u.Roles.Remove(RoleNames.Admin);
 							u.Permissions.Remove("CanUpdate");
 							(string auditLog, string log) = StringHelper.FormatTextWithUsername("Admin role was removed from user '", u.UserName, "' by '",
