@@ -504,7 +504,7 @@ namespace Solnerel.Tx
                 {
                     Directory.CreateDirectory(ThumbnailFolderPath);
                 }
-                catch (Exception e) when (e is IOException || e is System.Security.SecurityException)
+                catch (Exception e) when (e is IOException || e is System.Security.SecurityException || e is UnauthorizedAccessException)
                 {
                     Log.Error("'/tmp/previews/' doesn't exist and folder creation failed - preview thumbnail creation will fail!", e);
                 }
