@@ -165,9 +165,9 @@ namespace Solnerel.Types
 				}
 				else if (this.AllowedUnits != null)
 				{
-					// SequenceEqual on a HashSet depends on enumeration order, so two sets with
-					// the same serial numbers added in a different order can compare unequal.
-					result = this.AllowedUnits.SequenceEqual(other.AllowedUnits);
+					// SetEquals ignores enumeration order, so this compares the sets' contents
+					// only.
+					result = this.AllowedUnits.SetEquals(other.AllowedUnits);
 				}
 			}
 			return result;
@@ -209,16 +209,18 @@ namespace Solnerel.Types
 				// from the same shift position in both branches.
 				hc = ((hc << 2) | (hc >> (32 - 2)));
 			}
-			// Set elements are hashed in enumeration order, matching the order-sensitive
-			// SequenceEqual in Equals. A null set and an empty set produce the same hash, which is
-			// allowed because only equal objects must share a hash.
+			// Set elements are summed, so their enumeration order does not matter, matching the
+			// order-free SetEquals in Equals. A null set and an empty set produce the same hash,
+			// which is allowed because only equal objects must share a hash.
 			if (AllowedUnits != null)
 			{
+				int units = 0;
 				foreach (string txt in AllowedUnits)
 				{
 					// A null serial number adds 0 to the hash.
-					hc = (((hc << (2)) | (hc >> (32 - (2)))) + (txt != null ? txt.GetHashCode() : 0));
+					units += (txt != null ? txt.GetHashCode() : 0);
 				}
+				hc = (((hc << (2)) | (hc >> (32 - (2)))) + units);
 			}
 			return hc;
 		}
