@@ -195,14 +195,16 @@ public class ConnectionMapping : IEquatable<ConnectionMapping>, IDeepCloneable
         returnValue = (returnValue << 2 | returnValue >> (32 - 2)) + HeadphoneAudioSource.GetHashCode();
         returnValue = (returnValue << 2 | returnValue >> (32 - 2)) + LineoutAudioSource.GetHashCode();
 
-        // Layout hashes are added in the dictionary's enumeration order. Equal dictionaries filled
-        // in a different order may enumerate differently and hash apart.
+        // Layout hashes are summed first, so equal dictionaries filled in a different order
+        // still hash alike.
         if (DisplayOutputLayoutById != null)
         {
+          var layoutsHash = 0;
           foreach (var dol in DisplayOutputLayoutById.Values)
           {
-            returnValue = (returnValue << 2 | returnValue >> (32 - 2)) + (dol != null ? dol.GetHashCode() : 0);
+            layoutsHash += (dol != null ? dol.GetHashCode() : 0);
           }
+          returnValue = (returnValue << 2 | returnValue >> (32 - 2)) + layoutsHash;
         }
 
         // Regions are hashed under the same conditions that Equals compares them, so equal
