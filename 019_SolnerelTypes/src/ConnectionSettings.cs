@@ -124,15 +124,15 @@ namespace Solnerel.Types
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            // Index hashes are combined in set enumeration order, so two equal sets holding the
-            // same indexes may hash differently.
+            // Index hashes are summed, so two equal sets holding the same indexes hash alike
+            // whatever their enumeration order.
             int hashCode = 0;
 
             if (AllowedOutputIndexes != null)
             {
                 foreach (var outputIndex in AllowedOutputIndexes)
                 {
-                    hashCode = (hashCode << 2 | hashCode >> (32 - 2)) + outputIndex.GetHashCode();
+                    hashCode += outputIndex.GetHashCode();
                 }
             }
 
