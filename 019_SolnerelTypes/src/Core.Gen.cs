@@ -642,7 +642,7 @@ namespace Solnerel.Types
         {
             // The video and audio column groups are joined with "|" in the same order as
             // ToCsvString, so header and row columns match.
-            return Video.ToCsvHeaderString() + "|" + Audio.ToCsvHeaderString();
+            return (Video ?? VideoInputStatistics.Idle).ToCsvHeaderString() + "|" + (Audio ?? AudioInputStatistics.Idle).ToCsvHeaderString();
         }
 
         internal string ToCsvString()
