@@ -96,9 +96,9 @@ namespace Solnerel.Types
 
         public StreamId GetFullScreenStream()
         {
-            // Only Unused and DynamicFullScreen layouts expose a full-screen stream, taken from
+            // Only FullScreen and DynamicFullScreen layouts expose a full-screen stream, taken from
             // index 0; an empty list yields StreamId.Unused.
-            if(Layout == DisplayOutputLayoutType.Unused ||
+            if(Layout == DisplayOutputLayoutType.FullScreen ||
                 Layout == DisplayOutputLayoutType.DynamicFullScreen)
             {
                 return Streams.ElementAtOrDefault(0) ?? StreamId.Unused;

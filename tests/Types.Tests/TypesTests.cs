@@ -126,6 +126,21 @@ namespace Types.Tests
         }
     }
 
+    public class DisplayOutputLayoutTests
+    {
+        [Fact]
+        public void FullScreenLayoutShowsItsStream()
+        {
+            var stream = new StreamId("tx-1", 0);
+            var layout = new DisplayOutputLayout { Layout = DisplayOutputLayoutType.FullScreen };
+            layout.Streams.Add(stream);
+
+            Assert.Equal(stream, layout.GetFullScreenStream());
+            layout.Layout = DisplayOutputLayoutType.Unused;
+            Assert.Equal(StreamId.Unused, layout.GetFullScreenStream());
+        }
+    }
+
     public class StatisticSampleTests
     {
         [Fact]
