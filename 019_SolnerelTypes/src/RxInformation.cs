@@ -352,8 +352,8 @@ namespace Solnerel.Types
             result = ((result << 2) | (result >> 30)) + (ConnectionName?.GetHashCode() ?? 0);
             result = ((result << 2) | (result >> 30)) + IsConnectedAsGuest.GetHashCode();
             result = ((result << 2) | (result >> 30)) + IsUserLoggedIn.GetHashCode();
-            result = ((result << 2) | (result >> 30)) + CurrentKeyboard.GetHashCode();
-            result = ((result << 2) | (result >> 30)) + CurrentLanguage.GetHashCode();
+            result = ((result << 2) | (result >> 30)) + (CurrentKeyboard?.GetHashCode() ?? 0);
+            result = ((result << 2) | (result >> 30)) + (CurrentLanguage?.GetHashCode() ?? 0);
             result = ((result << 2) | (result >> 30)) + (IPScanInfo?.GetHashCode() ?? 0);
             result = ((result << 2) | (result >> 30)) + AggregationsMark.GetHashCode();
             result = ((result << 2) | (result >> 30)) + IsLanguageSetByRxUser.GetHashCode();
@@ -367,12 +367,14 @@ namespace Solnerel.Types
 
             if (TransmittersAuthorizedForLoggedInUser != null)
             {
-                // Elements are mixed in the order the set enumerates them, and a null element
-                // contributes 0.
+                // Elements are summed, so the set's enumeration order does not matter, and a null
+                // element contributes 0.
+                int setHash = 0;
                 foreach (var value in TransmittersAuthorizedForLoggedInUser)
                 {
-                    result = ((result << 2) | (result >> 30)) + (value != null ? value.GetHashCode() : 0);
+                    setHash += (value != null ? value.GetHashCode() : 0);
                 }
+                result = ((result << 2) | (result >> 30)) + setHash;
             }
 
             if (USBDevices != null)
@@ -390,10 +392,12 @@ namespace Solnerel.Types
 
             if (TransmittersDetected != null)
             {
+                int setHash = 0;
                 foreach (var value in TransmittersDetected)
                 {
-                    result = ((result << 2) | (result >> 30)) + (value != null ? value.GetHashCode() : 0);
+                    setHash += (value != null ? value.GetHashCode() : 0);
                 }
+                result = ((result << 2) | (result >> 30)) + setHash;
             }
 
             // Use deprecated PhysicalMonitorsLayout only if it is set - old KVM apps
