@@ -302,7 +302,7 @@ namespace Solnerel.Types
 				if ((FastSwitchUnits is null) != (other.FastSwitchUnits is null))
 					retVal = false;
 				else if (FastSwitchUnits != null)
-					retVal = FastSwitchUnits.SequenceEqual(other.FastSwitchUnits);
+					retVal = FastSwitchUnits.SetEquals(other.FastSwitchUnits);
 			}
 
 			// The dictionaries are compared through the shared helper rather than inline, so its
@@ -400,10 +400,13 @@ namespace Solnerel.Types
 
 			// Null collections add nothing, and neither do empty ones. A null and an empty
 			// collection therefore hash the same, even though Equals treats them as different.
+			// Set members are summed, so their enumeration order does not matter.
 			if (FastSwitchUnits != null)
 			{
+				int setHash = 0;
 				foreach (var fastSwitchUnit in FastSwitchUnits)
-					hashCode = ((hashCode << 2) | (hashCode >> 30)) + (fastSwitchUnit?.GetHashCode() ?? 0);
+					setHash += fastSwitchUnit?.GetHashCode() ?? 0;
+				hashCode = ((hashCode << 2) | (hashCode >> 30)) + setHash;
 			}
 
 			if (ConnectionSettingsByTransmitters != null)
@@ -427,8 +430,10 @@ namespace Solnerel.Types
 
 			if (IPV4AddressesToScan != null)
 			{
+				int setHash = 0;
 				foreach (var item in IPV4AddressesToScan)
-					hashCode = ((hashCode << 2) | (hashCode >> 30)) + (item?.GetHashCode() ?? 0);
+					setHash += item?.GetHashCode() ?? 0;
+				hashCode = ((hashCode << 2) | (hashCode >> 30)) + setHash;
 			}
 
 			if (IPV6AddressesToScan != null)
@@ -439,8 +444,10 @@ namespace Solnerel.Types
 
 			if (IPV4NetworksToScan != null)
 			{
+				int setHash = 0;
 				foreach (var item in IPV4NetworksToScan)
-					hashCode = ((hashCode << 2) | (hashCode >> 30)) + (item?.GetHashCode() ?? 0);
+					setHash += item?.GetHashCode() ?? 0;
+				hashCode = ((hashCode << 2) | (hashCode >> 30)) + setHash;
 			}
 
 			if (RxDisplayOutputIdsWithOSD != null)
