@@ -258,13 +258,15 @@ namespace Solnerel.Types
                 // hash is added.
                 int hashCode = ConnectedReceiverUuid?.GetHashCode() ?? 0;
 
+                // The set and the dictionaries are summed, so their enumeration order does not
+                // matter, as Equals compares them by content.
                 if (ConnectedGuestReceiverUuids != null)
                 {
                     foreach (string guestReceiverUuid in ConnectedGuestReceiverUuids)
                     {
                         if (!ReferenceEquals(guestReceiverUuid, null))
                         {
-                            hashCode = ((hashCode << 2) | (hashCode >> 30)) + (guestReceiverUuid?.GetHashCode() ?? 0);
+                            hashCode += guestReceiverUuid.GetHashCode();
                         }
                     }
                 }
@@ -273,7 +275,7 @@ namespace Solnerel.Types
                 {
                     foreach (KeyValuePair<int, TxEdidInformation> input in FixedEdidsByInput)
                     {
-                        hashCode = ((hashCode << 2) | (hashCode >> 30)) + (input.Value?.GetHashCode() ?? 0);
+                        hashCode += input.Value?.GetHashCode() ?? 0;
                     }
                 }
 
@@ -281,13 +283,11 @@ namespace Solnerel.Types
                 {
                     foreach (KeyValuePair<int, ulong> input in ThumbnailRevisionByInput)
                     {
-                        hashCode = ((hashCode << 2) | (hashCode >> 30)) + input.GetHashCode();
+                        hashCode += input.GetHashCode();
                     }
                 }
 
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.PreviewsRevision.GetHashCode();
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.EncryptionMode.GetHashCode();
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.ConnectedReceiverGuestConstraint.GetHashCode();
+                // The obsolete properties are left out, as Equals does not compare them.
 
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.InformationFlags.GetHashCode();
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + ConnectedUsername?.GetHashCode() ?? 0;
