@@ -88,9 +88,9 @@ namespace Solnerel.Rx
                 string newLabelMarkup = string.Empty;
                 if (!string.IsNullOrWhiteSpace(friendlyName))
                 {
-                    // The friendly name goes into the markup unescaped. An empty name falls back
-                    // to the serial number.
-                    newLabelMarkup = $"<span size=\"x-large\">{friendlyName}</span>";
+                    // The friendly name is escaped because it goes into the markup. An empty name
+                    // falls back to the serial number.
+                    newLabelMarkup = $"<span size=\"x-large\">{System.Security.SecurityElement.Escape(friendlyName)}</span>";
                 }
                 else
                 {

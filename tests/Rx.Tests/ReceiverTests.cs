@@ -126,6 +126,18 @@ namespace Rx.Tests
         }
 
         [Fact]
+        public void AFriendlyNameWithMarkupCharactersShowsAsTypedOnTheLoginWindow()
+        {
+            var label = ReceiverFixture.Field<Gtk.Label>(LoginWindow, "LoginWindow_Label_FriendlyName");
+
+            ReceiverFixture.Send(HttpMethod.Put, "api/context/settings/common/friendly_name", ReceiverFixture.Admin, ReceiverFixture.AdminPassword,
+                "{\"FriendlyName\":\"R&D <lab>\"}");
+            ReceiverFixture.PumpUi(10000, () => label.Text == "R&D <lab>");
+
+            Assert.Equal("R&D <lab>", label.Text);
+        }
+
+        [Fact]
         public void LoginWindowRefusesAWrongPassword()
         {
             LogIn(ReceiverFixture.Admin, "wrong password");
