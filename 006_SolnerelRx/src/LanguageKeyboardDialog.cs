@@ -45,7 +45,7 @@ namespace Solnerel.Rx
             // touched above this line.
             this.Build();
 
-            LanguageKeyboardDialog_Label_FriendlyName.Markup = String.Format("<span size=\"x-large\">{0}</span>", friendlyName);
+            LanguageKeyboardDialog_Label_FriendlyName.Markup = String.Format("<span size=\"x-large\">{0}</span>", System.Security.SecurityElement.Escape(friendlyName));
             LanguageKeyboardDialog_Label_ProductName.LabelProp = StringHelper.LoadString("ManufacturerAndProductName");
             if (UseLoginWindowTheme)
             {
@@ -199,7 +199,7 @@ namespace Solnerel.Rx
                 string markup = String.Empty;
                 if (!String.IsNullOrWhiteSpace(friendlyName))
                 {
-                    markup = String.Format("<span size=\"x-large\">{0}</span>", friendlyName);
+                    markup = String.Format("<span size=\"x-large\">{0}</span>", System.Security.SecurityElement.Escape(friendlyName));
                 }
                 LanguageKeyboardDialog_Label_FriendlyName.Markup = markup;
             }
