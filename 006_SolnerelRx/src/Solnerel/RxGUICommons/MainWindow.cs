@@ -227,9 +227,8 @@ namespace Solnerel.RxGUICommons
 						friendlyName = this.receiver.GetCommonInformation().SerialNumber;
 					}
 
-					// The name goes into Pango markup without escaping, so a name containing
-					// markup characters changes how it renders.
-					this.labelBoxName.Markup = "<span size=\"x-large\">" + friendlyName + "</span>";
+					// The name is escaped because it goes into Pango markup.
+					this.labelBoxName.Markup = "<span size=\"x-large\">" + System.Security.SecurityElement.Escape(friendlyName) + "</span>";
 
 					this.checkbuttonDisablePowerButton.Active = commonSettings.DisablePowerButton;
 
