@@ -58,9 +58,8 @@ namespace Solnerel.Rx
 				friendlyName = LatestCommonInformation.SerialNumber;
 			}
 
-			// The name is inserted into Pango markup unescaped, so markup characters in it are
-			// interpreted.
-			MainWindow_Label_BoxName_MU.Markup = "<span size=\"x-large\">" + friendlyName + "</span>";
+			// The name is escaped because it is inserted into Pango markup.
+			MainWindow_Label_BoxName_MU.Markup = "<span size=\"x-large\">" + System.Security.SecurityElement.Escape(friendlyName) + "</span>";
 
 			MainWindow_Checkbutton_DisablePowerButton.Active = LatestCommonSettings.DisablePowerButton;
 
