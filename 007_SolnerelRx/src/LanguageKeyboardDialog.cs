@@ -194,8 +194,8 @@ namespace Solnerel.Rx
                 this.LanguageKeyboardDialog_Frame.ShadowType = Gtk.ShadowType.None;
             }
 
-            // friendlyName is placed into Pango markup as is, so it must be valid markup text.
-            this.LanguageKeyboardDialog_Label_FriendlyName.Markup = $"<span size=\"x-large\">{friendlyName}</span>";
+            // friendlyName is escaped because it is placed into Pango markup.
+            this.LanguageKeyboardDialog_Label_FriendlyName.Markup = $"<span size=\"x-large\">{System.Security.SecurityElement.Escape(friendlyName)}</span>";
             this.LanguageKeyboardDialog_Label_ProductName.LabelProp = StringHelper.LoadString("ManufacturerAndProductName_MU");
 
             if (this.Language.MultipleLanguageSupport)
