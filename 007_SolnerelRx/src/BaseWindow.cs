@@ -370,7 +370,7 @@ namespace Solnerel.Rx
 				// An empty or whitespace name falls back to the serial number, so the label is
 				// never blank; the double braces leave a literal {0} for string.Format.
 				label.Markup = string.IsNullOrWhiteSpace(friendlyName) == false
-								? string.Format($"<span size=\"x-large\">{{0}}</span>", friendlyName)
+								? string.Format($"<span size=\"x-large\">{{0}}</span>", System.Security.SecurityElement.Escape(friendlyName))
 								: string.Format($"<span size=\"x-large\">{{0}}</span>", SessionData.CommonInformationSessionData.SerialNumber);
 			}
 		}
