@@ -275,7 +275,7 @@ namespace Solnerel.Device
                     {
                         string netMaskValue = string.IsNullOrWhiteSpace(ethernetInterface.Ipv4NetMask) ? string.Empty : GetPrefixFromNetmask(ethernetInterface.Ipv4NetMask).ToString();
                         string servers = FormatDnsServers(ethernetInterface.DnsServers);
-                        string[] newLines = FillTemplateManualIpv4NetworkSettings(netMaskValue.ToString(), ethernetInterface.Ipv4Address,
+                        string[] newLines = FillTemplateManualIpv4NetworkSettings(netMaskValue, ethernetInterface.Ipv4Address,
                             ethernetInterface.Ipv4Gateway, servers);
 
                         text.AddRange(newLines);
@@ -289,24 +289,24 @@ namespace Solnerel.Device
                         {
                             netMaskValue = GetPrefixFromNetmask(ethernetInterface.Ipv4NetMask);
                             stringToWrite = $"IPv4.netmask_prefixlen={netMaskValue}";
-                            AddOrReplaceText(text, indexIpv4NetMaskLine, stringToWrite, netMaskValue.ToString());
+                            AddOrReplaceText(text, indexIpv4NetMaskLine, stringToWrite);
                         }
                         if (!string.IsNullOrWhiteSpace(ethernetInterface.Ipv4Address))
                         {
                             stringToWrite = "IPv4.local_address=" + ethernetInterface.Ipv4Address;
-                            AddOrReplaceText(text, indexIpv4AddressLine, stringToWrite, ethernetInterface.Ipv4Address);
+                            AddOrReplaceText(text, indexIpv4AddressLine, stringToWrite);
                         }
                         if (!string.IsNullOrWhiteSpace(ethernetInterface.Ipv4Gateway))
                         {
                             stringToWrite = "IPv4.gateway=" + ethernetInterface.Ipv4Gateway;
-                            AddOrReplaceText(text, indexIpv4GatewayLine, stringToWrite, ethernetInterface.Ipv4Gateway);
+                            AddOrReplaceText(text, indexIpv4GatewayLine, stringToWrite);
                         }
 
                         if (!string.IsNullOrWhiteSpace(ethernetInterface.DnsServers))
                         {
                             formattedDnsServers = FormatDnsServers(ethernetInterface.DnsServers);
                             stringToWrite = "Nameservers=" + formattedDnsServers;
-                            AddOrReplaceText(text, indexIpv4DnsServersLine, stringToWrite, formattedDnsServers);
+                            AddOrReplaceText(text, indexIpv4DnsServersLine, stringToWrite);
                         }
                     }
                 }
@@ -580,7 +580,7 @@ namespace Solnerel.Device
             return formattedDnsServers;
         }
 
-        private static void AddOrReplaceText(List<string> list, int index, string text, string valueToCompare)
+        private static void AddOrReplaceText(List<string> list, int index, string text)
         {
             Log.Info($"Text={text}");
             if (index == -1)
@@ -589,10 +589,9 @@ namespace Solnerel.Device
                 return;
             }
 
-            // An existing line is kept when it already equals the new line. A
-            // missing key, index -1, is appended at the end.
-            if (list[index] != text)
-                list[index] = text;
+            // An existing line is replaced by the new line. A missing key, index -1, is
+            // appended at the end.
+            list[index] = text;
         }
 
         private static string GetBasicTemplateConnmanNetworkSettings(bool isPointToPointEnabled, string ipAddress = null)
