@@ -5,7 +5,7 @@ namespace Solnerel.Types
 	/// <summary>
 	/// Stop is zero, so an unset action reads as Stop, not Start.
 	/// </summary>
-	[DataContract (IsReference = true)]
+	[DataContract]
 	public enum UserAction
 	{
 		[EnumMemberAttribute]
