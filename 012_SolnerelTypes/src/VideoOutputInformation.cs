@@ -179,9 +179,8 @@ namespace Solnerel.Types
             hashCode = (hashCode << 2 | hashCode >> 30) + (MonitorModel?.GetHashCode() ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + (MonitorSerialNumber?.GetHashCode() ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + (MonitorRecommendedMode?.GetHashCode() ?? 0);
-            // This adds the array's reference hash, not a hash of its contents, while Equals
-            // compares the bytes.
-            hashCode = (hashCode << 2 | hashCode >> 30) + (Edid?.GetHashCode() ?? 0);
+            // This adds a hash of the array's contents, matching the byte comparison in Equals.
+            hashCode = (hashCode << 2 | hashCode >> 30) + (Edid?.Aggregate(0, (h, b) => (h << 2 | h >> 30) + b) ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + IsDisplayEnabled.GetHashCode();
             return hashCode;
         }
