@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 using ServiceStack;
@@ -169,8 +170,8 @@ namespace Solnerel.Types
                 return false;
             }
 
-            // Each member is compared with its own == operator, so two null members count as equal
-            // and a null against a non-null member counts as unequal.
+            // Each member is compared with its own == operator, and each array element by element,
+            // so two null members count as equal and a null against a non-null member counts as unequal.
             return (General == other.General) &&
                    (CommonInformation == other.CommonInformation) &&
                    (RxInformation == other.RxInformation) &&
@@ -178,8 +179,27 @@ namespace Solnerel.Types
                    (CommonSettings == other.CommonSettings) &&
                    (RxSettings == other.RxSettings) &&
                    (TxSettings == other.TxSettings) &&
-                   (ConnectionDetails == other.ConnectionDetails) &&
-                   (Statistics == other.Statistics);
+                   ArraysEqual(ConnectionDetails, other.ConnectionDetails) &&
+                   ArraysEqual(Statistics, other.Statistics);
+        }
+
+        private static bool ArraysEqual<T>(T[] left, T[] right)
+        {
+            if (ReferenceEquals(left, right))
+                return true;
+            if (left is null || right is null)
+                return false;
+            return left.SequenceEqual(right);
+        }
+
+        private static int ArrayHashCode<T>(T[] array)
+        {
+            if (array is null)
+                return 0;
+            var hash = array.Length;
+            foreach (var item in array)
+                hash = ((hash << 2) | (hash >> (32 - 2))) + (item?.GetHashCode() ?? 0);
+            return hash;
         }
 
         /// <summary>
@@ -200,8 +220,8 @@ namespace Solnerel.Types
             hash = ((hash << 2) | (hash >> (32 - 2))) + (CommonSettings?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> (32 - 2))) + (RxSettings?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> (32 - 2))) + (TxSettings?.GetHashCode() ?? 0);
-            hash = ((hash << 2) | (hash >> (32 - 2))) + (ConnectionDetails?.GetHashCode() ?? 0);
-            hash = ((hash << 2) | (hash >> (32 - 2))) + (Statistics?.GetHashCode() ?? 0);
+            hash = ((hash << 2) | (hash >> (32 - 2))) + ArrayHashCode(ConnectionDetails);
+            hash = ((hash << 2) | (hash >> (32 - 2))) + ArrayHashCode(Statistics);
             return hash;
         }
 
