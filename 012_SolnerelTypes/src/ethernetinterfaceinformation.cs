@@ -201,7 +201,7 @@ namespace Solnerel.Types
             hash = ((hash << 2) | (hash >> (32 - 2))) + (Type?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> (32 - 2))) + InUse.GetHashCode();
             hash = ((hash << 2) | (hash >> (32 - 2))) + EthernetPort.GetHashCode();
-            hash = ((hash << 2) | (hash >> (32 - 2))) + InterfaceID?.GetHashCode() ?? 0;
+            hash = ((hash << 2) | (hash >> (32 - 2))) + (InterfaceID?.GetHashCode() ?? 0);
             return hash;
         }
 
