@@ -30,7 +30,7 @@ namespace QUALETRO.Device.Command.WebServiceHost
                 new CorsFeature(
                     allowOriginWhitelist: null,
                     allowedHeaders: "Content-Type, Allow, Authorization",
-                    allowCredentials: true,
+                    allowCredentials: false,
                     maxAge: 600
                 ));
 
