@@ -43,12 +43,20 @@ namespace Solnerel.ServiceInterface {
 				foreach (var header in originHeader) {
 					if (header.EqualsIgnoreCase ("origin")) {
 						var originValue = httpReq.Headers[header];
-						httpRes.AddHeader ("Access-Control-Allow-Origin", originValue);
+						if (IsSameOrigin (httpReq, originValue))
+							httpRes.AddHeader ("Access-Control-Allow-Origin", originValue);
 					}
 				}
 			};
 
 			PreRequestFilters.Add (headerAction);
+		}
+
+		private static bool IsSameOrigin (IRequest httpReq, string originValue) {
+			Uri origin, requestUri;
+			return Uri.TryCreate (originValue, UriKind.Absolute, out origin)
+				&& Uri.TryCreate (httpReq.AbsoluteUri, UriKind.Absolute, out requestUri)
+				&& Uri.Compare (origin, requestUri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0;
 		}
 	}
 }
