@@ -114,6 +114,13 @@ namespace WebApi.Tests
         }
 
         [Fact]
+        public void WanModeRefusesAPlainUser()
+        {
+            Body(HttpMethod.Put, "api/users", $"{{\"Users\":[{{\"User\":{{\"Name\":\"{Admin}\",\"IsAdmin\":true}}}},{{\"User\":{{\"Name\":\"viewer\",\"IsAdmin\":false}},\"Password\":\"V1ewer!Passw0rd\",\"OverwritePassword\":true}}]}}");
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Put, "api/operation/rx/wan", "viewer", "V1ewer!Passw0rd", "{\"EnableWanMode\":true}").StatusCode);
+        }
+
+        [Fact]
         public void ContextResendsOnlyWhatChanged()
         {
             string first = Body(HttpMethod.Get, "api/context");

@@ -233,6 +233,10 @@ namespace Solnerel.ServiceInterface
                     AggregateResult = result
                 };
             }
+            catch (HttpError)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Log.Warn(
