@@ -9,7 +9,7 @@ namespace Solnerel.WebServiceModel
     /// Adds a new user to the user list on the device.
     /// </summary>
     [DataContract]
-    [Route("/api/users/{UserName}", "PUT", Summary = @"Adds a new user to the user list on the device.")]
+    [Route("/api/users/{Name}", "PUT", Summary = @"Adds a new user to the user list on the device.")]
     public class UserRequest : IReturn<Result>
     {
         /// <summary>
