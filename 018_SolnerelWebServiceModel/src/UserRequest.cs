@@ -5,7 +5,7 @@ using Solnerel.Types;
 
 namespace Solnerel.WebServiceModel
 {
-    [Route("/api/users/{UserName}", Verbs = "PUT", Summary = "Adds a new user to the user list on the device.")]
+    [Route("/api/users/{Name}", Verbs = "PUT", Summary = "Adds a new user to the user list on the device.")]
     [Serializable]
     [DataContract]
     public class UserRequest : IReturn<Result>
