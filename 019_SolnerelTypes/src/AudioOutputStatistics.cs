@@ -163,7 +163,7 @@ namespace Solnerel.Types
                 $"|{nameof(Duration)} (us)" +
                 $"|{nameof(SamplesDecoded)}" +
                 $"|{nameof(BytesDecoded)}" +
-                $"|{AudioGlitches.ToCsvHeaderString()}";
+                $"|{(AudioGlitches ?? AudioGlitchesStatistics.NoGlitch).ToCsvHeaderString()}";
         }
 
         internal string ToCsvString()
