@@ -1,5 +1,6 @@
 using ServiceStack;
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Solnerel.Types
@@ -163,8 +164,8 @@ namespace Solnerel.Types
          }
 
          // Each nested type is compared with its own == operator, so two nulls count as equal and
-         // non-null values compare by member. The two arrays, however, are compared by reference,
-         // so separately built arrays with the same elements do not count as equal.
+         // non-null values compare by member. The two arrays are compared element by element, so
+         // separately built arrays with the same elements count as equal.
          return
          (
             General == other.General &&
@@ -174,8 +175,8 @@ namespace Solnerel.Types
             CommonSettings == other.CommonSettings &&
             RxSettings == other.RxSettings &&
             TxSettings == other.TxSettings &&
-            ConnectionDetails == other.ConnectionDetails &&
-            Statistics == other.Statistics
+            ArrayEquals(ConnectionDetails, other.ConnectionDetails) &&
+            ArrayEquals(Statistics, other.Statistics)
          );
       }
 
@@ -185,8 +186,8 @@ namespace Solnerel.Types
       /// <returns>A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.</returns>
       public override int GetHashCode()
       {
-         // A null member adds 0. Because the arrays hash by reference, this hash stays consistent
-         // with Equals, where the arrays also compare by reference.
+         // A null member adds 0. Because the arrays hash by content, this hash stays consistent
+         // with Equals, where the arrays also compare by content.
          var hashCode = General?.GetHashCode() ?? 0;
          // Each step rotates the running value left by 2 bits and then adds the next member, so
          // the same values in different slots hash differently. An arithmetic right shift on a
@@ -198,8 +199,8 @@ namespace Solnerel.Types
          hashCode = ((hashCode << 2) | (hashCode >> 30)) + (CommonSettings?.GetHashCode() ?? 0);
          hashCode = ((hashCode << 2) | (hashCode >> 30)) + (RxSettings?.GetHashCode() ?? 0);
          hashCode = ((hashCode << 2) | (hashCode >> 30)) + (TxSettings?.GetHashCode() ?? 0);
-         hashCode = ((hashCode << 2) | (hashCode >> 30)) + (ConnectionDetails?.GetHashCode() ?? 0);
-         hashCode = ((hashCode << 2) | (hashCode >> 30)) + (Statistics?.GetHashCode() ?? 0);
+         hashCode = ((hashCode << 2) | (hashCode >> 30)) + ArrayHashCode(ConnectionDetails);
+         hashCode = ((hashCode << 2) | (hashCode >> 30)) + ArrayHashCode(Statistics);
 
          return hashCode;
       }
@@ -255,6 +256,24 @@ namespace Solnerel.Types
          }
 
          return obj;
+      }
+
+      private static bool ArrayEquals<T>(T[] left, T[] right)
+      {
+         if (ReferenceEquals(left, right)) return true;
+         if (left is null || right is null) return false;
+         return left.SequenceEqual(right);
+      }
+
+      private static int ArrayHashCode<T>(T[] array)
+      {
+         if (array is null) return 0;
+         var hash = 0;
+         foreach (var item in array)
+         {
+            hash = (hash * 31) + (item?.GetHashCode() ?? 0);
+         }
+         return hash;
       }
       #endregion
 

@@ -126,6 +126,19 @@ namespace Types.Tests
         }
     }
 
+    public class ContextTests
+    {
+        [Fact]
+        public void CloneWithConnectionDetailsEqualsItsSource()
+        {
+            var context = new Context { ConnectionDetails = new[] { new ConnectionDetails { PeerName = "tx-1" } } };
+            var clone = (Context)context.DeepClone();
+
+            Assert.True(context == clone);
+            Assert.Equal(context.GetHashCode(), clone.GetHashCode());
+        }
+    }
+
     public class DisplayOutputLayoutTests
     {
         [Fact]
