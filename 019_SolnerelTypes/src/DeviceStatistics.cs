@@ -107,14 +107,11 @@ namespace Solnerel.Types
                 var hash = 0;
                 if (OutputsStatisticsByRegion != null)
                 {
-                    // Folds values in dictionary enumeration order. A null entry sets the running
-                    // hash to 0, which discards everything accumulated before it.
+                    // Sums the value hashes, so dictionary enumeration order does not matter. A
+                    // null entry adds 0.
                     foreach (var rs in OutputsStatisticsByRegion.Values)
                     {
-                        var rotated = hash << 2 | hash >> 30;
-                        var maybeHash = rs?.GetHashCode();
-                        var maybeHashPlusRotated = maybeHash == null ? (int?)null : rotated + maybeHash;
-                        hash = maybeHashPlusRotated.GetValueOrDefault();
+                        hash += rs?.GetHashCode() ?? 0;
                     }
                 }
 
@@ -122,10 +119,7 @@ namespace Solnerel.Types
                 {
                     foreach (var ss in InputsStatisticsByPortIndex.Values)
                     {
-                        var rotated = hash << 2 | hash >> 30;
-                        var maybeHash = ss?.GetHashCode();
-                        var maybeHashPlusRotated = maybeHash == null ? (int?)null : rotated + maybeHash;
-                        hash = maybeHashPlusRotated.GetValueOrDefault();
+                        hash += ss?.GetHashCode() ?? 0;
                     }
                 }
                 return hash;
@@ -169,7 +163,7 @@ namespace Solnerel.Types
                 {
                     // Indents every nested line of the statistics text by four spaces so it
                     // appears under its port line.
-                    sb.AppendLine($"    Port Index = {kvp.Key.OutputIndex} {kvp.Value.Statistics?.ToString().Replace("\n", "\n    ")}");
+                    sb.AppendLine($"    Port Index = {kvp.Key.OutputIndex} {kvp.Value?.Statistics?.ToString().Replace("\n", "\n    ")}");
                 }
             }
 
@@ -248,7 +242,7 @@ namespace Solnerel.Types
             {
                 for (var inputIdx = ranges.InputPortIndexMin; inputIdx <= ranges.InputPortIndexMax; ++inputIdx)
                 {
-                    if (!InputsStatisticsByPortIndex.TryGetValue(inputIdx, out var inputStats))
+                    if (!InputsStatisticsByPortIndex.TryGetValue(inputIdx, out var inputStats) || inputStats is null)
                     {
                         // Ports with no recorded data produce Idle values, so the column count
                         // stays fixed.
