@@ -65,6 +65,17 @@ namespace Solnerel.Types
          ExternalProcessCommandLine = externalProcessCommandLine;
          ErrorMessage = errorMessage;
       }
+
+      /// <summary>
+      /// Serialization constructor
+      /// </summary>
+      /// <param name="info"></param>
+      /// <param name="context"></param>
+      protected ExternalProcessException(SerializationInfo info, StreamingContext context) : base(info, context)
+      {
+         ExternalProcessCommandLine = info.GetString(nameof(ExternalProcessCommandLine));
+         ErrorMessage = info.GetString(nameof(ErrorMessage));
+      }
       #endregion
 
       #region Properties
@@ -98,8 +109,7 @@ namespace Solnerel.Types
          // custom values are then added under their property names.
          base.GetObjectData(info, context);
 
-         // No serialization constructor reads these keys back, so they are written out but nothing
-         // in this class restores them.
+         // The serialization constructor reads these keys back to restore the values.
          info.AddValue(nameof(ExternalProcessCommandLine), ExternalProcessCommandLine);
          info.AddValue(nameof(ErrorMessage), ErrorMessage);
       }
