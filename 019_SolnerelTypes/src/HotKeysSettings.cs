@@ -194,24 +194,27 @@ namespace Solnerel.Types
 
             if (TransmitterInvokesByUuid != null)
             {
-                // Only the values are hashed, not the keys. The result depends on the dictionary's
-                // enumeration order, so two equal dictionaries built by different insertion
-                // sequences may produce different hashes. Keep this loop in line with
-                // CompareDictionaries in Equals.
+                // Only the values are hashed, not the keys. The value hashes are summed, so the
+                // result does not depend on the dictionary's enumeration order. Keep this loop in
+                // line with CompareDictionaries in Equals.
+                int mapHash = 0;
                 foreach (var pair in TransmitterInvokesByUuid)
                 {
-                    hash = ((hash << 2) | (hash >> 30)) + (pair.Value?.GetHashCode() ?? 0);
+                    mapHash += pair.Value?.GetHashCode() ?? 0;
                 }
+                hash = ((hash << 2) | (hash >> 30)) + mapHash;
             }
 
             hash = ((hash << 2) | (hash >> 30)) + (UseHotkeysToSwitchUsbFocus.GetHashCode());
 
             // Unlike TransmitterInvokesByUuid, this dictionary is not null-checked. A null
             // assigned through the setter or by deserialization makes this loop throw.
+            int focusHash = 0;
             foreach (var pair in UsbFocusHotkeyPerDisplayOutput)
             {
-                hash = ((hash << 2) | (hash >> 30)) + (pair.Value?.GetHashCode() ?? 0);
+                focusHash += pair.Value?.GetHashCode() ?? 0;
             }
+            hash = ((hash << 2) | (hash >> 30)) + focusHash;
 
             return hash;
         }

@@ -126,6 +126,23 @@ namespace Types.Tests
         }
     }
 
+    public class HotKeysSettingsTests
+    {
+        [Fact]
+        public void HotkeyMapsFilledInAnotherOrderHashAlike()
+        {
+            var f1 = new KeyCombination(Key.F1);
+            var f2 = new KeyCombination(Key.F2);
+            var first = new HotKeysSettings(null, new Dictionary<string, KeyCombination> { { "tx-a", f1 }, { "tx-b", f2 } }, true,
+                new Dictionary<RxDisplayOutputId, KeyCombination> { { RxDisplayOutputId.Display0, f1 }, { RxDisplayOutputId.Display1, f2 } });
+            var second = new HotKeysSettings(null, new Dictionary<string, KeyCombination> { { "tx-b", f2 }, { "tx-a", f1 } }, true,
+                new Dictionary<RxDisplayOutputId, KeyCombination> { { RxDisplayOutputId.Display1, f2 }, { RxDisplayOutputId.Display0, f1 } });
+
+            Assert.True(first == second);
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+        }
+    }
+
     public class ContextTests
     {
         [Fact]
