@@ -255,13 +255,15 @@ namespace Solnerel.Types
 
             if (RegionsByIndex is not null)
             {
-                // The hash depends on dictionary enumeration order, and the keys are left out, so
-                // equal dictionaries built in a different insertion order can hash differently.
+                // Region hashes are summed, so the hash does not depend on dictionary enumeration
+                // order; the keys are left out.
+                int regionsHash = 0;
                 foreach (var region in RegionsByIndex.Values)
                 {
-                    hash = (hash << 2) | (hash >> (32 - 2));
-                    hash += region?.GetHashCode() ?? 0;
+                    regionsHash += region?.GetHashCode() ?? 0;
                 }
+                hash = (hash << 2) | (hash >> (32 - 2));
+                hash += regionsHash;
             }
 
             return hash;
