@@ -207,7 +207,7 @@ namespace Utilities.Device
             // The leading "-" test keeps a value from being read as a command option, for example
             // "--ipv4"; the pattern permits letters, digits, '.', ':', '_' and '-', which covers
             // IPv4 and IPv6 addresses and host names.
-            return !string.IsNullOrEmpty(value) && !value.StartsWith("-") && Regex.IsMatch(value, @"^[A-Za-z0-9.:_\-]+$");
+            return !string.IsNullOrEmpty(value) && !value.StartsWith("-") && Regex.IsMatch(value, @"^[A-Za-z0-9.:_\-]+\z");
         }
 
         /// <summary>
