@@ -290,7 +290,7 @@ namespace Utilities.Device
             DomainName = "schemas-upnp-org"; //We use standardized UPnP protocol here
             // A key that is present but blank is stored as null. Its lookup then returns null
             // instead of the default, which is why most reads below end with "?? string.Empty".
-            UPnPDevicePrefix = GetValueFromCombinedPersistentInfo("UPnPDevicePrefix", "mono-upnp-solnerel");
+            UPnPDevicePrefix = GetValueFromCombinedPersistentInfo("UPnPDevicePrefix", "mono-upnp-solnerel") ?? "mono-upnp-solnerel";
             // The unchanged default prefix gets both suffixes appended, giving
             // "mono-upnp-solnerel-rx-device" and "mono-upnp-solnerel-tx-device".
             if (UPnPDevicePrefix == "mono-upnp-solnerel")

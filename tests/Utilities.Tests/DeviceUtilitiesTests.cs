@@ -67,6 +67,25 @@ namespace Utilities.Tests
         }
     }
 
+    public class DevicePersistentInfoTests
+    {
+        [Fact]
+        public void BlankUPnPPrefixTakesTheDefault()
+        {
+            const string info4 = "/rw/firmware/info4.gg";
+            string saved = File.Exists(info4) ? File.ReadAllText(info4) : null;
+            File.WriteAllText(info4, "SerialNumber=SN42\nUPnPDevicePrefix=\n");
+            try
+            {
+                Assert.Equal("mono-upnp-solnerel-rx-device", DevicePersistentInfo.Instance.UPnPRxDevice);
+            }
+            finally
+            {
+                if (saved == null) File.Delete(info4); else File.WriteAllText(info4, saved);
+            }
+        }
+    }
+
     public class WatchdogProcessInitTests
     {
         [Fact]
