@@ -192,7 +192,7 @@ namespace Utilities.Device
                 isBondingEnabled = !isValidSlaveNIC && !this.isDeleteProcessed;
 
                 // Set the NIC Name
-                ifaceName = (isBondingEnabled || addLinkToBondEvent) ? BondingInterfaceName : SlaveNetworkInterfaceName;
+                ifaceName = isBondingEnabled ? BondingInterfaceName : SlaveNetworkInterfaceName;
             }
             else
             {
