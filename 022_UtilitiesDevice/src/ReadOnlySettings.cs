@@ -97,7 +97,7 @@ namespace Utilities.Device
         /// <returns>Setting value if successful. Otherwise, return the given default value</returns>
         public static double Get(string name, double defaultValue)
         {
-            if (!double.TryParse(Get(name, defaultValue.ToString(CultureInfo.InvariantCulture)), out var parsedValue))
+            if (!double.TryParse(Get(name, defaultValue.ToString(CultureInfo.InvariantCulture)), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var parsedValue))
             {
                 parsedValue = defaultValue;
             }
@@ -169,9 +169,8 @@ namespace Utilities.Device
                 pathString.Append(p);
             }
 
-            // Dictionary.Add throws on a repeated path, so duplicate elements in the file make
-            // loading fail.
-            Settings.Add(pathString.ToString(), value);
+            // A repeated path keeps the last value found in the file.
+            Settings[pathString.ToString()] = value;
         }
 
         private static readonly Dictionary<string, string> Settings = new Dictionary<string, string>(40);
