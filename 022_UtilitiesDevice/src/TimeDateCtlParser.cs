@@ -59,7 +59,11 @@ namespace Utilities.Device
                         case "NETWORK TIME ON":
                             IsNTPEnabled = lineParts[1].Trim().ToUpperInvariant() == "YES";
                             break;
+                        case "NTP SERVICE":
+                            IsNTPEnabled = lineParts[1].Trim().ToUpperInvariant() == "ACTIVE";
+                            break;
                         case "NTP SYNCHRONIZED":
+                        case "SYSTEM CLOCK SYNCHRONIZED":
                             IsNTPSynchronized = lineParts[1].Trim().ToUpperInvariant() == "YES";
                             break;
                     }

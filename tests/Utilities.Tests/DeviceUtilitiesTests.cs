@@ -67,6 +67,27 @@ namespace Utilities.Tests
         }
     }
 
+    public class TimeDateCtlParserTests
+    {
+        [Fact]
+        public void DebianStatusOutputGivesNtpState()
+        {
+            // "timedatectl status" of systemd 252 (Debian 12).
+            var status = string.Join(Environment.NewLine,
+                "               Local time: Mon 2024-03-04 18:55:01 CET",
+                "           Universal time: Mon 2024-03-04 17:55:01 UTC",
+                "                Time zone: Europe/Paris (CET, +0100)",
+                "System clock synchronized: yes",
+                "              NTP service: active",
+                "          RTC in local TZ: no");
+            var parsed = new TimeDateCtlParser(status);
+
+            Assert.Equal("Europe/Paris", parsed.TimeZoneName);
+            Assert.True(parsed.IsNTPEnabled);
+            Assert.True(parsed.IsNTPSynchronized);
+        }
+    }
+
     public class DevicePersistentInfoTests
     {
         [Fact]
