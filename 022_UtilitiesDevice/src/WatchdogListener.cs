@@ -83,7 +83,14 @@ namespace Utilities.Device
       Thread thrd = new Thread(() =>
       {
         // This is a blocking operation. Wait until a signal is received.
-        exitWaitHandler.Wait(cancelToken);
+        try
+        {
+          exitWaitHandler.Wait(cancelToken);
+        }
+        catch (OperationCanceledException)
+        {
+          return;
+        }
 
         exitHandler?.Invoke();
 
