@@ -35,7 +35,15 @@ namespace Solnerel.KeepAlive
                 {
                     // The callback runs under the lock, so a concurrent reset or dispose waits
                     // until it returns; a null callback just re-arms the timer.
-                    keepAliveServer.timerCallBack?.Invoke(keepAliveServer.KeepAliveInfo);
+                    try
+                    {
+                        keepAliveServer.timerCallBack?.Invoke(keepAliveServer.KeepAliveInfo);
+                    }
+                    catch (Exception ex)
+                    {
+                        // An exception from the callback must not end the timer thread or stop re-arming.
+                        Log.Error("[KeepAlive] Timeout callback failed", ex);
+                    }
                     keepAliveServer.ResetTimer();
                 }
             }
