@@ -78,7 +78,7 @@ namespace Utilities.Internal.Shared
                 return domain + "\\" + UserNameFragment(name);
             }
 
-            return domain;
+            return string.IsNullOrEmpty(domain) ? domain : domain + "\\" + UserNameFragment(name);
         }
 
         /// <summary>
