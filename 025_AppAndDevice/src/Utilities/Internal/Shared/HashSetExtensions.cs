@@ -7,7 +7,7 @@ namespace Utilities.Internal.Shared
     {
         public static HashSet<T> DeepClone<T>(this HashSet<T> hashSet)
         {
-            if (typeof(T) == typeof(IDeepCloneable))
+            if (typeof(IDeepCloneable).IsAssignableFrom(typeof(T)))
             {
                 var set = new HashSet<T>();
                 foreach (var value in hashSet)
