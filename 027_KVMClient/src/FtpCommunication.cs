@@ -58,10 +58,11 @@ namespace KVMClient
         /// </summary>
         public static async Task<Boolean> SendFileAsync(String localSourceFile, String remoteDestinationFile, IProgress<Double> progress)
         {
-            await Task.Run(() =>
+            Boolean sent = await Task.Run(() =>
             {
                 Log.Debug("SendFileAsync started with localSourceFile=" + localSourceFile + " and remoteDestinationFile=" + remoteDestinationFile, "SendFileAsync");
                 Boolean completed = false;
+                Boolean uploaded = false;
                 NetworkCredential credentials = new NetworkCredential("anonymous", "janeDoe@contoso.com");
                 FtpWebRequest request = null;
                 FileStream localFileStream = null;
@@ -79,18 +80,18 @@ namespace KVMClient
                     }
                     catch (IOException)
                     {
-                        return;
+                        return false;
                     }
                     catch (System.Security.SecurityException)
                     {
-                        return;
+                        return false;
                     }
                 }
 
                 // A missing or unopenable local file ends the upload without sending anything.
                 if (localFileStream == null)
                 {
-                    return;
+                    return false;
                 }
 
                 // The buffer is a twentieth of the file, held between 4 MiB and 64 MiB. For a 200
@@ -200,6 +201,7 @@ namespace KVMClient
                             // last request may be the original upload or the latest append.
                             FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                             response.Close();
+                            uploaded = true;
                         }
                         catch (Exception e)
                         {
@@ -211,10 +213,11 @@ namespace KVMClient
                 }
 
                 Log.Debug("FtpCommunication.SendFile completed.", "SendFileAsync");
+                return uploaded;
             }
             ).ConfigureAwait(false);
 
-            return true;
+            return sent;
         }
     }
 }
