@@ -81,11 +81,16 @@ namespace KVMClient
                 // we can safely skip over it in the enumeration.
                 // Network addresses are where all host mask bits are zero, including governed subnets without being RFC-compliant.
                 // Broadcast addresses are where all host mask bits are set to one, including governed subnets without being RFC-compliant.
-                if ((nextAddress & hostMask) == 0 || (nextAddress & hostMask) == hostMask)
+                if ((nextAddress & hostMask) == 0)
                 {
-                    // Example: with host mask 255, a step onto x.y.z.0 moves on to x.y.z.1, and a
-                    // step onto x.y.z.255 moves on to the next subnet's .0.
+                    // Example: with host mask 255, a step onto x.y.z.0 moves on to x.y.z.1.
                     nextAddress++;
+                }
+                else if ((nextAddress & hostMask) == hostMask)
+                {
+                    // Example: with host mask 255, a step onto x.y.z.255 moves past the next
+                    // subnet's .0 to its .1.
+                    nextAddress += 2;
                 }
 
                 // The skip may have moved the address past the end of the range, so the bounds are
@@ -146,10 +151,10 @@ namespace KVMClient
             private bool isDisposed;
         }
         /// <summary>
-        /// The string representation of this object. It is pre-computed because all its components
-        /// are immutable and because it's used in hash codes.
+        /// The string representation of this object. It is pre-computed and rebuilt whenever
+        /// FirstAddress or LastAddress changes.
         /// </summary>
-        private readonly string asString;
+        private string asString;
 
         private IPV4Address firstAddress;
         private IPV4Address lastAddress;
@@ -192,9 +197,8 @@ namespace KVMClient
             HostMask = hostMask;
             // HostMask must be set before this call, because the count depends on it.
             UsableAddressCount = ComputeTotalUsableAddresses();
-            // Built once here, so later changes to FirstAddress or LastAddress leave ToString and
-            // the hash-related text stale. The suffix is the prefix length: 32 minus the number of
-            // host bits.
+            // Built here and rebuilt by the FirstAddress and LastAddress setters. The suffix is the
+            // prefix length: 32 minus the number of host bits.
             asString = FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(hostMask)).ToString();
         }
 
@@ -234,8 +238,9 @@ namespace KVMClient
                     }
 
                     firstAddress = new IPV4Address(value.IntegerValue);
-                    // Only the count is recomputed; asString keeps the old bounds.
+                    // The count and the string form are both recomputed.
                     UsableAddressCount = ComputeTotalUsableAddresses();
+                    asString = FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(HostMask)).ToString();
                 }
             }
         }
@@ -268,6 +273,7 @@ namespace KVMClient
 
                     lastAddress = new IPV4Address(value.IntegerValue);
                     UsableAddressCount = ComputeTotalUsableAddresses();
+                    asString = FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(HostMask)).ToString();
                 }
             }
         }

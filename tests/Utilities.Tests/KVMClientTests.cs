@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -37,6 +38,20 @@ namespace Utilities.Tests
             Assert.True(entry.PresentOnNetwork);
             Assert.Equal("0a1b2c3d-0000-1111-2222-333344445555", entry.Uuid);
             Assert.Equal(new Uri("https://127.0.0.1:8080/"), entry.Uri);
+        }
+    }
+
+    public class IPV4AddressRangeTests
+    {
+        [Fact]
+        public void RangeOverTwoSubnetsYieldsOnlyItsUsableAddresses()
+        {
+            var range = new IPV4AddressRange(new IPV4Address(0x0A0000FA), new IPV4Address(0x0A000105), IPV4Address.CreateHostMask(8));
+
+            var hosts = range.Select(uri => uri.Host).ToList();
+
+            Assert.Equal(range.UsableAddressCount, hosts.Count);
+            Assert.DoesNotContain("10.0.1.0", hosts);
         }
     }
 
