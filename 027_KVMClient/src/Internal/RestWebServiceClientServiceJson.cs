@@ -148,11 +148,11 @@ namespace KVMClient.Internal
             }
             finally
             {
-                client.SemaphoreSlim?.Release();
+                var previousCount = client.SemaphoreSlim?.Release() ?? -1;
 
                 // A client without a user name was never cached, so it lives for one request only
                 // and is disposed here.
-                if (string.IsNullOrWhiteSpace(UserName) || client.DisposeRequested)
+                if (string.IsNullOrWhiteSpace(UserName) || (client.DisposeRequested && previousCount == MaxConcurrentRequests - 1))
                 {
                     client.Dispose();
                 }
@@ -219,9 +219,9 @@ namespace KVMClient.Internal
             }
             finally
             {
-                client.SemaphoreSlim?.Release();
+                var previousCount = client.SemaphoreSlim?.Release() ?? -1;
 
-                if (string.IsNullOrWhiteSpace(UserName) || client.DisposeRequested)
+                if (string.IsNullOrWhiteSpace(UserName) || (client.DisposeRequested && previousCount == MaxConcurrentRequests - 1))
                 {
                     client.Dispose();
                 }
@@ -309,9 +309,18 @@ namespace KVMClient.Internal
             {
                 lock (syncLock)
                 {
-                    // Add throws if another thread has cached the same key between the lookup and
-                    // this line, because the lock is released in between.
-                    Clients.Add(uriKeyTuple, client);
+                    // Another thread may have cached the same key between the lookup and this
+                    // line, because the lock is released in between; its client is then reused.
+                    if (Clients.TryGetValue(uriKeyTuple, out var cachedClient))
+                    {
+                        client.Dispose();
+                        client = cachedClient;
+                        client.JsonClient.Timeout = timeout;
+                    }
+                    else
+                    {
+                        Clients.Add(uriKeyTuple, client);
+                    }
                 }
             }
 
