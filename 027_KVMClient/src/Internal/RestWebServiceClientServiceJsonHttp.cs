@@ -228,10 +228,10 @@ namespace KVMClient.Internal
             }
             finally
             {
-                client.SemaphoreSlim?.Release();
+                int? previousCount = client.SemaphoreSlim?.Release();
                 // Clients without a user name are never pooled, so they are disposed after each
                 // single request.
-                if(String.IsNullOrWhiteSpace(UserName) || client.DisposeRequested == true)
+                if(String.IsNullOrWhiteSpace(UserName) || (client.DisposeRequested == true && previousCount == MaxConcurrentRequests - 1))
                 {
                     client.Dispose();
                 }
@@ -308,8 +308,8 @@ namespace KVMClient.Internal
             }
             finally
             {
-                client.SemaphoreSlim?.Release();
-                if(String.IsNullOrWhiteSpace(UserName) || client.DisposeRequested == true)
+                int? previousCount = client.SemaphoreSlim?.Release();
+                if(String.IsNullOrWhiteSpace(UserName) || (client.DisposeRequested == true && previousCount == MaxConcurrentRequests - 1))
                 {
                     client.Dispose();
                 }
@@ -404,6 +404,12 @@ namespace KVMClient.Internal
             {
                 lock(syncLock)
                 {
+                    Client existing = null;
+                    if(Clients.TryGetValue(key, out existing) && existing != null)
+                    {
+                        client.Dispose();
+                        return existing;
+                    }
                     // This operation definetly adds a new item into the clients dictionary.
                     Clients.Add(key, client);
                 }
