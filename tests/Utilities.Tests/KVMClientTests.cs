@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Utilities.Tests
 {
+    // Not run beside the upload test, whose retries hold pool threads for seconds: the searches' waits are timed.
+    [Collection(nameof(UnicastSsdpContactTests))]
     public class UnicastSsdpContactTests
     {
         [Fact]
@@ -38,6 +40,27 @@ namespace Utilities.Tests
             Assert.True(entry.PresentOnNetwork);
             Assert.Equal("0a1b2c3d-0000-1111-2222-333344445555", entry.Uuid);
             Assert.Equal(new Uri("https://127.0.0.1:8080/"), entry.Uri);
+        }
+
+        [Fact]
+        public async Task UnitThatMissesTheFirstSearchIsFoundByTheRetry()
+        {
+            using var unit = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(SsdpUtils.UnicastSsdpPort)));
+            // The unit misses the first search and answers every later one.
+            _ = Task.Run(async () =>
+            {
+                await unit.ReceiveAsync();
+                var bytes = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nLOCATION: https://127.0.0.1/\r\n" +
+                                                   $"USN: uuid:tx-2::{UnitURN.Extio3Tx}\r\n\r\n");
+                while (true)
+                    await unit.SendAsync(bytes, bytes.Length, (await unit.ReceiveAsync()).RemoteEndPoint);
+            });
+
+            using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var entry = await new UnicastSsdpUnitContactClient().ContactUnitAsync(UnitURN.Extio3Tx, new Uri("https://127.0.0.1"), cancel.Token);
+
+            Assert.True(entry.PresentOnNetwork);
+            Assert.Equal("tx-2", entry.Uuid);
         }
     }
 

@@ -45,6 +45,8 @@ namespace KVMClient.Internal
                         // address.
                         client.Connect(uri.Host, int.Parse("11900"));
 
+                        Task<UdpReceiveResult> pendingReceiveTask = null;
+
                         for (var ops = 0; ops < 3; ops++)
                         {
                             var sendAsyncTask = ClientSendAsync(client, requestBuffer);
@@ -58,7 +60,12 @@ namespace KVMClient.Internal
                             // without waiting for a reply.
                             if ((await sendAsyncTask).IsSuccess)
                             {
-                                var receiveTask = ClientReceiveAsync(client);
+                                // A receive still pending from an earlier attempt is reused, so it
+                                // does not take the reply meant for this attempt.
+                                var receiveTask = pendingReceiveTask == null || pendingReceiveTask.IsCompleted
+                                    ? ClientReceiveAsync(client)
+                                    : pendingReceiveTask;
+                                pendingReceiveTask = receiveTask;
 
                                 // Combines the caller's token with a per-attempt timeout, so
                                 // whichever comes first ends the wait for a reply.
