@@ -290,7 +290,7 @@ namespace KVMClient
                             if(instance != null)
                             {
                                 instance = null;
-                                (IoCContainer.Instance.Resolve<IBackgroundUnitDiscoveryProvider>() as IDisposable)?.Dispose();
+                                (IoCContainer.Instance.ResolveOptional<IBackgroundUnitDiscoveryProvider>() as IDisposable)?.Dispose();
                                 Monitor?.Dispose();
                                 IoCContainer.Dispose();
                             }
