@@ -1347,7 +1347,7 @@ namespace KVMClient
 
 
 		/// <summary>
-		/// async void: exceptions from AddThisUnitAsync here are not observed by any caller.
+		/// async void: no caller observes it, so exceptions from AddThisUnitAsync are logged here.
 		/// </summary>
 		private async void	DiscoveryProgressChangedHandler( UnitDiscoveryEntry e )
 		{
@@ -1370,6 +1370,8 @@ namespace KVMClient
 			var unitType	= ( e.UnitTypeUrn == UnitURN.Extio3Tx )?  Solnerel.Types.DeviceType.Transmitter :
 											    ( e.UnitTypeUrn == UnitURN.Extio3Rx )?  Solnerel.Types.DeviceType.Receiver :
 																				        Solnerel.Types.DeviceType.Undefined;
+			try
+			{
 			await ( this.AddThisUnitAsync( e.UnitTypeUrn,
 										   e.Uuid,    
 										   true,
@@ -1382,6 +1384,11 @@ namespace KVMClient
 										   null,
 										   CancellationToken.None
 						                 ).ConfigureAwait( false ) );
+			}
+			catch	( Exception exc )
+			{
+				Log.Error( exc, "DiscoveryProgressChangedHandler" );
+			}
 		}
 
 
@@ -1409,6 +1416,8 @@ namespace KVMClient
 															// deliberately not logged below.
 															var monitoringProgressInfo	= await this.monitoringProgressQueue.DequeueAsync( cancelToken );
 
+															try
+															{
 															// Record monitoring progress, if recording is currently
 															// active
 															await ( this.RecordProgressIfActive( monitoringProgressInfo ) );
@@ -1417,6 +1426,11 @@ namespace KVMClient
 																	                                   UnitSnapshotProgressType.UnitChanged
 		 																							 )
 																    );
+															}
+															catch	( Exception itemExc ) when ( !cancelToken.IsCancellationRequested )
+															{
+																Log.Error( itemExc, "StartMonitorUnitsThread" );
+															}
 														}
 													}
 													catch	( Exception exc )
@@ -1519,7 +1533,7 @@ namespace KVMClient
 							var newGeneral					= newContext.General;
 							var oldGeneral					= oldContext.General;
 							if	( ( newContext != null ) && ( oldContext != null ) && 
-								  ( oldGeneral != null )
+								  ( oldGeneral != null ) && ( newGeneral != null )
 								)
 							{ 
 								// Any change of BootMark means the unit restarted, so every
