@@ -47,7 +47,7 @@ namespace Utilities.Internal.Shared
                 return domain + @"\" + UserNameFragment(name);
             }
 
-            return domain;
+            return string.IsNullOrEmpty(domain) ? domain : domain + @"\" + UserNameFragment(name);
         }
 
         [SuppressMessage("Style", "IDE0029:Use coalesce expression", Justification = "Null in SonarQube results in this.")]
