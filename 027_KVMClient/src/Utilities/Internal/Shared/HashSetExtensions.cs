@@ -7,10 +7,10 @@ namespace Utilities.Internal.Shared
     {
         public static HashSet<T> DeepClone<T>(this HashSet<T> hashSet)
         {
-            // The cloning branch runs only when T is exactly IDeepCloneable. For any other T,
-            // including types that implement it, the method returns a shallow copy. A null item is
+            // The cloning branch runs when T is IDeepCloneable or implements it. For any other T,
+            // the method returns a shallow copy. A null item is
             // added as null.
-            if (typeof(T) == typeof(IDeepCloneable))
+            if (typeof(IDeepCloneable).IsAssignableFrom(typeof(T)))
             {
                 var hashSetClone = new HashSet<T>();
 
