@@ -110,4 +110,23 @@ namespace Utilities.Tests
             Assert.Equal(ResultValue.RebootPending, result.Value);
         }
     }
+
+    [Collection(nameof(UnicastSsdpContactTests))]
+    public class FtpCommunicationTests
+    {
+        [Fact]
+        public async Task UploadThatCannotHappenReportsFailureAndEnds()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var remote = $"ftp://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/up.bin";
+            port.Stop();
+            var local = System.IO.Path.GetTempFileName();
+
+            Assert.False(await FtpCommunication.SendFileAsync(local + ".missing", remote, null));
+            var upload = FtpCommunication.SendFileAsync(local, remote, null);
+            Assert.Same(upload, await Task.WhenAny(upload, Task.Delay(TimeSpan.FromSeconds(60))));
+            Assert.False(await upload);
+        }
+    }
 }

@@ -71,9 +71,9 @@ namespace KVMClient
         /// <returns>An awaitable task.</returns>
         public static async Task<bool> SendFileAsync(string localSourceFile, string remoteDestinationFile, IProgress<double> progress)
         {
-            // The task result is discarded and the method returns true after it finishes, whether
-            // the file was missing, unreadable or uploaded.
-            await Task.Run(() =>
+            // The method returns the task result, which is false when the file is missing or
+            // unreadable or the connection cannot be opened.
+            var result = await Task.Run(() =>
             {
                 Log.Debug($"SendFileAsync started with {nameof(localSourceFile)}={localSourceFile} and {nameof(remoteDestinationFile)}={remoteDestinationFile}");
                 var fileTransferSuccessful = false;
@@ -84,6 +84,9 @@ namespace KVMClient
                 var bytesToSend = 0L;
                 const int maxChunkSizeInBytes = 64 * 1024 * 1024; // 64MB
                 const int minChunkSizeInBytes = 4 * 1024 * 1024; // 4MB
+                const int maxAttempts = 5;
+                const int retryDelayInMs = 2000;
+                var connectAttempts = 0;
                 Stream requestStream = null;
                 var isRequestStreamOpen = false;
 
@@ -97,17 +100,17 @@ namespace KVMClient
                     }
                     catch (IOException)
                     {
-                        return;
+                        return false;
                     }
                     catch (System.Security.SecurityException)
                     {
-                        return;
+                        return false;
                     }
                 }
 
                 if (sourceFileStream == null)
                 {
-                    return;
+                    return false;
                 }
 
                 // Chunk size is 5% of the file, clamped to 4MB..64MB. For example a 200MB file
@@ -117,8 +120,8 @@ namespace KVMClient
                 // A single buffer is reused for every chunk, so its size caps each Read and Write.
                 var buffer = new byte[sendByteMultiple];
 
-                // Keeps retrying the initial connection until a request stream opens; this loop
-                // has no retry limit or delay.
+                // Opens the initial connection, trying up to maxAttempts times with a delay
+                // between tries; then the upload ends with false.
                 while (!fileTransferSuccessful)
                 {
                     try
@@ -136,6 +139,13 @@ namespace KVMClient
                     catch (Exception ex)
                     {
                         Log.Error("SendFileAsync request.GetRequestStream() threw exception", ex);
+                        if (++connectAttempts >= maxAttempts)
+                        {
+                            sourceFileStream.Close();
+                            return false;
+                        }
+
+                        System.Threading.Thread.Sleep(retryDelayInMs);
                     }
 
                     if (isRequestStreamOpen)
@@ -154,6 +164,7 @@ namespace KVMClient
                             var bufferStart = 0;
                             var sendSucceeded = false;
                             var sendLength = writeSize;
+                            var reconnectAttempts = 0;
 
                             while (!sendSucceeded)
                             {
@@ -191,12 +202,17 @@ namespace KVMClient
                                         var bytesUploaded = lengthResponse.ContentLength;
                                         lengthResponse.Close();
 
-                                        // This is the offset inside the current chunk, because all
-                                        // chunks before the last one are exactly sendByteMultiple
-                                        // long. For example with 4MB chunks and 9MB on the server,
-                                        // the resume starts 1MB into the chunk.
+                                        // The buffer is refilled from the start of the chunk that holds
+                                        // the server's length, and the resume starts at that length.
+                                        // For example with 4MB chunks and 9MB on the server,
+                                        // the resume starts 1MB into the third chunk.
                                         bufferStart = (int)(bytesUploaded % sendByteMultiple);
-                                        sendLength = Math.Min(bytesToSend - totalWriteLength, sendByteMultiple) - bufferStart;
+                                        totalWriteLength = bytesUploaded - bufferStart;
+                                        totalSent = bytesUploaded;
+                                        writeSize = Math.Min(bytesToSend - totalWriteLength, sendByteMultiple);
+                                        sourceFileStream.Position = totalWriteLength;
+                                        sourceFileStream.Read(buffer, 0, (int)writeSize);
+                                        sendLength = writeSize - bufferStart;
 
                                         request = (FtpWebRequest)WebRequest.Create(remoteDestinationFile);
                                         // AppendFile adds to the partly uploaded remote file
@@ -210,6 +226,13 @@ namespace KVMClient
                                     catch (Exception ex)
                                     {
                                         Log.Error("SendFileAsync access retry threw exception", ex);
+                                        if (++reconnectAttempts >= maxAttempts)
+                                        {
+                                            sourceFileStream.Close();
+                                            return false;
+                                        }
+
+                                        System.Threading.Thread.Sleep(retryDelayInMs);
                                     }
                                 }
                             }
@@ -229,17 +252,17 @@ namespace KVMClient
                         catch (Exception ex)
                         {
                             Log.Error("SendFileAsync cleanup threw exception", ex);
+                            return false;
                         }
 
-                        // Set even if cleanup threw, so the outer loop always ends once all chunks
-                        // have been written.
                         fileTransferSuccessful = true;
                     }
                 }
                 Log.Debug("FtpCommunication.SendFile completed.");
+                return fileTransferSuccessful;
             }).ConfigureAwait(false);
            
-            return true;
+            return result;
         }
     }
 }
