@@ -10,7 +10,7 @@ namespace KVMClient
     static IPV6CommonAddresses()
     {
       // If this text does not parse, TryParse leaves Loopback null.
-      IPV6Address.TryParse("0.0.0.0.0.0.0.1", out Loopback);
+      IPV6Address.TryParse("0:0:0:0:0:0:0:1", out Loopback);
     }
   }
 }
