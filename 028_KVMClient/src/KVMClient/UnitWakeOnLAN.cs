@@ -101,6 +101,7 @@ namespace KVMClient
                             {
                                 // connect on local end to network card, with no port
                                 // packet must be udp unicast with target mac address as destination
+                                if (unicastAddress.Address.AddressFamily == destinationAddress.AddressFamily)
                                 using (UdpClient client = new UdpClient(localIpEndPoint))
                                 {
                                     client.EnableBroadcast = true;
