@@ -78,10 +78,10 @@ namespace Utilities.Internal.Shared
 
                   if (preferred && !IPAddress.IsLoopback(a.Address))
                   {
-                     // Only the first preferred non-loopback address of each interface is
-                     // examined. If it is IPv6, that interface contributes no IPv4 address.
+                     // The first preferred non-loopback IPv4 address of each interface is
+                     // taken. IPv6 addresses are skipped.
                      if (!IsIPv4Address(a.Address))
-                        break;
+                        continue;
 
                      localIPv4 = a.Address;
                      break;
