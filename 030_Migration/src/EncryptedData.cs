@@ -40,10 +40,14 @@ namespace Migration
 
             try
             {
-                // FileMode.Create truncates an existing file, so a failed write can leave it empty
-                // or partial.
-                sw = new FileStream(filePath,FileMode.Create, FileAccess.Write);
+                // The data goes to a temporary file first, which then replaces the original, so a
+                // failed write leaves an existing file intact.
+                string tempPath = filePath + ".tmp";
+                sw = new FileStream(tempPath,FileMode.Create, FileAccess.Write);
                 sw.Write(protectedData, 0, protectedData.Length);
+                sw.Dispose();
+                if (File.Exists(filePath)) File.Replace(tempPath, filePath, null);
+                else File.Move(tempPath, filePath);
             }
             catch (Exception ex) when (
                 ex is CryptographicException ||
