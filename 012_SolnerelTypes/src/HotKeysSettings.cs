@@ -285,24 +285,28 @@ namespace Solnerel.Types {
 
 
         /// <summary>
-        /// Only the values of the dictionaries are hashed, not their keys, and they are hashed in
-        /// enumeration order.
+        /// Only the values of the dictionaries are hashed, not their keys, and they are summed, so
+        /// the enumeration order does not matter.
         /// </summary>
         public override int GetHashCode() {
             var hash = this.OSDInvoke?.GetHashCode() ?? 0;
             hash = (hash << 2 | hash >> 30) + (this.OSDQuickInvoke?.GetHashCode() ?? 0);
 
             if (this.TransmitterInvokesByUuid != null) {
+                var invokesHash = 0;
                 foreach (var pair in this.TransmitterInvokesByUuid) {
-                    hash = (hash << 2 | hash >> 30) + (pair.Value?.GetHashCode() ?? 0);
+                    invokesHash += pair.Value?.GetHashCode() ?? 0;
                 }
+                hash = (hash << 2 | hash >> 30) + invokesHash;
             }
 
             hash = (hash << 2 | hash >> 30) + this.UseHotkeysToSwitchUsbFocus.GetHashCode();
             if (this.UsbFocusHotkeyPerDisplayOutput != null) {
+                var focusHash = 0;
                 foreach (var usbFocusHotkey in this.UsbFocusHotkeyPerDisplayOutput) {
-                    hash = (hash << 2 | hash >> 30) + (usbFocusHotkey.Value?.GetHashCode() ?? 0);
+                    focusHash += usbFocusHotkey.Value?.GetHashCode() ?? 0;
                 }
+                hash = (hash << 2 | hash >> 30) + focusHash;
             }
 
             return hash;
