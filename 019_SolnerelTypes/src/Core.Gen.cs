@@ -778,7 +778,7 @@ namespace Solnerel.Types
         {
             // The video columns come before the audio columns here, in the same order ToCsvString
             // uses.
-            return Video.ToCsvHeaderString() + "|" + Audio.ToCsvHeaderString();
+            return (Video ?? VideoOutputStatistics.Idle).ToCsvHeaderString() + "|" + (Audio ?? AudioOutputStatistics.Idle).ToCsvHeaderString();
         }
 
         internal string ToCsvString()
