@@ -155,7 +155,7 @@ namespace Solnerel.Types
         {
             // Video and Audio columns are joined by a pipe. The order must stay the same as in
             // ToCsvString, or rows shift against the header.
-            return Video.ToCsvHeaderString() + "|" + Audio.ToCsvHeaderString();
+            return (Video ?? VideoOutputStatistics.Idle).ToCsvHeaderString() + "|" + (Audio ?? AudioOutputStatistics.Idle).ToCsvHeaderString();
         }
 
         /// <summary>
