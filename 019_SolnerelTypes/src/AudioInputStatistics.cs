@@ -171,7 +171,7 @@ namespace Solnerel.Types
                 $"|{nameof(Duration)} (us)" +
                 $"|{nameof(SamplesEncoded)}" +
                 $"|{nameof(BytesEncoded)}" +
-                $"|{AudioGlitches.ToCsvHeaderString()}";
+                $"|{(AudioGlitches ?? AudioGlitchesStatistics.NoGlitch).ToCsvHeaderString()}";
         }
 
         internal string ToCsvString()
