@@ -393,14 +393,13 @@ namespace Solnerel.Types
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + IsInternetLinkHighBandwidth.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + IGMPv3.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + ShowUsbFocusBorderIndicator.GetHashCode();
-			hashCode = ((hashCode << 2) | (hashCode >> 30)) + UsbFocusBorderIndicatorColor?.GetHashCode() ?? 0;
+			hashCode = ((hashCode << 2) | (hashCode >> 30)) + (ShowUsbFocusBorderIndicator ? (UsbFocusBorderIndicatorColor?.GetHashCode() ?? 0) : 0);
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + SuppressNoKeyboardLedBlinking.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + EnableAutoLogOutWhenIdle.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + ShowConnectedVideoSourceName.GetHashCode();
 
-			// Null collections add nothing, and neither do empty ones. A null and an empty
-			// collection therefore hash the same, even though Equals treats them as different.
-			// Set members are summed, so their enumeration order does not matter.
+			// Null collections add nothing. Set and dictionary members are summed, so their
+			// enumeration order does not matter.
 			if (FastSwitchUnits != null)
 			{
 				int setHash = 0;
@@ -411,10 +410,12 @@ namespace Solnerel.Types
 
 			if (ConnectionSettingsByTransmitters != null)
 			{
-				// Only the values are folded in, so entries that differ only by transmitter key
+				// Only the values are summed in, so entries that differ only by transmitter key
 				// add the same terms.
+				int mapHash = 0;
 				foreach (var item in ConnectionSettingsByTransmitters)
-					hashCode = ((hashCode << 2) | (hashCode >> 30)) + (item.Value?.GetHashCode() ?? 0);
+					mapHash += item.Value?.GetHashCode() ?? 0;
+				hashCode = ((hashCode << 2) | (hashCode >> 30)) + mapHash;
 			}
 
 			if (UsbDevicesWhiteList != null)
@@ -438,8 +439,10 @@ namespace Solnerel.Types
 
 			if (IPV6AddressesToScan != null)
 			{
+				int setHash = 0;
 				foreach (var item in IPV6AddressesToScan)
-					hashCode = ((hashCode << 2) | (hashCode >> 30)) + (item?.GetHashCode() ?? 0);
+					setHash += item?.GetHashCode() ?? 0;
+				hashCode = ((hashCode << 2) | (hashCode >> 30)) + setHash;
 			}
 
 			if (IPV4NetworksToScan != null)
@@ -452,8 +455,10 @@ namespace Solnerel.Types
 
 			if (RxDisplayOutputIdsWithOSD != null)
 			{
+				int setHash = 0;
 				foreach (var item in RxDisplayOutputIdsWithOSD)
-					hashCode = ((hashCode << 2) | (hashCode >> 30)) + item.GetHashCode();
+					setHash += item.GetHashCode();
+				hashCode = ((hashCode << 2) | (hashCode >> 30)) + setHash;
 			}
 
 			// This mirrors the conditional idle-duration check in Equals.

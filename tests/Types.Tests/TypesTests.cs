@@ -56,6 +56,17 @@ namespace Types.Tests
             Assert.False(first.Equals(second));
         }
 
+        [Fact]
+        public void HiddenFocusBorderColourCountsNeitherForEqualityNorHash()
+        {
+            var first = new RxSettings { ShowUsbFocusBorderIndicator = false, DefaultOSDKeyboard = new KeyboardLayoutDetails("us", "English (US)", "en") };
+            var second = (RxSettings)first.DeepClone();
+            second.UsbFocusBorderIndicatorColor = new ArgbPixel { Red = 255 };
+
+            Assert.True(first.Equals(second));
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+        }
+
         [Theory]
         [InlineData("", CredentialValidity.StringIsEmpty)]
         [InlineData(Sv2CredentialValidation.DefaultAdmin, CredentialValidity.UsernameError_DefaultAdmin)]
