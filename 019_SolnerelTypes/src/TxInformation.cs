@@ -199,7 +199,7 @@ namespace Solnerel.Types
                         && InformationFlags == other.InformationFlags
                         && ConnectedUsername == other.ConnectedUsername
                         && ConnectedReceiverFriendlyName == other.ConnectedReceiverFriendlyName
-                        && ReferenceEquals(UnsupportedUsbDevices, other.UnsupportedUsbDevices);
+                        && (UnsupportedUsbDevices == null ? other.UnsupportedUsbDevices == null : other.UnsupportedUsbDevices != null && UnsupportedUsbDevices.SetEquals(other.UnsupportedUsbDevices));
 
             if (isEqual)
             {
@@ -293,7 +293,15 @@ namespace Solnerel.Types
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + ConnectedUsername?.GetHashCode() ?? 0;
 
 
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + UnsupportedUsbDevices.GetHashCode();
+                if (UnsupportedUsbDevices != null)
+                {
+                    int devicesHash = 0;
+                    foreach (UnsupportedUsbDevice unsupportedUsbDevice in UnsupportedUsbDevices)
+                    {
+                        devicesHash += unsupportedUsbDevice?.GetHashCode() ?? 0;
+                    }
+                    hashCode = ((hashCode << 2) | (hashCode >> 30)) + devicesHash;
+                }
 
                 if (StreamsInformation != null)
                 {
@@ -308,7 +316,7 @@ namespace Solnerel.Types
                 {
                     foreach (KeyValuePair<String, String> input in ConnectedGuestReceiverFriendlyNamesByUuid)
                     {
-                        hashCode = ((hashCode << 2) | (hashCode >> 30)) + (input.Value?.GetHashCode() ?? 0);
+                        hashCode += input.Value?.GetHashCode() ?? 0;
                     }
                 }
 
@@ -359,9 +367,8 @@ namespace Solnerel.Types
             }
             obj.InformationFlags = this.InformationFlags;
             obj.ConnectedUsername = this.ConnectedUsername;
-            // This set is assigned by reference, so the original and the copy share the same
-            // instance.
-            obj.UnsupportedUsbDevices = this.UnsupportedUsbDevices;
+            // The copy gets its own set holding the same device entries.
+            obj.UnsupportedUsbDevices = this.UnsupportedUsbDevices == null ? null : new HashSet<UnsupportedUsbDevice>(this.UnsupportedUsbDevices);
             if (this.StreamsInformation != null)
             {
                 obj.StreamsInformation = new StreamInformation[this.StreamsInformation.Length];

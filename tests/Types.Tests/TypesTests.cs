@@ -167,6 +167,25 @@ namespace Types.Tests
         }
     }
 
+    public class TxInformationTests
+    {
+        [Fact]
+        public void UnsupportedUsbDevicesCompareAndCloneByContent()
+        {
+            var first = new TxInformation();
+            var second = new TxInformation();
+            first.UnsupportedUsbDevices.Add(new UnsupportedUsbDevice("10.0.0.2", "1-1"));
+            second.UnsupportedUsbDevices.Add(new UnsupportedUsbDevice("10.0.0.2", "1-1"));
+
+            Assert.True(first.Equals(second));
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+
+            var clone = (TxInformation)first.DeepClone();
+            clone.UnsupportedUsbDevices.Clear();
+            Assert.Single(first.UnsupportedUsbDevices);
+        }
+    }
+
     public class DisplayOutputLayoutTests
     {
         [Fact]
