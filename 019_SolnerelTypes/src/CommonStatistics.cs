@@ -141,21 +141,24 @@ namespace Solnerel.Types
 
             if (TotalAudioInputGlitchesStatisticsByPortIndex != null)
             {
-                // Only values are hashed, not port keys, and in dictionary enumeration order.
+                // Only values are hashed, not port keys. They are summed, so dictionary
+                // enumeration order does not matter; a null glitches value adds 0.
+                int glitchesHash = 0;
                 foreach (var glitches in TotalAudioInputGlitchesStatisticsByPortIndex.Values)
                 {
-                    // A null glitches value makes the lifted sum null and ?? resets the hash to 0,
-                    // discarding everything hashed before it.
-                    hashCode = ((hashCode << 2 | hashCode >> (32 - 2)) + glitches?.GetHashCode()) ?? 0;
+                    glitchesHash += glitches?.GetHashCode() ?? 0;
                 }
+                hashCode = (hashCode << 2 | hashCode >> (32 - 2)) + glitchesHash;
             }
 
             if (TotalAudioOutputGlitchesStatisticsByPortIndex != null)
             {
+                int glitchesHash = 0;
                 foreach (var glitches in TotalAudioOutputGlitchesStatisticsByPortIndex.Values)
                 {
-                    hashCode = ((hashCode << 2 | hashCode >> (32 - 2)) + glitches?.GetHashCode()) ?? 0;
+                    glitchesHash += glitches?.GetHashCode() ?? 0;
                 }
+                hashCode = (hashCode << 2 | hashCode >> (32 - 2)) + glitchesHash;
             }
 
             return hashCode;
