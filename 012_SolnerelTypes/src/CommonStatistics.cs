@@ -165,17 +165,21 @@ namespace Solnerel.Types
             }
             if (this.TotalAudioInputGlitchesStatisticsByPortIndex != null)
             {
+                var glitchesHash = 0;
                 foreach (var totalGlitch in this.TotalAudioInputGlitchesStatisticsByPortIndex.Values)
                 {
-                    hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + totalGlitch?.GetHashCode() ?? 0);
+                    glitchesHash = unchecked(glitchesHash + (totalGlitch?.GetHashCode() ?? 0));
                 }
+                hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + glitchesHash);
             }
             if (this.TotalAudioOutputGlitchesStatisticsByPortIndex != null)
             {
+                var glitchesHash = 0;
                 foreach (var totalGlitch in this.TotalAudioOutputGlitchesStatisticsByPortIndex.Values)
                 {
-                    hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + totalGlitch?.GetHashCode() ?? 0);
+                    glitchesHash = unchecked(glitchesHash + (totalGlitch?.GetHashCode() ?? 0));
                 }
+                hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + glitchesHash);
             }
             return hashCode;
         }
