@@ -10,7 +10,7 @@ namespace Solnerel.Types
 	/// <remarks>
 	/// These are bit values that can be ORed (|) together.
 	/// </remarks>
-	[DataContract (IsReference = true)]
+	[DataContract]
 	[Flags]
 	public enum TxInformationFlags
 	{
