@@ -6,7 +6,7 @@ namespace Solnerel.Types
 	/// <summary>
 	/// Defines the current 'use' state of a USB device
 	/// </summary>
-	[DataContract (IsReference = true)]
+	[DataContract]
 	public enum USBDeviceState : uint
 	{
 		/// <summary>
