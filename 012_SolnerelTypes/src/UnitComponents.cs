@@ -7,7 +7,7 @@ namespace Solnerel.Types
 	/// <summary>
 	/// A list of components that must show up as hardware in the system before we enable the feature.
 	/// </summary>
-	[DataContract (IsReference = true)]
+	[DataContract]
 	[Flags]
 	public enum UnitComponents
 	{
