@@ -6,7 +6,7 @@ namespace Solnerel.Types
 	/// <summary>
 	/// Defines the current type of an attached device
 	/// </summary>
-	[DataContract (IsReference = true)]
+	[DataContract]
 	public enum USBDeviceType : uint
 	{
 		/// <summary>
