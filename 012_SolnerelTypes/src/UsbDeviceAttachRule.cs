@@ -7,7 +7,7 @@ namespace Solnerel.Types
 	/// <summary>
 	/// Defines the rules for how to handle a device
 	/// </summary>
-	[DataContract (IsReference = true)]
+	[DataContract]
 	public enum USBDeviceAttachRule : uint
 	{
 		/// <summary>
