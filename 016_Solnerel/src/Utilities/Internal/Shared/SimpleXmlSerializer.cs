@@ -65,10 +65,7 @@ namespace Utilities.Internal.Shared {
             }
 
             lock (syncLock) {
-                var fi = new FileInfo (file);
-                if (fi.Exists) {
-                    fi.Delete ();
-                }
+                var ms = new MemoryStream ();
 
                 // Setup writer settings.
                 var xws = new XmlWriterSettings ();
@@ -81,7 +78,7 @@ namespace Utilities.Internal.Shared {
 
                 // Serialise object.
                 try {
-                    xw = XmlWriter.Create (file, xws);
+                    xw = XmlWriter.Create (ms, xws);
                     var xs = new XmlSerializer (valueToSave.GetType ());
                     xs.Serialize (xw, valueToSave);
                 } finally {
@@ -89,6 +86,7 @@ namespace Utilities.Internal.Shared {
                         xw.Close ();
                     }
                 }
+                File.WriteAllBytes (file, ms.ToArray ());
             }
         }
     }
