@@ -72,9 +72,8 @@ namespace Utilities.Internal.Shared
             return savedValue;
         }
         /// <summary>
-        /// The existing file is deleted before writing. A failed serialization leaves no file or a
-        /// partial one, never the old content. Only InvalidOperationException is swallowed; I/O
-        /// errors reach the caller.
+        /// The file is written only once serialization has succeeded: a failed serialization
+        /// reaches the caller and leaves the old file as it was.
         /// </summary>
         public static void Save(object valueToSave, string file)
         {
@@ -85,11 +84,7 @@ namespace Utilities.Internal.Shared
 
             lock (syncLock)
             {
-                FileInfo fi = new FileInfo(file);
-                if (fi.Exists)
-                {
-                    fi.Delete();
-                }
+                MemoryStream ms = new MemoryStream();
 
                 #region real write
                 XmlWriterSettings settings = new XmlWriterSettings
@@ -103,17 +98,17 @@ namespace Utilities.Internal.Shared
                 XmlWriter writer = null;
                 try
                 {
-                    writer = XmlWriter.Create(file, settings);
+                    writer = XmlWriter.Create(ms, settings);
                     XmlSerializer x = new XmlSerializer(valueToSave.GetType());
                     x.Serialize(writer, valueToSave);
                 }
-                catch (InvalidOperationException) { }
                 finally
                 {
                     // Closing flushes the buffered output. Without it the file can be left
                     // incomplete.
                     writer?.Close();
                 }
+                File.WriteAllBytes(file, ms.ToArray());
                 #endregion
             }
         }
