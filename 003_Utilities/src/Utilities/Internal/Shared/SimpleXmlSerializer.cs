@@ -104,8 +104,8 @@ namespace Utilities.Internal.Shared
         }
 
         /// <summary>
-        /// Replaces the file completely. If serialization fails, the old file is already deleted,
-        /// and a partial file or none may remain.
+        /// Replaces the file completely once serialization has succeeded. If serialization fails,
+        /// the error reaches the caller and the old file stays as it was.
         /// </summary>
         public static void Save(object valueToSave, string file)
         {
@@ -121,14 +121,7 @@ namespace Utilities.Internal.Shared
 
             lock (syncLock)
             {
-                FileInfo fileInfo = new FileInfo(file);
-
-                if (fileInfo.Exists)
-                {
-                    // Deleting first keeps leftover bytes from a longer previous file out of the
-                    // new one.
-                    fileInfo.Delete();
-                }
+                MemoryStream stream = new MemoryStream();
 
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.Encoding = Encoding.UTF8;
@@ -139,15 +132,10 @@ namespace Utilities.Internal.Shared
                 XmlWriter writer = null;
                 try
                 {
-                    writer = XmlWriter.Create(file, settings);
+                    writer = XmlWriter.Create(stream, settings);
 
                     XmlSerializer serializer = new XmlSerializer(valueToSave.GetType());
                     serializer.Serialize(writer, valueToSave);
-                }
-
-                catch (InvalidOperationException)
-                {
-                    // Ignore this exception.
                 }
                 finally
                 {
@@ -156,6 +144,8 @@ namespace Utilities.Internal.Shared
                         writer.Close();
                     }
                 }
+
+                File.WriteAllBytes(file, stream.ToArray());
             }
         }
     }
