@@ -100,8 +100,8 @@ namespace Utilities.Internal.Shared
     }
 
     /// <summary>
-    /// Any existing file is deleted before writing. An InvalidOperationException during
-    /// serialization propagates to the caller, and the file can be left partial or absent.
+    /// The file is written once serialization has succeeded. An InvalidOperationException during
+    /// serialization propagates to the caller, and the old file stays as it was.
     /// </summary>
     public static void Save(object valueToSave, string file)
     {
@@ -117,9 +117,7 @@ namespace Utilities.Internal.Shared
       }
       lock (SimpleXmlSerializer.syncLock)
       {
-        FileInfo fileInfo = new FileInfo(file);
-        if (fileInfo.Exists)
-          fileInfo.Delete();
+        MemoryStream stream = new MemoryStream();
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Encoding = Encoding.UTF8;
         settings.Indent = true;
@@ -130,7 +128,7 @@ namespace Utilities.Internal.Shared
         XmlWriter writer = (XmlWriter) null;
         try
         {
-          writer = XmlWriter.Create(file, settings);
+          writer = XmlWriter.Create(stream, settings);
           new XmlSerializer(valueToSave.GetType()).Serialize(writer, valueToSave);
         }
         catch (InvalidOperationException)
@@ -141,6 +139,7 @@ namespace Utilities.Internal.Shared
         {
           writer?.Close();
         }
+        File.WriteAllBytes(file, stream.ToArray());
       }
     }
   }
