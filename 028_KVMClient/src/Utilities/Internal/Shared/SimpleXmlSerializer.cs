@@ -84,8 +84,8 @@ namespace Utilities.Internal.Shared
       }
 
       /// <summary>
-      /// The old file is deleted before writing. A serialization failure therefore leaves no file
-      /// or a partial one, and returns silently.
+      /// The file is written once serialization has succeeded. A serialization failure reaches
+      /// the caller and leaves the old file as it was.
       /// </summary>
       public static void Save(object valueToSave, string file)
       {
@@ -97,13 +97,7 @@ namespace Utilities.Internal.Shared
 
          lock (syncLock)
          {
-            FileInfo fileInfo = new FileInfo(file);
-
-            if (fileInfo.Exists)
-            {
-               // Now delete the file because we are going to re-write the file
-               fileInfo.Delete();
-            }
+            MemoryStream stream = new MemoryStream();
 
             XmlWriter writer = null;
 
@@ -116,13 +110,9 @@ namespace Utilities.Internal.Shared
                settings.NewLineHandling = NewLineHandling.Replace;
                settings.NewLineChars = Environment.NewLine;
 
-               writer = XmlWriter.Create(file, settings);
+               writer = XmlWriter.Create(stream, settings);
                XmlSerializer serializer = new XmlSerializer(valueToSave.GetType());
                serializer.Serialize(writer, valueToSave);
-            }
-            catch (InvalidOperationException)
-            {
-               return;
             }
             finally
             {
@@ -131,6 +121,8 @@ namespace Utilities.Internal.Shared
                if (writer != null)
                   writer.Close();
             }
+
+            File.WriteAllBytes(file, stream.ToArray());
          }
       }
    }
