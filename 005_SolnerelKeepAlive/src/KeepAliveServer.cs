@@ -22,8 +22,8 @@ namespace Solnerel.KeepAlive
         }
 
         /// <summary>
-        /// Invokes the callback under SyncLock, then re-arms. If the callback throws, the timer is
-        /// not reset.
+        /// Invokes the callback under SyncLock, then re-arms. If the callback throws, the exception
+        /// is logged and the timer is still reset.
         /// </summary>
         private static void TimerHandler(object state)
         {
@@ -31,7 +31,14 @@ namespace Solnerel.KeepAlive
             {
                 lock (keepAlive.SyncLock)
                 {
-                    keepAlive.timerCallBack(keepAlive.KeepAliveInfo);
+                    try
+                    {
+                        keepAlive.timerCallBack(keepAlive.KeepAliveInfo);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error("[KeepAlive] Timeout callback failed", ex);
+                    }
                     keepAlive.ResetTimer();
                 }
             }

@@ -26,5 +26,16 @@ namespace Utilities.Tests
             Assert.True(fired.Wait(TimeSpan.FromSeconds(2)));
             controller.StopKeepAlive("rx-1");
         }
+
+        [Fact]
+        public void ServerFiresAgainAfterCallbackThrows()
+        {
+            int calls = 0;
+            using var firedAgain = new ManualResetEventSlim();
+            using var server = new KeepAliveServer<string>(TimeSpan.FromMilliseconds(100), TimeSpan.FromMilliseconds(100),
+                info => { if (Interlocked.Increment(ref calls) == 1) throw new InvalidOperationException(); firedAgain.Set(); }, "rx-2");
+
+            Assert.True(firedAgain.Wait(TimeSpan.FromSeconds(3)));
+        }
     }
 }
