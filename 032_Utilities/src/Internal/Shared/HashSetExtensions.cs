@@ -6,12 +6,12 @@ namespace Utilities.Internal.Shared
     internal static class HashSetExtensions
     {
         /// <summary>
-        /// Returns a new set. Items are cloned only when T is exactly IDeepCloneable; for any other
+        /// Returns a new set. Items are cloned when T is or implements IDeepCloneable; for any other
         /// T the new set holds the same item references.
         /// </summary>
         public static HashSet<T> DeepClone<T>(this HashSet<T> hashSet)
         {
-            if (typeof(T) == typeof(IDeepCloneable))
+            if (typeof(IDeepCloneable).IsAssignableFrom(typeof(T)))
             {
                 var hashSetClone = new HashSet<T>();
 
