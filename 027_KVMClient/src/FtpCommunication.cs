@@ -71,6 +71,9 @@ namespace KVMClient
                 // Set once a usable request stream exists. A write failure clears it, which drives
                 // the reconnect loop below until a new append stream is open.
                 Boolean sting = false;
+                const Int32 maxAttempts = 5;
+                const Int32 retryDelayInMs = 2000;
+                Int32 connectAttempts = 0;
 
                 if (File.Exists(localSourceFile))
                 {
@@ -116,6 +119,13 @@ namespace KVMClient
                     catch (Exception e)
                     {
                         Log.Error("SendFileAsync request.GetRequestStream() threw exception", e, "SendFileAsync");
+                        if (++connectAttempts >= maxAttempts)
+                        {
+                            localFileStream.Close();
+                            return false;
+                        }
+
+                        System.Threading.Thread.Sleep(retryDelayInMs);
                     }
 
                     if (sting)
@@ -132,6 +142,7 @@ namespace KVMClient
                             Int32 bytes = 0;
                             bool stong = false;
                             Int64 bytesAfterException = maxByteCountToSend;
+                            Int32 reconnectAttempts = 0;
 
                             while (!stong)
                             {
@@ -156,8 +167,9 @@ namespace KVMClient
                                     sting = false;
                                 }
 
-                                // Retries without limit until the server answers the size query
-                                // and opens an append stream.
+                                // Retries, up to maxAttempts times with a delay between tries,
+                                // until the server answers the size query and opens an append
+                                // stream; then the upload ends with false.
                                 while (!sting)
                                 {
                                     try
@@ -168,12 +180,17 @@ namespace KVMClient
                                         FtpWebResponse getFileSizeResponse = (FtpWebResponse)getFileSizeRequest.GetResponse();
                                         Int64 sizeOfPartialWrite = getFileSizeResponse.ContentLength;
                                         getFileSizeResponse.Close();
-                                        // The server's partial size is taken modulo the buffer
-                                        // size to find how far into the current chunk the write
-                                        // got. With a 4 MiB buffer and 10 MiB stored, the chunk
-                                        // resumes at byte 2 MiB.
+                                        // The buffer is refilled from the start of the chunk that
+                                        // holds the server's partial size, and the write resumes at
+                                        // that size. With a 4 MiB buffer and 10 MiB stored, the
+                                        // third chunk resumes at its byte 2 MiB.
                                         bytes = (Int32)(sizeOfPartialWrite % bufferSize);
-                                        bytesAfterException = Math.Min(remoteFileSize - offset, bufferSize) - bytes;
+                                        offset = sizeOfPartialWrite - bytes;
+                                        totalBytes = sizeOfPartialWrite;
+                                        maxByteCountToSend = Math.Min(remoteFileSize - offset, bufferSize);
+                                        localFileStream.Position = offset;
+                                        localFileStream.Read(bytesToSend, 0, (Int32)maxByteCountToSend);
+                                        bytesAfterException = maxByteCountToSend - bytes;
                                         request = (FtpWebRequest)WebRequest.Create(remoteDestinationFile);
                                         request.Method = WebRequestMethods.Ftp.AppendFile;
                                         request.Credentials = credentials;
@@ -186,6 +203,13 @@ namespace KVMClient
                                     catch (Exception e)
                                     {
                                         Log.Error("SendFileAsync access retry threw exception", e, "SendFileAsync");
+                                        if (++reconnectAttempts >= maxAttempts)
+                                        {
+                                            localFileStream.Close();
+                                            return false;
+                                        }
+
+                                        System.Threading.Thread.Sleep(retryDelayInMs);
                                     }
                                 }
                             }
