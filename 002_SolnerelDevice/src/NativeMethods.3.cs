@@ -144,11 +144,11 @@ namespace Solnerel.Device
 
 				if (m_uiNetChannelOptions.HasFlag(NetChannelClientOptions.m_bLongUrl))
 				{
-					shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_szLongUrl?.GetHashCode() ?? 0;
+					shashResult = ((shashResult << 2) | (shashResult >> 30)) + (m_szLongUrl?.GetHashCode() ?? 0);
 				}
 				else
 				{
-					shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_szUrl?.GetHashCode() ?? 0;
+					shashResult = ((shashResult << 2) | (shashResult >> 30)) + (m_szUrl?.GetHashCode() ?? 0);
 				}
 				
 				if (m_eProtocol == Xmsl_NetProtocol.XmslProtocol_Ts)
@@ -164,7 +164,7 @@ namespace Solnerel.Device
 						if (m_uiSrtKeyLength != 0)
 						// no need to check passphrase if there's no encryption at all
 						{
-							shashResult = ((shashResult << 2) | (shashResult >> 30))  + m_szSrtPassphrase?.GetHashCode() ?? 0;
+							shashResult = ((shashResult << 2) | (shashResult >> 30))  + (m_szSrtPassphrase?.GetHashCode() ?? 0);
 						}
 						else
 						{
@@ -634,7 +634,7 @@ namespace Solnerel.Device
 
                 if (m_uiActiveParams.HasFlag(DisplayExActiveParams.m_bSyncGroupIpAddr))
                 {
-                    shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_szSyncGroupIpAddr?.GetHashCode() ?? 0;
+                    shashResult = ((shashResult << 2) | (shashResult >> 30)) + (m_szSyncGroupIpAddr?.GetHashCode() ?? 0);
                 }   
    
 				return shashResult;
@@ -726,7 +726,7 @@ namespace Solnerel.Device
 			public override int GetHashCode()
 			{
 				int shashResult = m_uiTargetLatencyUsec.GetHashCode();
-				shashResult = ((shashResult << 2) | (shashResult >> 30)) + m_szMessage?.GetHashCode() ?? 0;
+				shashResult = ((shashResult << 2) | (shashResult >> 30)) + (m_szMessage?.GetHashCode() ?? 0);
 				return shashResult;
 			}
 
