@@ -117,7 +117,7 @@ namespace Solnerel.Device
         hash = (hash << 2 | hash >> 30) + m_eProtocol.GetHashCode();
         hash = (hash << 2 | hash >> 30) + m_oFrameSize.GetHashCode();
         hash = (hash << 2 | hash >> 30) + m_oPixFmt.GetHashCode();
-        hash = (hash << 2 | hash >> 30) + m_szPath?.GetHashCode() ?? 0;
+        hash = (hash << 2 | hash >> 30) + (m_szPath?.GetHashCode() ?? 0);
         // m_szNetInterface must be non-null here because it is hashed without a null check.
         // ToString shows a null value as "none".
         hash = (hash << 2 | hash >> 30) +
@@ -126,7 +126,7 @@ namespace Solnerel.Device
 
         if (string.IsNullOrWhiteSpace(m_szPath))
         {
-          hash = (hash << 2 | hash >> 30) + m_szLongPath?.GetHashCode() ?? 0;
+          hash = (hash << 2 | hash >> 30) + (m_szLongPath?.GetHashCode() ?? 0);
         }
         else
         {
