@@ -148,7 +148,7 @@ namespace Solnerel.Device
 				
 				if (this.m_oActiveParams.HasFlag(AncPlaybackParamExActiveParamFlag.m_bSyncGroupIpAddr))
 				{
-					retval = (retval << 2 | retval >> 30) + m_szSyncGroupIpAddr?.GetHashCode() ?? 0;
+					retval = (retval << 2 | retval >> 30) + (m_szSyncGroupIpAddr?.GetHashCode() ?? 0);
 				}
 				else
 				{
@@ -834,11 +834,11 @@ namespace Solnerel.Device
 				// flag.
 				if (this.m_uiNetChannelOptions.HasFlag(NetChannelClientOptions.m_bLongUrl))
 				{
-					retVal = (retVal << 2 | retVal >> 30) + this.m_szLongUrl?.GetHashCode() ?? 0;
+					retVal = (retVal << 2 | retVal >> 30) + (this.m_szLongUrl?.GetHashCode() ?? 0);
 				}
 				else
 				{
-					retVal = (retVal << 2 | retVal >> 30) + this.m_szUrl?.GetHashCode() ?? 0;
+					retVal = (retVal << 2 | retVal >> 30) + (this.m_szUrl?.GetHashCode() ?? 0);
 				}
 				
 				// The non-TS branch below does a bare shift, so the steps that follow keep a known
@@ -856,7 +856,7 @@ namespace Solnerel.Device
 						// on, that is, when the key length is not 0.
 						if (this.m_uiSrtKeyLength != 0)
 						{
-							retVal = (retVal << 2 | retVal >> 30) + this.m_szSrtPassphrase?.GetHashCode() ?? 0;
+							retVal = (retVal << 2 | retVal >> 30) + (this.m_szSrtPassphrase?.GetHashCode() ?? 0);
 						}
 						else
 						{
@@ -867,7 +867,7 @@ namespace Solnerel.Device
 							
 						if (this.m_uiNetChannelOptions.HasFlag(NetChannelClientOptions.m_bSrtStreamID))
 						{
-							retVal = (retVal << 2 | retVal >> 30) + this.m_szSRTStreamID?.GetHashCode() ?? 0;
+							retVal = (retVal << 2 | retVal >> 30) + (this.m_szSRTStreamID?.GetHashCode() ?? 0);
 						}
 						else
 						{
