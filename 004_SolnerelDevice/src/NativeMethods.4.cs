@@ -42,7 +42,7 @@ namespace Solnerel.Device
         // The address is a string and may be null, so the null-conditional call is used before
         // hashing it.
         if (m_uiActiveParams.HasFlag(DisplayExActiveParams.m_bSyncGroupIpAddr))
-          iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szSyncGroupIpAddr?.GetHashCode() ?? 0;
+          iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szSyncGroupIpAddr?.GetHashCode() ?? 0);
         else
           iHash = unchecked((iHash << 2) | (iHash >> 30));
         return iHash;
@@ -138,7 +138,7 @@ namespace Solnerel.Device
       public override int GetHashCode()
       {
         int iHash = m_uiTargetLatencyUsec.GetHashCode();
-        iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szMessage?.GetHashCode() ?? 0;
+        iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szMessage?.GetHashCode() ?? 0);
         return iHash;
       }
 
@@ -604,7 +604,7 @@ namespace Solnerel.Device
         iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_eProtocol.GetHashCode();
         iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_oFrameSize.GetHashCode();
         iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_oPixFmt.GetHashCode();
-        iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szPath?.GetHashCode() ?? 0;
+        iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szPath?.GetHashCode() ?? 0);
         iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szNetInterface?.GetHashCode() ?? 0);
         iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_bUseIPv6.GetHashCode();
         iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_uiIpTos.GetHashCode();
@@ -612,7 +612,7 @@ namespace Solnerel.Device
         // The long path is hashed under the same blank-short-path rule as in Equals. Otherwise
         // only the shift step is applied.
         if (string.IsNullOrWhiteSpace(m_szPath))
-          iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szLongPath?.GetHashCode() ?? 0;
+          iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szLongPath?.GetHashCode() ?? 0);
         else
           iHash = unchecked((iHash << 2) | (iHash >> 30));
         // Only the array for the active address family is hashed, one element per step. A null
@@ -633,7 +633,7 @@ namespace Solnerel.Device
         // steps.
         if (m_eProtocol == Xmsl_NetProtocol.XmslProtocol_Rtmp)
         {
-          iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szRtmpPushLocation?.GetHashCode() ?? 0;
+          iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szRtmpPushLocation?.GetHashCode() ?? 0);
           iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_bEnableAuthentication.GetHashCode();
         }
         else
@@ -650,11 +650,11 @@ namespace Solnerel.Device
             iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_uiSrtKeyLength.GetHashCode();
             iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_eSrtMode.GetHashCode();
             if (m_uiSrtKeyLength != 0)
-              iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szSrtPassphrase?.GetHashCode() ?? 0;
+              iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szSrtPassphrase?.GetHashCode() ?? 0);
             else
               iHash = unchecked((iHash << 2) | (iHash >> 30));
             if (((NetChannelClientOptions)m_uiNetChannelOptions).HasFlag(NetChannelClientOptions.m_bSrtStreamID))
-              iHash = unchecked((iHash << 2) | (iHash >> 30)) + m_szSRTStreamID?.GetHashCode() ?? 0;
+              iHash = unchecked((iHash << 2) | (iHash >> 30)) + (m_szSRTStreamID?.GetHashCode() ?? 0);
             else
               iHash = unchecked((iHash << 2) | (iHash >> 30));
           }
