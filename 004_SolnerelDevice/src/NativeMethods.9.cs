@@ -123,7 +123,7 @@ namespace Solnerel.Device {
             public override int GetHashCode() {
                 int hash = m_hModule.GetHashCode();
                 hash = (hash << 2) | (hash >> 30);
-                hash = hash + m_szIpAddress?.GetHashCode() ?? 0;
+                hash = hash + (m_szIpAddress?.GetHashCode() ?? 0);
                 hash = (hash << 2) | (hash >> 30);
                 hash += m_uiMessageSizeBytes.GetHashCode();
                 // Payload bytes feed the hash under the same size-non-zero condition that Equals
