@@ -206,10 +206,8 @@ namespace Solnerel.Rx
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + Responsiveness.GetHashCode());
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + IsAReceiverConnected.GetHashCode());
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + GuestConstraint.GetHashCode());
-			// Precedence makes ?? apply to the whole sum. When ConnectedUsername is null, the sum
-			// becomes null and hashValue is reset to 0. The same happens on the next line for Uri.
-			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + ConnectedUsername?.GetHashCode() ?? 0);
-			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + Uri?.GetHashCode() ?? 0);
+			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (ConnectedUsername?.GetHashCode() ?? 0));
+			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (Uri?.GetHashCode() ?? 0));
 
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + DeviceType.GetHashCode());
 			hashValue = ((((hashValue << 2) | (hashValue >> (32 - 2)))) + (ConnectedReceiverUuid?.GetHashCode() ?? 0));
