@@ -236,7 +236,7 @@ namespace Solnerel.Types
             // The obsolete properties are left out of the hash, as Equals does not compare
             // them.
             rVal = ((rVal << 2) | (rVal >> 32 - 2)) + InformationFlags.GetHashCode();
-            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + ConnectedUsername?.GetHashCode() ?? 0;
+            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + (ConnectedUsername?.GetHashCode() ?? 0);
 
             // Null elements add 0 but still take part in a shift step, so their position counts.
             if (StreamsInformation != null)
