@@ -98,14 +98,14 @@ namespace Solnerel.Types
                 {
                     // Only the values are mixed in. Keys affect the result only through
                     // enumeration order.
-                    rVal = ((rVal << 2) | (rVal >> 32 - 2)) + statistics?.GetHashCode() ?? 0;
+                    rVal = ((rVal << 2) | (rVal >> 32 - 2)) + (statistics?.GetHashCode() ?? 0);
                 }
             }
             if (InputsStatisticsByPortIndex != null)
             {
                 foreach (var statistics in InputsStatisticsByPortIndex.Values)
                 {
-                    rVal = ((rVal << 2) | (rVal >> 32 - 2)) + statistics?.GetHashCode() ?? 0;
+                    rVal = ((rVal << 2) | (rVal >> 32 - 2)) + (statistics?.GetHashCode() ?? 0);
                 }
             }
 
