@@ -137,7 +137,7 @@ namespace Solnerel.Types
             // Starts from the base hash, so any change to the base fields changes this hash too.
             var rVal = base.GetHashCode();
             rVal = ((rVal << 2) | (rVal >> 32 - 2)) + InstanceID.GetHashCode();
-            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + BusID?.GetHashCode() ?? 0;
+            rVal = ((rVal << 2) | (rVal >> 32 - 2)) + (BusID?.GetHashCode() ?? 0);
             rVal = ((rVal << 2) | (rVal >> 32 - 2)) + IsShared.GetHashCode();
 
             return rVal;
