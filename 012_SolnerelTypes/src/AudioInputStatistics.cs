@@ -138,7 +138,7 @@ namespace Solnerel.Types
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.Duration.GetHashCode());
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.SamplesEncoded.GetHashCode());
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.BytesEncoded.GetHashCode());
-            hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.AudioGlitches?.GetHashCode() ?? 0);
+            hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + (this.AudioGlitches?.GetHashCode() ?? 0));
             return hashCode;
         }
 
