@@ -136,7 +136,7 @@ namespace Solnerel.Types
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.Duration.GetHashCode());
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.SamplesDecoded.GetHashCode());
             hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.BytesDecoded.GetHashCode());
-            hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + this.AudioGlitches?.GetHashCode() ?? 0);
+            hashCode = unchecked(((hashCode << 2) | (hashCode >> 30)) + (this.AudioGlitches?.GetHashCode() ?? 0));
             return hashCode;
         }
 
