@@ -103,8 +103,8 @@ namespace Solnerel.Types
             // Rotates left by 2 bits per member, so Video and Audio in swapped positions hash
             // differently.
             int result = 0;
-            result = ( ( result << 2 ) | ( result >> ( 32 - 2 ) ) ) + Video?.GetHashCode() ?? 0;
-            result = ( ( result << 2 ) | ( result >> ( 32 - 2 ) ) ) + Audio?.GetHashCode() ?? 0;
+            result = ( ( result << 2 ) | ( result >> ( 32 - 2 ) ) ) + (Video?.GetHashCode() ?? 0);
+            result = ( ( result << 2 ) | ( result >> ( 32 - 2 ) ) ) + (Audio?.GetHashCode() ?? 0);
 
             return result;
         }
