@@ -233,7 +233,7 @@ namespace Solnerel.Types
             if (string.IsNullOrEmpty(ConnectionId))
             {
                 // support backward compatability of sending device with only Con.Uuid and to device with only Con.ConnectionId
-                hash = (hash << 2 | hash >> 30) + ConnectedTransmitterUuid?.GetHashCode() ?? 0;
+                hash = (hash << 2 | hash >> 30) + (ConnectedTransmitterUuid?.GetHashCode() ?? 0);
             }
 
             if (TransmittersAuthorizedForLoggedInUser != null)
