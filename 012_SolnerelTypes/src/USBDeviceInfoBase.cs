@@ -241,8 +241,8 @@ namespace Solnerel.Types
             // A null serial number contributes 0. Each later field is mixed in by a 2-bit left
             // rotation, so order matters.
             int result = SerialNumber?.GetHashCode() ?? 0;
-            result = ((result << 2) | (result >> (32 - 2))) + VendorName?.GetHashCode() ?? 0;
-            result = ((result << 2) | (result >> (32 - 2))) + ProductName?.GetHashCode() ?? 0;
+            result = ((result << 2) | (result >> (32 - 2))) + (VendorName?.GetHashCode() ?? 0);
+            result = ((result << 2) | (result >> (32 - 2))) + (ProductName?.GetHashCode() ?? 0);
             result = (result << 2) | (result >> (32 - 2)); result += DeviceID.GetHashCode();
             result = (result << 2) | (result >> (32 - 2)); result += Type.GetHashCode();
             result = (result << 2) | (result >> (32 - 2)); result += Class.GetHashCode();
