@@ -371,7 +371,7 @@ namespace Solnerel.Types
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + HeadphoneAudioSource.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + LineoutAudioSource.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + MaximizeMonitorCompatibility.GetHashCode();
-			hashCode = ((hashCode << 2) | (hashCode >> 30)) + Rs232?.GetHashCode() ?? 0;
+			hashCode = ((hashCode << 2) | (hashCode >> 30)) + (Rs232?.GetHashCode() ?? 0);
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + RemoteTransmitterSelectionOnly.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + HotKeys.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + PermitAllUsbHidDevices.GetHashCode();
@@ -386,7 +386,7 @@ namespace Solnerel.Types
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + KeepOverlayMessagesHidden.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + FilterSourcesList.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + MuteDigitalAudioOutWhenHeadphoneConnected.GetHashCode();
-			hashCode = ((hashCode << 2) | (hashCode >> 30)) + PhysicalMonitorsLayout?.GetHashCode() ?? 0;
+			hashCode = ((hashCode << 2) | (hashCode >> 30)) + (PhysicalMonitorsLayout?.GetHashCode() ?? 0);
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + AutoReconnect.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + UseGenericPreview.GetHashCode();
 			hashCode = ((hashCode << 2) | (hashCode >> 30)) + NetworkCongestionControl.GetHashCode();
