@@ -290,7 +290,7 @@ namespace Solnerel.Types
                 // The obsolete properties are left out, as Equals does not compare them.
 
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.InformationFlags.GetHashCode();
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + ConnectedUsername?.GetHashCode() ?? 0;
+                hashCode = ((hashCode << 2) | (hashCode >> 30)) + (ConnectedUsername?.GetHashCode() ?? 0);
 
 
                 if (UnsupportedUsbDevices != null)
@@ -311,7 +311,7 @@ namespace Solnerel.Types
                     }
                 }
 
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + ConnectedReceiverFriendlyName?.GetHashCode() ?? 0;
+                hashCode = ((hashCode << 2) | (hashCode >> 30)) + (ConnectedReceiverFriendlyName?.GetHashCode() ?? 0);
                 if (ConnectedGuestReceiverFriendlyNamesByUuid != null)
                 {
                     foreach (KeyValuePair<String, String> input in ConnectedGuestReceiverFriendlyNamesByUuid)
