@@ -121,7 +121,7 @@ namespace Solnerel.Types
             {
                 int hashCode = base.GetHashCode();
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + InstanceID.GetHashCode();
-                hashCode = ((hashCode << 2) | (hashCode >> 30)) + this.BusID?.GetHashCode() ?? 0;
+                hashCode = ((hashCode << 2) | (hashCode >> 30)) + (this.BusID?.GetHashCode() ?? 0);
                 hashCode = ((hashCode << 2) | (hashCode >> 30)) + IsShared.GetHashCode();
                 return hashCode;
             }
