@@ -45,7 +45,7 @@ namespace KVMClient
             hashCode = (hashCode << 2) | (hashCode >> 30);
             // The ?? applies to the whole sum, so when the second delay is null the result is 0,
             // whatever the first delay was.
-            return hashCode + AfterUnsuccessfulContextRetrievalDelay?.GetHashCode() ?? 0;
+            return hashCode + (AfterUnsuccessfulContextRetrievalDelay?.GetHashCode() ?? 0);
         }
 
         public virtual object DeepClone()
