@@ -127,8 +127,6 @@ namespace Solnerel.Rx
             hash = ((hash << 2) | (hash >> 30)) + this.IsEdidFixed.GetHashCode();
             hash = ((hash << 2) | (hash >> 30)) + this.IsEdidPresent.GetHashCode();
             hash = ((hash << 2) | (hash >> 30)) + this.IsVideoDetected.GetHashCode();
-            // The addition binds tighter than ??, so the 0 fallback replaces the whole sum when
-            // the field is null. A null field therefore resets the accumulated hash to 0.
             hash = ((hash << 2) | (hash >> 30)) + (this.Manufacturer?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> 30)) + (this.Model?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> 30)) + (this.SerialNumber?.GetHashCode() ?? 0);

@@ -794,8 +794,6 @@ namespace Solnerel.Rx
         public override int GetHashCode()
         {
             var hash = Uuid?.GetHashCode() ?? 0;
-            // The + binds tighter than ??, so a null Name makes the whole expression evaluate to 0
-            // and drops the earlier hash.
             hash = ((hash << 2) | (hash >> 30)) + (Name?.GetHashCode() ?? 0);
             hash = ((hash << 2) | (hash >> 30)) + ConnectableState.GetHashCode();
             hash = ((hash << 2) | (hash >> 30)) + CanBeWakenUp.GetHashCode();

@@ -181,8 +181,6 @@ namespace Solnerel.Types
             // so the result depends on member order.
             var hashCode = base.GetHashCode();
             hashCode = (hashCode << 2 | hashCode >> 30) + InstanceID.GetHashCode();
-            // The + binds tighter than ??, so when BusID is null the whole sum is null and the
-            // running hash falls back to zero instead of keeping the rotated value.
             hashCode = (hashCode << 2 | hashCode >> 30) + (BusID?.GetHashCode() ?? 0);
             hashCode = (hashCode << 2 | hashCode >> 30) + IsShared.GetHashCode();
             return hashCode;

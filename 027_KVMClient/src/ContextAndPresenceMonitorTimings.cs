@@ -43,8 +43,6 @@ namespace KVMClient
             var hashCode = AfterSuccessfulContextRetrievalDelay?.GetHashCode() ?? 0;
             // A rotate-left by 2 bits keeps swapped delay values from hashing the same.
             hashCode = (hashCode << 2) | (hashCode >> 30);
-            // The ?? applies to the whole sum, so when the second delay is null the result is 0,
-            // whatever the first delay was.
             return hashCode + (AfterUnsuccessfulContextRetrievalDelay?.GetHashCode() ?? 0);
         }
 
