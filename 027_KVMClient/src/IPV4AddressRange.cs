@@ -197,9 +197,8 @@ namespace KVMClient
             HostMask = hostMask;
             // HostMask must be set before this call, because the count depends on it.
             UsableAddressCount = ComputeTotalUsableAddresses();
-            // Built here and rebuilt by the FirstAddress and LastAddress setters. The suffix is the
-            // prefix length: 32 minus the number of host bits.
-            asString = FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(hostMask)).ToString();
+            // Built here and rebuilt by the FirstAddress and LastAddress setters.
+            asString = BuildString();
         }
 
         /// <summary>
@@ -240,7 +239,7 @@ namespace KVMClient
                     firstAddress = new IPV4Address(value.IntegerValue);
                     // The count and the string form are both recomputed.
                     UsableAddressCount = ComputeTotalUsableAddresses();
-                    asString = FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(HostMask)).ToString();
+                    asString = BuildString();
                 }
             }
         }
@@ -273,7 +272,7 @@ namespace KVMClient
 
                     lastAddress = new IPV4Address(value.IntegerValue);
                     UsableAddressCount = ComputeTotalUsableAddresses();
-                    asString = FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(HostMask)).ToString();
+                    asString = BuildString();
                 }
             }
         }
@@ -378,6 +377,12 @@ namespace KVMClient
         {
             return new UriRangeEnumerator(FirstAddress.IntegerValue, LastAddress.IntegerValue, HostMask);
         }
+
+        /// <summary>
+        /// The text that ToString returns: the bounds, then the prefix length, 32 minus the number of host bits.
+        /// </summary>
+        private string BuildString() =>
+            FirstAddress.ToString() + "-" + LastAddress.ToString() + "/" + (32 - IPV4Address.GetHostMaskBitCount(HostMask)).ToString();
 
         /// <summary>
         /// Given a host mask, count all of the potential addresses in the range
