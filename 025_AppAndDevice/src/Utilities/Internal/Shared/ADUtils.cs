@@ -74,8 +74,6 @@ namespace Utilities.Internal.Shared
                 {
                     domain = fragments[0];
                 }
-
-                return domain + "\\" + UserNameFragment(name);
             }
 
             return string.IsNullOrEmpty(domain) ? domain : domain + "\\" + UserNameFragment(name);

@@ -43,8 +43,6 @@ namespace Utilities.Internal.Shared
                 {
                     domain = parts[0];
                 }
-
-                return domain + @"\" + UserNameFragment(name);
             }
 
             return string.IsNullOrEmpty(domain) ? domain : domain + @"\" + UserNameFragment(name);
