@@ -2098,7 +2098,7 @@ namespace Solnerel.Device
 		/// </returns>
 		public bool IsPowerButtonEnabled()
 		{
-			bool result = true;		// See ECC-6183.  The power button is active by default so assume its active unless told otherwise.
+			bool result = true;		// The power button is active by default so assume its active unless told otherwise.
 			NativeMethods.LBoard_CustomCall_PowerDownButtonEnableState powerButtonState = new NativeMethods.LBoard_CustomCall_PowerDownButtonEnableState();
 			powerButtonState.m_bPowerDownButtonEnable = false;
 			NativeMethods.LStatus returnCode = NativeMethods.LBoard_CustomCall_GetPowerDownButtonEnableState(deviceHandle, NativeMethods.LBoardCustomCallID.GetPowerDownButtonEnableState,
