@@ -958,7 +958,7 @@ namespace Solnerel.Device
                     if (value > 63u) throw new ArgumentOutOfRangeException(nameof(m_uiInputIndex), "Value passed is greater than 63.");
                     // Clears only the six index bits before writing, so the master flag and any
                     // higher bits are kept.
-                    rawValue = (uint)((rawValue & (~63u)) | (value & 63u));
+                    rawValue = (rawValue & (~63u)) | (value & 63u);
                 }
             }
 
@@ -966,7 +966,7 @@ namespace Solnerel.Device
             {
                 get { return (rawValue & 64u) != 0; }
                 // Sets or clears only bit 6 and leaves the index bits untouched.
-                set { rawValue = (uint)((rawValue & (~64u)) | (uint)(value ? 64u : 0)); }
+                set { rawValue = (rawValue & (~64u)) | (value ? 64u : 0); }
             }
 
             public static bool operator ==(Xmsl_InParamOverwrite value1, Xmsl_InParamOverwrite value2)
