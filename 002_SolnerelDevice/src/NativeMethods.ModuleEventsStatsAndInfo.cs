@@ -288,8 +288,7 @@ namespace Solnerel.Device
 
             public override int GetHashCode()
             {
-                int iHashCode = m_hModule.GetHashCode();
-                return iHashCode;
+                return m_hModule.GetHashCode();
             }
 
             public override string ToString()

@@ -47,9 +47,7 @@ namespace Solnerel.Device
 				Xmsl_ModuleParamHdr obj2 = (Xmsl_ModuleParamHdr)obj;
 				// Compares the pointer values, not the data they point to. Two headers pointing at
 				// equal data in different places compare unequal.
-				bool result = (this.m_eType == obj2.m_eType && this.m_pvPrivateData == obj2.m_pvPrivateData);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_pvPrivateData == obj2.m_pvPrivateData);
 			}
 
 			public override int GetHashCode()
@@ -102,8 +100,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				GOP obj2 = (GOP)obj;
-				bool result = (this.m_uiIFrameInterval == obj2.m_uiIFrameInterval && this.m_uiPFrameInterval == obj2.m_uiPFrameInterval);
-				return result;
+				return (this.m_uiIFrameInterval == obj2.m_uiIFrameInterval && this.m_uiPFrameInterval == obj2.m_uiPFrameInterval);
 			}
 
 			public override int GetHashCode()
@@ -356,9 +353,7 @@ namespace Solnerel.Device
 				Xmsl_DisplayParamExTyped obj2 = (Xmsl_DisplayParamExTyped)obj;
 				// The nested parameter is compared with its own == operator, so that type decides
 				// what counts as equal for it.
-				bool result = (this.m_eType == obj2.m_eType && this.m_oDisplayParamEx == obj2.m_oDisplayParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oDisplayParamEx == obj2.m_oDisplayParamEx);
 			}
 
 			public override int GetHashCode()
@@ -413,9 +408,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				Xmsl_CompositorParamExTyped obj2 = (Xmsl_CompositorParamExTyped)obj;
-				bool result = (this.m_eType == obj2.m_eType && this.m_oCompositorParamEx == obj2.m_oCompositorParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oCompositorParamEx == obj2.m_oCompositorParamEx);
 			}
 
 			public override int GetHashCode()
@@ -468,9 +461,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				Xmsl_NetServerParamExTyped obj2 = (Xmsl_NetServerParamExTyped)obj;
-				bool result = (this.m_eType == obj2.m_eType && this.m_oNetServerParamEx == obj2.m_oNetServerParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oNetServerParamEx == obj2.m_oNetServerParamEx);
 			}
 
 			public override int GetHashCode()
@@ -523,9 +514,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				Xmsl_AudioCaptureParamExTyped obj2 = (Xmsl_AudioCaptureParamExTyped)obj;
-				bool result = (this.m_eType == obj2.m_eType && this.m_oAudioCaptureParamEx == obj2.m_oAudioCaptureParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oAudioCaptureParamEx == obj2.m_oAudioCaptureParamEx);
 			}
 
 			public override int GetHashCode()
@@ -578,9 +567,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				Xmsl_AudioPlaybackParamExTyped obj2 = (Xmsl_AudioPlaybackParamExTyped)obj;
-				bool result = (this.m_eType == obj2.m_eType && this.m_oAudioPlaybackParamEx == obj2.m_oAudioPlaybackParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oAudioPlaybackParamEx == obj2.m_oAudioPlaybackParamEx);
 			}
 
 			public override int GetHashCode()
@@ -633,9 +620,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				Xmsl_NetClientParamExTyped obj2 = (Xmsl_NetClientParamExTyped)obj;
-				bool result = (this.m_eType == obj2.m_eType && this.m_oNetClientParamEx == obj2.m_oNetClientParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oNetClientParamEx == obj2.m_oNetClientParamEx);
 			}
 
 			public override int GetHashCode()
@@ -688,9 +673,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				Xmsl_ReadFileParamExTyped obj2 = (Xmsl_ReadFileParamExTyped)obj;
-				bool result = (this.m_eType == obj2.m_eType && this.m_oReadFileParamEx == obj2.m_oReadFileParamEx);
-
-				return result;
+				return (this.m_eType == obj2.m_eType && this.m_oReadFileParamEx == obj2.m_oReadFileParamEx);
 			}
 			
 			public override int GetHashCode()
@@ -988,8 +971,7 @@ namespace Solnerel.Device
 				if (this.GetType() != obj.GetType())
 					return false;
 				DynamicRateControl obj2 = (DynamicRateControl)obj;
-				bool result = (this.m_uiQpMin == obj2.m_uiQpMin && this.m_uiQpMax == obj2.m_uiQpMax);
-				return result;
+				return (this.m_uiQpMin == obj2.m_uiQpMin && this.m_uiQpMax == obj2.m_uiQpMax);
 			}
 
 			public override int GetHashCode()
@@ -1138,9 +1120,7 @@ namespace Solnerel.Device
 				Xmsl_ColorKey obj2 = (Xmsl_ColorKey)obj;
 				// Y, Cb and Cr share offsets 2, 4 and 6 with Red, Green and Blue. Comparing the
 				// colour fields therefore also compares the YCbCr view.
-				bool result = (this.m_uiAlpha == obj2.m_uiAlpha && this.m_uiRed == obj2.m_uiRed && this.m_uiGreen == obj2.m_uiGreen && this.m_uiBlue == obj2.m_uiBlue);
-
-				return result;
+				return (this.m_uiAlpha == obj2.m_uiAlpha && this.m_uiRed == obj2.m_uiRed && this.m_uiGreen == obj2.m_uiGreen && this.m_uiBlue == obj2.m_uiBlue);
 			}
 		}
 	}
