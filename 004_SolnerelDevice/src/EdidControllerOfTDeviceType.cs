@@ -186,8 +186,7 @@ namespace Solnerel.Device
                 Dictionary<int, EdidSettings> edidsToBeUpdated = edidSettingsByInputPort.ToDictionary(p => p.Key, p =>
                 {
                     // A null entry means "disconnect": it becomes settings holding the empty EDID.
-                    EdidSettings settings = p.Value ?? new EdidSettings { Information = new EdidInformation(EdidInformation.EmptyEDID) };
-                    return settings;
+                    return p.Value ?? new EdidSettings { Information = new EdidInformation(EdidInformation.EmptyEDID) };
                 });
 
                 Dictionary<int, EdidSettings> previousEdidSettings = new Dictionary<int, EdidSettings>(currentEdidSettingsByDisplayPortIndex);

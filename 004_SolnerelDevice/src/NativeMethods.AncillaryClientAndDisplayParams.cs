@@ -318,8 +318,7 @@ namespace Solnerel.Device
 			public override Int32 GetHashCode()
 			{
 				// The hash is just the enum's hash, since the type is the only field.
-				Int32 retval = this.m_eType.GetHashCode();
-				return retval;
+				return this.m_eType.GetHashCode();
 			}
 			
 			/// <summary>

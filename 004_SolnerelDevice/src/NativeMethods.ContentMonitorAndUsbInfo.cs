@@ -530,8 +530,7 @@ namespace Solnerel.Device {
       }
 
       public override int GetHashCode() {
-        Int32 hash = m_uiActiveParams.GetHashCode();
-        return hash;
+        return m_uiActiveParams.GetHashCode();
       }
 
       public override string ToString() {
