@@ -31,10 +31,10 @@ namespace Solnerel.Device
         private bool hasMicrophoneInput, hasHeadphoneOutput, hasLineInInput, hasLineOutOutput;
         private bool isHdcpCapable, isHdcpEnabled;
 
-        private Dictionary<int, (int surindMinGainIndex, int surindMaxGainIndex, double surifMinGainDb, double surifMaxGainDb)> gainRangesByInputPortIndex = new(6);
-        private Dictionary<int, (int surindGainIndex, double surifGainDb, bool surifIsMuted)> defaultGainByInputPortIndex = new(6);
-        private Dictionary<int, (int surindMinVolumeIndex, int surindMaxVolumeIndex, double surifMinGainDb, double surifMaxGainDb)> volumeRangesByOutputPortIndex = new(6);
-        private Dictionary<int, (int surindVolumeIndex, double surifGainDb, bool surifIsMuted)> defaultVolumeByOutputPortIndex = new(6);
+        private Dictionary<int, (int minGainIndex, int maxGainIndex, double minGainDb, double maxGainDb)> gainRangesByInputPortIndex = new(6);
+        private Dictionary<int, (int gainIndex, double gainDb, bool isMuted)> defaultGainByInputPortIndex = new(6);
+        private Dictionary<int, (int minVolumeIndex, int maxVolumeIndex, double minGainDb, double maxGainDb)> volumeRangesByOutputPortIndex = new(6);
+        private Dictionary<int, (int volumeIndex, double gainDb, bool isMuted)> defaultVolumeByOutputPortIndex = new(6);
         private Dictionary<int, Xmsl_VoutId> videoOutIdByPortIndex = new(4);
 
         private int[] analogAudioInputPortIndices = new int[0], analogAudioOutputPortIndices = new int[0];
@@ -260,14 +260,14 @@ namespace Solnerel.Device
                     if (Xmsl_GetAudioVolume(sessionHandle, true, (uint)inputPortIndex, out Xmsl_AudioVolumeInfo volumeInfo) == LowLevelReturnCode.Success)
                     {
                         gainRangesByInputPortIndex.Add(inputPortIndex,
-                            (surindMinGainIndex: (int)volumeInfo.m_uiMinVolume,
-                             surindMaxGainIndex: (int)volumeInfo.m_uiMaxVolume,
-                             surifMinGainDb: (volumeInfo.m_iMinVolumeGainDb != 0) ? volumeInfo.m_iMinVolumeGainDb / 100.0 : 0,
-                             surifMaxGainDb: (volumeInfo.m_iMaxVolumeGainDb != 0) ? volumeInfo.m_iMaxVolumeGainDb / 100.0 : 0));
+                            (minGainIndex: (int)volumeInfo.m_uiMinVolume,
+                             maxGainIndex: (int)volumeInfo.m_uiMaxVolume,
+                             minGainDb: (volumeInfo.m_iMinVolumeGainDb != 0) ? volumeInfo.m_iMinVolumeGainDb / 100.0 : 0,
+                             maxGainDb: (volumeInfo.m_iMaxVolumeGainDb != 0) ? volumeInfo.m_iMaxVolumeGainDb / 100.0 : 0));
                         defaultGainByInputPortIndex.Add(inputPortIndex,
-                            (surindGainIndex: (int)volumeInfo.m_uiCurVolume,
-                             surifGainDb: (volumeInfo.m_iCurVolumeGainDb != 0) ? volumeInfo.m_iCurVolumeGainDb / 100.0 : 0,
-                             surifIsMuted:volumeInfo.m_bMuted));
+                            (gainIndex: (int)volumeInfo.m_uiCurVolume,
+                             gainDb: (volumeInfo.m_iCurVolumeGainDb != 0) ? volumeInfo.m_iCurVolumeGainDb / 100.0 : 0,
+                             isMuted:volumeInfo.m_bMuted));
                     }
                     else
                     {
@@ -354,14 +354,14 @@ namespace Solnerel.Device
                     if (Xmsl_GetAudioVolume(sessionHandle, false, effectiveAudioOutPortIndex, out Xmsl_AudioVolumeInfo volumeInfo) == LowLevelReturnCode.Success)
                     {
                         volumeRangesByOutputPortIndex.Add((int)effectiveAudioOutPortIndex,
-                            (surindMinVolumeIndex: (int)volumeInfo.m_uiMinVolume,
-                             surindMaxVolumeIndex: (int)volumeInfo.m_uiMaxVolume,
-                             surifMinGainDb: (volumeInfo.m_iMinVolumeGainDb != 0) ? volumeInfo.m_iMinVolumeGainDb / 100.0 : 0,
-                             surifMaxGainDb: (volumeInfo.m_iMaxVolumeGainDb != 0) ? volumeInfo.m_iMaxVolumeGainDb / 100.0 : 0));
+                            (minVolumeIndex: (int)volumeInfo.m_uiMinVolume,
+                             maxVolumeIndex: (int)volumeInfo.m_uiMaxVolume,
+                             minGainDb: (volumeInfo.m_iMinVolumeGainDb != 0) ? volumeInfo.m_iMinVolumeGainDb / 100.0 : 0,
+                             maxGainDb: (volumeInfo.m_iMaxVolumeGainDb != 0) ? volumeInfo.m_iMaxVolumeGainDb / 100.0 : 0));
                         defaultVolumeByOutputPortIndex.Add((int)effectiveAudioOutPortIndex,
-                            (surindVolumeIndex: (int)volumeInfo.m_uiCurVolume,
-                             surifGainDb: (volumeInfo.m_iCurVolumeGainDb != 0) ? volumeInfo.m_iCurVolumeGainDb / 100.0 : 0,
-                             surifIsMuted: volumeInfo.m_bMuted));
+                            (volumeIndex: (int)volumeInfo.m_uiCurVolume,
+                             gainDb: (volumeInfo.m_iCurVolumeGainDb != 0) ? volumeInfo.m_iCurVolumeGainDb / 100.0 : 0,
+                             isMuted: volumeInfo.m_bMuted));
                     }
                     else
                     {
