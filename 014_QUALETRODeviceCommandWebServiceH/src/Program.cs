@@ -63,7 +63,7 @@ namespace QUALETRO.Device.Command.WebServiceHost
 
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
-            // VBMS#27072 Restrict SSL version to TLS.
+            // Restrict SSL version to TLS.
             var insecureOptionsMask = ~0x3f0;
             ServicePointManager.SecurityProtocol =
                 (SecurityProtocolType)((insecureOptionsMask & (int)ServicePointManager.SecurityProtocol)
