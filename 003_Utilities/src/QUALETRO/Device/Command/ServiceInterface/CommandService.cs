@@ -314,7 +314,7 @@ namespace QUALETRO.Device.Command.ServiceInterface
         {
             var reply = new ResultResponse();
             string script = "/usr/local/bin/clean_logs.sh";
-            string figure;
+            string scriptArgument;
 
             string remoteIP = this.Request.RemoteIp;
 
@@ -329,7 +329,7 @@ namespace QUALETRO.Device.Command.ServiceInterface
                 Log.InfoRaw("[Audit] " + auditMessage);
                 Log.Info("[User] " + userMessage);
 
-                figure = "delete_all";
+                scriptArgument = "delete_all";
             }
             else if (request.Criteria == LogDeletionCriteria.Expired)
             {
@@ -338,7 +338,7 @@ namespace QUALETRO.Device.Command.ServiceInterface
                 Log.InfoRaw("[Audit] " + auditMessage);
                 Log.Info("[User] " + userMessage);
 
-                figure = "delete_expired";
+                scriptArgument = "delete_expired";
             }
             else
             {
@@ -352,7 +352,7 @@ namespace QUALETRO.Device.Command.ServiceInterface
             }
 
             // A non-zero exit code is reported as a failure, with no partial-success state.
-            int processReturnValue = DeviceHelper.ExecuteProcess(script, figure, ProcessStartType.WaitForCompletion, null);
+            int processReturnValue = DeviceHelper.ExecuteProcess(script, scriptArgument, ProcessStartType.WaitForCompletion, null);
 
             if (processReturnValue != 0)
             {
