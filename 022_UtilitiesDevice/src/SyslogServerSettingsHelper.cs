@@ -25,7 +25,7 @@ namespace Utilities.Device
                     LogLevel.LogLevelError => "err",
                     _ => "crit"
                 };
-            var ssysCommandArguments = new StringBuilder();
+            var syslogCommandArguments = new StringBuilder();
 
             if (syslogServerSettings.EnableAuditLogs == true)
             {
@@ -43,13 +43,13 @@ namespace Utilities.Device
                 // IPv6 link-local addresses fall through to the hostname check.
                 if (IPAddressStringHelper.IsIpv4UnicastAddress(syslogServerSettings.ServerAddress))
                 {
-                    ssysCommandArguments.Append(" --server-ip ")
+                    syslogCommandArguments.Append(" --server-ip ")
                         .Append(syslogServerSettings.ServerAddress);
                 }
                 else if (IPAddressStringHelper.IsIpv6UnicastAddress(syslogServerSettings.ServerAddress)
                     && !IPAddressStringHelper.IsIpv6LinkLocalAddress(syslogServerSettings.ServerAddress))
                 {
-                    ssysCommandArguments.Append("--ipv6 --server-ip ")
+                    syslogCommandArguments.Append("--ipv6 --server-ip ")
                         .Append(syslogServerSettings.ServerAddress);
                 }
                 else if (DnsHostLookupHelper.IsHostValid(syslogServerSettings.ServerAddress))
@@ -58,12 +58,12 @@ namespace Utilities.Device
                     // resolves.
                     if (DnsHostLookupHelper.TryGetHostAddressesIPv4(syslogServerSettings.ServerAddress, out _))
                     {
-                        ssysCommandArguments.Append(" --server-hostname ")
+                        syslogCommandArguments.Append(" --server-hostname ")
                             .Append(syslogServerSettings.ServerAddress);
                     }
                     else if (DnsHostLookupHelper.TryGetHostAddressesIPv6(syslogServerSettings.ServerAddress, out _))
                     {
-                        ssysCommandArguments.Append(" --ipv6 --server-hostname ")
+                        syslogCommandArguments.Append(" --ipv6 --server-hostname ")
                             .Append(syslogServerSettings.ServerAddress);
                     }
                     else
@@ -88,7 +88,7 @@ namespace Utilities.Device
                     if (uint.TryParse(syslogServerSettings.ServerPort, out var serverPort)
                         && serverPort <= 65535) // uint is already non-negative
                     {
-                        ssysCommandArguments.Append(" --server-port ")
+                        syslogCommandArguments.Append(" --server-port ")
                             .Append(syslogServerSettings.ServerPort);
                     }
                     else
@@ -101,20 +101,20 @@ namespace Utilities.Device
                 }
                 if (syslogServerSettings.BsdFormat)
                 {
-                    ssysCommandArguments.Append(" --bsd");
+                    syslogCommandArguments.Append(" --bsd");
                 }
                 if (syslogServerSettings.EnableAuditLogs == true)
                 {
                     var logLevelToSet = LogLevelToString(syslogServerSettings.AuditLogMinLevel);
-                    ssysCommandArguments.Append($" --rule any {logLevelToSet} Audit");
+                    syslogCommandArguments.Append($" --rule any {logLevelToSet} Audit");
                 }
             }
             else
             {
                 // Disabling passes only -d, so address, port and level are ignored.
-                ssysCommandArguments.Append(" -d");
+                syslogCommandArguments.Append(" -d");
             }
-            var result = DeviceHelper.ExecuteProcess("/usr/local/bin/configure_syslog_server.sh", ssysCommandArguments.ToString(),
+            var result = DeviceHelper.ExecuteProcess("/usr/local/bin/configure_syslog_server.sh", syslogCommandArguments.ToString(),
                                                  ProcessStartType.Wait, out _, true, out _);
             if (result != 0)
             {
