@@ -293,10 +293,10 @@ namespace DBus
                 // example, "[<service name>]" becomes "[ethernet_bonding_cable]". A missing file
                 // or missing header returns false without writing.
                 var interfaceLineNumber = filelines.FindIndex(s => s.StartsWith($"[{activeServiceName}]"));
-                var bondigSettings = $"[{BondingServiceName}]";
+                var bondingServiceHeader = $"[{BondingServiceName}]";
 
                 if (interfaceLineNumber != -1)
-                    filelines[interfaceLineNumber] = bondigSettings;
+                    filelines[interfaceLineNumber] = bondingServiceHeader;
                 else
                     return false;
 
