@@ -11,8 +11,7 @@ namespace Utilities.Internal.Shared
         /// </summary>
         public static string SplitOnCamelCase(this string input)
         {
-            string str = Regex.Replace(input, "(?!^)([A-Z])", " $1");
-            return str;
+            return Regex.Replace(input, "(?!^)([A-Z])", " $1");
         }
     }
 }
