@@ -26,11 +26,11 @@ namespace Utilities.Device
                     return new AggregateResult(ResultValue.Error, callSite, InvalidCredentialsString);
                 }
             }
-            else if (exception is WebServiceException openApiException)
+            else if (exception is WebServiceException webServiceException)
             {
-                if ((openApiException.StatusCode == 401) || (openApiException.StatusCode == 403))
+                if ((webServiceException.StatusCode == 401) || (webServiceException.StatusCode == 403))
                 {
-                    if (openApiException.ErrorMessage == InvalidCredentials)
+                    if (webServiceException.ErrorMessage == InvalidCredentials)
                     {
                         return new AggregateResult(ResultValue.Error, callSite, InvalidCredentialsString);
                     }
