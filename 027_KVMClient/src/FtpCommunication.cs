@@ -70,7 +70,7 @@ namespace KVMClient
                 Stream requestStream = null;
                 // Set once a usable request stream exists. A write failure clears it, which drives
                 // the reconnect loop below until a new append stream is open.
-                Boolean sting = false;
+                Boolean isRequestStreamOpen = false;
                 const Int32 maxAttempts = 5;
                 const Int32 retryDelayInMs = 2000;
                 Int32 connectAttempts = 0;
@@ -114,7 +114,7 @@ namespace KVMClient
                         request.Credentials = credentials;
                         request.ContentLength = remoteFileSize;
                         requestStream = request.GetRequestStream();
-                        sting = true;
+                        isRequestStreamOpen = true;
                     }
                     catch (Exception e)
                     {
@@ -128,7 +128,7 @@ namespace KVMClient
                         System.Threading.Thread.Sleep(retryDelayInMs);
                     }
 
-                    if (sting)
+                    if (isRequestStreamOpen)
                     {
                         Int64 offset = 0;
                         Int64 totalBytes = 0;
@@ -140,18 +140,18 @@ namespace KVMClient
                             Int64 maxByteCountToSend = Math.Min(remoteFileSize - offset, bufferSize);
                             localFileStream.Read(bytesToSend, 0, (Int32)maxByteCountToSend);
                             Int32 bytes = 0;
-                            bool stong = false;
+                            bool sendSucceeded = false;
                             Int64 bytesAfterException = maxByteCountToSend;
                             Int32 reconnectAttempts = 0;
 
-                            while (!stong)
+                            while (!sendSucceeded)
                             {
                                 try
                                 {
                                     // After a resume, writing starts at the chunk's unsent
                                     // remainder, at index "bytes" of the buffer.
                                     requestStream.Write(bytesToSend, bytes, (Int32)bytesAfterException);
-                                    stong = true;
+                                    sendSucceeded = true;
                                     bytes = 0;
                                     totalBytes = totalBytes + bytesAfterException;
 
@@ -164,13 +164,13 @@ namespace KVMClient
                                 catch (Exception e)
                                 {
                                     Log.Error("SendFileAsync requestStream.Write() threw exception", e, "SendFileAsync");
-                                    sting = false;
+                                    isRequestStreamOpen = false;
                                 }
 
                                 // Retries, up to maxAttempts times with a delay between tries,
                                 // until the server answers the size query and opens an append
                                 // stream; then the upload ends with false.
-                                while (!sting)
+                                while (!isRequestStreamOpen)
                                 {
                                     try
                                     {
@@ -198,7 +198,7 @@ namespace KVMClient
                                         // still lacks.
                                         request.ContentLength = remoteFileSize - sizeOfPartialWrite;
                                         requestStream = request.GetRequestStream();
-                                        sting = true;
+                                        isRequestStreamOpen = true;
                                     }
                                     catch (Exception e)
                                     {
