@@ -71,7 +71,7 @@ namespace Solnerel.Tx
                 // If we have an audio output send it back to RX
                 // We only support lineout at present
                 OutputInformation lineoutInfo = outputsInfo.FirstOrDefault(
-                    (c) => c.AVSupport == AVCombination.Audio && ((CommonAudioInformation)c.Audio).AudioSignalType == AudioSignalType.Analogue);
+                    (c) => c.AVSupport == AVCombination.Audio && c.Audio.AudioSignalType == AudioSignalType.Analogue);
 
                 if (lineoutInfo != null)
                 {

@@ -883,7 +883,7 @@ namespace Solnerel.Tx
                 IsPointToPointModeEnabled = true;
                 // The mode file and operational mode are recorded only if the settings apply
                 // successfully. Streaming restarts either way when a network is present.
-                if ((Result)SetSettings(settings, savedSettings).Item1)
+                if (SetSettings(settings, savedSettings).Item1)
                 {
                     ActivatePointToPointModeFinished = true;
                     CommonInformation.OperationalMode = OperationalMode.PointToPointModel;
@@ -2596,7 +2596,7 @@ namespace Solnerel.Tx
             Log.Debug($"Received edid update from Rx " + receiverSerialNumber, nameof(UpdateEdidOverrideFromRxInternal));
 
             EdidData edidData = new EdidData(videoOutputInfoByOutputIndex, decodeBudget);
-            return new AggregateResult((Result)UpdateInputEdids(edidData));
+            return new AggregateResult(UpdateInputEdids(edidData));
         }
 
         private void UpdatePreviewsRevision(int portIndex)
