@@ -167,7 +167,7 @@ namespace KVMClient
           // accepts surrounding whitespace.
           if (!octStr[i].Contains(" ") && byte.TryParse(octStr[i], out byte oct))
           {
-            address = (address << 8) + (int)oct;
+            address = (address << 8) + oct;
           }
           else
           {
