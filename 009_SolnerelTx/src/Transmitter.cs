@@ -1438,8 +1438,7 @@ namespace Solnerel.Tx
                 NetChannelServerOptions.NoContentAuthentication |
                 NetChannelServerOptions.CenterSyncOnMcastLayer;
 
-            var createReturnCode = netChannelServer.Create();
-            return createReturnCode;
+            return netChannelServer.Create();
         }
 
         /// <summary>

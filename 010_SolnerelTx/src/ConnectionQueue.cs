@@ -69,8 +69,7 @@ namespace Solnerel.Tx
       // operations.
       lock (QueueLock)
       {
-        ReactiveQueueEntry<TEntry> result = base.DequeueItem(item);
-        return result;
+        return base.DequeueItem(item);
       }
     }
 
