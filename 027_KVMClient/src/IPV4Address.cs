@@ -249,14 +249,12 @@ namespace KVMClient
 		{
 			// The IntegerValue access throws if otherAddress is null. The overload taking an
 			// IPV4Address mask returns false instead.
-			Boolean same = ((this.address & hostMask) == (otherAddress.IntegerValue & hostMask));
-			return same;
+			return ((this.address & hostMask) == (otherAddress.IntegerValue & hostMask));
 		}
 
 		public Boolean IsInSameSubnet(IPV4Address otherAddress, IPV4Address hostMask)
 		{
-			Boolean same = ((otherAddress != null) && (hostMask != null) && ((this.address & hostMask.IntegerValue) == (otherAddress.IntegerValue & hostMask.IntegerValue)));
-			return same;
+			return ((otherAddress != null) && (hostMask != null) && ((this.address & hostMask.IntegerValue) == (otherAddress.IntegerValue & hostMask.IntegerValue)));
 		}
 	}
 }

@@ -64,16 +64,14 @@ namespace KVMClient
             // moment, so later Proxy changes affect only clients resolved afterwards.
             builder.Register((componentContext, parameterList) =>
             {
-                var result = new RestWebServiceClientServiceJson(parameterList.Named<UnitUri>("uri"), Proxy);
-                return result;
+                return new RestWebServiceClientServiceJson(parameterList.Named<UnitUri>("uri"), Proxy);
             }).As<IRestWebServiceClient>();
 
             builder.Register((componentContext, parameterList) =>
             {
                 var uuid = parameterList.Named<string>("uuid");
                 var uri = parameterList.Named<Uri>("uri");
-                var result = new Extio3ContextRetriever(uuid, uri);
-                return result;
+                return new Extio3ContextRetriever(uuid, uri);
             }).As<IContextRetriever>();
 
             // The same monitor instance is registered and also given to UnitsMonitor so both share

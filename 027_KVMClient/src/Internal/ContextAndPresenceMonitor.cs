@@ -317,8 +317,7 @@ namespace KVMClient.Internal
                             uuid = presenceProgressInfo.Uuid;
                             taskToRunASAP = Task.Run(async () =>
                             {
-                                PresenceProgressInfo returnedTaskValue = await HandlePresenceProgressInfoAsync(presenceProgressInfo).ConfigureAwait(continueOnCapturedContext: false);
-                                return returnedTaskValue;
+                                return await HandlePresenceProgressInfoAsync(presenceProgressInfo).ConfigureAwait(continueOnCapturedContext: false);
                             });
                         }
                         else if (contextProgressInfo != null)
@@ -339,8 +338,7 @@ namespace KVMClient.Internal
                                 {
                                     taskToRunASAP = Task.Run(async () =>
                                     {
-                                        ContextProgressInfo returnedTaskValue = await HandleContextProgressInfoAsync(contextProgressInfo).ConfigureAwait(continueOnCapturedContext: false);
-                                        return returnedTaskValue;
+                                        return await HandleContextProgressInfoAsync(contextProgressInfo).ConfigureAwait(continueOnCapturedContext: false);
                                     });
                                 }
                             }
@@ -350,8 +348,7 @@ namespace KVMClient.Internal
                             uuid = detectionProgressInfo.Uuid;
                             taskToRunASAP = Task.Run(async () =>
                             {
-                                DetectionProgressInfo returnedTaskValue = await HandleDetectionProgressInfoAsync(detectionProgressInfo).ConfigureAwait(continueOnCapturedContext: false);
-                                return returnedTaskValue;
+                                return await HandleDetectionProgressInfoAsync(detectionProgressInfo).ConfigureAwait(continueOnCapturedContext: false);
                             });
                         }
                         else

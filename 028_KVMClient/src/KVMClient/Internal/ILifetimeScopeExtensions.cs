@@ -48,9 +48,7 @@ namespace KVMClient.Internal
             });
             // ConfigureAwait(false) keeps the continuation off the caller's synchronization
             // context, avoiding deadlocks when a caller blocks on the result.
-            var taskResult = await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
-
-            return taskResult;
+            return await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -77,8 +75,7 @@ namespace KVMClient.Internal
                 await Task.Yield();
                 return context.Resolve<TService>(parameters);
             });
-            var taskResult = await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
-            return taskResult;
+            return await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -103,8 +100,7 @@ namespace KVMClient.Internal
                 return context.Resolve(serviceType);
             });
 
-            var taskResult = await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
-            return taskResult;
+            return await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -130,8 +126,7 @@ namespace KVMClient.Internal
                 return context.Resolve(serviceType, parameters);
             });
 
-            var taskResult = await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
-            return taskResult;
+            return await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
         }
 
 
@@ -160,8 +155,7 @@ namespace KVMClient.Internal
                     return context.Resolve(serviceType, parameters);
                 });
 
-            var taskResult = await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
-            return taskResult;
+            return await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -186,8 +180,7 @@ namespace KVMClient.Internal
                 await Task.Yield();
                 return context.Resolve<TService>(parameters);
             });
-            var taskResult = await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
-            return taskResult;
+            return await CancellableTaskRun(task, cancellationToken).ConfigureAwait(false);
         }
 
         private static async Task<T> CancellableTaskRun<T>(Task<T> task, CancellationToken cancellationToken)
