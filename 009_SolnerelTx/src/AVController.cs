@@ -200,7 +200,7 @@ namespace Solnerel.Tx
                 // We will send to the selected Outputs UDP port, the one we set up to accept the return signal from RX.
                 ConnectionParameters connectionParameters = new ConnectionParameters(
                     string.Empty, serverAddress, serverAddress, clientAddress,
-                    RoutingScheme.Unicast, null, 8886,
+                    RoutingScheme.Unicast, null, Extio3Device.ChannelPortForAudioBackChannel,
                     networkInterfaceID);
                 backChannelPresentGroup.ConnectToStream(connectionParameters, new UpdatableParameters(), false, ConnectionMethod.Client);
             }

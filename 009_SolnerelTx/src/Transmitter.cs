@@ -1425,14 +1425,14 @@ namespace Solnerel.Tx
             netChannelServer.Parameters.m_eProtocol = Xmsl_NetProtocol.eMLP_RTSP_RTP;
             // Fixed ports: base 6090, RTSP 3049, net channel 8884. The multicast address is
             // all-zero and the TTL is 16.
-            netChannelServer.Parameters.m_uiBasePort = 6090;
+            netChannelServer.Parameters.m_uiBasePort = Extio3Device.BasePortDedicatedNetChannel;
             netChannelServer.Parameters.m_uiRtspPort = 3049;
             netChannelServer.Parameters.m_szPath = string.Empty;
             netChannelServer.Parameters.m_auiMcastAddr = new byte[4];
             netChannelServer.Parameters.m_bUseIPv6 = false;
             netChannelServer.Parameters.m_uiMcastTTL = 16;
             netChannelServer.Parameters.m_szNetInterface = interfaceIdentifier;
-            netChannelServer.Parameters.m_uiNetChannelPort = 8884;
+            netChannelServer.Parameters.m_uiNetChannelPort = Extio3Device.ChannelPortDedicatedNetChannel;
             netChannelServer.Parameters.m_uiNetChannelOptions =
                 NetChannelServerOptions.NoSessionManagement |
                 NetChannelServerOptions.NoContentAuthentication |
