@@ -58,7 +58,7 @@ namespace Solnerel.Rx
                 do
                 {
                     IConnectableItem connectableItem;
-                    object obj = liststore.GetValue(treeIter, 0);
+                    object obj = liststore.GetValue(treeIter, (int)ListStoreColumnIndex.IConnectableItem);
                     if ((connectableItem = obj as IConnectableItem) != null)
                     {
                         if (referenceConnectableItem == connectableItem)
@@ -87,7 +87,7 @@ namespace Solnerel.Rx
                 do
                 {
                     StreamId streamId;
-                    object obj = liststore.GetValue(treeIter, 0);
+                    object obj = liststore.GetValue(treeIter, (int)StreamsListStoreColumnIndex.StreamId);
                     if ((streamId = obj as StreamId) != null)
                     {
                         if (txUuid == streamId.Uuid)
@@ -115,7 +115,7 @@ namespace Solnerel.Rx
                 do
                 {
                     StreamId streamId;
-                    object obj = liststore.GetValue(treeIter, 0);
+                    object obj = liststore.GetValue(treeIter, (int)StreamsListStoreColumnIndex.StreamId);
                     if ((streamId = obj as StreamId) != null)
                     {
                         if (streamIdToFind == streamId)
@@ -213,26 +213,26 @@ namespace Solnerel.Rx
                     bool infoChanged = false, availabilityChanged = false, aggregationSpecificChanged = false, dynamicRoutingSettingsChanged = false, fixedEdidSettingsChanged = false, audioRoutingChanged = false;
                     if (e.Info != null)
                     {
-                        liststore.SetValue(treeIter, 1, e.Info);
+                        liststore.SetValue(treeIter, (int)ListStoreColumnIndex.ItemInfo, e.Info);
                         infoChanged = true;
                         availabilityChanged = true;
                         audioRoutingChanged = Receiver.IsPointToPointModeEnabled;
                     }
                     if (e.Details != null)
                     {
-                        liststore.SetValue(treeIter, 6, e.Details);
+                        liststore.SetValue(treeIter, (int)ListStoreColumnIndex.ItemDetails, e.Details);
                         aggregationSpecificChanged = true;
                         availabilityChanged = true;
                     }
                     if (e.Network != null)
                     {
-                        liststore.SetValue(treeIter, 7, e.Network);
+                        liststore.SetValue(treeIter, (int)ListStoreColumnIndex.ItemNetwork, e.Network);
                         aggregationSpecificChanged = true;
                         availabilityChanged = true;
                     }
                     if (e.Streams != null)
                     {
-                        ListStoreItemStreams storedStreamsCollection = liststore.GetValue(treeIter, 8) as ListStoreItemStreams;
+                        ListStoreItemStreams storedStreamsCollection = liststore.GetValue(treeIter, (int)ListStoreColumnIndex.ItemStreams) as ListStoreItemStreams;
                         if (storedStreamsCollection != null)
                         {
                             foreach (KeyValuePair<StreamId, StreamedAudioInput> element in e.Streams.AudioStreamedInputs)
@@ -246,7 +246,7 @@ namespace Solnerel.Rx
                         }
                         else
                         {
-                            liststore.SetValue(treeIter, 8, e.Streams);
+                            liststore.SetValue(treeIter, (int)ListStoreColumnIndex.ItemStreams, e.Streams);
                         }
                         aggregationSpecificChanged = true;
                         availabilityChanged = true;
@@ -254,7 +254,7 @@ namespace Solnerel.Rx
                     }
                     if (e.Settings != null)
                     {
-                        liststore.SetValue(treeIter, 9, e.Settings);
+                        liststore.SetValue(treeIter, (int)ListStoreColumnIndex.ItemSettings, e.Settings);
                         fixedEdidSettingsChanged = true;
                         audioRoutingChanged = true;
                     }
@@ -436,10 +436,10 @@ namespace Solnerel.Rx
                         int availableStreamCounter = 0;
                         foreach (TreeIter txTreeIter in txIters)
                         {
-                            string textValue = liststore.GetValue(txTreeIter, 1) as string;
-                            bool availableValue = ((bool)liststore.GetValue(txTreeIter, 4));
-                            bool activeValue = ((bool)liststore.GetValue(txTreeIter, 5));
-                            if (liststore.GetValue(txTreeIter, 0) is StreamId streamId)
+                            string textValue = liststore.GetValue(txTreeIter, (int)StreamsListStoreColumnIndex.TransmitterName) as string;
+                            bool availableValue = ((bool)liststore.GetValue(txTreeIter, (int)StreamsListStoreColumnIndex.TransmitterIsConnectable));
+                            bool activeValue = ((bool)liststore.GetValue(txTreeIter, (int)StreamsListStoreColumnIndex.StreamIsConnectable));
+                            if (liststore.GetValue(txTreeIter, (int)StreamsListStoreColumnIndex.StreamId) is StreamId streamId)
                             {
                                 if (info != null)
                                 {
@@ -448,12 +448,12 @@ namespace Solnerel.Rx
                                     bool availableStatusValue = info.IsPresent && (info.Responsiveness == UnitResponsiveness.Responsive || info.Responsiveness == UnitResponsiveness.SlowToRespond);
                                     if (info.Name != textValue)
                                     {
-                                        liststore.SetValue(txTreeIter, 1, info.Name);
+                                        liststore.SetValue(txTreeIter, (int)StreamsListStoreColumnIndex.TransmitterName, info.Name);
                                         textValue = info.Name;
                                     }
                                     if (availableStatusValue != availableValue)
                                     {
-                                        liststore.SetValue(txTreeIter, 4, availableStatusValue);
+                                        liststore.SetValue(txTreeIter, (int)StreamsListStoreColumnIndex.TransmitterIsConnectable, availableStatusValue);
                                         availableValue = availableStatusValue;
                                     }
                                 }
@@ -464,7 +464,7 @@ namespace Solnerel.Rx
                                     bool videoLinkStatusValue = videoStream.IsConnected && (!videoStream.IsEdidFixed || videoStream.IsEdidPresent);
                                     if (videoLinkStatusValue != activeValue)
                                     {
-                                        liststore.SetValue(txTreeIter, 5, videoLinkStatusValue);
+                                        liststore.SetValue(txTreeIter, (int)StreamsListStoreColumnIndex.StreamIsConnectable, videoLinkStatusValue);
                                         activeValue = videoLinkStatusValue;
                                     }
                                 }
@@ -481,7 +481,7 @@ namespace Solnerel.Rx
                                     && e.OutputPreviewByIds.TryGetValue(streamId.PortIndex.ToRxDisplayOutputId(), out var outputPreview)
                                     && outputPreview.Thumbnail != null)
                                 {
-                                    liststore.SetValue(txTreeIter, 3, outputPreview.Thumbnail);
+                                    liststore.SetValue(txTreeIter, (int)StreamsListStoreColumnIndex.Thumbnail, outputPreview.Thumbnail);
                                 }
                             }
                         }
@@ -491,7 +491,7 @@ namespace Solnerel.Rx
                         // caption such as "{name}" plus port 2 for PortIndex 1.
                         foreach (var streamStatus in streamStatuses)
                         {
-                            string textValue = liststore.GetValue(streamStatus.Value.Item3, 2) as string;
+                            string textValue = liststore.GetValue(streamStatus.Value.Item3, (int)StreamsListStoreColumnIndex.StreamName) as string;
                             string desiredTextValue;
                             if (availableStreamCounter == 1 && streamStatus.Value.Item2)
                             {
@@ -503,7 +503,7 @@ namespace Solnerel.Rx
                             }
                             if (textValue != desiredTextValue)
                             {
-                                liststore.SetValue(streamStatus.Value.Item3, 2, desiredTextValue);
+                                liststore.SetValue(streamStatus.Value.Item3, (int)StreamsListStoreColumnIndex.StreamName, desiredTextValue);
                             }
                         }
                     }
@@ -595,7 +595,7 @@ namespace Solnerel.Rx
 
         private void RendererStreamNameForIconview(ICellLayout cell_layout, CellRenderer cell, ITreeModel tree_model, TreeIter iter)
         {
-            object obj = tree_model.GetValue(iter, 2);
+            object obj = tree_model.GetValue(iter, (int)StreamsListStoreColumnIndex.StreamName);
             if (obj is string text)
             {
                 (cell as CellRendererText).Text = text;
@@ -604,7 +604,7 @@ namespace Solnerel.Rx
 
         private void RendererPixbufForIconview(ICellLayout cell_layout, CellRenderer cell, ITreeModel tree_model, TreeIter iter)
         {
-            object obj = tree_model.GetValue(iter, 3);
+            object obj = tree_model.GetValue(iter, (int)StreamsListStoreColumnIndex.Thumbnail);
             if (obj is byte[] bytes)
             {
                 CellRendererPixbuf cellRendererPixbuf = cell as CellRendererPixbuf;

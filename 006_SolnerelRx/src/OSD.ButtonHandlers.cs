@@ -294,7 +294,7 @@ namespace Solnerel.Rx
                 var model = OSD_Iconview_Streams.Model;
                 if (model.GetIter(out var iter, path))
                 {
-                    if (model.GetValue(iter, 0) is StreamId streamId)
+                    if (model.GetValue(iter, (int)StreamsListStoreColumnIndex.StreamId) is StreamId streamId)
                     {
                         UpdateDynamicStreamId(streamId);
                         OSD_Iconview_Streams.GrabFocus();

@@ -253,7 +253,7 @@ namespace Solnerel.Rx
             {
                 var streamIdTreeModel = this.OSD_Iconview_Streams.Model;
                 if (streamIdTreeModel.GetIter(out TreeIter iter, selectedIterPath))
-                    return streamIdTreeModel.GetValue(iter, 0) as StreamId;
+                    return streamIdTreeModel.GetValue(iter, (int)StreamsListStoreColumnIndex.StreamId) as StreamId;
             }
 
             return null;

@@ -511,7 +511,7 @@ namespace Solnerel.Rx
                     do
                     {
                         // Converting untyped object to specific one allows to access additional properties
-                        if (OSD_Treeview_TxList.Model.GetValue(treeIter, 0) is IConnectableItem connectableItemInTreeView && connectableItemInTreeView == connectableItemToSelect)
+                        if (OSD_Treeview_TxList.Model.GetValue(treeIter, (int)ListStoreColumnIndex.IConnectableItem) is IConnectableItem connectableItemInTreeView && connectableItemInTreeView == connectableItemToSelect)
                         {
                             foundIter = true;
                             break;
@@ -557,7 +557,7 @@ namespace Solnerel.Rx
                 do
                 {
                     // Listing related stream
-                    if (idToSelect == null || (streamsIconViewListStore.GetValue(treeIterToDetermine, 0) is StreamId streamId && streamId == idToSelect))
+                    if (idToSelect == null || (streamsIconViewListStore.GetValue(treeIterToDetermine, (int)StreamsListStoreColumnIndex.StreamId) is StreamId streamId && streamId == idToSelect))
                     {
                         foundIter = true;
                         break;

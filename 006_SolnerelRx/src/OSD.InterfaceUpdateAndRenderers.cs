@@ -103,7 +103,7 @@ namespace Solnerel.Rx
                             if (TryGetIterByConnectableItem(connectedItem, out subIter))
                             {
                                 var model = OSD_Treeview_TxList.Model.GetSubModel<ListStore>();
-                                object obj = model.GetValue(subIter, 6);
+                                object obj = model.GetValue(subIter, (int)ListStoreColumnIndex.ItemDetails);
                                 if (obj is ListStoreItemDetailsAggregation aggregationInfo)
                                 {
                                     if (aggregationInfo.Mapping.DisplayOutputLayoutById.Values.Any(o => o != null && o.Layout == DisplayOutputLayoutType.DualDisplay))
@@ -372,7 +372,7 @@ namespace Solnerel.Rx
         private void RenderItemAvailability(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
             var renderer = cell as CellRendererPixbuf;
-            if (model.GetValue(iter, 1) is ListStoreItemInfo itemInfo)
+            if (model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) is ListStoreItemInfo itemInfo)
             {
                 // The pixbuf is disposed right after assignment, so the renderer is relied on to
                 // hold its own reference.
@@ -474,7 +474,7 @@ namespace Solnerel.Rx
                     // Column 6 holds the aggregation details; with no thumbnail bytes, a dynamic
                     // output that is present but not affected still gets the stock dynamic
                     // preview.
-                    if (model.GetValue(iter, 6) is ListStoreItemDetailsAggregation aggregationInfo)
+                    if (model.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) is ListStoreItemDetailsAggregation aggregationInfo)
                     {
                         if (aggregationInfo.IsDynamicPresentAndNotAffected == true)
                         {
@@ -506,7 +506,7 @@ namespace Solnerel.Rx
 
         private void RenderItemName(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
-            if (model.GetValue(iter, 1) is ListStoreItemInfo itemInfo)
+            if (model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) is ListStoreItemInfo itemInfo)
             {
                 var renderer = cell as CellRendererText;
 
@@ -536,7 +536,7 @@ namespace Solnerel.Rx
 
         private void RenderKeyCombination(ICellLayout cell_layout, CellRenderer cell, ITreeModel model, TreeIter iter)
         {
-            if (model.GetValue(iter, 1) is ListStoreItemInfo itemInfo)
+            if (model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) is ListStoreItemInfo itemInfo)
             {
                 var renderer = cell as CellRendererText;
                 // No text is shown for a null or None combination.
@@ -555,7 +555,7 @@ namespace Solnerel.Rx
         {
             var renderer = cell as CellRendererText;
 
-            if (model.GetValue(iter, 1) is ListStoreItemInfoTransmitter transmitterInfo)
+            if (model.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) is ListStoreItemInfoTransmitter transmitterInfo)
             {
                 if (transmitterInfo.IsConnectable)
                 {

@@ -446,7 +446,7 @@ namespace Solnerel.Rx
             {
                 // Column 6 of the transmitter list holds the aggregation details; any other value
                 // leaves the receiver-level audio text in place.
-                var multiscreeItem = TreeModelExtensions.GetSubModel<ListStore>(OSD_Treeview_TxList.Model).GetValue(iter, 6) as ListStoreItemDetailsAggregation;
+                var multiscreeItem = TreeModelExtensions.GetSubModel<ListStore>(OSD_Treeview_TxList.Model).GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) as ListStoreItemDetailsAggregation;
                 if (multiscreeItem != null)
                 {
                     (OSD_Table_AggregationInfoAudio[OSD_Label_Backchannel] as Table.TableChild).RightAttach = 1;

@@ -212,8 +212,8 @@ namespace Solnerel.Rx
             if (TryGetIterByConnectableItem(connectableItem, out TreeIter iter))
             {
                 ListStore listStore = OSD_Treeview_TxList.Model.GetSubModel<ListStore>();
-                var itemInfo = listStore.GetValue(iter, 1) as ListStoreItemInfoAggregation;
-                var details = listStore.GetValue(iter, 6) as ListStoreItemDetailsAggregation;
+                var itemInfo = listStore.GetValue(iter, (int)ListStoreColumnIndex.ItemInfo) as ListStoreItemInfoAggregation;
+                var details = listStore.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) as ListStoreItemDetailsAggregation;
 
                 if (itemInfo != null && details != null)
                 {

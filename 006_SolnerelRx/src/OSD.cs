@@ -133,14 +133,14 @@ namespace Solnerel.Rx
       // Aggregations first, then items of the same kind by name
       txListStore.SetSortFunc(mainColumn.SortColumnId, (ITreeModel model, TreeIter a, TreeIter b) =>
       {
-        IConnectableItem first = model.GetValue(a, 0) as IConnectableItem;
-        IConnectableItem second = model.GetValue(b, 0) as IConnectableItem;
+        IConnectableItem first = model.GetValue(a, (int)ListStoreColumnIndex.IConnectableItem) as IConnectableItem;
+        IConnectableItem second = model.GetValue(b, (int)ListStoreColumnIndex.IConnectableItem) as IConnectableItem;
         // Name comparison is case-insensitive and only applies within one runtime type; a missing
         // ListStoreItemInfo yields a null name, which string.Compare sorts before any text.
         if (first.GetType() == second.GetType())
         {
-          string firstName = (model.GetValue(a, 1) as ListStoreItemInfo)?.Name;
-          string secondName = (model.GetValue(b, 1) as ListStoreItemInfo)?.Name;
+          string firstName = (model.GetValue(a, (int)ListStoreColumnIndex.ItemInfo) as ListStoreItemInfo)?.Name;
+          string secondName = (model.GetValue(b, (int)ListStoreColumnIndex.ItemInfo) as ListStoreItemInfo)?.Name;
           return string.Compare(firstName, secondName, true);
         }
         // Rows of different runtime types are ordered purely by whether the first is an
@@ -254,7 +254,7 @@ namespace Solnerel.Rx
 
       ListStore streamsListStore = new(typeof(StreamId), typeof(string), typeof(string), typeof(byte[]), typeof(bool), typeof(bool));
       streamsListStore.SetSortFunc(0, (ITreeModel model, TreeIter a, TreeIter b) =>
-        string.Compare(model.GetValue(a, 2) as string, model.GetValue(b, 2) as string, true));
+        string.Compare(model.GetValue(a, (int)StreamsListStoreColumnIndex.StreamName) as string, model.GetValue(b, (int)StreamsListStoreColumnIndex.StreamName) as string, true));
       streamsListStore.SetSortColumnId(0, SortType.Ascending);
 
       TreeModelFilter streamsFilter = new(streamsListStore, null) { VisibleFunc = FilterIconview };
@@ -496,7 +496,7 @@ namespace Solnerel.Rx
         if (TryGetIterByConnectableItem(editingConnectableItem, out iter))
         {
           ListStore list = TreeModelExtensions.GetSubModel<ListStore>(OSD_Treeview_TxList.Model);
-          ListStoreItemDetailsAggregation details = list.GetValue(iter, 6) as ListStoreItemDetailsAggregation;
+          ListStoreItemDetailsAggregation details = list.GetValue(iter, (int)ListStoreColumnIndex.ItemDetails) as ListStoreItemDetailsAggregation;
           SetAudioCombobox(OSD_Combobox_Headphone, details.Mapping.HeadphoneAudioSource, AggregateAudioType.Headphone);
           SetAudioCombobox(OSD_Combobox_Lineout, details.Mapping.LineoutAudioSource, AggregateAudioType.LineOut);
           SetAudioCombobox(OSD_Combobox_BackchannelDestination, details.Mapping.AudioBackChannelDestination, AggregateAudioType.BackChannelDestination);
