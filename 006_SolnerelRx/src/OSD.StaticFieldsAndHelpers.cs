@@ -248,12 +248,12 @@ namespace Solnerel.Rx
                         if (localAggregations.Any(c => c.Name == name))
                         {
                             Log.Debug("Migration not yet performed. Saving " + name + " to user folder.");
-                            SettingsFileManager.Instance.Save(savedConfig, (string) OSD_Label_UserName.Text, false);
+                            SettingsFileManager.Instance.Save(savedConfig, OSD_Label_UserName.Text, false);
                         }
                         else
                         {
                             Log.Debug("No such file exists in user folder. Saving " + name + " to admin folder.");
-                            SettingsFileManager.Instance.Save(savedConfig, (string) OSD_Label_UserName.Text, true);
+                            SettingsFileManager.Instance.Save(savedConfig, OSD_Label_UserName.Text, true);
                         }
                     }
                 }
