@@ -563,8 +563,7 @@ namespace Solnerel.Rx
             // lookups.
             if (this.connectableItemsById.TryGetValue(connectionId, out ConnectableItem item))
             {
-                AggregateResult result = this.Connect(item);
-                return result;
+                return this.Connect(item);
             }
 
             return new AggregateResult(new Result(ResultValue.ParameterOutOfRange, "ConnectionId " + connectionId + " not found in connectible items."));
