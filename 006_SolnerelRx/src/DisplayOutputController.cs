@@ -1653,9 +1653,9 @@ namespace Solnerel.Rx
 			}
 
 			link.Parameters.m_uiSyncGroupId = groupSyncId;
-			Xmsl_Rect ddstRect = Device.NativeConverters.ToNative(netClientBoundaries);
+			Xmsl_Rect dstRect = Device.NativeConverters.ToNative(netClientBoundaries);
 
-			if (netClientFrameSize == ddstRect.m_oSize)
+			if (netClientFrameSize == dstRect.m_oSize)
 			{
 				// Resizing is turned on only when the stream size differs from its destination
 				// rectangle. Fit scaling keeps the aspect ratio.
@@ -1668,7 +1668,7 @@ namespace Solnerel.Rx
 			}
 
 			link.Parameters.m_uiActiveParams |= ModLinkVideoActiveParams.EnableCropping;
-			link.Parameters.m_oDstRect = ddstRect;
+			link.Parameters.m_oDstRect = dstRect;
 			Log.Info($"Destination rectangle for {netClient.ExtendedName} h{netClient.Handle} is {link.Parameters.m_oDstRect}");
 
 			if (synchronizeAudio)
