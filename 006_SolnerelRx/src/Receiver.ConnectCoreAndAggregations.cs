@@ -116,8 +116,8 @@ namespace Solnerel.Rx
               outputInformation.Video != null)
           {
             var unFilteredEdids = this.LowLevelFrontEnd.ReplicateEdid(connection.DigitalOutputsByPortIndex, outputInformation);
-            EdidMapping noLimitegratedEdidMapping = new EdidMapping(new HashSet<string>(connection.TransmittersByUuid.Keys));
-            Dictionary<int, OutputInformation> outputInformations = this.FilterEdids(noLimitegratedEdidMapping, unFilteredEdids);
+            EdidMapping oneToOneEdidMapping = new EdidMapping(new HashSet<string>(connection.TransmittersByUuid.Keys));
+            Dictionary<int, OutputInformation> outputInformations = this.FilterEdids(oneToOneEdidMapping, unFilteredEdids);
             dOuputEdidProviders.Add(dEdidFixedProvider, outputInformations);
             // Any per-output provider forces EDID re-push for all kept transmitters in the loop
             // below.
