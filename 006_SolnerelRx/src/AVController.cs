@@ -818,11 +818,11 @@ namespace Solnerel.Rx
 
         private class FirstFrameReadyAction : BaseAction<ActionCode, AvpgPriority>, IMatchProperty
         {
-            public FirstFrameReadyAction(ulong moduleHandle, uint inputpPortIndex)
+            public FirstFrameReadyAction(ulong moduleHandle, uint inputPortIndex)
               : base(ActionCode.FirstFrameReady, AvpgPriority.FirstFrameReady)
             {
                 this.ModuleHandle = moduleHandle;
-                this.InputPortIndex = inputpPortIndex;
+                this.InputPortIndex = inputPortIndex;
             }
 
             public ulong ModuleHandle
