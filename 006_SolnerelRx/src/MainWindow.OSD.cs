@@ -365,7 +365,7 @@ namespace Solnerel.Rx
             if (OSD_Treeview_TxList.Selection.CountSelectedRows() == 0)
             {
                 // Grab the focus on the treeview if no item is already selected
-                if (OSD_Notebook_Middle.CurrentPage == 0 && selectionSave == null)
+                if (OSD_Notebook_Middle.CurrentPage == (int)NotebookIndex.Sources && selectionSave == null)
                 {
                     OSD_Treeview_TxList.GrabFocus();
                 }
@@ -647,7 +647,7 @@ namespace Solnerel.Rx
                 {
                     SelectConnectableItem(Receiver.ConnectionsController?.ConnectedItem);
                     SelectConnectedDynamicStream();
-                    if (OSD_Notebook_Middle.CurrentPage == 0)
+                    if (OSD_Notebook_Middle.CurrentPage == (int)NotebookIndex.Sources)
                     {
                         OSD_Treeview_TxList.GrabFocus();
                     }
@@ -682,7 +682,7 @@ namespace Solnerel.Rx
             {
                 if (OSD_VBox_Streams.Visible)
                 {
-                    OSD_Notebook_Middle.CurrentPage = 1;
+                    OSD_Notebook_Middle.CurrentPage = (int)NotebookIndex.Streams;
                 }
             });
         }

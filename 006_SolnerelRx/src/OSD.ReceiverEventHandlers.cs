@@ -467,7 +467,7 @@ namespace Solnerel.Rx
                         staticTopologyIsEnabled = false;
                     }
                 }
-                else if (OSD_Notebook_Middle.CurrentPage == 0 && selectionSave == null) //Page 0 is Transmitter selection
+                else if (OSD_Notebook_Middle.CurrentPage == (int)NotebookIndex.Sources && selectionSave == null) //Page 0 is Transmitter selection
                 {
                     // There's nothing to select, and we're on the transmitter page : force focus
                     OSD_Treeview_TxList.GrabFocus();

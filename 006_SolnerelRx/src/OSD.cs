@@ -206,7 +206,7 @@ namespace Solnerel.Rx
         // sources page back, so the user cannot leave the sources list mid-edit.
         if (aggregationConfigInProgress)
         {
-          OSD_Notebook_Middle.CurrentPage = 0;
+          OSD_Notebook_Middle.CurrentPage = (int)NotebookIndex.Sources;
         }
       };
 
@@ -265,7 +265,7 @@ namespace Solnerel.Rx
       // Aggregation edits raised by this window are queued on the receiver rather than applied
       // here.
       AggregationUpdated += MainWindow.Receiver.EnqueueAggregationUpdate;
-      OSD_Notebook_Middle.CurrentPage = 0;
+      OSD_Notebook_Middle.CurrentPage = (int)NotebookIndex.Sources;
     }
 
     #region - Events -
