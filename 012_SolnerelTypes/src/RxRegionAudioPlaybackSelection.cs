@@ -68,7 +68,7 @@ namespace Solnerel.Types
             {
                 return false;
             }
-            return base.Equals((RxRegionSelection) other) &&
+            return base.Equals(other) &&
                 AudioPlayback == other.AudioPlayback;
         }
 

@@ -153,8 +153,8 @@ namespace Solnerel.Types
 		/// <returns>An object of the same type as the original.</returns>
 		protected EdidInformation DeepClone(EdidInformation obj)
 		{
-			// The explicit cast selects this type's == operator, which handles the null check.
-			if (obj == (EdidInformation)null) { return null; }
+			// This goes through this type's == operator, which handles the null check.
+			if (obj == null) { return null; }
 			obj.Manufacturer = this.Manufacturer;
 			obj.Model = this.Model;
 			obj.SerialNumber = this.SerialNumber;

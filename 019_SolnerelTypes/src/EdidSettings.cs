@@ -89,7 +89,7 @@ namespace Solnerel.Types
 		/// <returns>An object of the same type as the original.</returns>
 		protected EdidSettings DeepClone(EdidSettings obj)
 		{
-			if (obj == (EdidSettings)null) { return null; }
+			if (obj == null) { return null; }
 			obj.IsFixed = this.IsFixed;
 			// A null Information is not kept as null: the clone gets an empty-EDID instance
 			// instead, so a clone can differ from a source whose Information is null.

@@ -130,7 +130,7 @@ namespace Solnerel.Types
 		/// <returns>An object of the same type as the original.</returns>
 		protected TxEdidInformation DeepClone(TxEdidInformation obj)
 		{
-			if (obj == (TxEdidInformation)null) { return null; }
+			if (obj == null) { return null; }
 			obj.IsFixed = this.IsFixed;
 			obj.IsMonitorPresent = this.IsMonitorPresent;
 			obj.Manufacturer = this.Manufacturer;

@@ -83,7 +83,7 @@ namespace Solnerel.Types
 
             // Compares the signal flag first, then defers to the base class comparison of the
             // shared video fields.
-            return this.IsVideoSignalPresent == other.IsVideoSignalPresent && base.Equals((CommonVideoInformation)other);
+            return this.IsVideoSignalPresent == other.IsVideoSignalPresent && base.Equals(other);
         }
 
         public override int GetHashCode()
