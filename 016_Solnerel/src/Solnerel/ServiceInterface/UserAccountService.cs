@@ -430,8 +430,7 @@ namespace Solnerel.ServiceInterface
 				{
 					if (TryResolve<IUserAuthRepository>().GetUserAuthByUserName(request.UserName) == null)
 					{
-						Result r = new(ResultValue.NOT_FOUND, "Put_UpdateAutomaticLoginUserRequest", "User " + request.UserName + " not found.");
-						return r;
+						return new Result(ResultValue.NOT_FOUND, "Put_UpdateAutomaticLoginUserRequest", "User " + request.UserName + " not found.");
 					}
 
 					if (request?.UserName?.IsDomainUser() == true)
