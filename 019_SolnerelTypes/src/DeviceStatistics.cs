@@ -192,7 +192,7 @@ namespace Solnerel.Types
                 return string.Empty;
             }
             var sb = new StringBuilder();
-            var tmp = new List<string>(MaxPortCount);
+            var portEntries = new List<string>(MaxPortCount);
 
             if (ranges.HasInputPorts)
             {
@@ -200,9 +200,9 @@ namespace Solnerel.Types
                 {
                     // Idle supplies the per-input column names, so the header does not depend on
                     // which ports have data.
-                    tmp.Add($"In #{inputIdx}|{InputStatistics.Idle.ToCsvHeaderString()}");
+                    portEntries.Add($"In #{inputIdx}|{InputStatistics.Idle.ToCsvHeaderString()}");
                 }
-                sb.Append(string.Join("|", tmp));
+                sb.Append(string.Join("|", portEntries));
                 // Adds a separator between the input and output sections only when both exist, so
                 // there is no leading or trailing "|".
                 if(ranges.HasOutputPorts)
@@ -213,12 +213,12 @@ namespace Solnerel.Types
 
             if (ranges.HasOutputPorts)
             {
-                tmp.Clear();
+                portEntries.Clear();
                 for(var outputIdx = ranges.OutputPortIndexMin; outputIdx <= ranges.OutputPortIndexMax; ++outputIdx)
                 {
-                    tmp.Add($"Out #{outputIdx}|{GetCsvHeaderChildSpecificString()}|{OutputStatistics.Idle.ToCsvHeaderString()}");
+                    portEntries.Add($"Out #{outputIdx}|{GetCsvHeaderChildSpecificString()}|{OutputStatistics.Idle.ToCsvHeaderString()}");
                 }
-                sb.Append(string.Join("|", tmp));
+                sb.Append(string.Join("|", portEntries));
             }
 
             return ranges.HasInputPorts || ranges.HasOutputPorts ? sb.ToString() : string.Empty;
@@ -236,7 +236,7 @@ namespace Solnerel.Types
             }
 
             var sb = new StringBuilder();
-            var tmp = new List<string>(MaxPortCount);
+            var portEntries = new List<string>(MaxPortCount);
 
             if (ranges.HasInputPorts)
             {
@@ -249,9 +249,9 @@ namespace Solnerel.Types
                         inputStats = InputStatistics.Idle;
                     }
 
-                    tmp.Add("|" + inputStats.ToCsvString());
+                    portEntries.Add("|" + inputStats.ToCsvString());
                 }
-                sb.Append(string.Join("|", tmp));
+                sb.Append(string.Join("|", portEntries));
                 if (ranges.HasOutputPorts)
                 {
                     sb.Append("|");
@@ -260,7 +260,7 @@ namespace Solnerel.Types
 
             if (ranges.HasOutputPorts)
             {
-                tmp.Clear();
+                portEntries.Clear();
                 for (var outputIdx = ranges.OutputPortIndexMin; outputIdx <= ranges.OutputPortIndexMax; ++outputIdx)
                 {
                     var childSpecific = GetCsvChildSpecificString(outputIdx);
@@ -277,9 +277,9 @@ namespace Solnerel.Types
                        }
                    });
                     entry += "|" + outputStats?.ToCsvString();
-                    tmp.Add(entry);
+                    portEntries.Add(entry);
                 }
-                sb.Append(string.Join("|", tmp));
+                sb.Append(string.Join("|", portEntries));
             }
 
             return ranges.HasInputPorts || ranges.HasOutputPorts ? sb.ToString() : string.Empty;
