@@ -265,30 +265,30 @@ namespace Solnerel.ServiceInterface
                 var commonSettings = ServicesHelper.GetCommonSettings(0, 0, out _);
                 RxSettings rxSettings = null;
                 TxSettings txSettings = null;
-                RxSettings rxSettings1 = null;
-                TxSettings txSettings1 = null;
+                RxSettings updatedRxSettings = null;
+                TxSettings updatedTxSettings = null;
 
                 // Device type specific settings first
                 if (ServicesHelper.DeviceType == DeviceType.Receiver)
                 {
                     rxSettings = ServicesHelper.GetRxSettings(0, 0, out _);
-                    var (item1, _, item3) = ServicesHelper.SetRxSettings(request.CommonSettings, request.RxSettings);
-                    response.Result = item1;
-                    rxSettings1 = item3;
+                    var (result, _, updatedSettings) = ServicesHelper.SetRxSettings(request.CommonSettings, request.RxSettings);
+                    response.Result = result;
+                    updatedRxSettings = updatedSettings;
                 }
                 else if (ServicesHelper.DeviceType == DeviceType.Transmitter)
                 {
                     txSettings = ServicesHelper.GetTxSettings(0, 0, out _);
-                    var (item1, _, item3) = ServicesHelper.SetTxSettings(request.CommonSettings, request.TxSettings);
-                    response.Result = item1;
-                    txSettings1 = item3;
+                    var (result, _, updatedSettings) = ServicesHelper.SetTxSettings(request.CommonSettings, request.TxSettings);
+                    response.Result = result;
+                    updatedTxSettings = updatedSettings;
                 }
 
                 var updatedCommonSettings = ServicesHelper.GetCommonSettings(0, 0, out _);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
                 ServicesHelper.GenerateAuditForUpdateSettings(commonSettings, rxSettings, txSettings, updatedCommonSettings,
-                    rxSettings1, txSettings1, request.CommonSettings);
+                    updatedRxSettings, updatedTxSettings, request.CommonSettings);
 
                 // Return the new settings in the context
                 var context = (RetrieveContextResponse) ResolveService<ContextServices>().Get(new RetrieveContext());
@@ -320,14 +320,14 @@ namespace Solnerel.ServiceInterface
                 var session = SessionAs<AuthUserSession>();
 
                 var commonSettings = ServicesHelper.GetCommonSettings(0, 0, out _);
-                var (item1, item2) = ServicesHelper.SetCommonSettings(request.CommonSettings);
+                var (result, updatedCommonSettings) = ServicesHelper.SetCommonSettings(request.CommonSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateCommonSettings(commonSettings, item2, request.CommonSettings);
+                ServicesHelper.GenerateAuditForUpdateCommonSettings(commonSettings, updatedCommonSettings, request.CommonSettings);
 
                 return new UpdateCommonSettingsResponse
                 {
-                    Result = item1
+                    Result = result
                 };
             }
             catch (Exception ex)
@@ -354,14 +354,14 @@ namespace Solnerel.ServiceInterface
                 var session = SessionAs<AuthUserSession>();
 
                 var rxSettings = ServicesHelper.GetRxSettings(0, 0, out _);
-                var (item1, _, item3) = ServicesHelper.SetRxSettings(null, request.RxSettings);
+                var (result, _, updatedSettings) = ServicesHelper.SetRxSettings(null, request.RxSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateRxSettings(rxSettings, item3);
+                ServicesHelper.GenerateAuditForUpdateRxSettings(rxSettings, updatedSettings);
 
                 return new UpdateReceiverSettingsResponse
                 {
-                    Result = item1
+                    Result = result
                 };
             }
             catch (Exception ex)
@@ -388,14 +388,14 @@ namespace Solnerel.ServiceInterface
                 var session = SessionAs<AuthUserSession>();
 
                 var txSettings = ServicesHelper.GetTxSettings(0, 0, out _);
-                var (item1, _, item3) = ServicesHelper.SetTxSettings(null, request.TxSettings);
+                var (result, _, updatedSettings) = ServicesHelper.SetTxSettings(null, request.TxSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateTxSettings(txSettings, item3);
+                ServicesHelper.GenerateAuditForUpdateTxSettings(txSettings, updatedSettings);
 
                 return new UpdateTransmitterSettingsResponse
                 {
-                    Result = item1
+                    Result = result
                 };
             }
             catch (Exception ex)
@@ -427,14 +427,14 @@ namespace Solnerel.ServiceInterface
                 // Change only the new friendly name value
                 newSettings.FriendlyName = request.FriendlyName;
 
-                var (item1, item2) = ServicesHelper.SetCommonSettings(newSettings);
+                var (result, updatedCommonSettings) = ServicesHelper.SetCommonSettings(newSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateCommonSettings(orgSettings, item2, newSettings);
+                ServicesHelper.GenerateAuditForUpdateCommonSettings(orgSettings, updatedCommonSettings, newSettings);
 
                 return new UpdateFriendlyNameResponse
                 {
-                    Result = item1
+                    Result = result
                 };
             }
             catch (Exception ex)
@@ -534,14 +534,14 @@ namespace Solnerel.ServiceInterface
                 newSettings.EnableNetworkBonding = request.MirrorSettings.EnableNetworkBonding;
                 newSettings.EnableHdcp = request.MirrorSettings.EnableHdcp;
 
-                var (item1, item2) = ServicesHelper.SetCommonSettings(newSettings);
+                var (result, updatedCommonSettings) = ServicesHelper.SetCommonSettings(newSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateCommonSettings(orgSettings, item2, newSettings);
+                ServicesHelper.GenerateAuditForUpdateCommonSettings(orgSettings, updatedCommonSettings, newSettings);
 
                 return new AggregateResultResponse
                 {
-                    AggregateResult = item1
+                    AggregateResult = result
                 };
             }
             catch (Exception ex)
@@ -572,14 +572,14 @@ namespace Solnerel.ServiceInterface
 
                 // Set only the advanced display modes setting
                 newSettings.IsAdvancedDisplayModesEnabled = request.IsAdvancedDisplayModesEnabled;
-                var (item1, _, item3) = ServicesHelper.SetTxSettings(null, newSettings);
+                var (result, _, updatedSettings) = ServicesHelper.SetTxSettings(null, newSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateTxSettings(orgSettings, item3);
+                ServicesHelper.GenerateAuditForUpdateTxSettings(orgSettings, updatedSettings);
 
                 return new AggregateResultResponse()
                 {
-                    AggregateResult = item1
+                    AggregateResult = result
                 };
             }
             catch (Exception ex)
@@ -608,14 +608,14 @@ namespace Solnerel.ServiceInterface
                 var orgSettings = ServicesHelper.GetTxSettings(0, 0, out _);
                 var newSettings = orgSettings.DeepClone() as TxSettings;
                 newSettings.AllowLocalConsole = request.AllowLocalConsole;
-                var (item1, _, item3) = ServicesHelper.SetTxSettings(null, newSettings);
+                var (result, _, updatedSettings) = ServicesHelper.SetTxSettings(null, newSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateTxSettings(orgSettings, item3);
+                ServicesHelper.GenerateAuditForUpdateTxSettings(orgSettings, updatedSettings);
 
                 return new AggregateResultResponse()
                 {
-                    AggregateResult = item1
+                    AggregateResult = result
                 };
             }
             catch (Exception ex)
@@ -646,16 +646,16 @@ namespace Solnerel.ServiceInterface
 
                 // Change only the local console video San setting
                 newSettings.LocalConsoleInputSource = request.LocalConsoleInputSource;
-                var (item1, _, item3) = ServicesHelper.SetTxSettings(null, newSettings);
+                var (result, _, updatedSettings) = ServicesHelper.SetTxSettings(null, newSettings);
 
                 ServicesHelper.GenerateAuditHeader(session.UserName, Request.RemoteIp);
-                ServicesHelper.GenerateAuditForUpdateTxSettings(orgSettings, item3);
+                ServicesHelper.GenerateAuditForUpdateTxSettings(orgSettings, updatedSettings);
                 
                 // Send back the reply
                 return new LocalConsoleInputSelectionResponse
                 {
-                    LocalConsoleInputSource = item3.LocalConsoleInputSource,
-                    Result = item1
+                    LocalConsoleInputSource = updatedSettings.LocalConsoleInputSource,
+                    Result = result
                 };
             }
             catch (Exception ex)
