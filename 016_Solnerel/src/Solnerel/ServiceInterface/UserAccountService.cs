@@ -33,13 +33,12 @@ namespace Solnerel.ServiceInterface
 				using IDbConnection db = DbConnectionFactory.OpenDbConnection();
 				foreach (UserAuth user in db.Select<UserAuth>())
 				{
-					User temp = new()
+					response.Users.Add(new User
 					{
 						Name = user.UserName,
 						IsAdmin = user.Roles.Contains("Admin"),
 						IsDefaultAdmin = user.Roles.Contains("DefaultAdmin")
-					};
-					response.Users.Add(temp);
+					});
 				}
 				return response;
 			}
@@ -55,14 +54,14 @@ namespace Solnerel.ServiceInterface
 		{
 			try
 			{
-				RetrieveUserAccessResponse ruar = new();
+				RetrieveUserAccessResponse response = new();
 				AuthUserSession session = this.SessionAs<AuthUserSession>();
-				ruar.ExactUserName = session.UserName;
-				ruar.IsAuthorized = session.Roles.Contains("User");
-				ruar.IsAdmin = session.Roles.Contains(RoleNames.Admin);
-				ruar.IsDefaultAdmin = session.Roles.Contains("DefaultAdmin");
+				response.ExactUserName = session.UserName;
+				response.IsAuthorized = session.Roles.Contains("User");
+				response.IsAdmin = session.Roles.Contains(RoleNames.Admin);
+				response.IsDefaultAdmin = session.Roles.Contains("DefaultAdmin");
 				Log.Debug($"User {session.UserName} is authenticated = {session.IsAuthenticated} with roles: {string.Join(",", session.Roles)}");
-				return ruar;
+				return response;
 			}
 			catch (Exception e)
 			{
@@ -471,11 +470,10 @@ namespace Solnerel.ServiceInterface
 		{
 			try
 			{
-				RetrieveAutomaticLoginUserResponse r = new()
+				return new RetrieveAutomaticLoginUserResponse
 				{
 					UserName = ServicesHelper.Instance.GetAutoLoginUserName(),
 				};
-				return r;
 			}
 			catch (Exception e)
 			{
