@@ -84,13 +84,13 @@ namespace Solnerel.ServiceInterface
         public object Post(RemoteLoginFromSiblingRequest request)
         {
             var userNamePassword = HttpRequestAuthentication.GetBasicAuthUserAndPassword(Request);
-            var result = new RemoteLoginResponse();
+            var response = new RemoteLoginResponse();
 
             if (!userNamePassword.HasValue)
             {
-                result.Result = new Result(ResultValue.UnAuthorized, "RemoteLogin",
+                response.Result = new Result(ResultValue.UnAuthorized, "RemoteLogin",
                     "Basic authentication headers is null");
-                return result;
+                return response;
             }
 
             var username = userNamePassword.Value.Key;
@@ -104,10 +104,10 @@ namespace Solnerel.ServiceInterface
                 username = ADUtils.UserNameFragment(username);
             }
 
-            result.Result =
+            response.Result =
                 ServicesHelper.RemoteLoginUser(domain, username, password, CredentialsDetails.Crypted);
 
-            return result;
+            return response;
         }
 
         /// <summary>
@@ -120,13 +120,13 @@ namespace Solnerel.ServiceInterface
         public object Delete(RemoteLoginFromSiblingRequest request)
         {
             var userNamePassword = HttpRequestAuthentication.GetBasicAuthUserAndPassword(Request);
-            var result = new RemoteLoginResponse();
+            var response = new RemoteLoginResponse();
 
             if (!userNamePassword.HasValue)
             {
-                result.Result = new Result(ResultValue.UnAuthorized, "RemoteLogout",
+                response.Result = new Result(ResultValue.UnAuthorized, "RemoteLogout",
                     "Basic authentication headers is null");
-                return result;
+                return response;
             }
 
             var username = userNamePassword.Value.Key;
@@ -139,9 +139,9 @@ namespace Solnerel.ServiceInterface
                 username = ADUtils.UserNameFragment(username);
             }
 
-            result.Result = ServicesHelper.RemoteUserLogout(domain, username, CredentialsDetails.NoPassword);
+            response.Result = ServicesHelper.RemoteUserLogout(domain, username, CredentialsDetails.NoPassword);
 
-            return result;
+            return response;
         }
 
         /// <summary>
