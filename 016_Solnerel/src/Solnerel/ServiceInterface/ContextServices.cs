@@ -32,14 +32,13 @@ namespace Solnerel.ServiceInterface
 		{
 			try
 			{
-				RetrieveContextResponse response = new RetrieveContextResponse
+				return new RetrieveContextResponse
 				{
 					Context = ServicesHelper.Instance.GenerateContext(
 						request.BootMark, request.CommonInfoMark, request.InfoMark,
 						request.CommonSettingsMark, request.SettingsMark,
 						request.StatisticsMark, request.EDIDsMark)
 				};
-				return response;
 			}
 			catch (Exception ex)
 			{

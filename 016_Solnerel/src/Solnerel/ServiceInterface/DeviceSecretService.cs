@@ -41,12 +41,11 @@ namespace Solnerel.ServiceInterface
 			Log.InfoRaw("[Audit] " + auditText);
 			Log.InfoRaw("[User] " + userText);
 
-			ResultResponse response = new ResultResponse
+			// Only the result of the change is returned, and the secret is never echoed back.
+			return new ResultResponse
 			{
 				Result = ServicesHelper.Instance.SetDeviceSecret(request.DeviceSecretType, request.Secret)
 			};
-			// Only the result of the change is returned, and the secret is never echoed back.
-			return response;
 		}
 
 		[Authenticate, RequiredRole("Admin")]
@@ -58,11 +57,10 @@ namespace Solnerel.ServiceInterface
 			Log.InfoRaw("[Audit] " + auditText);
 			Log.Info("[User] " + userText);
 
-			ResultResponse response = new ResultResponse
+			return new ResultResponse
 			{
 				Result = ServicesHelper.Instance.RemoveDeviceSecret(request.DeviceSecretType)
 			};
-			return response;
 		}
 
 		#endregion .NET standard web service methods

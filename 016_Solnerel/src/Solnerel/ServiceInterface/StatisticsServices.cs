@@ -21,14 +21,11 @@ namespace Solnerel.ServiceInterface
         {
             try
             {
-                var response =
-                    new RetrieveStatisticsResponse
-                    {
-                        Statistics =
-                            ServicesHelper.Instance.GetStatistics(0, 0, out _)
-                    };
-
-                return response;
+                return new RetrieveStatisticsResponse
+                {
+                    Statistics =
+                        ServicesHelper.Instance.GetStatistics(0, 0, out _)
+                };
             }
             catch (Exception ex)
             {

@@ -445,12 +445,11 @@ namespace Solnerel.ServiceInterface
 				// The mark is bumped before the setter runs, so it changes even when
 				// SetAutoLoginUserName reports a failure.
 				++ServicesHelper.Instance.UserAccountMark;
-				UpdateAutomaticLoginUserResponse response = new()
+				return new UpdateAutomaticLoginUserResponse
 				{
 					Result = ServicesHelper.Instance.SetAutoLoginUserName(request.UserName),
 					UserName = ServicesHelper.Instance.GetAutoLoginUserName()
 				};
-				return response;
 			}
 			catch (Exception e)
 			{
