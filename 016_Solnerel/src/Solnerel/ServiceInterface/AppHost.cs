@@ -39,8 +39,8 @@ namespace Solnerel.ServiceInterface {
 			}); // Disable JSON API.
 
 			Action<IRequest, IResponse> headerAction = (httpReq, httpRes) => { // Add allow origin headers.
-				var originHeader = httpReq.Headers.AllKeys;
-				foreach (var header in originHeader) {
+				var headerNames = httpReq.Headers.AllKeys;
+				foreach (var header in headerNames) {
 					if (header.EqualsIgnoreCase ("origin")) {
 						var originValue = httpReq.Headers[header];
 						if (IsSameOrigin (httpReq, originValue))
