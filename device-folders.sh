@@ -9,6 +9,6 @@ set -eu
 root=$(cd "$(dirname "$0")" && pwd)
 mkdir -p /usr/share/apache2 /usr/share/nginx /usr/local/QUALETRO
 mount --bind "$root/stubs/device-scripts" /usr/local/bin
-mount --bind "$root/009_SolnerelTx/QUALETRO" /usr/local/QUALETRO
+mount --bind "$root/Solnerel.Tx/QUALETRO" /usr/local/QUALETRO
 mount -t tmpfs none /usr/share/apache2 && mkdir -p /usr/share/apache2/htdocs/files
 mount --bind /usr/share/apache2 /usr/share/nginx

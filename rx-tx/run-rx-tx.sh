@@ -26,14 +26,14 @@ tx|rx)
     openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=$1 -days 365 -keyout /tmp/nginx.key -out /tmp/nginx.crt 2>/dev/null
     nginx -c "$here/nginx.conf"
     if [ "$1" = rx ]; then
-        cd "$root/006_SolnerelRx/bin/Debug/net10.0"
+        cd "$root/Solnerel.Rx/bin/Debug/net10.0"
         # SSDP on loopback, as the README's start, but with p2p: then on the second port, as a Rx cabled to a Tx.
         [ "${4:-}" = p2p ] && ip route add 239.255.255.250 dev eth1 || export MONO_UPNP_SSDP_ADDRESS=127.0.0.1
         XMSL_STANDIN_BOARD=rx exec xvfb-run -a dotnet Solnerel.Rx.dll
     fi
     (until serial=$(sed -n 's/^\(Fallback\)\{0,1\}SerialNumber=//p' /rw/firmware/info3.gg 2>/dev/null | grep .); do sleep 1; done
      exec "$root/stubs/upnp/upnpd" urn:schemas-upnp-org:device:mono-upnp-solnerel-tx-device:1.1 "$serial") &
-    cd "$root/009_SolnerelTx/bin/Debug/net10.0"
+    cd "$root/Solnerel.Tx/bin/Debug/net10.0"
     exec dotnet Solnerel.Tx.dll
 esac
 # Each side's first process holds its namespaces; killing it ends all of that side.

@@ -16,7 +16,7 @@ namespace Tools.Tests
 
         // Built by the ProjectReference; net48, run with mono where DPAPI works.
         private static readonly string MigrationExe = Path.Combine(AppContext.BaseDirectory,
-            "../../../../../029_Migration/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/Migration.exe");
+            "../../../../../Migration/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/Migration.exe");
 
         private static int ImportMain(params string[] args) =>
             (int) typeof(ImportEncryptedData.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
