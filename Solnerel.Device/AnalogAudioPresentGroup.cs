@@ -453,8 +453,8 @@ namespace Solnerel.Device
                 if (AudioOutputSource == AudioOutputSource.Lineout)
                 {
                     // The line-out source uses fixed receiver UDP and TCP ports.
-                    receiverUDPFromPort = 6804;
-                    receiverTCPFromPort = 8886;
+                    receiverUDPFromPort = Extio3Device.BasePortForAudioBackChannel;
+                    receiverTCPFromPort = Extio3Device.ChannelPortForAudioBackChannel;
                 }
 
                 /// Create netclient and related output manager(s)

@@ -113,14 +113,14 @@ namespace Solnerel.Rx
                 netServer.Parameters.m_bEnableVideo = false;
                 netServer.Parameters.m_bEnableAudio = true;
                 netServer.Parameters.m_eProtocol = Xmsl_NetProtocol.Xmsl_RTP_Mcast;
-                netServer.Parameters.m_uiBasePort = 6804;
+                netServer.Parameters.m_uiBasePort = Extio3Device.BasePortForAudioBackChannel;
                 netServer.Parameters.m_uiRtspPort = 3049;
                 netServer.Parameters.m_oFrameSize = new Xmsl_Size(0, 0);
                 netServer.Parameters.m_szPath = "A0";
                 netServer.Parameters.m_uiMcastTTL = 16;
                 netServer.Parameters.m_auiMcastAddr = new byte[4];
                 netServer.Parameters.m_bUseIPv6 = false;
-                netServer.Parameters.m_uiNetChannelPort = 8886;
+                netServer.Parameters.m_uiNetChannelPort = Extio3Device.ChannelPortForAudioBackChannel;
 
                 // Get the specified address to a byte array.
                 Device.NativeConverters.ParseAddressString(destinationAddress, ref netServer.Parameters.m_auiMcastAddr);

@@ -56,12 +56,12 @@ namespace Solnerel.Rx
             // AVCombination.None is passed because this channel carries control traffic, not audio
             // or video streams.
             netChannelClient.Parameters.m_szUrl = ConnectionParameters.GenerateUrl(AVCombination.None, transmitterAddress);
-            netChannelClient.Parameters.m_uiBasePort = 6090;
+            netChannelClient.Parameters.m_uiBasePort = Extio3Device.BasePortDedicatedNetChannel;
             netChannelClient.Parameters.m_auiMcastAddr = new byte[4];
             netChannelClient.Parameters.m_bUseIPv6 = false;
             netChannelClient.Parameters.m_eProtocol = NativeP.Xmsl_NetProtocol.XNP_TCP;
             netChannelClient.Parameters.m_szNetInterface = CommonSettings?.EthernetInterface?.InterfaceID ?? String.Empty;
-            netChannelClient.Parameters.m_uiNetChannelPort = 8884;
+            netChannelClient.Parameters.m_uiNetChannelPort = Extio3Device.ChannelPortDedicatedNetChannel;
             netChannelClient.Parameters.m_uiNetChannelOptions = NetChannelClientOptions.XNCOPT_FAILSECURE;
 
             // On any return code other than XMSL_NO_ERROR the map keeps no entry for this UUID, so
