@@ -338,7 +338,7 @@ namespace Solnerel.Rx
 					}
 				}
 
-				// Process transmitter information (see #2247)
+				// Process transmitter information
 				var context = transmitterSnapshot.Context;
 				if (context != null)
 				{

@@ -71,7 +71,7 @@ namespace Solnerel.Rx
           return;
         }
 
-        // SV-20695 Pipeline restart is required also when the destanation address is changed in one of the synchronized receiver
+        // Pipeline restart is required also when the destanation address is changed in one of the synchronized receiver
         Stop();
 
         PortIndex = (int)portIndex;

@@ -623,7 +623,7 @@ namespace Solnerel.Rx
             if (isUpdated)
             {
                 // DisplayOutputPreviewGet can return 3 lik types of thumbnails atm
-                // "NoSignal.png" thumbnails sent by FW since KVM-15850:
+                // "NoSignal.png" thumbnails sent by FW:
                 // 1) "NoSignal"        - OS video link is no longer / not yet detected
                 // 2) "VInNotPlugged"   - Video input cable broken
                 // 3) "Capture content" - Positive Width is captured content. Expected image format is PNG
