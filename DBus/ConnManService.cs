@@ -149,7 +149,7 @@ namespace DBus
             Method = properties.TryGetValue("Method", out var method) ? method as string : null;
             Interface = properties.TryGetValue("Interface", out var name) ? name as string : null;
             Address = properties.TryGetValue("Address", out var address) ? address as string : null;
-            MTU = properties.TryGetValue("MTU", out var mtu) ? Convert.ToInt32(mtu) : (int?)null;
+            MTU = properties.TryGetValue("MTU", out var mtu) ? Convert.ToInt32(mtu) : null;
         }
 
         public string Method { get; }
@@ -188,7 +188,7 @@ namespace DBus
             properties ??= new Dictionary<string, object>();
             Method = properties.TryGetValue("Method", out var method) ? method as string : null;
             Address = properties.TryGetValue("Address", out var address) ? address as string : null;
-            PrefixLength = properties.TryGetValue("PrefixLength", out var prefixLength) ? Convert.ToByte(prefixLength) : (byte?)null;
+            PrefixLength = properties.TryGetValue("PrefixLength", out var prefixLength) ? Convert.ToByte(prefixLength) : null;
             Gateway = properties.TryGetValue("Gateway", out var gateway) ? gateway as string : null;
         }
 
