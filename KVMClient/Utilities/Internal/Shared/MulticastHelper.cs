@@ -36,7 +36,7 @@ namespace Utilities.Internal.Shared
          addressBytes[0] = physAddressBytes[3];
          addressBytes[1] = physAddressBytes[2];
          addressBytes[2] = (byte)deviceLocalID;
-         addressBytes[3] = (byte)239;
+         addressBytes[3] = 239;
 
          addressAsString = $"{addressBytes[3]}.{addressBytes[2]}.{addressBytes[1]}.{addressBytes[0]}";
 
@@ -76,10 +76,10 @@ namespace Utilities.Internal.Shared
             rand.NextBytes(physAddressBytes);
          }
          
-         addressWords[7] = (ushort)0xFF18;
-         addressWords[6] = (ushort)0;
-         addressWords[5] = (ushort)0;
-         addressWords[4] = (ushort)0;
+         addressWords[7] = 0xFF18;
+         addressWords[6] = 0;
+         addressWords[5] = 0;
+         addressWords[4] = 0;
          addressWords[3] = (ushort)((physAddressBytes[0] << 8) | physAddressBytes[1]);
          addressWords[2] = (ushort)((physAddressBytes[2] << 8) | physAddressBytes[3]);
          addressWords[1] = (ushort)((physAddressBytes[4] << 8) | physAddressBytes[5]);
