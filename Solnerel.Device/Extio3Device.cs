@@ -814,7 +814,7 @@ namespace Solnerel.Device
                 CommonInformation.DeviceType = DeviceType;
                 CommonInformation.AVProcCount = (int)LowLevelFrontEnd.DeviceInformation.m_uiChipCount;
                 CommonInformation.AVProcRevision = (int)LowLevelFrontEnd.DeviceInformation.m_uiAsicRev;
-                CommonInformation.DeviceID = (int)LowLevelFrontEnd.DeviceInformation.m_uiDeviceId;
+                CommonInformation.DeviceID = LowLevelFrontEnd.DeviceInformation.m_uiDeviceId;
                 CommonInformation.DeviceIndex = (int)LowLevelFrontEnd.DeviceInformation.m_uiChipIndex;
                 CommonInformation.FirmwareRevision = DeviceType == DeviceType.Rx ? consistantDevice.Extio3RxFirmwareVersion : consistantDevice.Extio3TxFirmwareVersion;   
                 var usbFirmwareRev = DeviceType == DeviceType.Rx ? consistantDevice.UsbRxVersion : consistantDevice.UsbTxVersion;
@@ -835,7 +835,7 @@ namespace Solnerel.Device
                 CommonInformation.SerialNumber = consistantDevice.SerialNumber;
                 CommonInformation.SubsystemID = (int)LowLevelFrontEnd.DeviceInformation.m_uiSubSystemId;
                 CommonInformation.SystemMemorySize = (int)LowLevelFrontEnd.DeviceInformation.m_uiSystemMemorySize;
-                CommonInformation.VendorID = (int)LowLevelFrontEnd.DeviceInformation.m_uiVendorId;
+                CommonInformation.VendorID = LowLevelFrontEnd.DeviceInformation.m_uiVendorId;
                 CommonInformation.EncodeBudget = LiberatusBoardInfo.EncodeBudget;
                 CommonInformation.DecodeBudget = LiberatusBoardInfo.DecodeBudget;
 

@@ -73,7 +73,7 @@ namespace Solnerel.Device
         {
             if (deviceIndex < 0)
             {
-                ArgumentOutOfRangeException ex = new(nameof(deviceIndex), (object)deviceIndex, "deviceIndex < 0");
+                ArgumentOutOfRangeException ex = new(nameof(deviceIndex), deviceIndex, "deviceIndex < 0");
                 Log.Error(ex.Message, ex, ".ctor");
                 throw ex;
             }
@@ -81,7 +81,7 @@ namespace Solnerel.Device
             deviceCount = (int)Xmsl_GetDeviceCount();
             if (deviceIndex >= deviceCount)
             {
-                ArgumentOutOfRangeException ex = new(nameof(deviceIndex), (object)deviceIndex,
+                ArgumentOutOfRangeException ex = new(nameof(deviceIndex), deviceIndex,
                                                           $"{ nameof(deviceIndex) } out of range - { deviceCount } devices detected");
                 Log.Error(ex.Message, ex, ".ctor");
                 throw ex;

@@ -1538,72 +1538,72 @@ namespace Solnerel.Device
             /// <summary>
             /// Button LED 0
             /// </summary>
-            XmslUserIoId_ButtonLed0 = (int)Xmsl_UserIoType.XmslUserIoType_Led + 0,
+            XmslUserIoId_ButtonLed0 = Xmsl_UserIoType.XmslUserIoType_Led + 0,
 
             /// <summary>
             /// Button LED 1
             /// </summary>
-            XmslUserIoId_ButtonLed1 = (int)Xmsl_UserIoType.XmslUserIoType_Led + 1,
+            XmslUserIoId_ButtonLed1 = Xmsl_UserIoType.XmslUserIoType_Led + 1,
 
             /// <summary>
             /// Button LED 2
             /// </summary>
-            XmslUserIoId_ButtonLed2 = (int)Xmsl_UserIoType.XmslUserIoType_Led + 2,
+            XmslUserIoId_ButtonLed2 = Xmsl_UserIoType.XmslUserIoType_Led + 2,
 
             /// <summary>
             /// Button LED 3
             /// </summary>
-            XmslUserIoId_ButtonLed3 = (int)Xmsl_UserIoType.XmslUserIoType_Led + 3,
+            XmslUserIoId_ButtonLed3 = Xmsl_UserIoType.XmslUserIoType_Led + 3,
 
             /// <summary>
             /// Button LED 4
             /// </summary>
-            XmslUserIoId_ButtonLed4 = (int)Xmsl_UserIoType.XmslUserIoType_Led + 4,
+            XmslUserIoId_ButtonLed4 = Xmsl_UserIoType.XmslUserIoType_Led + 4,
 
             /// <summary>
             /// Button LED 5
             /// </summary>
-            XmslUserIoId_ButtonLed5 = (int)Xmsl_UserIoType.XmslUserIoType_Led + 5,
+            XmslUserIoId_ButtonLed5 = Xmsl_UserIoType.XmslUserIoType_Led + 5,
 
             /// <summary>
             /// Button backlight
             /// </summary>
-            XmslUserIoId_ButtonBackLight = (int)Xmsl_UserIoType.XmslUserIoType_Led + 6,
+            XmslUserIoId_ButtonBackLight = Xmsl_UserIoType.XmslUserIoType_Led + 6,
 
             /// <summary>
             /// Button 0
             /// </summary>
-            XmslUserIoId_Button0 = (int)Xmsl_UserIoType.XmslUserIoType_Button + 0,
+            XmslUserIoId_Button0 = Xmsl_UserIoType.XmslUserIoType_Button + 0,
 
             /// <summary>
             /// Button 1
             /// </summary>
-            XmslUserIoId_Button1 = (int)Xmsl_UserIoType.XmslUserIoType_Button + 1,
+            XmslUserIoId_Button1 = Xmsl_UserIoType.XmslUserIoType_Button + 1,
 
             /// <summary>
             /// Button 2
             /// </summary>
-            XmslUserIoId_Button2 = (int)Xmsl_UserIoType.XmslUserIoType_Button + 2,
+            XmslUserIoId_Button2 = Xmsl_UserIoType.XmslUserIoType_Button + 2,
 
             /// <summary>
             /// Button 3
             /// </summary>
-            XmslUserIoId_Button3 = (int)Xmsl_UserIoType.XmslUserIoType_Button + 3,
+            XmslUserIoId_Button3 = Xmsl_UserIoType.XmslUserIoType_Button + 3,
 
             /// <summary>
             /// Button 4
             /// </summary>
-            XmslUserIoId_Button4 = (int)Xmsl_UserIoType.XmslUserIoType_Button + 4,
+            XmslUserIoId_Button4 = Xmsl_UserIoType.XmslUserIoType_Button + 4,
 
             /// <summary>
             /// Button 5
             /// </summary>
-            XmslUserIoId_Button5 = (int)Xmsl_UserIoType.XmslUserIoType_Button + 5,
+            XmslUserIoId_Button5 = Xmsl_UserIoType.XmslUserIoType_Button + 5,
 
             /// <summary>
             /// LCD 0
             /// </summary>
-            XmslUserIoId_Lcd0 = (int)Xmsl_UserIoType.XmslUserIoType_Lcd + 0
+            XmslUserIoId_Lcd0 = Xmsl_UserIoType.XmslUserIoType_Lcd + 0
         };
 
         // Liquid Ecocsystem power state

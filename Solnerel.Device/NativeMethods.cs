@@ -691,7 +691,7 @@ namespace Solnerel.Device
             public double AsDouble()
             {
                 return m_uiDenominator != 0 ?
-                    (double)m_uiNumerator / (double)m_uiDenominator :
+                    m_uiNumerator / (double)m_uiDenominator :
                     0;
             }
 

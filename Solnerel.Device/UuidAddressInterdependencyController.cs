@@ -169,7 +169,7 @@ namespace Solnerel.Device
                 var copyDictionary = new Dictionary<string, IPAddressEx>(addressByUUID.Count);
 
                 foreach (var kvp in addressByUUID)
-                    copyDictionary.Add(kvp.Key, new IPAddressEx((IPAddress)kvp.Value));
+                    copyDictionary.Add(kvp.Key, new IPAddressEx(kvp.Value));
 
                 return copyDictionary;
             }
@@ -182,7 +182,7 @@ namespace Solnerel.Device
                 var copyDictionary = new Dictionary<IPAddressEx, string>(uuidByAddress.Count);
 
                 foreach (var kvp in uuidByAddress)
-                    copyDictionary.Add(new IPAddressEx((IPAddress)kvp.Key), kvp.Value);
+                    copyDictionary.Add(new IPAddressEx(kvp.Key), kvp.Value);
 
                 return copyDictionary;
             }
