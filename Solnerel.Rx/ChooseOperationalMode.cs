@@ -149,7 +149,7 @@ namespace Solnerel.Rx
             // reason, all widget work below goes through ScheduleOnMainThread.
             var result = await p2pTask.ConfigureAwait(false);
 
-            if (!(bool)(Result)result)
+            if (!(bool)result)
             {
               UIManager.ScheduleOnMainThread(() =>
               {

@@ -216,11 +216,11 @@ namespace Solnerel.Rx
 
 			if (this.ErrorExpander.Expanded)
 			{
-				heightOffset += (int)this.GtkScrolledWindow.HeightRequest;
+				heightOffset += this.GtkScrolledWindow.HeightRequest;
 			}
 			else
 			{
-				heightOffset -= (int)this.GtkScrolledWindow.HeightRequest;
+				heightOffset -= this.GtkScrolledWindow.HeightRequest;
 			}
 
 			this.Resize(WidthRequest, curHeight + heightOffset);

@@ -358,7 +358,7 @@ namespace Solnerel.Rx
 
             dialog.Run(out var updatedLayout);
 
-            if ((ResponseType)dialog.ResponseType == ResponseType.Ok)
+            if (dialog.ResponseType == ResponseType.Ok)
             {
                 // The layout is replaced only when the user confirms with OK. Cancel leaves
                 // Receiver.PhysicalMonitorsLayout as it was.
@@ -395,7 +395,7 @@ namespace Solnerel.Rx
 
             dialog.Run();
 
-            if ((ResponseType)dialog.ResponseType == ResponseType.Yes)
+            if (dialog.ResponseType == ResponseType.Yes)
             {
                 var symmetricTransceiver = GetTreeviewSelectedItem();
 

@@ -339,11 +339,11 @@ namespace Solnerel.Rx
                     // level is shifted by that range's minimum rather than clamped. For example, a
                     // stored microphone gain of 10 with a range of -12..+12 becomes -2, while a
                     // value already in range is shifted as well.
-                    localSettings.AnalogAudioInSettings.MicrophoneGain += (int)extio3MicroGainRange.MinGain;
-                    localSettings.AnalogAudioInSettings.LineInGain     += (int)extio3LineInGainRange.MinGain;
+                    localSettings.AnalogAudioInSettings.MicrophoneGain += extio3MicroGainRange.MinGain;
+                    localSettings.AnalogAudioInSettings.LineInGain     += extio3LineInGainRange.MinGain;
                     localSettings.AnalogAudioOutSettings.HeadphoneVolume +=
-                        (int) extio3HeadphoneVolumeRange.MinVolume;
-                    localSettings.AnalogAudioOutSettings.LineOutVolume    += (int)extio3LineOutVolumeRange.MinVolume;
+                        extio3HeadphoneVolumeRange.MinVolume;
+                    localSettings.AnalogAudioOutSettings.LineOutVolume    += extio3LineOutVolumeRange.MinVolume;
                 }
             }
             else
@@ -359,15 +359,15 @@ namespace Solnerel.Rx
                 if (!myCommonSettings.DisableAudio)
                 {
                     var defaultVolumes = LowLevelFrontEndSessionData.DefaultVolumeByOutputPortIndex;
-                    localSettings.AnalogAudioOutSettings.HeadphoneVolume = (int) defaultVolumes[LowLevelFrontEndSessionData.HeadphoneOutputPortIndex].Volume;
+                    localSettings.AnalogAudioOutSettings.HeadphoneVolume = defaultVolumes[LowLevelFrontEndSessionData.HeadphoneOutputPortIndex].Volume;
                     localSettings.AnalogAudioOutSettings.HeadphoneMute = defaultVolumes[LowLevelFrontEndSessionData.HeadphoneOutputPortIndex].Muted;
-                    localSettings.AnalogAudioOutSettings.LineOutVolume = (int) defaultVolumes[LowLevelFrontEndSessionData.LineOutOutputPortIndex].Volume;
+                    localSettings.AnalogAudioOutSettings.LineOutVolume = defaultVolumes[LowLevelFrontEndSessionData.LineOutOutputPortIndex].Volume;
                     localSettings.AnalogAudioOutSettings.LineOutMute = defaultVolumes[LowLevelFrontEndSessionData.LineOutOutputPortIndex].Muted;
 
                     var defaultGains = LowLevelFrontEndSessionData.DefaultGainByInputPortIndex;
-                    localSettings.AnalogAudioInSettings.MicrophoneGain = (int) defaultGains[LowLevelFrontEndSessionData.MicrophoneInputPortIndex].Gain;
+                    localSettings.AnalogAudioInSettings.MicrophoneGain = defaultGains[LowLevelFrontEndSessionData.MicrophoneInputPortIndex].Gain;
                     localSettings.AnalogAudioInSettings.MicrophoneMute = defaultGains[LowLevelFrontEndSessionData.MicrophoneInputPortIndex].Muted;
-                    localSettings.AnalogAudioInSettings.LineInGain = (int) defaultGains[LowLevelFrontEndSessionData.LineInInputPortIndex].Gain;
+                    localSettings.AnalogAudioInSettings.LineInGain = defaultGains[LowLevelFrontEndSessionData.LineInInputPortIndex].Gain;
                     localSettings.AnalogAudioInSettings.LineInMute = defaultGains[LowLevelFrontEndSessionData.LineInInputPortIndex].Muted;
                 }
             }

@@ -387,9 +387,9 @@ namespace Solnerel.Rx
             }
             foreach (var outputStat in receiverStatistics.OutputsStatisticsByRegion)
             {
-               if (!(CurrentOutputsAudioGlitchesStatisticsByPortIndex?.ContainsKey((int) outputStat.Key.OutputIndex) ?? false))
+               if (!(CurrentOutputsAudioGlitchesStatisticsByPortIndex?.ContainsKey(outputStat.Key.OutputIndex) ?? false))
                {
-                  CurrentOutputsAudioGlitchesStatisticsByPortIndex[(int) outputStat.Key.OutputIndex] = new AudioGlitchesStatistics();
+                  CurrentOutputsAudioGlitchesStatisticsByPortIndex[outputStat.Key.OutputIndex] = new AudioGlitchesStatistics();
                }
             }
             

@@ -70,7 +70,7 @@ namespace Solnerel.Rx
             // and no logout or dialog happens.
             if (string.IsNullOrWhiteSpace(loggedInUserCredentials?.UserName) && string.IsNullOrWhiteSpace(loggedInUserCredentials?.Password))
             {
-                return new Result((ResultValue)ResultValue.Failure, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User was already disconnected");
+                return new Result(ResultValue.Failure, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User was already disconnected");
             }
 
             // The automatic-login user is matched without regard to case. That user gets its
@@ -99,13 +99,13 @@ namespace Solnerel.Rx
                 // from showing an empty detail section.
                 var resultMessageDialog =
                     messageDetail == null
-                        ? new AggregateResult((ResultValue)ResultValue.UserAccessDenied, messageTitle)
-                        : new AggregateResult((ResultValue)ResultValue.UserAccessDenied, messageTitle, messageDetail);
+                        ? new AggregateResult(ResultValue.UserAccessDenied, messageTitle)
+                        : new AggregateResult(ResultValue.UserAccessDenied, messageTitle, messageDetail);
 
                 ShowMessageToUser?.Invoke(this, new UserMessageDialogEventArgs(Gtk.MessageType.Warning, Gtk.ButtonsType.Close, resultMessageDialog.Source, messageDescription, resultMessageDialog, OSD.HideNotificationWindow.Logout));
             }
 
-            return new Result((ResultValue)ResultValue.Success, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User is disconnected");
+            return new Result(ResultValue.Success, $"{nameof(LogoutCurrentUserAndShowWarning)}", "User is disconnected");
         }
 
 
@@ -203,7 +203,7 @@ namespace Solnerel.Rx
                 // should not treat it as an I/O error.
                 if (!usersPasswordUpdated)
                 {
-                    return new Result((ResultValue)ResultValue.Failure, $"{nameof(UpdateUsersPasswordCache)}", $"No change detected");
+                    return new Result(ResultValue.Failure, $"{nameof(UpdateUsersPasswordCache)}", $"No change detected");
                 }
 
                 // Saving.
@@ -211,10 +211,10 @@ namespace Solnerel.Rx
                 {
                     var reason = $"Error while saving protected file '{UsersPasswordFile}'.";
                     Log.Error(reason);
-                    return new Result((ResultValue)ResultValue.InternalError, $"{nameof(UpdateUsersPasswordCache)}", reason);
+                    return new Result(ResultValue.InternalError, $"{nameof(UpdateUsersPasswordCache)}", reason);
                 }
             }
-            return new Result((ResultValue)ResultValue.Success, $"{nameof(UpdateUsersPasswordCache)}", $"Password updated");
+            return new Result(ResultValue.Success, $"{nameof(UpdateUsersPasswordCache)}", $"Password updated");
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Solnerel.Rx
                 Dictionary<string, string> usersPasswords = null;
                 if (!File.Exists(UsersPasswordFile) || !Utilities.Device.ProtectedFile.Restore(UsersPasswordFile, out usersPasswords) || usersPasswords?.Keys.Any(x => x.ToUpperInvariant() == userName.ToUpperInvariant()) != true)
                 {
-                    return new Result((ResultValue)ResultValue.InternalError, $"{nameof(SetAutoLoginUserName)}", "Automatic login user could not be set, please recreate user privileges on the device");
+                    return new Result(ResultValue.InternalError, $"{nameof(SetAutoLoginUserName)}", "Automatic login user could not be set, please recreate user privileges on the device");
                 }
             }
 
@@ -277,10 +277,10 @@ namespace Solnerel.Rx
                     mediaController.ShowOSD();
                 }
 
-                return new Result((ResultValue)ResultValue.Success, $"{nameof(SetAutoLoginUserName)}", "Automatic user for login changed");
+                return new Result(ResultValue.Success, $"{nameof(SetAutoLoginUserName)}", "Automatic user for login changed");
             }
 
-            return new Result((ResultValue)ResultValue.Failure, $"{nameof(SetAutoLoginUserName)}", "Automatic user for login not changed");
+            return new Result(ResultValue.Failure, $"{nameof(SetAutoLoginUserName)}", "Automatic user for login not changed");
         }
 
         /// <summary>
@@ -354,14 +354,14 @@ namespace Solnerel.Rx
 
                 Log.Debug($"Aggregation {aggregationId} found, retrieving details. " + aggregationDetails);
 
-                return new Result((ResultValue)ResultValue.Success);
+                return new Result(ResultValue.Success);
             }
             else
             {
                 Log.Debug($"Aggregation {aggregationId} not found.");
 
                 aggregationDetails = new AggregationConfigDetails();
-                return new Result((ResultValue)ResultValue.MissingFile, $"Aggregation {aggregationId} not found.");
+                return new Result(ResultValue.MissingFile, $"Aggregation {aggregationId} not found.");
             }
         }
 
@@ -402,7 +402,7 @@ namespace Solnerel.Rx
                 Log.Debug($"Unable to delete aggregation id={aggregationId}, configuration file not found");
 
                 deleteAggregationResult =
-                  new Result((ResultValue)ResultValue.Failure, $"Unable to delete {aggregationId}, configuration file not found. ");
+                  new Result(ResultValue.Failure, $"Unable to delete {aggregationId}, configuration file not found. ");
             }
 
             return deleteAggregationResult;
@@ -434,7 +434,7 @@ namespace Solnerel.Rx
                     aggregationsController.Update(name, mapping, aggregation.Uuid);
                     UpdateAggregationMarkInfo();
 
-                    return new Result((ResultValue)ResultValue.Success);
+                    return new Result(ResultValue.Success);
                 }
                 else
                 {
@@ -447,7 +447,7 @@ namespace Solnerel.Rx
             {
                 Log.Debug($"Unable to update aggregation id={aggregationId}, configuration file not found");
 
-                return new Result((ResultValue)ResultValue.MissingFile, $"Unable to edit {aggregationId}, configuration file not found. ");
+                return new Result(ResultValue.MissingFile, $"Unable to edit {aggregationId}, configuration file not found. ");
             }
         }
 
@@ -482,7 +482,7 @@ namespace Solnerel.Rx
 
                     UpdateAggregationMarkInfo();
 
-                    return new Result((ResultValue)ResultValue.Success, $"{nameof(AddAggregation)}");
+                    return new Result(ResultValue.Success, $"{nameof(AddAggregation)}");
                 }
 
                 return connectionMappingResult;
@@ -491,7 +491,7 @@ namespace Solnerel.Rx
             {
                 Log.Debug($"Unable to add aggregation id={aggregationId}, it already exists.");
 
-                result = new Result((ResultValue)ResultValue.InternalError, $"Unable to add {aggregationId}, it already exists. ");
+                result = new Result(ResultValue.InternalError, $"Unable to add {aggregationId}, it already exists. ");
             }
 
             return result;
@@ -730,7 +730,7 @@ namespace Solnerel.Rx
 
             // The result is always Success. The dictionary holds one entry per user, even when
             // that user's list is empty.
-            return new Result((ResultValue)ResultValue.Success);
+            return new Result(ResultValue.Success);
         }
 
         public List<AggregationConfigDetails> GetLocalAggregationsForLoggedInUser()
@@ -895,11 +895,11 @@ namespace Solnerel.Rx
             // is a plain Failure with nothing done.
             if (show && hide)
             {
-                return new Result((ResultValue)ResultValue.InvalidParameter, $"{nameof(RemoteInvokeOsd)}", "Cannot show and hide the OSD at the same time.");
+                return new Result(ResultValue.InvalidParameter, $"{nameof(RemoteInvokeOsd)}", "Cannot show and hide the OSD at the same time.");
             }
             else if (!show && !hide)
             {
-                return new Result((ResultValue)ResultValue.Failure, $"{nameof(RemoteInvokeOsd)}");
+                return new Result(ResultValue.Failure, $"{nameof(RemoteInvokeOsd)}");
             }
 
             if (show)
@@ -912,7 +912,7 @@ namespace Solnerel.Rx
                 HideOSD();
             }
 
-            return new Result((ResultValue)ResultValue.Success, $"{nameof(RemoteInvokeOsd)}");
+            return new Result(ResultValue.Success, $"{nameof(RemoteInvokeOsd)}");
         }
 
         /// <summary>
