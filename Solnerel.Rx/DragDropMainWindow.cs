@@ -531,7 +531,7 @@ namespace Solnerel.Rx
 			{
 				// Box container initialization
 				var isHorizontalPortrait = extraParam.MonitorsLayout.IsHorizontal() || extraParam.MonitorsLayout.IsSquare();
-				tableCell = isHorizontalPortrait ? new VBox() as Box : new HBox() as Box;
+				tableCell = isHorizontalPortrait ? new VBox() : new HBox();
 				tableCell.Spacing = 1;
 				int width;
 				int height;

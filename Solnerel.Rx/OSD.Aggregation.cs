@@ -140,7 +140,7 @@ namespace Solnerel.Rx
 				ShowMessage((MessageType.Warning, ButtonsType.Close,
 							 StringHelper.LoadString("Tiling_Configuration_Title"),
 							 StringHelper.LoadString("Tiling_Configuration_Description"),
-							 (AggregateResult)null, HideNotificationWindow.None));
+							 null, HideNotificationWindow.None));
 			}
 		}
 

@@ -550,7 +550,7 @@ namespace Solnerel.Rx
 
             UIManager.ScheduleOnMainThread(() =>
             {
-                ShowMessage((messageType, ButtonsType.None, messageTitle, StringHelper.LoadString("GetLogs_Copying"), (AggregateResult)null, HideNotificationWindow.LogsCopy));
+                ShowMessage((messageType, ButtonsType.None, messageTitle, StringHelper.LoadString("GetLogs_Copying"), null, HideNotificationWindow.LogsCopy));
             });
 
             AggregateResult txZipDetails = null;

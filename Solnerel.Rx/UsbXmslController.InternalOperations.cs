@@ -129,7 +129,7 @@ namespace Solnerel.Rx
 
                                     // Each source is positioned with a fixed 1920x1080 local size,
                                     // whatever its actual resolution.
-                                    var localDimension = new Xmsl_Size((uint)1920, (uint)1080);
+                                    var localDimension = new Xmsl_Size(1920, 1080);
                                     lowLevelResults.Add(PositionateSource(display, masterStreamPort, slaveStreamPort, newXmsl_Positioning, localDimension));
                                 }
                             }
