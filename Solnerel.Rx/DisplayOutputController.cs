@@ -575,10 +575,10 @@ namespace Solnerel.Rx
 					// Example: 0.5 of a 1920 wide frame gives Left 960.
 					this.clientRegionByIndex[region.Key] = new Rectangle
 					{
-						Left = (int)((float)this.compositor.Parameters.m_oFrameSize.m_uiWidth * region.Value.Left),
-						Top = (int)((float)this.compositor.Parameters.m_oFrameSize.m_uiHeight * region.Value.Top),
-						Right = (int)((float)this.compositor.Parameters.m_oFrameSize.m_uiWidth * region.Value.Right),
-						Bottom = (int)((float)this.compositor.Parameters.m_oFrameSize.m_uiHeight * region.Value.Bottom),
+						Left = (int)(this.compositor.Parameters.m_oFrameSize.m_uiWidth * region.Value.Left),
+						Top = (int)(this.compositor.Parameters.m_oFrameSize.m_uiHeight * region.Value.Top),
+						Right = (int)(this.compositor.Parameters.m_oFrameSize.m_uiWidth * region.Value.Right),
+						Bottom = (int)(this.compositor.Parameters.m_oFrameSize.m_uiHeight * region.Value.Bottom),
 					};
 				}
 
@@ -1491,7 +1491,7 @@ namespace Solnerel.Rx
 			else
 			{
 				// The OSD will be displayed at 5/18 as bigger than the net client as possible
-				int logicalWorkstationHeight = ((int)5 * (int)backDropSize.m_uiHeight) / 18;
+				int logicalWorkstationHeight = (5 * (int)backDropSize.m_uiHeight) / 18;
 				Xmsl_Size logicalWorkstationSize = new Xmsl_Size(0, (uint)logicalWorkstationHeight);
 
 				Xmsl_Size actualWorkstationSize = logicalWorkstationSize;
@@ -1507,8 +1507,8 @@ namespace Solnerel.Rx
 				// If the OSD won't be displayed at same size, shrink the OSD while keeping aspect ratio
 				if ((backDropSize.m_uiWidth < totalWidth) || (backDropSize.m_uiHeight < totalHeight))
 				{
-					double xscale = (double)backDropSize.m_uiWidth / (double)totalWidth;
-					double yscale = (double)backDropSize.m_uiHeight / (double)totalHeight;
+					double xscale = (double)backDropSize.m_uiWidth / totalWidth;
+					double yscale = (double)backDropSize.m_uiHeight / totalHeight;
 
 					scale = Math.Min(xscale, yscale);
 				}
@@ -1519,10 +1519,10 @@ namespace Solnerel.Rx
 			{
 				m_oPos = new Xmsl_Pos
 				{
-					m_iX = (int)(((double)backDropSize.m_uiWidth - (scale * osdActualSize.m_uiWidth)) / 2),
-					m_iY = (int)(((double)backDropSize.m_uiHeight - (scale * osdActualSize.m_uiHeight)) / 2)
+					m_iX = (int)((backDropSize.m_uiWidth - (scale * osdActualSize.m_uiWidth)) / 2),
+					m_iY = (int)((backDropSize.m_uiHeight - (scale * osdActualSize.m_uiHeight)) / 2)
 				},
-				m_oSize = new Xmsl_Size((uint)((double)osdActualSize.m_uiWidth * scale), (uint)((double)osdActualSize.m_uiHeight * scale))
+				m_oSize = new Xmsl_Size((uint)(osdActualSize.m_uiWidth * scale), (uint)(osdActualSize.m_uiHeight * scale))
 			};
 
 			// Resizing is enabled only when the scale is more than 1 percent away from 1. Small

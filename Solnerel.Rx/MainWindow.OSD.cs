@@ -619,7 +619,7 @@ namespace Solnerel.Rx
                             // Fits the image inside the thumbnail box while keeping its aspect
                             // ratio. For example, a 1920x1080 image in a 160x90 box gives
                             // min(90/1080, 160/1920), about 0.083, which yields 160x90.
-                            double scaleRatio = Math.Min(ThumbnailHeight / (double)pixbuf.Height, ThumbnailWidth / (double)pixbuf.Width);
+                            double scaleRatio = Math.Min(ThumbnailHeight / pixbuf.Height, ThumbnailWidth / pixbuf.Width);
                             cellRendererPixbuf.Pixbuf = pixbuf.ScaleSimple((int)(pixbuf.Width * scaleRatio), (int)(pixbuf.Height * scaleRatio), InterpType.Bilinear);
                         }
                     }
