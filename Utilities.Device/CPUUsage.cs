@@ -77,12 +77,12 @@ namespace Utilities.Device
                 // Example: busy 1000 to 1250 and total 5000 to 6000 ticks gives 100 * 250 / 1000 =
                 // 25%. A zero total delta makes this NaN or infinity in float, which is handled
                 // below.
-                cpuTotalUsage = 100.0f * (float)(busyTicker - lastBusyTicker) / (float)(totalTicker - lastTotalTicker);
+                cpuTotalUsage = 100.0f * (busyTicker - lastBusyTicker) / (totalTicker - lastTotalTicker);
                 if (processCalculatedOk && lastProcessTickerTotal != 0)
                 {
                     // This is measured against the all-CPU total, so on a four-core machine a
                     // process keeping one core fully busy shows about 25%.
-                    cpuProcessUsage = 100.0f * (float)(processTickerTotal - lastProcessTickerTotal) / (float)(totalTicker - lastTotalTicker);
+                    cpuProcessUsage = 100.0f * (processTickerTotal - lastProcessTickerTotal) / (totalTicker - lastTotalTicker);
                 }
             }
 
