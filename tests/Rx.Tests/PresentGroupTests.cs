@@ -89,8 +89,8 @@ namespace Rx.Tests
                 Assert.NotNull(netClient);
                 Assert.True(netClient.Exists);
                 Assert.Equal("rtsp://127.0.0.2:3049/S1", netClient.Parameters.m_szUrl);
-                Assert.Equal(12346, (int)netClient.Parameters.m_uiBasePort);
-                Assert.Equal(8809, (int)netClient.Parameters.m_uiNetChannelPort);
+                Assert.Equal(12346, netClient.Parameters.m_uiBasePort);
+                Assert.Equal(8809, netClient.Parameters.m_uiNetChannelPort);
                 Assert.Equal(TxUuid, MediaController.GetUuidOfNetClients()[netClient.Handle]);
                 Assert.True(MediaController.GetPresentGroupsStatistics()[new RegionKey(0, 0)].isVirtualScreenMapped);
             }
