@@ -79,8 +79,8 @@ namespace Solnerel.Rx {
 		}
 
 		/// <summary>
-		/// Items are folded in set enumeration order. Two sets that are SetEquals but enumerate in
-		/// a different order can give different hashes.
+		/// Item hashes are summed, so two sets that are SetEquals give the same hash whatever their
+		/// enumeration order.
 		/// </summary>
 		public override int GetHashCode() {
 			var hashCode = this.ConnectedMaster?.GetHashCode() ?? 0;
@@ -91,7 +91,6 @@ namespace Solnerel.Rx {
 			if (this.AllConnected != null) {
 				foreach (var item in this.AllConnected) {
 					if (item != null) {
-						hashCode = (hashCode << 2) | (hashCode >> (32 - 2)); // `RotateLeft` is not available in .NET Framework 4.8
 						hashCode += (item?.GetHashCode() ?? 0);
 					}
 				}
@@ -100,7 +99,6 @@ namespace Solnerel.Rx {
 			if (this.NewlyConnected != null) {
 				foreach (var item in this.NewlyConnected) {
 					if (item != null) {
-						hashCode = (hashCode << 2) | (hashCode >> (32 - 2)); // `RotateLeft` is not available in .NET Framework 4.8
 						hashCode += (item?.GetHashCode() ?? 0);
 					}
 				}
@@ -109,7 +107,6 @@ namespace Solnerel.Rx {
 			if (this.NewlyDisconnected != null) {
 				foreach (var item in this.NewlyDisconnected) {
 					if (item != null) {
-						hashCode = (hashCode << 2) | (hashCode >> (32 - 2)); // `RotateLeft` is not available in .NET Framework 4.8
 						hashCode += (item?.GetHashCode() ?? 0);
 					}
 				}
