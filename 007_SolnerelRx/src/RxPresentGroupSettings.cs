@@ -137,8 +137,8 @@ namespace Solnerel.Rx
 		}
 
 		/// <summary>
-		/// Deep-copies into a new instance. Only the OSD set gets a fresh HashSet; every other
-		/// property is assigned as it stands.
+		/// Deep-copies into a new instance. The OSD set and the border colour are copied; every
+		/// other property is assigned as it stands.
 		/// </summary>
 		public object DeepClone()
 		{
@@ -165,8 +165,7 @@ namespace Solnerel.Rx
 			rxPresentGroupSettings.NetworkCongestionControl = NetworkCongestionControl;
 			rxPresentGroupSettings.IGMPv3 = IGMPv3;
 			rxPresentGroupSettings.ShowBorderOnInputFocusRegion = ShowBorderOnInputFocusRegion;
-			// The colour reference is assigned directly rather than rebuilt.
-			rxPresentGroupSettings.BorderColorOfInputFocusRegion = BorderColorOfInputFocusRegion;
+			rxPresentGroupSettings.BorderColorOfInputFocusRegion = (ArgbPixel)BorderColorOfInputFocusRegion?.DeepClone();
 			rxPresentGroupSettings.ShowStreamsIdentification = ShowStreamsIdentification;
 			// Keeps the source's null or non-null state of the set, so the copy compares equal
 			// under the null check in Equals.
