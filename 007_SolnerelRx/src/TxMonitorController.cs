@@ -179,8 +179,8 @@ namespace Solnerel.Rx
                     this.ProcessListUpdate(updateEntry.Snapshot);
                     break;
 
-                case (string uuid, _, bool isReady):
-                    this.ProcessTxUnitSnapshotUpdate(uuid, isReady);
+                case (_, string remoteIPAddress, bool isReady):
+                    this.ProcessTxUnitSnapshotUpdate(remoteIPAddress, isReady);
                     break;
 
                 case OperationalMode operationalMode:
@@ -340,11 +340,11 @@ namespace Solnerel.Rx
             }
         }
 
-        private void ProcessTxUnitSnapshotUpdate(string uuid, bool isReady)
+        private void ProcessTxUnitSnapshotUpdate(string remoteIPAddress, bool isReady)
         {
-            var snapshot = this.authorizedTransmitters.FirstOrDefault(c => c.Uuid == uuid);
+            var snapshot = this.authorizedTransmitters.FirstOrDefault(c => c.IPAddressToUse == remoteIPAddress);
             // Only units already in the authorized list take secure-link state. Readiness for
-            // unknown uuids is dropped.
+            // unknown addresses is dropped.
             if (snapshot != null)
                 snapshot.IsSecureLinkReady = isReady;
         }
