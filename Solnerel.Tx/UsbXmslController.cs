@@ -473,9 +473,9 @@ namespace Solnerel.Tx
                 {
                     Log.Warn($"{USBPrefix} {string.Format(ArgumentNullOrEmptyMessageFormat, nameof(netInterfaceName))}.");
                 }
-                // Without a known address nothing is sent and the dictionary is unchanged, so an
-                // existing registration stays in place.
-                if (!this.uuidAddressInterdependencyController.TryGetAddress(receiverUuid, out var receiverAddress))
+                // Enabling without a known address sends nothing and leaves the dictionary
+                // unchanged. Disabling needs only the stored address, so it goes ahead.
+                if (!this.uuidAddressInterdependencyController.TryGetAddress(receiverUuid, out var receiverAddress) && enable)
                 {
                     var message = string.Format(UuidAddressLookUpFailedMessageFormat, receiverUuid);
                     Log.Error($"{USBPrefix} {message}.");

@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using ServiceStack;
 using Solnerel.ServiceInterface;
@@ -147,6 +150,28 @@ namespace Tx.Tests
             Assert.True(client.Delete(new ConnectionFromReceiverRequest { Address = "127.0.0.2", SerialNumber = TransmitterFixture.Owner }).Result.IsSuccess);
             fixture.WaitForDisconnection();
         }
+
+        [Fact]
+        public void Usb_AReceiverWhoseAddressWentToAnotherIsUnregisteredWhenItsPreConnectionEnds()
+        {
+            // The guest pre-connects from the address the owner had, so the owner's UUID loses its address.
+            Assert.True(tx.AcceptPreConnectionFromRx("127.0.0.5", TransmitterFixture.Owner, new List<USBDeviceInfo>(), 1).IsSuccess);
+            Assert.True(tx.AcceptPreConnectionFromRx("127.0.0.5", TransmitterFixture.Guest, new List<USBDeviceInfo>(), 1).IsSuccess);
+            Assert.True(tx.AcceptPreConnectionTearDownFromRx("127.0.0.5", TransmitterFixture.Owner).IsSuccess);
+
+            var usb = Field<object>(tx, "usbController");
+            var registered = Field<IDictionary>(usb, "registeredReceiverAddressByUuid");
+            // The teardown runs on a worker thread, under the controller's lock.
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                lock (Field<object>(usb, "operationLock"))
+                    return !registered.Keys.Cast<object>().Any(k => k.ToString().StartsWith($"UUID:{TransmitterFixture.Owner} "));
+            }, TimeSpan.FromSeconds(5)));
+            Assert.True(tx.AcceptPreConnectionTearDownFromRx("127.0.0.5", TransmitterFixture.Guest).IsSuccess);
+        }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         [Fact]
         public void KeepAlive_FromAnUnknownReceiverTearsDown()
