@@ -545,11 +545,11 @@ namespace Solnerel.Tx
         public void CriticalModuleChangedHandler(object sender, EventArgs e)
         {
             // Only a tuple payload of (name, ipAddress, isRunning) is acted on; any other
-            // EventArgs is ignored. When isRunning is true, network access is restored on the
-            // given address; when it is false, network access is suspended.
+            // EventArgs is ignored. When isRunning is false, network access is restored on the
+            // given address; when it is true, network access is suspended.
             if (e is EventArgs<(string name, string ipAddress, bool isRunning)> status)
             {
-                if (status.Value.isRunning)
+                if (!status.Value.isRunning)
                 {
                     this.AddAction(new RestoreNetworkAccessAction(status.Value.ipAddress));
                 }
