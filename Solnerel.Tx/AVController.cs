@@ -331,11 +331,9 @@ System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType));
 
         public void ConnectClient(bool forceUnicast, string clientIpAddress, int basePortLowerBound, out int netChannelBasePort)
         {
-            // The port is chosen outside clientLock, so two concurrent ConnectClient calls can
-            // read and write netChannelBasePortToAddress at the same time.
-            netChannelBasePort = GetFreeNetChannelBasePort(clientIpAddress);
             lock (clientLock)
             {
+                netChannelBasePort = GetFreeNetChannelBasePort(clientIpAddress);
                 foreach (KeyValuePair<int, TxPipeline> keyAndPipeline in fixedPipelines)
                 {
                     keyAndPipeline.Value.ConnectClient(forceUnicast, clientIpAddress, basePortLowerBound, netChannelBasePort);
