@@ -44,6 +44,7 @@ namespace Solnerel.Rx
 				var indexes = new List<int>();
 
 				int active = ConfigureLayoutDialog_Combobox_Layouts.Active;
+				this.ConfigureLayoutDialog_Combobox_Layouts.Changed -= OnComboboxChanged;
 				foreach (string text in ConfigureLayoutDialog_Combobox_Layouts.Model.GetEntries<string>())
 				{
 					int iter = ConfigureLayoutDialog_Combobox_Layouts.Model.GetIterPosition(text);
@@ -58,7 +59,6 @@ namespace Solnerel.Rx
 
 				this.dragDropLayout.RedrawSourceEventboxes();
 
-				this.ConfigureLayoutDialog_Combobox_Layouts.Changed -= OnComboboxChanged;
 				PopulateCombobox();
 				// The selection is restored by index, so it only lands on the same layout if
 				// PopulateCombobox yields the same entries in the same order.

@@ -1,7 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using KVMClient;
+using Solnerel.Rx;
 using Solnerel.Types;
 using Utilities.Device;
 using Xunit;
@@ -47,6 +52,55 @@ namespace Rx.Tests
                 .Where(o => o.AVSupport.HasFlag(AVCombination.Video)).Select(o => o.Video.VideoParameters.Mode);
 
             Assert.All(modes, m => Assert.Equal((1920, 1080, 60.0), (m.FrameSize.Width, m.FrameSize.Height, m.FrameRate.AsDouble())));
+        }
+
+        [Fact]
+        public void AMonitorUnpluggedWhileTheLayoutDialogIsOpenKeepsTheLayoutChosenThere()
+        {
+            // The dialog blocks in its own loop, so it is driven from GTK timeouts: pick a layout, place
+            // the monitors, unplug a monitor, and press OK once the dialog has refilled its list.
+            var chosen = Program.Receiver.PhysicalMonitorsLayout.MonitorsLayout == MonitorsLayout.L2x2 ? MonitorsLayout.L3x1 : MonitorsLayout.L2x2;
+            var listChanged = false;
+            EventHandler onListChanged = (o, e) => listChanged = true;
+            GLib.Timeout.Add(200, () =>
+            {
+                var dialog = Gtk.Window.ListToplevels().OfType<ConfigureLayoutDialog>().Last(d => d.Visible);
+                var layouts = ReceiverFixture.Field<Gtk.ComboBoxText>(dialog, "ConfigureLayoutDialog_Combobox_Layouts");
+                layouts.Active = Array.IndexOf(layouts.Model.GetEntries<string>().ToArray(), chosen.GetLayoutText());
+                var grid = ReceiverFixture.Field<object>(dialog, "dragDropLayout");
+                var slots = (List<Gtk.EventBox>)grid.GetType().GetProperty("EventBoxesDestination", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
+                var drop = grid.GetType().GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < slots.Count; i++)
+                    drop.Invoke(grid, new object[] { null, slots[i], new DragDropLayout.MyInteger(i), true });
+                // Subscribed after the dialog, so it runs once the dialog's own handler is done.
+                DragDropLayout.MonitorsListChanged += onListChanged;
+                ReceiverFixture.Event("monitor 1 unplug");
+                var end = DateTime.UtcNow.AddSeconds(10);
+                GLib.Timeout.Add(50, () =>
+                {
+                    if (!listChanged && DateTime.UtcNow < end)
+                        return true;
+                    dialog.OkButton.Click();
+                    if (dialog.Visible)
+                        dialog.CancelButton.Click();
+                    return false;
+                });
+                return false;
+            });
+
+            try
+            {
+                typeof(OSD).GetMethod("StartPhysicalLayoutDialog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ReceiverTests.OSD, null);
+            }
+            finally
+            {
+                DragDropLayout.MonitorsListChanged -= onListChanged;
+                ReceiverFixture.Event("monitor 1 plug");
+                SpinWait.SpinUntil(() => Program.Receiver.GetCommonInformationClone().OutputsInformation[1].IsConnected, 10000);
+            }
+
+            Assert.True(listChanged);
+            Assert.Equal(chosen, Program.Receiver.GetRxSettings().PhysicalMonitorsLayout.MonitorsLayout);
         }
     }
 }
