@@ -85,9 +85,9 @@ namespace Solnerel.Rx
                                 {
                                     Thumbnail = ListStoreItemDisplayOutputThumbnail.GenericPreview;
                                     ThumbnailRevision = ThumbnailRevisionGenericPreview;
-                                    isStreamEncrypted = transmitterSnapshot.Context?.TxSettings?.IsStreamEncrypted ?? true;
                                     hasChanged = true;
                                 }
+                                isStreamEncrypted = transmitterSnapshot.Context?.TxSettings?.IsStreamEncrypted ?? true;
                             }
                             else
                             {

@@ -102,5 +102,38 @@ namespace Rx.Tests
             Assert.True(listChanged);
             Assert.Equal(chosen, Program.Receiver.GetRxSettings().PhysicalMonitorsLayout.MonitorsLayout);
         }
+
+        /// <summary>
+        /// A dual transmitter as the transmitter monitor reports it: present and responsive, its first
+        /// input connected with a preview, its streams unencrypted.
+        /// </summary>
+        private static TxUnitSnapshot Transmitter(string uuid)
+        {
+            var context = new Context
+            {
+                CommonInformation = new CommonInformation { InputsInformation = new[] { new InputInformation { PortIndex = 0, IsConnected = true, AVSupport = AVCombination.Video } } },
+                TxInformation = new TxInformation { ThumbnailRevisionByInput = { [0] = 1 } },
+                TxSettings = new TxSettings { IsStreamEncrypted = false }
+            };
+            var snapshot = (UnitSnapshot)Activator.CreateInstance(typeof(UnitSnapshot), BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new object[] { "urn", uuid, true, new Uri("https://127.0.0.2"), UnitResponsiveness.Responsive, null, DeviceType.Transmitter, context, null, null, "Tx",
+                    DetailedDeviceType.TransmitterRole | DetailedDeviceType.DualCapacity, "Tx" }, null);
+            return new TxUnitSnapshot(snapshot);
+        }
+
+        private static void Update(ConnectableItemTransmitter transmitter, TxUnitSnapshot snapshot, bool useGenericPreview) =>
+            transmitter.Update(snapshot, false, null, new ConnectionSettings(1), "127.0.0.1", "eth0", false, true, useGenericPreview, null);
+
+        [Fact]
+        public void AnUnencryptedTransmittersGenericPreviewStaysUnencryptedOnItsNextSnapshot()
+        {
+            var snapshot = Transmitter("generic-preview-tx");
+            var transmitter = new ConnectableItemTransmitter(snapshot, null, new HashSet<int> { 0 }, Program.Receiver.GetThumbnailFromTX);
+
+            Update(transmitter, snapshot, true);
+            Update(transmitter, snapshot, true);
+
+            Assert.False(transmitter.DisplayOutputThumbnailByOutputId[RxDisplayOutputId.Output1].IsStreamEncrypted);
+        }
     }
 }
