@@ -45,14 +45,14 @@ namespace Solnerel.Rx
       ItemSettings = null;
 
       this.isPointToPointEnabled = isPointToPointEnabled;
-      // Without a mapping nothing is subscribed, so such an item never follows transmitter updates
-      // until Update sets a mapping.
+      // Without a mapping no transmitter is used, so the handlers ignore every update until
+      // Update sets a mapping.
       if (Mapping != null) {
         InitializeMappingDependencies (isPointToPointEnabled);
-
-        ConnectionsController.ListStoreItemChanged += OnConnectableItemChanged;
-        ConnectableItemTransmitter.ConnectionParametersChanged += OnConnectionParametersChanged;
       }
+
+      ConnectionsController.ListStoreItemChanged += OnConnectableItemChanged;
+      ConnectableItemTransmitter.ConnectionParametersChanged += OnConnectionParametersChanged;
     }
 
     #endregion // Constructor & Destructor

@@ -135,5 +135,28 @@ namespace Rx.Tests
 
             Assert.False(transmitter.DisplayOutputThumbnailByOutputId[RxDisplayOutputId.Output1].IsStreamEncrypted);
         }
+
+        [Fact]
+        public void AnAggregationGivenItsMappingLaterTakesItsTransmittersConnection()
+        {
+            var aggregation = new ConnectableItemAggregation("Aggregation", null, null, false, false, "late-mapping-aggregation", false, false);
+            try
+            {
+                var layout = new DisplayOutputLayout();
+                layout.Streams.Add(new StreamId("late-mapping-tx", 0));
+                var mapping = new ConnectionMapping();
+                mapping.DisplayOutputLayoutById[RxDisplayOutputId.Output1] = layout;
+                aggregation.Update(mapping);
+                var snapshot = Transmitter("late-mapping-tx");
+
+                Update(new ConnectableItemTransmitter(snapshot, null, new HashSet<int> { 0 }, Program.Receiver.GetThumbnailFromTX), snapshot, false);
+
+                Assert.True(aggregation.GetTransmitterConnectionParametersByUuids().ContainsKey("late-mapping-tx"));
+            }
+            finally
+            {
+                aggregation.Destroy();
+            }
+        }
     }
 }
