@@ -178,14 +178,13 @@ namespace Solnerel.Device.XDirect
 				{
 					Log.Info("[XDirect] " + module.ExtendedName + ": "
 						   + string.Format("Xmsl_StopSource(h{0}) succeeded", module.Handle));
-					// The started flag must be cleared before un-pausing, and a paused module is
-					// un-paused so a later start does not begin paused.
-					module.SetInternalActiveState(false, module.IsPaused);
-
-					// The result of the un-pause is ignored, and the cast yields null when the
-					// module is not pausable.
+					// A paused module is un-paused while still marked started, as Pause requires, so a
+					// later start does not begin paused. The result of the un-pause is ignored; only a
+					// pausable module can be paused.
 					if (module.IsPaused)
 						(module as IXPausable).Pause(false);
+
+					module.SetInternalActiveState(false, module.IsPaused);
 				}
 				else
 				{

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Solnerel.Device;
+using Solnerel.Device.XDirect;
 using Solnerel.Types;
 using Xunit;
 
@@ -21,6 +22,30 @@ namespace Device.Tests
                 var thermometers = frontEnd.RetrieveThermometers();
                 Assert.True(thermometers.Item1);
                 Assert.Equal((int)frontEnd.DeviceInformation.m_uiThermometerCount, thermometers.Item2.Count);
+            }
+        }
+
+        // A capture that can also be paused, as a module both startable and pausable is.
+        private class PausableCapture : XCapture, IXPausable
+        {
+            public PausableCapture(XSession session) : base(session) { }
+        }
+
+        [Fact]
+        public void StoppingAPausedModuleStopsAndUnpausesIt()
+        {
+            using (var frontEnd = new LowLevelFrontEnd(0))
+            {
+                frontEnd.StartSession();
+                var capture = new PausableCapture(frontEnd.Session);
+                Assert.Equal(LowLevelReturnCode.Success, capture.Create());
+                Assert.Equal(LowLevelReturnCode.Success, capture.Start());
+                Assert.Equal(LowLevelReturnCode.Success, capture.Pause(true));
+
+                Assert.Equal(LowLevelReturnCode.Success, capture.Stop());
+                Assert.False(capture.IsStarted);
+                Assert.False(capture.IsPaused);
+                capture.Destroy();
             }
         }
 
