@@ -146,15 +146,12 @@ public abstract class CommonAudioInformation : IEquatable<CommonAudioInformation
         hash = ((hash << 2) | (hash >> 30)) + this.IsGainAdjustable.GetHashCode();
 
         // The same condition as in Equals keeps hashing in line with equality: fields skipped
-        // there are skipped here.
+        // there are skipped here, and so are the dB values, which Equals compares with a tolerance.
         if (this.IsGainAdjustable)
         {
             hash = ((hash << 2) | (hash >> 30)) + this.MinGain.GetHashCode();
             hash = ((hash << 2) | (hash >> 30)) + this.MaxGain.GetHashCode();
             hash = ((hash << 2) | (hash >> 30)) + this.CurrentGain.GetHashCode();
-            hash = ((hash << 2) | (hash >> 30)) + this.MinGainInDb.GetHashCode();
-            hash = ((hash << 2) | (hash >> 30)) + this.MaxGainInDb.GetHashCode();
-            hash = ((hash << 2) | (hash >> 30)) + this.CurrentGainInDb.GetHashCode();
             hash = ((hash << 2) | (hash >> 30)) + this.Mute.GetHashCode();
         }
 

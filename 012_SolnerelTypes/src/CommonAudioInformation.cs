@@ -173,12 +173,6 @@ namespace Solnerel.Types
 				result = ( result << 2 ) | ( result >> 30 );
 				result += this.CurrentGain.GetHashCode();
 				result = ( result << 2 ) | ( result >> 30 );
-				result += this.MinGainInDb.GetHashCode();
-				result = ( result << 2 ) | ( result >> 30 );
-				result += this.MaxGainInDb.GetHashCode();
-				result = ( result << 2 ) | ( result >> 30 );
-				result += this.CurrentGainInDb.GetHashCode();
-				result = ( result << 2 ) | ( result >> 30 );
 				result += this.Mute.GetHashCode();
 			}
 
