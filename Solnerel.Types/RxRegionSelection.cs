@@ -44,13 +44,16 @@ namespace Solnerel.Types
                 return true;
             if ((left is null) || (right is null))
                 return false;
-            return left.Equals(right);
+            // The object overload is virtual, so a derived selection compares its own fields too.
+            return left.Equals((object)right);
         }
 
         public static bool operator !=(RxRegionSelection left, RxRegionSelection right) => !(left == right);
         #endregion
         #region Inherited Overrides
         public override bool Equals(object obj) => Equals(obj as RxRegionSelection);
+
+        bool IEquatable<RxRegionSelection>.Equals(RxRegionSelection other) => Equals((object)other);
 
         /// <summary>
         /// A derived type never equals a RxRegionSelection with the same values, because the

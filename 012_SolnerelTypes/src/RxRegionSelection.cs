@@ -46,7 +46,8 @@ namespace Solnerel.Types
                 return false;
             }
 
-            return left.Equals(right);
+            // The object overload is virtual, so a derived selection compares its own fields too.
+            return left.Equals((object)right);
         }
 
         public static bool operator !=(RxRegionSelection left, RxRegionSelection right)
@@ -69,6 +70,11 @@ namespace Solnerel.Types
         {
             // Check for null and compare run-time types.
             return this.Equals(obj as RxRegionSelection);
+        }
+
+        bool IEquatable<RxRegionSelection>.Equals(RxRegionSelection other)
+        {
+            return this.Equals((object)other);
         }
 
         public bool Equals(RxRegionSelection other)
