@@ -91,21 +91,12 @@ namespace Solnerel.Types
         }
 
         /// <summary>
-        /// Hashes the exact float bits while Equals uses a tolerance, so two rectangles that
-        /// compare equal can still hash differently.
+        /// Equals compares every edge with a tolerance, so no edge is hashed: rectangles that
+        /// compare equal hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            unchecked
-            {
-                var hash = Left.GetHashCode();
-                // Rotates the running hash left by 2 bits before adding the next field, so the
-                // order of the edges affects the result.
-                hash = (hash << 2 | hash >> 30) + Top.GetHashCode();
-                hash = (hash << 2 | hash >> 30) + Right.GetHashCode();
-                hash = (hash << 2 | hash >> 30) + Bottom.GetHashCode();
-                return hash;
-            }
+            return 0;
         }
         #endregion
         public override string ToString()

@@ -123,13 +123,9 @@ namespace Solnerel.Types
         /// </returns>
         public override int GetHashCode()
         {
-            // Exact-value hash like PositionFloat, so tolerance-equal rectangles are not
-            // guaranteed the same hash.
-            int hash = this.Left.GetHashCode();
-            hash = ((hash << 2) | (hash >> 30)) + this.Top.GetHashCode();
-            hash = ((hash << 2) | (hash >> 30)) + this.Right.GetHashCode();
-            hash = ((hash << 2) | (hash >> 30)) + this.Bottom.GetHashCode();
-            return hash;
+            // Equals compares every edge with a tolerance, so no edge is hashed: rectangles that
+            // compare equal hash alike.
+            return 0;
         }
 
         public override string ToString()

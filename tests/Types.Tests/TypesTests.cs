@@ -222,4 +222,43 @@ namespace Types.Tests
             Assert.Contains("|41.3|", row);
         }
     }
+
+    public class ToleranceEqualityTests
+    {
+        [Fact]
+        public void AudioInformationWithinTheDbToleranceIsFoundInASet()
+        {
+            var first = new AudioOutputInformation { IsGainAdjustable = true, MinGainInDb = -60, CurrentGainInDb = -6.0 };
+            var second = (AudioOutputInformation)first.DeepClone();
+            second.CurrentGainInDb = -6.000001;
+
+            Assert.True(first.Equals(second));
+            Assert.Contains(second, new HashSet<CommonAudioInformation> { first });
+        }
+
+        [Fact]
+        public void RectangleWithinTheToleranceIsFoundInASet()
+        {
+            var first = new RectangleFloat { Left = 0, Top = 0, Right = 0.5f, Bottom = 1 };
+            var second = new RectangleFloat { Left = 0, Top = 0, Right = 0.500001f, Bottom = 1 };
+
+            Assert.True(first.Equals(second));
+            Assert.Contains(second, new HashSet<RectangleFloat> { first });
+        }
+    }
+
+    public class RxRegionSelectionTests
+    {
+        [Fact]
+        public void AudioSelectionsOfOneRegionDifferByAudioAlsoAsRegionSelections()
+        {
+            var digital = new RxRegionAudioPlaybackSelection { DisplayOutputId = RxDisplayOutputId.Display0, RegionId = 1, AudioPlayback = RxRegionAudioPlayback.DigitalAudio };
+            var analog = (RxRegionAudioPlaybackSelection)digital.DeepClone();
+            analog.AudioPlayback = RxRegionAudioPlayback.AnalogAudio;
+            RxRegionSelection first = digital, second = analog;
+
+            Assert.False(first == second);
+            Assert.False(EqualityComparer<RxRegionSelection>.Default.Equals(first, second));
+        }
+    }
 }
