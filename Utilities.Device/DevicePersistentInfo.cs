@@ -291,9 +291,9 @@ namespace Utilities.Device
             // A key that is present but blank is stored as null. Its lookup then returns null
             // instead of the default, which is why most reads below end with "?? string.Empty".
             UPnPDevicePrefix = GetValueFromCombinedPersistentInfo("UPnPDevicePrefix", "mono-upnp-solnerel") ?? "mono-upnp-solnerel";
-            // The unchanged default prefix gets both suffixes appended, giving
-            // "mono-upnp-solnerel-rx-device" and "mono-upnp-solnerel-tx-device".
-            if (UPnPDevicePrefix == "mono-upnp-solnerel")
+            // A prefix without an rx or tx suffix, such as the default, gets both suffixes appended,
+            // giving "mono-upnp-solnerel-rx-device" and "mono-upnp-solnerel-tx-device".
+            if (!UPnPDevicePrefix.EndsWith("-rx") && !UPnPDevicePrefix.EndsWith("-tx"))
             {
                 UPnPRxDevice = UPnPDevicePrefix + "-rx-device";
                 UPnPTxDevice = UPnPDevicePrefix + "-tx-device";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Utilities.Device;
 using Xunit;
@@ -103,6 +104,27 @@ namespace Utilities.Tests
             finally
             {
                 if (saved == null) File.Delete(info4); else File.WriteAllText(info4, saved);
+            }
+        }
+
+        [Fact]
+        public void OwnUPnPPrefixNamesBothDevices()
+        {
+            const string info4 = "/rw/firmware/info4.gg";
+            string saved = File.Exists(info4) ? File.ReadAllText(info4) : null;
+            // The instance reads the files once per process: a new one is made as at a start.
+            var instance = typeof(DevicePersistentInfo).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+            File.WriteAllText(info4, "SerialNumber=SN42\nUPnPDevicePrefix=acme-kvm\n");
+            try
+            {
+                instance.SetValue(null, null);
+                Assert.Equal("urn:schemas-upnp-org:device:acme-kvm-rx-device:1.1", DevicePersistentInfo.Instance.RxUrn);
+                Assert.Equal("urn:schemas-upnp-org:device:acme-kvm-tx-device:1.1", DevicePersistentInfo.Instance.TxUrn);
+            }
+            finally
+            {
+                if (saved == null) File.Delete(info4); else File.WriteAllText(info4, saved);
+                instance.SetValue(null, null);
             }
         }
     }
