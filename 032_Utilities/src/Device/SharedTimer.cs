@@ -27,10 +27,9 @@ namespace Utilities.Device
             // The count starts at zero and goes up by one on every tick, before the callback runs.
             ElapsedCounter = 0;
             State = state;
-            // The timer can fire before the next line runs when the due time is zero, so the first
-            // callback may run while the stored callback is still null.
-            Timer = new Timer(InternalTimerCallBack, this, dueTime, period);
+            // The callback is stored before the timer is made, as a zero due time can fire at once.
             m_CallbackMethod = timerCallback;
+            Timer = new Timer(InternalTimerCallBack, this, dueTime, period);
         }
 
         /// <summary>
