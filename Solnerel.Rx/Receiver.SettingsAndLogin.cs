@@ -230,6 +230,7 @@ namespace Solnerel.Rx
                     // or replaces entries, and never removes keys that are missing from it.
                     if (updatedRxSettings.ConnectionSettingsByTransmitters.Count == 0)
                     {
+                        savingSettingsFile |= receiverSettings.ConnectionSettingsByTransmitters.Count > 0;
                         receiverSettings.ConnectionSettingsByTransmitters.Clear();
                     }
                     foreach (var connectionSettingsByTransmitter in updatedRxSettings.ConnectionSettingsByTransmitters)

@@ -427,5 +427,28 @@ namespace Rx.Tests
             Assert.False(Program.Receiver.SetSettings(null, rxSettings).Item1.IsSuccess);
             Assert.NotNull(Program.Receiver.GetRxSettings().HotKeys);
         }
+
+        [Fact]
+        public void AnEmptyPerTransmitterConnectionSettingsMapClearsTheSavedOnesToo()
+        {
+            var original = Program.Receiver.GetRxSettings();
+            var settings = Program.Receiver.GetRxSettings();
+            settings.ConnectionSettingsByTransmitters["settings-tx"] = new ConnectionSettings(1);
+            Assert.True(Program.Receiver.SetSettings(null, settings).Item1.IsSuccess);
+            try
+            {
+                settings = Program.Receiver.GetRxSettings();
+                settings.ConnectionSettingsByTransmitters.Clear();
+
+                Assert.True(Program.Receiver.SetSettings(null, settings).Item1.IsSuccess);
+
+                // What the receiver starts with again after a restart.
+                Assert.Empty(Utilities.Device.SettingsFileManager.Instance.Load<Utilities.Device.RxSavedSettings>().RxSettings.ConnectionSettingsByTransmitters);
+            }
+            finally
+            {
+                Program.Receiver.SetSettings(null, original);
+            }
+        }
     }
 }
