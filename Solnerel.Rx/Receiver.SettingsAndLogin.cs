@@ -723,11 +723,11 @@ namespace Solnerel.Rx
                 {
                     if (File.Exists(UsersPasswordFile))
                     {
-                        // A failed restore is only logged. If users stays null, the loop below
-                        // throws a NullReferenceException, which the filter does not catch.
+                        // A failed restore is logged, and no login is requested.
                         if (!ProtectedFile.Restore(UsersPasswordFile, out users))
                         {
                             Log.Warn("AutomaticLogin Error restoring the users database.");
+                            return false;
                         }
                         // Keys are upper-cased with the invariant culture, so "admin" and "ADMIN"
                         // match the same entry. If two keys differ only by case, the last one

@@ -450,5 +450,25 @@ namespace Rx.Tests
                 Program.Receiver.SetSettings(null, original);
             }
         }
+
+        [Fact]
+        public void AutomaticLoginWithAUsersFileThatCannotBeRestoredReturnsFalse()
+        {
+            Assert.True(Program.Receiver.SetAutoLoginUserName(ReceiverFixture.Admin).IsSuccess);
+            var usersFile = File.ReadAllBytes(Receiver.UsersPasswordFile);
+            try
+            {
+                File.WriteAllText(Receiver.UsersPasswordFile, "not a protected file");
+                // The restored users stay cached until the change of the file evicts them.
+                SpinWait.SpinUntil(() => !System.Runtime.Caching.MemoryCache.Default.Contains(Path.GetFileNameWithoutExtension(Receiver.UsersPasswordFile)), 5000);
+
+                Assert.False(Program.Receiver.AutomaticLogin());
+            }
+            finally
+            {
+                File.WriteAllBytes(Receiver.UsersPasswordFile, usersFile);
+                Program.Receiver.SetAutoLoginUserName(string.Empty);
+            }
+        }
     }
 }
