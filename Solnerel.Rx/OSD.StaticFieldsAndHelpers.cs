@@ -220,7 +220,7 @@ namespace Solnerel.Rx
                     ConnectionMapping mapping = details.Mapping;
                     string name = itemInfo.Name;
 
-                    DisplayOutputLayout displayOutputLayout = mapping.DisplayOutputLayoutById.Values.FirstOrDefault(dol => dol.IsDynamicFullScreen);
+                    DisplayOutputLayout displayOutputLayout = mapping?.DisplayOutputLayoutById.Values.FirstOrDefault(dol => dol?.IsDynamicFullScreen == true);
                     displayOutputLayout?.SetDynamicFullScreenStream(updatedStreamId);
 
                     AggregationUpdated?.Invoke(this, new EventArgs<(string Uuid, string Name, ConnectionMapping Mapping, bool IsDynamicFullScreenEnabled)>(
