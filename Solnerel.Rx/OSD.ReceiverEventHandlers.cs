@@ -452,7 +452,7 @@ namespace Solnerel.Rx
                         // aggregation uses a full-screen layout.
                         if (aggregation.Mapping.DisplayOutputLayoutById.Values.Any(o => o != null && o.Layout == DisplayOutputLayoutType.FullScreen))
                         {
-                            var selectedGraphicLink = aggregation.Mapping.DisplayOutputLayoutById.Values.FirstOrDefault(o => o.Layout == DisplayOutputLayoutType.FullScreen)?.GetFullScreenStream();
+                            var selectedGraphicLink = aggregation.Mapping.DisplayOutputLayoutById.Values.FirstOrDefault(o => o?.Layout == DisplayOutputLayoutType.FullScreen)?.GetFullScreenStream();
                             staticTopologyIsEnabled = true;
 
                             SelectConnectedDynamicStream();
