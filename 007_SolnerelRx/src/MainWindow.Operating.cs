@@ -408,7 +408,7 @@ namespace Solnerel.Rx
 					var name = aggregationItem.Name;
 					// Only the first full-screen layout gets the stream. A null updatedStreamId is
 					// passed through unchanged.
-					var outputLayout = mapping.DisplayOutputLayoutById.Values.FirstOrDefault( o => o.Layout == DisplayOutputLayoutType.FullScreen );
+					var outputLayout = mapping?.DisplayOutputLayoutById.Values.FirstOrDefault( o => o?.Layout == DisplayOutputLayoutType.FullScreen );
 					outputLayout?.SetDynamicFullScreenStream( updatedStreamId );
 
 					// The whole mapping is sent back under the same uuid and name, so the change
