@@ -133,8 +133,9 @@ namespace Solnerel.Rx
                         // entries left in the file.
                         Utilities.Device.ProtectedFile.Restore(UsersPasswordFile, out usersPasswords);
 
+                        // A file that cannot be restored leaves usersPasswords null: it counts as an empty cache.
                         var tmpUserPasswords = new Dictionary<string, string>();
-                        foreach (var userPassword in usersPasswords)
+                        foreach (var userPassword in usersPasswords ?? tmpUserPasswords)
                         {
                             if (IsDomainUser(userPassword.Key))
                             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -452,7 +453,7 @@ namespace Rx.Tests
         }
 
         [Fact]
-        public void AutomaticLoginWithAUsersFileThatCannotBeRestoredReturnsFalse()
+        public void AUsersFileThatCannotBeRestoredFailsTheAutomaticLoginAndIsReplacedOnAnEdit()
         {
             Assert.True(Program.Receiver.SetAutoLoginUserName(ReceiverFixture.Admin).IsSuccess);
             var usersFile = File.ReadAllBytes(Receiver.UsersPasswordFile);
@@ -463,6 +464,9 @@ namespace Rx.Tests
                 SpinWait.SpinUntil(() => !System.Runtime.Caching.MemoryCache.Default.Contains(Path.GetFileNameWithoutExtension(Receiver.UsersPasswordFile)), 5000);
 
                 Assert.False(Program.Receiver.AutomaticLogin());
+                // An edit of the users then starts the cache afresh.
+                var edit = new UserEdition { User = { Name = "cached" }, Password = "Cached123!", OverwritePassword = true };
+                Assert.True(Program.Receiver.UpdateUsersPasswordCache(new List<UserEdition> { edit }, false, out _).IsSuccess);
             }
             finally
             {
