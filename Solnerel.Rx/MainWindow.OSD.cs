@@ -669,7 +669,7 @@ namespace Solnerel.Rx
                 if (details is ListStoreItemDetailsAggregation aggregationDetails)
                 {
                     ConnectionMapping connectionMapping = aggregationDetails.Mapping;
-                    StreamId streamToFullScreen = connectionMapping.DisplayOutputLayoutById.Values.FirstOrDefault(i => i.IsFullScreen())
+                    StreamId streamToFullScreen = connectionMapping.DisplayOutputLayoutById.Values.FirstOrDefault(i => i?.IsFullScreen() == true)
                         ?.GetFullScreenStream();
                     SelectStreamIconviewInView(streamToFullScreen);
                 }

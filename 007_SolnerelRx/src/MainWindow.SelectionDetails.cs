@@ -205,7 +205,7 @@ public partial class MainWindow : BaseWindow
             itemDetails is ListStoreItemDetailsAggregation itemDetailsAggregation)
         {
             // Connect/Disconnect Dynamic to a device
-            var deviceLayout = itemDetailsAggregation.Mapping.DisplayOutputLayoutById.Values.FirstOrDefault(i => i.LayoutIndex == 0);
+            var deviceLayout = itemDetailsAggregation.Mapping.DisplayOutputLayoutById.Values.FirstOrDefault(i => i?.LayoutIndex == 0);
             if (deviceLayout != null)
             {
                 MainWindow_Button_ConnectDynamic.Sensitive = true;
