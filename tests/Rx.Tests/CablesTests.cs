@@ -80,6 +80,8 @@ namespace Rx.Tests
             }
 
             Assert.True(SpinWait.SpinUntil(() => (bool)OutputInformation(1)["IsConnected"], 10000));
+            // The display's mode comes back after the cable; later tests read it.
+            SpinWait.SpinUntil(() => OutputInformation(1)["Video"]["VideoParameters"] != null, 10000);
             Assert.Equal("STANDIN MON", (string)OutputInformation(1)["Video"]["MonitorModel"]);
         }
     }

@@ -96,7 +96,8 @@ namespace Rx.Tests
             {
                 DragDropLayout.MonitorsListChanged -= onListChanged;
                 ReceiverFixture.Event("monitor 1 plug");
-                SpinWait.SpinUntil(() => Program.Receiver.GetCommonInformationClone().OutputsInformation[1].IsConnected, 10000);
+                // The display's mode comes back after the cable, with the display's own event.
+                SpinWait.SpinUntil(() => Program.Receiver.GetCommonInformationClone().OutputsInformation[1].Video.VideoParameters != null, 10000);
             }
 
             Assert.True(listChanged);
