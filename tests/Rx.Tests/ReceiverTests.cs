@@ -68,6 +68,24 @@ namespace Rx.Tests
 
         public static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        /// <summary>
+        /// In the open layout dialog, picks the layout and places the monitors in its slots, as a user drags them.
+        /// Returns the dialog and the layouts it lists.
+        /// </summary>
+        public static (ConfigureLayoutDialog Dialog, string[] Listed) ChooseLayout(MonitorsLayout chosen)
+        {
+            var dialog = Gtk.Window.ListToplevels().OfType<ConfigureLayoutDialog>().Last(d => d.Visible);
+            var layouts = Field<Gtk.ComboBoxText>(dialog, "ConfigureLayoutDialog_Combobox_Layouts");
+            var listed = layouts.Model.GetEntries<string>().ToArray();
+            layouts.Active = Array.IndexOf(listed, chosen.GetLayoutText());
+            var grid = Field<object>(dialog, "dragDropLayout");
+            var slots = (List<Gtk.EventBox>)grid.GetType().GetProperty("EventBoxesDestination", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
+            var drop = grid.GetType().GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < slots.Count; i++)
+                drop.Invoke(grid, new object[] { null, slots[i], new DragDropLayout.MyInteger(i), true });
+            return (dialog, listed);
+        }
     }
 
     [CollectionDefinition("Receiver")]
@@ -199,15 +217,7 @@ namespace Rx.Tests
             var chosen = Program.Receiver.PhysicalMonitorsLayout.MonitorsLayout == MonitorsLayout.L2x2 ? MonitorsLayout.L3x1 : MonitorsLayout.L2x2;
             GLib.Timeout.Add(200, () =>
             {
-                var dialog = Gtk.Window.ListToplevels().OfType<ConfigureLayoutDialog>().Last(d => d.Visible);
-                var layouts = ReceiverFixture.Field<Gtk.ComboBoxText>(dialog, "ConfigureLayoutDialog_Combobox_Layouts");
-                listed = layouts.Model.GetEntries<string>().ToArray();
-                layouts.Active = Array.IndexOf(listed, chosen.GetLayoutText());
-                var grid = ReceiverFixture.Field<object>(dialog, "dragDropLayout");
-                var slots = (System.Collections.Generic.List<Gtk.EventBox>)grid.GetType().GetProperty("EventBoxesDestination", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
-                var drop = grid.GetType().GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Instance);
-                for (int i = 0; i < slots.Count; i++)
-                    drop.Invoke(grid, new object[] { null, slots[i], new DragDropLayout.MyInteger(i), true });
+                (var dialog, listed) = ReceiverFixture.ChooseLayout(chosen);
                 dialog.OkButton.Click();
                 return false;
             });

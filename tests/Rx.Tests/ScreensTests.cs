@@ -64,14 +64,7 @@ namespace Rx.Tests
             EventHandler onListChanged = (o, e) => listChanged = true;
             GLib.Timeout.Add(200, () =>
             {
-                var dialog = Gtk.Window.ListToplevels().OfType<ConfigureLayoutDialog>().Last(d => d.Visible);
-                var layouts = ReceiverFixture.Field<Gtk.ComboBoxText>(dialog, "ConfigureLayoutDialog_Combobox_Layouts");
-                layouts.Active = Array.IndexOf(layouts.Model.GetEntries<string>().ToArray(), chosen.GetLayoutText());
-                var grid = ReceiverFixture.Field<object>(dialog, "dragDropLayout");
-                var slots = (List<Gtk.EventBox>)grid.GetType().GetProperty("EventBoxesDestination", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
-                var drop = grid.GetType().GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Instance);
-                for (int i = 0; i < slots.Count; i++)
-                    drop.Invoke(grid, new object[] { null, slots[i], new DragDropLayout.MyInteger(i), true });
+                var dialog = ReceiverFixture.ChooseLayout(chosen).Dialog;
                 // Subscribed after the dialog, so it runs once the dialog's own handler is done.
                 DragDropLayout.MonitorsListChanged += onListChanged;
                 ReceiverFixture.Event("monitor 1 unplug");
