@@ -466,6 +466,8 @@ namespace Rx.Tests
         public void AUsersFileThatCannotBeRestoredFailsTheAutomaticLoginAndIsReplacedOnAnEdit()
         {
             Assert.True(Program.Receiver.SetAutoLoginUserName(ReceiverFixture.Admin).IsSuccess);
+            // Setting the user logs it in, in the background.
+            ReceiverFixture.PumpUi(10000, IsUserLoggedIn);
             var usersFile = File.ReadAllBytes(Receiver.UsersPasswordFile);
             try
             {
@@ -482,6 +484,8 @@ namespace Rx.Tests
             {
                 File.WriteAllBytes(Receiver.UsersPasswordFile, usersFile);
                 Program.Receiver.SetAutoLoginUserName(string.Empty);
+                // Clearing it logs the user out, in the background too.
+                ReceiverFixture.PumpUi(10000, () => !IsUserLoggedIn());
             }
         }
     }
