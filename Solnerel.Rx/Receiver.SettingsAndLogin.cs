@@ -390,13 +390,16 @@ namespace Solnerel.Rx
                                     isIpNetworkListValid = false;
                                 }
                             }
-                            // An invalid network list is dropped here without adding a result,
-                            // unlike the address list above.
                             if (isIpNetworkListValid)
                             {
                                 receiverSettings.IPV4NetworksToScan = updatedRxSettings.IPV4NetworksToScan;
                                 savingSettingsFile = true;
                                 networkScanRequired = true;
+                            }
+                            else
+                            {
+                                setSettingsResults.Add(new Result(ResultValue.INCORRECT_SET_CONFIG, nameof(receiverSettings.IPV4NetworksToScan), $"{nameof(receiverSettings.IPV4NetworksToScan)} " +
+                                                                   $" contains one or more invalid IP networks"));
                             }
                         }
                     }

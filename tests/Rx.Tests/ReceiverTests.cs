@@ -209,6 +209,16 @@ namespace Rx.Tests
         }
 
         [Fact]
+        public void AScanNetworkWithAnInvalidPrefixLengthIsRefusedAndNotApplied()
+        {
+            var settings = Program.Receiver.GetRxSettings();
+            settings.IPV4NetworksToScan = new HashSet<IPV4Network> { new IPV4Network("198.51.100.0", 32) };
+
+            Assert.False(Program.Receiver.SetSettings(null, settings).Item1.IsSuccess);
+            Assert.DoesNotContain(Program.Receiver.GetRxSettings().IPV4NetworksToScan, n => n.NetmaskBitCount == 32);
+        }
+
+        [Fact]
         public void LayoutDialogListsTheBoardLayoutsAndSavesTheChosenOne()
         {
             // The dialog blocks in its own loop, so it is driven from a GTK timeout: pick a layout
