@@ -709,10 +709,10 @@ namespace Sv2Updater {
             if (rebootRequired) {
                System.Threading.Thread.Sleep(45000); // wait for 45s for BM and RM devices to completely reboot
                bool canGetAllBootPaths = false;
-               // Polls with no delay and no limit until every unit reconnects and reports a /dev
-               // boot path; only cancellation ends it early. rebootCompleted stays true only if
-               // all report "/dev/mmcblk0p1". Otherwise nothing is copied and the no-logs message
-               // follows.
+               // Polls with no limit until every unit reconnects and reports a /dev boot path,
+               // waiting a second after a unit that doesn't reconnect; only cancellation ends it
+               // early. rebootCompleted stays true only if all report "/dev/mmcblk0p1". Otherwise
+               // nothing is copied and the no-logs message follows.
                while (!canGetAllBootPaths) {
                   logCancellationTokenSource.Token.ThrowIfCancellationRequested();
                   canGetAllBootPaths = true;
@@ -736,6 +736,7 @@ namespace Sv2Updater {
                         }
                      } else {
                         canGetAllBootPaths = false;
+                        System.Threading.Thread.Sleep(1000); // wait a second before asking again
                         break;
                      }
                   }
@@ -802,10 +803,12 @@ namespace Sv2Updater {
                   System.Threading.Thread.Sleep(45000); // wait for 45s for BM and RM devices to completely reboot
                   rebootComplete = false;
                   while (!rebootComplete) {
+                     logCancellationTokenSource.Token.ThrowIfCancellationRequested();
                      rebootComplete = true;
                      foreach (DeviceProgressIndicatorControl control in matroxDevices) {
                         if (!control.Device.Reconnect()) {
                            rebootComplete = false;
+                           System.Threading.Thread.Sleep(1000); // wait a second before asking again
                            break;
                         }
                      }
