@@ -458,8 +458,10 @@ namespace Solnerel.Rx
             // An empty previous address never counts as an address change.
             bool hasTxAddressChanged = !string.IsNullOrWhiteSpace(action.TransmitterPreviousAddressAndIPv4Mode.Item1) && transmitter.Uri.Host != action.TransmitterPreviousAddressAndIPv4Mode.Item1;
             bool hasTxIPv4ModeChanged = false;
-            // An Undefined or unknown IPv4 mode never counts as a mode change.
-            if ((transmitter.Context?.CommonSettings?.EthernetInterface?.IPv4Mode ?? IPv4Mode.Undefined) != IPv4Mode.Undefined)
+            // An Undefined or unknown IPv4 mode, now or before (a transmitter missing from the
+            // present map), never counts as a mode change.
+            if ((transmitter.Context?.CommonSettings?.EthernetInterface?.IPv4Mode ?? IPv4Mode.Undefined) != IPv4Mode.Undefined
+                && action.TransmitterPreviousAddressAndIPv4Mode.Item2 != IPv4Mode.Undefined)
             {
                 hasTxIPv4ModeChanged = transmitter.Context.CommonSettings.EthernetInterface?.IPv4Mode != action.TransmitterPreviousAddressAndIPv4Mode.Item2;
             }
