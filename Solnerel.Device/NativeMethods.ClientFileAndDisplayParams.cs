@@ -510,11 +510,15 @@ namespace Solnerel.Device
 				}
 
 				Xmsl_DisplayParam param = (Xmsl_DisplayParam)obj;
-				// Compares the header, the force flag, the port index and the video parameters.
+				// Compares the header, the force flag, the port index, the video parameters, the
+				// pixel formats and the range.
 				return m_oParamHdr == param.m_oParamHdr && 
 					m_bForceVideoParams == param.m_bForceVideoParams && 
 					m_uiPortIndex == param.m_uiPortIndex &&
-					m_oVideoParams == param.m_oVideoParams;
+					m_oVideoParams == param.m_oVideoParams &&
+					m_eInPixelFormat == param.m_eInPixelFormat &&
+					m_eOutPixelFormat == param.m_eOutPixelFormat &&
+					m_bFullRgbYuvBt709 == param.m_bFullRgbYuvBt709;
 			}
 
 			public override int GetHashCode()
@@ -523,6 +527,9 @@ namespace Solnerel.Device
 				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_bForceVideoParams.GetHashCode();
 				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_oVideoParams.GetHashCode();
 				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_uiPortIndex.GetHashCode();
+				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_eInPixelFormat.GetHashCode();
+				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_eOutPixelFormat.GetHashCode();
+				hashResult = ((hashResult << 2) | (hashResult >> 30)) + m_bFullRgbYuvBt709.GetHashCode();
 				return hashResult;
 			}
 

@@ -1356,7 +1356,10 @@ namespace Solnerel.Device
 				return this.m_oParamHdr == instance.m_oParamHdr &&
 					this.m_bForceVideoParams == instance.m_bForceVideoParams &&
 					this.m_uiPortIndex == instance.m_uiPortIndex &&
-					this.m_oVideoParams == instance.m_oVideoParams;
+					this.m_oVideoParams == instance.m_oVideoParams &&
+					this.m_eInPixelFormat == instance.m_eInPixelFormat &&
+					this.m_eOutPixelFormat == instance.m_eOutPixelFormat &&
+					this.m_bFullRgbYuvBt709 == instance.m_bFullRgbYuvBt709;
 			}
 
 			/// <summary>
@@ -1365,12 +1368,15 @@ namespace Solnerel.Device
 			/// <returns>HashCode which represents instance of the <see cref="Xmsl_DisplayParam"/> class.</returns>
 			public override Int32 GetHashCode()
 			{
-				// The hash covers the same four fields as Equals, so values that compare equal
+				// The hash covers the same seven fields as Equals, so values that compare equal
 				// hash equal.
 				Int32 retval = this.m_oParamHdr.GetHashCode();
 				retval = (retval << 2 | retval >> 30) + this.m_bForceVideoParams.GetHashCode();
 				retval = (retval << 2 | retval >> 30) + this.m_oVideoParams.GetHashCode();
 				retval = (retval << 2 | retval >> 30) + this.m_uiPortIndex.GetHashCode();
+				retval = (retval << 2 | retval >> 30) + this.m_eInPixelFormat.GetHashCode();
+				retval = (retval << 2 | retval >> 30) + this.m_eOutPixelFormat.GetHashCode();
+				retval = (retval << 2 | retval >> 30) + this.m_bFullRgbYuvBt709.GetHashCode();
 				return retval;
 			}
 			
