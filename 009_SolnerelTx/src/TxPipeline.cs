@@ -253,6 +253,14 @@ namespace Solnerel.Tx
                         return;
                     }
 
+                    // The video link's encoding is worked out from the video mode, so a pipeline
+                    // that streams video is not started without one.
+                    if (AvSupport == AVCombination.Full && videoMode == null)
+                    {
+                        Log.WarnFormat("Pipeline {0}: No video mode, streaming not started", PortIndex);
+                        return;
+                    }
+
                     this.routingScheme = routingScheme;
                     this.captureAudio = captureAudio;
                     this.multicastAddress = multicastAddress;
